@@ -1,0 +1,5 @@
+using Binding;
+
+public class AxisInputList : ListView<AxisListItem, AxisItemController>
+{
+}

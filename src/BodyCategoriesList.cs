@@ -1,0 +1,3 @@
+public class BodyCategoriesList : ListView<BodyCategoryItem, UIBodyCategory>
+{
+}

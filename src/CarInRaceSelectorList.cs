@@ -1,0 +1,3 @@
+public class CarInRaceSelectorList : ListView<CarInRaceItem, CarInRaceItemController>
+{
+}

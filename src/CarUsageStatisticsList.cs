@@ -1,0 +1,3 @@
+public class CarUsageStatisticsList : ListView<CarUsageStatListItem, CarUsageStatItemController>
+{
+}

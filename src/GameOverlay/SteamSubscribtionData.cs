@@ -1,0 +1,7 @@
+namespace GameOverlay
+{
+    public class SteamSubscribtionData
+    {
+        public SteamSubscribtionManager.DataState isValid { get; set; }
+    }
+}

@@ -1,0 +1,42 @@
+using UnityEngine;
+using Binding;
+
+namespace HUD
+{
+	public class UIRaceCustomEventModeContext : UIRaceModeContext
+	{
+		private readonly StringProperty m_record = new StringProperty();
+		[SerializeField]
+		private UICapsResultContext m_capsResult;
+
+		private HalloweenEventState m_raceModeState;
+		private DB.Meta.RaceResultNorm m_norms;
+
+		protected override void OnActivate()
+		{
+			base.OnActivate();
+			m_raceModeState = States.current as HalloweenEventState;
+			m_norms = UIUtils.GetLastNorms( m_gamePrefs.globals.lastTrackId );
+			m_record.value = UIUtils.MakeViewBestDriftPoints( m_gamePrefs.globals.lastTrackId );
+			if( m_capsResult != null && m_norms != null )
+			{
+				m_capsResult.SetInfo( m_norms, 0 );
+			}
+			raceDpAction.IsAllowWrongWay = true;
+		}
+		
+		protected override void Update()
+		{
+			base.Update();
+			UpdateWrongWay();
+			SetTimer(m_raceModeState.timeLeft);
+			SetDriftPoints(m_raceModeState.currentDriftPoints);
+			RefreshDriftPointAction(m_raceModeState.currentDriftPoints);
+			if( m_capsResult != null && m_norms != null)
+			{
+				var index = m_norms.GetCupIndex((float)m_raceModeState.currentDriftPoints);
+				m_capsResult.cupsLevel.value = index;
+			}
+		}
+	}
+}

@@ -1,0 +1,123 @@
+using System;
+using Sfs2X.Entities.Data;
+using Sfs2X.Util;
+using UnityEngine;
+
+namespace SyncMultiplayer
+{
+  public class NetGameSyncTimeSystem : BaseNetGameSystem
+  {
+    private const string SERVER_PING = "p";
+    public const string NOT_ALLOWED_ENTER = "na";
+    private NetworkGame m_game;
+    private bool m_inSync;
+    private float m_lastSync;
+    private float m_lastSent;
+    private float m_lastError = float.MaxValue;
+    public const byte FRAMES_BEFORE_SYNC = 5;
+    private byte m_framesBeforeSync = 5;
+    public const float SYNC_TIME = 1f;
+    public const float KEEP_SYNC_TIME = 10f;
+    private float m_offset;
+    private float m_offsetFixed;
+    private float m_targetOffset;
+    public const float ERROR_PER_SECOND = 0.005f;
+    private byte m_generation;
+    private bool m_forceSend;
+    private SFSObject m_pingDataSFSObject = new SFSObject();
+
+    public bool inSync => this.m_inSync;
+
+    public override void Attach(NetGameSystemsManager owner)
+    {
+      base.Attach(owner);
+      this.m_game = owner.host;
+      this.m_game.SubscribeOnServerCommand("p", new Action<ISFSObject>(this.HandlePing));
+    }
+
+    public override void Update()
+    {
+      if (this.m_inSync)
+      {
+        float num = Mathf.Abs(this.m_offset - this.m_targetOffset);
+        if ((double) num > 0.300000011920929)
+          this.m_offset = this.m_targetOffset;
+        else if ((double) num > 0.100000001490116)
+          this.m_offset = Mathf.Lerp(this.m_offset, this.m_targetOffset, 4f * Time.unscaledDeltaTime);
+        else
+          this.m_offset = Mathf.MoveTowards(this.m_offset, this.m_targetOffset, 0.25f * Time.unscaledDeltaTime);
+        this.m_offsetFixed = this.GetModelTime() - Time.fixedTime;
+        if ((double) Time.unscaledTime <= (double) this.m_lastSync + 10.0)
+          return;
+        this.SendPing();
+      }
+      else
+      {
+        if (!this.m_forceSend && (double) Time.unscaledTime <= (double) this.m_lastSync + 1.0)
+          return;
+        this.SendPing();
+      }
+    }
+
+    public float GetError() => this.m_lastError;
+
+    public float GetModelTime() => Time.unscaledTime + this.m_offset;
+
+    public float GetModelFixedTime() => Time.fixedTime + this.m_offsetFixed;
+
+    public float ConvertToLocal(float modelTime) => modelTime - this.m_offset;
+
+    public float ConvertToModel(float localTime) => localTime + this.m_offset;
+
+    public float ConvertToFixedModel(float localFixedTime)
+    {
+      return localFixedTime + this.m_offsetFixed;
+    }
+
+    private void SendPing()
+    {
+      this.m_forceSend = false;
+      ++this.m_generation;
+      this.m_lastSync = Time.unscaledTime;
+      this.m_lastSent = Time.realtimeSinceStartup;
+      this.m_pingDataSFSObject.PutByte("g", this.m_generation);
+      if (!this.m_inSync)
+        this.m_pingDataSFSObject.PutByte("u", (byte) 1);
+      this.m_game.SendServerCommand("p", this.m_pingDataSFSObject);
+    }
+
+    public override void OnReconnect()
+    {
+      this.m_inSync = false;
+      this.m_generation = (byte) 0;
+      this.m_lastSync = 0.0f;
+      this.m_offset = 0.0f;
+      this.m_lastError = float.MaxValue;
+      this.m_framesBeforeSync = (byte) 5;
+    }
+
+    private void HandlePing(ISFSObject data)
+    {
+      if ((int) data.GetByte("g") != (int) this.m_generation)
+        return;
+      float f = (Time.realtimeSinceStartup - this.m_lastSent) / 2f;
+      if ((double) f < (double) this.m_lastError + ((double) Time.unscaledTime - (double) this.m_lastSync) * 0.00499999988824129)
+      {
+        float num1 = (float) (uint) data.GetInt("t") / 1000f;
+        this.m_lastError = f;
+        this.m_targetOffset = num1 + f - Time.unscaledTime;
+        this.m_lastSync = Time.unscaledTime;
+        if (!this.m_inSync)
+        {
+          this.m_offset = this.m_targetOffset;
+          this.m_offsetFixed = num1 + f - Time.fixedTime;
+        }
+      }
+      this.m_inSync = (int) this.m_framesBeforeSync == 0;
+      if ((int) this.m_framesBeforeSync <= 0)
+        return;
+      this.m_forceSend = true;
+      --this.m_framesBeforeSync;
+    }
+  }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using Binding;
+
+public class UIBackgroundContext : BaseContext {
+
+}
