@@ -1,8 +1,6 @@
 using UnityEngine;
 using PelvaLix;
 using DI;
-using Logic;
-using InputController;
 
 [AddComponentMenu("")]
 public abstract class BaseMenuState : BaseGameState

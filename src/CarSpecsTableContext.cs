@@ -1,9 +1,6 @@
 using Binding;
 using Binding.Base;
-using CarX.Meta;
 using DG.Tweening;
-using GarageCatalog;
-using LocalCaching.Bus;
 using LocalCaching.Manager;
 using LocalCaching.Model;
 using UnityEngine;

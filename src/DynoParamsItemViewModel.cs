@@ -182,7 +182,7 @@ public class DynoParamsItemViewModel : BaseListItem
 		{
 			return (GetControllerValue(profileController) * 100f).ToString("F0");
 		}
-		if (m_context.model.GetById<Db.Meta.CarProfile.CarProfileParameterMeta>(profileController.changers[0].parameterId).isBool)
+		if (m_context.model.GetById<DB.Meta.CarProfile.CarProfileParameterMeta>(profileController.changers[0].parameterId).isBool)
 		{
 			if (!(GetControllerValue(profileController) > 0.5f))
 			{

@@ -83,8 +83,8 @@ public class FMODCarEngine : FMODBaseScript
         }
         float wheelRotationAver = 0f;
         int wheelCounter = 0;
-        const PelvaLix.WheelIndex rearWheelLeftIndex = PelvaLix.WheelIndex.RearLeft;
-        const PelvaLix.WheelIndex rearWheelRightIndex = PelvaLix.WheelIndex.RearRight;
+        const PelvaLix.WheelIndex rearWheelLeftIndex = PelvaLix.WheelIndex.RL;
+        const PelvaLix.WheelIndex rearWheelRightIndex = PelvaLix.WheelIndex.RR;
         var wheelLeft = car.GetWheel(rearWheelLeftIndex);
         if (wheelLeft.enabled)
         {

@@ -198,7 +198,7 @@ public class FMODTyreSound : FMODBaseScript
 
 		if (CreateNode(ref materialSound.node,
 		               isSkid ? template.wheelSfxData.skidSoundEvent : template.wheelSfxData.rollSoundEvent,
-		               this.voidSoundEvent))
+		               voidSoundEvent))
 		{
 			materialSound.velocity = materialSound.node.RegisterParameter("Velocity");
 

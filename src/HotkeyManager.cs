@@ -1,5 +1,6 @@
 using GameInput;
 using System;
+using Action = System.Action;
 using System.Collections.Generic;
 using System.Reflection;
 using Binding.Components;

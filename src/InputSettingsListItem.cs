@@ -3,7 +3,6 @@ using Binding.Components;
 using DG.Tweening;
 using GameInput;
 using Rewired;
-using Rewired.Data;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -132,7 +131,7 @@ public class InputSettingsListItem : BaseListItem
         if (element == null)
             return true;
 
-        if (action.valueType ==  ActionValueType.SIGLE)
+        if (action.valueType ==  ActionValueType.Dual)
         {
             if ((m_flags & ButtonDisplayMode.EXCLUDE_NEGATIVE) != 0 && (element.bindType == BindButtonType.Negative))
                 return false;

@@ -62,7 +62,7 @@ public static class StatsManager
     {
         BaseModel model = DependencyInjector.Resolve<BaseModel>();
 
-        foreach (Meta.Track item in model.QueryAll<Meta.Track>())
+        foreach (DB.Meta.Track item in model.QueryAll<DB.Meta.Track>())
         {
             if (item.scene.ToLowerInvariant().StartsWith("winterfell"))
             {
@@ -87,7 +87,7 @@ public static class StatsManager
             Debug.LogError("Not found Winter reversed track!");
         }
 
-        foreach (Meta.PlayerCar item in model.QueryAll<Meta.PlayerCar>())
+        foreach (DB.Meta.PlayerCar item in model.QueryAll<DB.Meta.PlayerCar>())
         {
             if (item.name == "Voodoo")
             {

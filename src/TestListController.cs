@@ -1,5 +1,4 @@
 using UnityEngine;
-using Driver;
 using Binding;
 using Binding.Base;
 using UnityEngine.UI;

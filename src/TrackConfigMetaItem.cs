@@ -1,6 +1,5 @@
 using UnityEngine;
 using TrackLayout.Data;
-using DB.ServerRequests;
 using DB.Meta;
 using DB;
 

@@ -39,7 +39,7 @@ public class TrackSubItem
         this.track = track;
         this.isCompleteEvent = IsCompleteEvent();
         this.name = LocalizationService.Localize(track.name).ToUpper();
-        this.dlcName = track.dlcCode != GameOverlay.DLCCode.None ? GameOverlay.Overlay.instance.GetDLCShortName(track.dlcCode) : string.Empty;
+        this.dlcName = track.dlcCode != GameOverlay.DLCCode.NONE ? GameOverlay.Overlay.instance.GetDLCShortName(track.dlcCode) : string.Empty;
 
         if (isDLC)
         {

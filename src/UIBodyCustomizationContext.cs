@@ -608,7 +608,7 @@ public class UIBodyCustomizationContext : BaseBindingBehaviourTarget
 		foreach (int part in m_previewSettings.parts)
 		{
 			CarPart partById3 = CarPartDatabase.GetPartById(part);
-			if (partById3.DLCCode == EDLCCode.None && IsCarPartLocked(partById3))
+			if (partById3.DLCCode == GameOverlay.DLCCode.NONE && IsCarPartLocked(partById3))
 			{
 				int cost3 = partById3.price;
 				int discountPrice3 = 0;
@@ -789,7 +789,7 @@ public class UIBodyCustomizationContext : BaseBindingBehaviourTarget
 		if (partContainer != null && IsCarPartLocked(partContainer.part))
 		{
 			cost.value = partContainer.price;
-			if (partContainer.part.DLCCode != EDLCCode.None)
+			if (partContainer.part.DLCCode != GameOverlay.DLCCode.NONE)
 			{
 				text = GameOverlay.Overlay.instance.GetDLCName(partContainer.part.DLCCode);
 				if (partContainer.locked)
@@ -801,7 +801,7 @@ public class UIBodyCustomizationContext : BaseBindingBehaviourTarget
 		else
 		{
 			cost.value = 0;
-			if (partContainer != null && partContainer.part.DLCCode != EDLCCode.None)
+			if (partContainer != null && partContainer.part.DLCCode != GameOverlay.DLCCode.NONE)
 			{
 				text = GameOverlay.Overlay.instance.GetDLCName(partContainer.part.DLCCode);
 			}

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Binding;
 using Binding.Components;
 using UnityEngine;
-using Local;
-using Scripts.UI;
 
 public class AEBPool
 {
@@ -50,7 +48,7 @@ public class AEBPool
     }
 }
 
-public class UIBottomPanelContext : BaseBindingBehaviourTarget
+public class UIBottomPanelContext : Binding.Base.BaseBindingBehaviourTarget
 {
     AEBPool m_aebPool = new AEBPool();
 

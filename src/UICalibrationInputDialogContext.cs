@@ -1,7 +1,6 @@
 using System;
 using Binding;
 using Binding.Base;
-using Scripts.UI;
 
 [GameHotkeyBlocker(true)]
 public class UICalibrationInputDialogContext : BaseBindingBehaviourTarget

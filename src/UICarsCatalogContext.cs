@@ -2,14 +2,10 @@ using System;
 using System.Linq;
 using Binding;
 using Binding.Base;
-using CarX.Meta;
-using CarXGameInput;
 using DB;
 using DB.Meta;
 using DG.Tweening;
-using GarageCatalog;
 using GameInput;
-using LocalCaching;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -93,7 +89,7 @@ public class UICarsCatalogContext : BaseBindingBehaviourTarget
             if (m_baseModel == null)
                 m_baseModel = DI.DependencyInjector.Resolve<DB.BaseModel>();
 
-            PlayerCar[] cars = filterCarsHandler();
+            PlayerCar[] cars = (filterCarsHandler ?? defaultFilter)();
 
             SortedDictionary<float, List<PlayerCar>> dict = new SortedDictionary<float, List<PlayerCar>>();
 
@@ -261,7 +257,7 @@ public class UICarsCatalogContext : BaseBindingBehaviourTarget
         InputManager.instance.PlayClickEffect(null, () =>
         {
             ScrollTo(indexItem);
-        });
+        }, false);
     }
 
     public void ScrollTo(int indexItem)

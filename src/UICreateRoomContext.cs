@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DB.Meta;
 using DI;
-using GameAnalyticsSDK;
 using GameOverlay;
 using SyncMultiplayer;
 using UnityEngine;

@@ -3,27 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using Binding.Base;
-using CarSystems.Interfaces;
-using CarSystems.Structs;
 using PelvaLix;
-using CarX.Ai;
-using CarX.Effects;
-using CarX.Models;
-using CarX.Physics;
-using CarX.Plugins.Common;
-using CarX.Plugins.Core;
-using CarX.Prefabs;
-using CarX.Profile;
-using CarX.TrackingSystem;
 using DB;
 using DI;
-using DI.Core;
-using Driver;
-using GameAnalytics;
 using PrefsModels;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Rendering;
 using UnityEngine.UI;
 
 public class UIDynostandContext : Binding.Base.BaseBindingBehaviourTarget
@@ -671,8 +656,8 @@ public class UIDynostandContext : Binding.Base.BaseBindingBehaviourTarget
                     this.userCar.carX.SetSteer(this.m_currentSteer, false);
                     break;
                 case CarProfile.CarProfileControllerType.Wheels:
-                    if (selectedItem.controller.changers[0].parameter.type == Db.Meta.CarProfile.CarProfileParameterType.FrontTireType ||
-                        selectedItem.controller.changers[0].parameter.type == Db.Meta.CarProfile.CarProfileParameterType.RearTireType)
+                    if (selectedItem.controller.changers[0].parameter.type == DB.Meta.CarProfile.CarProfileParameterType.FrontTireType ||
+                        selectedItem.controller.changers[0].parameter.type == DB.Meta.CarProfile.CarProfileParameterType.RearTireType)
                     {
                         this.carFactory?.visualManager?.LoadTyres(this.userCar, false);
                     }

@@ -4,19 +4,10 @@ using System.Globalization;
 using System.Linq;
 using Binding;
 using Binding.Base;
-using CustomPhysics;
-using CustomPhysics.Configs;
-using CustomPhysics.Extension;
-using CustomPhysics.Meta.Regulations;
-using CustomPhysics.Packs;
-using CustomPhysics.Packs.Regulations;
-using CustomPhysics.Parts.Body;
 using DB;
 using DB.Meta;
 using DI;
 using GameOverlay;
-using Meta.Extension;
-using Meta.Pack;
 using TrackLayout.Data;
 using UI;
 using UnityEngine;
@@ -523,7 +514,7 @@ public class UIGarageContext : BaseBindingBehaviourTarget
             return;
         }
         
-        if (car.eventCode != EventCode.NONE)
+        if (car.eventCode != GameEventCode.Unknown)
         {
             if (!Singleton<GameplayEvents>.instance.IsContentAvailable(car.eventCode))
             {

@@ -25,14 +25,14 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
 
         m_raceState = States.current.parent.GetComponent<BaseRaceState>();
 
-        isFinishRace.value = m_raceState is FreerideRaceModeState || m_raceState is NetworkRaceState;
-        isRestartVisible.value  = !(m_raceState is NetworkRaceState) && !(m_raceState is DynoRaceModeState) && !(m_raceState is SyncNetFreerideRaceModeState);
+        isFinishRace.value = m_raceState is FreerideRaceModeState || m_raceState is SyncNetFreerideRaceModeState;
+        isRestartVisible.value  = !(m_raceState is SyncNetFreerideRaceModeState) && !(m_raceState is DynoRaceModeState) && !(m_raceState is SyncNetFreerideRaceModeState);
         if (States.mainCurrent is SyncNetFreerideRaceModeState)
         {
             var net = SyncMultiplayer.NetworkController.InstanceGame;
             if (net.lastRoomOptions != null)
             {
-                this.isVoteRace.value = (net.lastRoomOptions.RoomSettings & SyncMultiplayer.RoomSettings.RaceStart) > 0;
+                this.isVoteRace.value = (net.lastRoomOptions.RoomSettings & NetworkRoomListItem.RoomSettingFlags.VOTE_ALLOWED) > 0;
             }
             else 
             {
@@ -45,7 +45,7 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
                 if (!string.IsNullOrEmpty(name) && name[0] == '@')
                 {
                     var prefix = "";
-                    if (net.lastRoomOptions != null && (net.lastRoomOptions.RoomSettings & SyncMultiplayer.RoomSettings.ChampionshipMode) > 0)
+                    if (net.lastRoomOptions != null && (net.lastRoomOptions.RoomSettings & NetworkRoomListItem.RoomSettingFlags.CHAMPIONSHIP_MODE) > 0)
                     {
                         prefix = LocalizationKeys.championshipmode_menu_title.Localized() + " ";
                     }

@@ -198,7 +198,7 @@ public class UIInputBindsSettingsContext : BaseBindingBehaviourTarget
         {
             if (pollInfo.elementType == ControllerElementType.Button)
             {
-                var bindType = listItem.IsNegative() ? BindButtonType.NEGATIVE : BindButtonType.POSITIVE;
+                var bindType = listItem.IsNegative() ? BindButtonType.Negative : BindButtonType.Positive;
                 var dupBindElement = input.GetBind(controller, pollInfo.elementType, pollInfo.elementIdentifierName, listItem.IsNegative()) as BindButtonElement;
 
                 var diffAction = dupBindElement != null && (dupBindElement.bindedAction != listItem.action.actionType || dupBindElement.bindType != bindType);

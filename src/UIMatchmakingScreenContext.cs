@@ -5,11 +5,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Binding;
 using Binding.Base;
-using Binding.Contexts;
 using DB.Meta;
 using GameOverlay;
 using SyncMultiplayer;
-using SyncMultiplayer.SmartfoxLobby;
+using static SyncMultiplayer.SmartfoxLobby;
 
 public class UIMatchmakingScreenContext : BaseBindingBehaviourTarget
 {

@@ -14,7 +14,6 @@ using UI;
 using UI.Unlock;
 using UI.Unlock.Items;
 using UnityEngine;
-using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 using WheelMode = UIBodyCustomizationContext.WheelMode;

@@ -2,14 +2,11 @@ using Binding;
 using Binding.Base;
 using DB;
 using DB.Meta;
-using GameAnalyticsSDK;
 using GameOverlay;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
-using GameOverlay.Ratings;
 #if ENABLE_STEAMWORKS_NET
 using SocialPlatforms.Impl;
 #endif

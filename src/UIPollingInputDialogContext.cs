@@ -1,6 +1,5 @@
 using Binding;
 using Binding.Base;
-using DB.Input;
 using GameInput;
 using Rewired;
 using System;
@@ -62,7 +61,7 @@ public class UIPollingInputDialogContext : Binding.Base.BaseBindingBehaviourTarg
         {
             string actionTypeName = itemPolling.action.actionType.ToString();
 
-            if (itemPolling.action.valueType == GameInput.BindValueType.area)
+            if (itemPolling.action.valueType == GameInput.ActionValueType.Dual)
             {
                 actionTypeName += m_itemPolling.IsNegative() ? "L" : "R";
             }
@@ -119,7 +118,7 @@ public class UIPollingInputDialogContext : Binding.Base.BaseBindingBehaviourTarg
         {
             string actionTypeName = actionBind.actionType.ToString();
 
-            if (actionBind.valueType == GameInput.BindValueType.area)
+            if (actionBind.valueType == GameInput.ActionValueType.Dual)
             {
                 actionTypeName += m_itemPolling.IsNegative() ? "L" : "R";
             }

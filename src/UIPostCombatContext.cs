@@ -5,10 +5,7 @@ using Binding;
 using Binding.Base;
 using DB.Meta;
 using DI;
-using GameAnalytics;
 using GameOverlay;
-using Race;
-using Services.Analytics;
 using UnityEngine;
 
 public class UIPostCombatContext : BaseBindingBehaviourTarget

@@ -6,10 +6,6 @@ using Binding;
 using Binding.Base;
 using DB.Meta;
 using DI;
-using Game;
-using GameAnalytics;
-using Race;
-using Services.Analytics;
 using UnityEngine;
 
 

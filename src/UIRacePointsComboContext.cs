@@ -2,7 +2,6 @@ using Binding;
 using Binding.Base;
 using UnityEngine;
 using System.Collections;
-using GameAnalyticsSDK;
 
 public class UIRacePointsComboContext : BehaviourBindingTarget
 {
@@ -96,7 +95,7 @@ public class UIRacePointsComboContext : BehaviourBindingTarget
 
         if (addedDp < 1)
         {
-            if (m_driftController.driftState == PelvaLix.Input.DriftState.NotDrift && m_isShowingDP
+            if (m_driftController.driftState == DriftController.DriftState.No && m_isShowingDP
                         && Time.time > m_hideAddedDPAt)
             {
                 m_isShowingDP = false;

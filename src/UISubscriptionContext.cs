@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using Binding;
 using GameOverlay;
-using UItils;
 using UnityEngine;
 using ArrayExtension;
 
-public class UISubscriptionContext : BaseBindingBehaviourTarget
+public class UISubscriptionContext : Binding.Base.BaseBindingBehaviourTarget
 {
 
     private List<UISubscriptionCard> m_cards = new List<UISubscriptionCard>();

@@ -2,10 +2,8 @@ using UnityEngine;
 using VinylSystem;
 using System.Collections;
 using System;
-using CarModelSystem;
 using System.Collections.Generic;
 using GameInput;
-using Utility;
 using DI;
 
 public class UIVinylsContext : Binding.Base.BaseBindingBehaviourTarget

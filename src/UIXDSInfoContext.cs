@@ -141,11 +141,11 @@ public class UIXDSInfoContext : BehaviourBindingTarget
 
 	public Binding.FloatProperty tarAngle = new Binding.FloatProperty();
 
-	public Binding.BoolProperty isTarAngleVisible = new Binding.BoolProperty(val: false);
+	public Binding.BoolProperty isTarAngleVisible = new Binding.BoolProperty(startValue: false);
 
 	public Binding.FloatProperty danAngle = new Binding.FloatProperty();
 
-	public Binding.BoolProperty isDanAngleVisible = new Binding.BoolProperty(val: false);
+	public Binding.BoolProperty isDanAngleVisible = new Binding.BoolProperty(startValue: false);
 
 	public Binding.FloatProperty tandemFactor = new Binding.FloatProperty();
 
@@ -533,9 +533,9 @@ public class UIXDSInfoContext : BehaviourBindingTarget
 				ShowBadEvent(new Color(1f, 0f, 0f, output.correction_factor), LocalizationKeys.xds_warn_correction.Localized(), canOverrideMessage: false, 0.001f);
 			}
 			float currentMinSpeed = controller.GetCurrentMinSpeed();
-			if (controller.car.pelvaLix.speedKMH < currentMinSpeed + 20f)
+			if (controller.car.carX.speedKMH < currentMinSpeed + 20f)
 			{
-				float t = (controller.car.pelvaLix.speedKMH - currentMinSpeed) / 20f;
+				float t = (controller.car.carX.speedKMH - currentMinSpeed) / 20f;
 				ShowBadEvent(Color.Lerp(Color.red, Color.yellow, t), LocalizationKeys.xds_warn_lowspeed.Localized(), canOverrideMessage: false, 0.001f);
 			}
 		}

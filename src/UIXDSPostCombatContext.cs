@@ -301,8 +301,8 @@ public class UIXDSPostCombatContext : BaseBindingBehaviourTarget
 			this.totalMode.value = false;
 			this.sectorName.value = name;
 			this.points.value = (info.info.isblank ? " - BLANK - " : DriftControllerXDS.ConvertScoresToResultString(info.GetFinalScores()));
-			this.discard.value = ((info.discardReason == DriftControllerXDS.DiscardValue.None) ? "" : LocalizationKeys.xds_rsn_.AddLocalized(info.discardReason.ToString().ToLower()));
-			this.discardVisible.value = info.discardReason != DriftControllerXDS.DiscardValue.None;
+			this.discard.value = ((info.discardReason == SyncMultiplayer.DisqualifyReason.Unknown) ? "" : LocalizationKeys.xds_rsn_.AddLocalized(info.discardReason.ToString().ToLower()));
+			this.discardVisible.value = info.discardReason != SyncMultiplayer.DisqualifyReason.Unknown;
 			bool flag = this.clipZonesNode.value;
 			if (flag)
 			{

@@ -1,4 +1,3 @@
-using CarSystems;
 using GameInput;
 using Rewired;
 using UnityEngine;
@@ -289,7 +288,7 @@ namespace GameInput
 		public override void Apply(GameInput.Action action)
 		{
 			float actionValue;
-			if (action.valueType == ValueType.Sign)
+			if (action.valueType == ActionValueType.Dual)
 			{
 				actionValue = 2.0f * m_value - 1;
 			}
@@ -304,7 +303,7 @@ namespace GameInput
 
 		public float GetCurvedValue(GameInput.Action action)
 		{
-			if (action.valueType == ValueType.Sign)
+			if (action.valueType == ActionValueType.Dual)
 			{
 				if (action.signalCurveAffector != null)
 					return 0.5f * (action.signalCurveAffector(2.0f * m_value - 1) + 1.0f);

@@ -1,4 +1,3 @@
-using DataBase;
 using Rewired;
 using UnityEngine;
 

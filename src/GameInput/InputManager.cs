@@ -298,7 +298,7 @@ namespace GameInput
         void UpdateLastSteeringDevice()
         {
             var prevDevice = m_lastSteeringDevice;
-            var lastActionBind = m_actions[(byte)ActionType.Steering].lastActiveBind;
+            var lastActionBind = m_actions[(byte)ActionType.Turn].lastActiveBind;
             m_lastSteeringDevice = lastActionBind?.deviceInfo;
             if (prevDevice == m_lastSteeringDevice)
                 return;
@@ -917,7 +917,7 @@ namespace GameInput
 
                     if (res == null)
                     {
-                        res = new BindAxisElement(elementIdentifier, action.valueType == ActionValueType.Negative ? -1 : 0.0f, 1.0f, false, action.actionType);
+                        res = new BindAxisElement(elementIdentifier, action.valueType == ActionValueType.Dual ? -1 : 0.0f, 1.0f, false, action.actionType);
                         device.axises.Add(res as BindAxisElement);
                     }
                     else

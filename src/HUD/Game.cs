@@ -7,9 +7,7 @@ using PelvaLix.Gameplay;
 using Binding;
 using Binding.Base;
 using GameOverlay;
-using CarX.Plugins;
 using DG.Tweening;
-using CarX.Utils;
 using SimpleJSON;
 
 namespace HUD
@@ -293,7 +291,7 @@ namespace HUD
             var globals = DI.DependencyInjector.Resolve<GamePrefs>();
             foreach (var m in maps)
             {
-                if (m.enabled && !m.hidden && m.dlcCode == DLCCode.DEFAULT && globals.globals.lastTrackId != m.id && m.configuration.ToLower() == "default")
+                if (m.enabled && !m.hidden && m.dlcCode == DLCCode.NONE && globals.globals.lastTrackId != m.id && m.configuration.ToLower() == "default")
                     m_list.Add(new VoteListItem(LocalizationService.Localize(m.name), m.name, SyncMultiplayer.VoteType.Map, m.id));
             }
 
@@ -763,7 +761,7 @@ namespace HUD
             leftTotal.value = leftRes.result.asString;
 
             FilterResultNickname(rightName, rightRes, info);
-            disqStr.value = rightRes.result.disqualifyReason == SyncMultiplayer.SubRoomDisqualifyReason.None ? string.Empty : LocalizationKeys.xds_rsn_.AddLocalized(rightRes.result.disqualifyReason.ToString().ToLower());
+            disqStr.value = rightRes.result.disqualifyReason == SyncMultiplayer.DisqualifyReason.Unknown ? string.Empty : LocalizationKeys.xds_rsn_.AddLocalized(rightRes.result.disqualifyReason.ToString().ToLower());
             ResolveAvatar(rightAvatar, rightRes.playerId);
             FillSectors(rightSectors, rightDetails);
             rightTotalLeader.value = ValidResultStr(rightDetails.tl);

@@ -76,7 +76,7 @@ namespace HUD
             if (m_raceContext == null)
                 m_raceContext = owner.Get<UIRaceNetworkModeContext>();
 
-            UIRaceHintsContext.ShowHints(owner, new ActionHintData
+            UIRaceHintsContext.ShowHints(owner, new[] { new ActionHintData
                                                 {
                                                     hint = LocalizationKeys.nav_hint_goto_back.Localized(),
                                                     type = GameInput.ActionType.NavCancelBtnB,
@@ -87,7 +87,7 @@ namespace HUD
                                                     hint = LocalizationKeys.network_game_btn_create.Localized(),
                                                     type = GameInput.ActionType.NavSelectBtnA,
                                                     action = NavSelectBtnA
-                                                });
+                                                }});
             m_raceContext.SetBlockPlayerController(true);
         }
         protected override void OnDeactivate()
@@ -111,9 +111,9 @@ namespace HUD
             m_subroomModeSwitcher.Clear();
 
             SmartfoxRoomOptions options = room != null ? new SmartfoxRoomOptions(room) : null;
-            var roomSettings = options?.RoomSettings ?? SmartfoxRoomOptions.RoomSettingsFlags.All;
+            var roomSettings = options?.RoomSettings ?? NetworkRoomListItem.RoomSettingFlags.ALL;
 
-            if((roomSettings & SmartfoxRoomOptions.RoomSettingsFlags.XDS) > 0)
+            if((roomSettings & NetworkRoomListItem.RoomSettingFlags.CLIPPING_DUEL_ALLOWED) > 0)
             {
                 if (m_trackPoints[(int)SubroomMode.XDS].Length > 0)
                 {
@@ -133,10 +133,10 @@ namespace HUD
             if (GameConsole.Bool["ChampionshipMode"])
                 m_subroomModeSwitcher.Add(SubroomMode.ShowTrack);
 
-            if((roomSettings & SmartfoxRoomOptions.RoomSettingsFlags.Challenge) > 0)
+            if((roomSettings & NetworkRoomListItem.RoomSettingFlags.DRIFT_ALLOWED) > 0)
                 m_subroomModeSwitcher.Add(SubroomMode.Challenge);
 
-            if((roomSettings & SmartfoxRoomOptions.RoomSettingsFlags.TimeAttack) > 0)
+            if((roomSettings & NetworkRoomListItem.RoomSettingFlags.TIME_ALLOWED) > 0)
                 m_subroomModeSwitcher.Add(SubroomMode.TimeAttack);
 
             m_subroomModeSwitcher.Validate();

@@ -24,7 +24,7 @@ namespace HUD
                 m_raceContext = owner.Get<UIRaceNetworkModeContext>();
 
 
-            UIRaceHintsContext.ShowHints(owner, new ActionHintData
+            UIRaceHintsContext.ShowHints(owner, new[] { new ActionHintData
                                                 {
                                                     hint = LocalizationKeys.nav_hint_goto_back.Localized(),
                                                     type = GameInput.ActionType.NavCancelBtnB,
@@ -35,7 +35,7 @@ namespace HUD
                                                     hint = LocalizationKeys.nav_hint_select.Localized(),
                                                     type = GameInput.ActionType.NavSelectBtnA,
                                                     action = NavSelectBtnA
-                                                });
+                                                }});
 
             FillRoomList();
             m_raceContext.SetBlockPlayerController(true);
@@ -71,7 +71,7 @@ namespace HUD
             m_roomsList.Clear();
             foreach(var item in m_raceContext.roomsController.roomInfos)
             {
-                if(item.state == SubroomInfo.SubroomState.Wait)
+                if(item.state == SubroomState.Wait)
                     m_roomsList.Add(new JoinRoomItem(item, m_raceContext.subroomModeIcons));
             }
 
@@ -126,7 +126,7 @@ namespace HUD
             for(int i = 0; i < m_roomsList.count; i++)
             {
                 var item = m_roomsList[i] as JoinRoomItem;
-                if(item.roomInfo.state > SubroomInfo.SubroomState.Wait || item.roomInfo.GetLiveTime() == 0)
+                if(item.roomInfo.state > SubroomState.Wait || item.roomInfo.GetLiveTime() == 0)
                 {
                     m_roomsList.RemoveAt(i--);
                 }

@@ -75,7 +75,7 @@ namespace HUD
             if(m_roomItem != null)
             {
                 m_roomItem.Refresh();
-                if (!m_raceContext.roomsController.roomInfos.Contains(m_roomItem.roomInfo) || m_roomItem.roomInfo.GetLiveTime() == 0 || m_roomItem.roomInfo.state >= SubroomInfo.SubroomState.Init)
+                if (!m_raceContext.roomsController.roomInfos.Contains(m_roomItem.roomInfo) || m_roomItem.roomInfo.GetLiveTime() == 0 || m_roomItem.roomInfo.state >= SubroomState.Init)
                     Hide();
             }
         }

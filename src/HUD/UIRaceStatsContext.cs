@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Binding;
-using GameAnalyticsSDK;
 using GameInput;
 using GameOverlay;
 using SyncMultiplayer;
@@ -12,7 +11,7 @@ namespace HUD
 {
     [GameHotkeyBlocker(handleOnlyActive:true)]
     [RaycastBlocker(handleOnlyActive : true)]
-    public class UIRaceStatsContext : BaseBindingBehaviourTarget
+    public class UIRaceStatsContext : Binding.Base.BaseBindingBehaviourTarget
 	{
         private const int ROWS = 8;
         private const int ITEM_MAX = 16;
@@ -360,7 +359,7 @@ namespace HUD
 
         private void FixedUpdate()
         {
-            if (InputManager.instance.IsActionPressed(ActionType.RaceStats) && InputManager.instance.lastActionDevice == InputManager.eDevices.Raw)
+            if (InputManager.instance.IsActionPressed(ActionType.RaceStats) && InputManager.instance.lastActionDevice == GameInput.DeviceType.Keyboard)
             {
                 Hide();
             }

@@ -14,7 +14,7 @@ namespace HUD
         private readonly BoolProperty m_isPenaltyGrowing = new BoolProperty();
 
         private TimeAttackRaceModeState m_raceModeState;
-        private Meta.RaceResultNorm m_norms;
+        private DB.Meta.RaceResultNorm m_norms;
 
         protected override void OnActivate()
         {
@@ -24,7 +24,7 @@ namespace HUD
             
             m_norms = UIUtils.GetLastNorms(m_gamePrefs.globals.lastTrackId);
             
-            Meta.RaceResult raceResult = UIUtils.GetRaceResult(m_gamePrefs.globals.lastTrackId, RaceMode.TimeAttack);
+            DB.Meta.RaceResult raceResult = UIUtils.GetRaceResult(m_gamePrefs.globals.lastTrackId, RaceMode.TimeAttack);
             if (raceResult != null)
             {
                 m_record.value = UIUtils.TimeToMSMString(raceResult.GetBestLapTime());

@@ -1,7 +1,6 @@
 using Binding;
 using SyncMultiplayer;
 using UnityEngine;
-using Cinemachine;
 
 namespace HUD
 {

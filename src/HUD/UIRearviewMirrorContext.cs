@@ -1,5 +1,4 @@
 using System;
-using Cinemachine;
 using UnityEngine;
 using UnityEngine.UI;
 using DependencyInjector = DI.DependencyInjector;

@@ -1,5 +1,4 @@
 using CarProfile;
-using CarSystems;
 using Customization;
 using DB.Meta;
 using SimpleJSON;
@@ -9,8 +8,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using VinylSystem;
 using static Customization.Customization;
-using static UICarSelection;
-using static UIDynamometer;
 
 namespace PrefsModels
 {

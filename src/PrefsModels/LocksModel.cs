@@ -208,7 +208,7 @@ namespace PrefsModels
         public bool IsTrackUnlockedByDLC (int trackID)
         {
             Track meta = m_model.GetById<Track>(trackID);
-            return meta != null && meta.dlcCode != DLCCode.Unknown && Overlay.instance.IsDLCInstalled(meta.dlcCode);
+            return meta != null && meta.dlcCode != DLCCode.NONE && Overlay.instance.IsDLCInstalled(meta.dlcCode);
         }
 
         public bool GetTrackLockState(int trackID)
@@ -237,13 +237,13 @@ namespace PrefsModels
 
             if (car != null)
             {
-                if (car.eventCode != Braredex.EventCode.EmptyString)
+                if (car.eventCode != GameEventCode.Unknown)
                 {
                     GameplayEvents events = Singleton<GameplayEvents>.instance;
                     return !events.IsContentAvailable (car.eventCode);
                 }
 
-                if (car.dlcCode != DLCCode.Unknown) {
+                if (car.dlcCode != DLCCode.NONE) {
                   return !Overlay.instance.IsDLCInstalled (car.dlcCode);
                 }
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using DI;
-using CameraFX;
 using SimpleJSON;
 
 namespace PrefsModels

@@ -183,7 +183,7 @@ namespace SyncMultiplayer
             receiver.isInMyRoom = true;
             var d = new SmartfoxDataPackage(PacketId.Matchmaking);
             d.Add("1", (byte)MatchmakingOperation.WaitRatingRace);
-            m_game.SendOthers(d, true, receiver.NetworkID);
+            m_game.SendOthers(d, true, new int[] { receiver.NetworkID });
         }
         private void RECV_WaitRatingRace(NetworkPlayer sender, SmartfoxDataPackage data)
         {

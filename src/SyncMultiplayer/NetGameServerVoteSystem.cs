@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using PelvaLix;
-using CarX.GarageGui;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;
 using Sfs2X.Requests;
 using UnityEngine;
-using ExitGames.Logging;
 
 namespace SyncMultiplayer
 {
@@ -190,11 +188,11 @@ namespace SyncMultiplayer
 			{
 				string sResult = parameters.GetUtfString(VOTE_RESULT);
 
-				VoteResult result = VoteResult.no;
+				VoteResult result = VoteResult.No;
 				switch (sResult)
 				{
 				case "yes":
-					result = VoteResult.yes;
+					result = VoteResult.Yes;
 					break;
 				case "expired":
 					GUICommonGodVoice.ShowText(LocalizationKeys.voteresult_expired.Localized(), 10f, null, false);

@@ -3,9 +3,7 @@ using Sfs2X.Entities.Data;
 using Sfs2X.Util;
 using System;
 using System.Collections.Generic;
-using UnityCommon;
 using UnityEngine;
-using Util;
 
 namespace SyncMultiplayer {
     public class NetGameSyncPosSystem : BaseNetGameSystem {

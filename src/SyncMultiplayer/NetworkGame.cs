@@ -1,5 +1,3 @@
-using Common.Time;
-using CarXRemotePlayerModel;
 using DB;
 using DB.Meta;
 using DI;

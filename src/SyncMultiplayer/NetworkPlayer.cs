@@ -373,9 +373,9 @@ namespace SyncMultiplayer
 			var descriptor = trigger == null ? NetworkSubraceDescriptor.GetDefault() : trigger.descriptor;
 
 			var line = cps.GetStartLine();
-			if (Track.instance)
+			if (RaceTrack.instance)
 			{
-				var spline = Track.instance.centerLine;
+				var spline = RaceTrack.instance.centerLine;
 
 				float myDistance, _;
 				spline.ProjectPoint(line.transform.position, out myDistance, out _);

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using CarX.GarageGui;
 using PelvaLix;
 using Sfs2X.Entities.Data;
-using ExitGames.Logging;
 using PlayerId = GameOverlay.PlayerId;
 
 namespace SyncMultiplayer
@@ -63,7 +61,7 @@ namespace SyncMultiplayer
 		{
 			NetworkPlayer player = m_game.FindPlayer(m_banId);
 			string nick = player != null ? player.FilteredNickNameWithPlatformIcon : string.Empty;
-			if (result == VoteResult.yes)
+			if (result == VoteResult.Yes)
 			{
 				if (m_game.LocalPlayer.PlayerId != m_banId)
 				{
@@ -74,7 +72,7 @@ namespace SyncMultiplayer
 			{
 				GUICommonGodVoice.ShowText(LocalizationKeys.voteresult_ban_no.LocalizedFormat(nick), 10f, null, false);
 			}
-			if (result == VoteResult.yes && m_game.LocalPlayer.PlayerId == m_banId)
+			if (result == VoteResult.Yes && m_game.LocalPlayer.PlayerId == m_banId)
 			{
 				GUICommonGodVoice.ShowText(LocalizationKeys.voteresult_ban_self.Localized(), 10f, null, false);
 				if (States.mainCurrent as BaseRaceModeState)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using LocalizationKeys = GameLocalization.LocalizationKeys;
 using DI = DI.DependencyInjector;
 using Sfs2X.Entities.Data;
 

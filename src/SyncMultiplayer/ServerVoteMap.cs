@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using LocalizationKeys = GameLocalization.LocalizationKeys;
 using DI = DI.DependencyInjector;
 using Sfs2X.Entities.Data;
 using DB;
@@ -61,7 +60,7 @@ namespace SyncMultiplayer
 				var options = m_game.CurrentRoomOptions.Clone();
 				options.TrackID = m_trackID;
 
-				var gprefs = DI.Resolve<GamePrefs>();
+				var gprefs = global::DI.DependencyInjector.Resolve<GamePrefs>();
 				var visual = gprefs.carSettings.GetVisualForCar(gprefs.globals.lastCarId);
 				visual.winterTires = new bool?(ArrayExtension.ImmutableExtensions.Contains<int>(new[] { 37, 38 }, m_trackID));
 				if (visual.winterTires.Value) { GUICommonGodVoice.ShowText(LocalizationKeys.tires_changed_to_winter_type.Localized()); }
@@ -86,7 +85,7 @@ namespace SyncMultiplayer
 			{
 				return "";
 			}
-			var model = DI.Resolve<BaseModel>();
+			var model = global::DI.DependencyInjector.Resolve<BaseModel>();
 			var track = model.GetById<Track>(m_trackID);
 			if (track != null)
 			{

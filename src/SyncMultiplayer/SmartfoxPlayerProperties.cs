@@ -48,7 +48,7 @@ namespace SyncMultiplayer {
 
 			CarId = playerSettings.GetInt(PARAM_CARD_ID);
 			ProfileId = playerSettings.GetInt(PARAM_PROFILE_ID);
-			Name = playerSettings.GetText(PARAM_PLAYER_NAME);
+			Name = playerSettings.GetUtfString(PARAM_PLAYER_NAME);
 			VisualSettings = CustomTypes.DeserializeCarVS(playerSettings.GetByteArray(PARAM_VISUAL_SETTINGS).Bytes).MutateToLocalParts();
 			Profile = CustomTypes.DeserializeCarProfile(playerSettings.GetByteArray(PARAM_PROFILE_SETTINGS).Bytes);
 			if (user.ContainsVariable(PARAM_VOTE_VALUE)) {

@@ -118,7 +118,7 @@ namespace SyncMultiplayer {
 
 		public void OpJoinRoom(string roomID) {
 			m_roomName = roomID;
-			m_client.JoinRoom(roomID);
+			m_client.JoinRoom(roomID, "");
 		}
 
 		public void OnInternalError(string message) {
@@ -143,7 +143,7 @@ namespace SyncMultiplayer {
 		public void OnRoomJoined(Room room) {
 			RoomOptions = new SmartfoxRoomOptions(room);
 			var joinFlag = NetworkGame.GetJoinFlag(RoomOptions);
-			if (joinFlag != JOIN_FLAG.NONE) {
+			if (joinFlag != JOIN_FLAG.ALLOW) {
 				m_client.LeaveRoom(room);
 				if (joinFlag.HasFlag(JOIN_FLAG.WRONG_V)) {
 					JoinRoomError(0, "Error: wrong game version");
@@ -199,7 +199,7 @@ namespace SyncMultiplayer {
 
 		public void OnRoomCreateError(short code, string message) {
 			if (code == SAME_ROOM_ALREADY_EXISTS_CODE) {
-				m_client.JoinRoom(m_roomName);
+				m_client.JoinRoom(m_roomName, "");
 			}
 			else if (CreateRoomError != null) {
 				CreateRoomError(code, message);

@@ -1,6 +1,6 @@
 using System;
 using GameOverlay;
-using SmartfoxLobby;
+using static SyncMultiplayer.SmartfoxLobby;
 using UnityEngine;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;
@@ -400,7 +400,7 @@ namespace SyncMultiplayer
 		{
 			m_changedProps.Clear();
 			var dict = ToRoomSettings();
-			var roomOptionsVar = new SFSRoomVariable("", dict, VariableType.OBJECT);
+			var roomOptionsVar = new SFSRoomVariable("", dict, (int)VariableType.OBJECT);
 			roomOptionsVar.IsPrivate = false;
 			return new List<RoomVariable>() { roomOptionsVar };
 		}

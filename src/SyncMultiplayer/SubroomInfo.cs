@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ArrayExtension;
 using PelvaLix;
-using CarX.Plugins.Core;
 using SimpleJSON;
 using UnityEngine;
 using PlayerId = GameOverlay.PlayerId;

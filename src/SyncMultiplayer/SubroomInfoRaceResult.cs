@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PelvaLix;
-using CarX.GarageGui;
 using PelvaLix.Gameplay.ClippingZone;
 using SimpleJSON;
 using PlayerId = GameOverlay.PlayerId;

@@ -105,7 +105,7 @@ public sealed class ChsContentItemDTO : pb::IMessage<ChsContentItemDTO> {
 
   /// <summary>Field number for the "premium_type" field.</summary>
   public const int PremiumTypeFieldNumber = 7;
-  private global::chats.ChsPremiumType premiumType_ = global::chats.ChsPremiumType.Unknown;
+  private global::chats.ChsPremiumType premiumType_ = global::chats.ChsPremiumType.UNKNOWN_PREMIUM_TYPE;
   [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
   public global::chats.ChsPremiumType PremiumType {
     get { return premiumType_; }
@@ -192,7 +192,7 @@ public sealed class ChsContentItemDTO : pb::IMessage<ChsContentItemDTO> {
     if (RawContent.Length != 0) hash ^= RawContent.GetHashCode();
     if (Timestamp != 0L) hash ^= Timestamp.GetHashCode();
     if (PreviousPlace != 0) hash ^= PreviousPlace.GetHashCode();
-    if (PremiumType != global::chats.ChsPremiumType.Unknown) hash ^= PremiumType.GetHashCode();
+    if (PremiumType != global::chats.ChsPremiumType.UNKNOWN_PREMIUM_TYPE) hash ^= PremiumType.GetHashCode();
     if (FrameHeight != 0) hash ^= FrameHeight.GetHashCode();
     if (AuthorGlobalId.Length != 0) hash ^= AuthorGlobalId.GetHashCode();
     if (ClanName.Length != 0) hash ^= ClanName.GetHashCode();
@@ -230,7 +230,7 @@ public sealed class ChsContentItemDTO : pb::IMessage<ChsContentItemDTO> {
       output.WriteRawTag(48);
       output.WriteInt32(PreviousPlace);
     }
-    if (PremiumType != global::chats.ChsPremiumType.Unknown) {
+    if (PremiumType != global::chats.ChsPremiumType.UNKNOWN_PREMIUM_TYPE) {
       output.WriteRawTag(56);
       output.WriteEnum((int) PremiumType);
     }
@@ -273,7 +273,7 @@ public sealed class ChsContentItemDTO : pb::IMessage<ChsContentItemDTO> {
     if (PreviousPlace != 0) {
       size += 1 + pb::CodedOutputStream.ComputeInt32Size(PreviousPlace);
     }
-    if (PremiumType != global::chats.ChsPremiumType.Unknown) {
+    if (PremiumType != global::chats.ChsPremiumType.UNKNOWN_PREMIUM_TYPE) {
       size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) PremiumType);
     }
     if (FrameHeight != 0) {
@@ -314,7 +314,7 @@ public sealed class ChsContentItemDTO : pb::IMessage<ChsContentItemDTO> {
     if (other.PreviousPlace != 0) {
       PreviousPlace = other.PreviousPlace;
     }
-    if (other.PremiumType != global::chats.ChsPremiumType.Unknown) {
+    if (other.PremiumType != global::chats.ChsPremiumType.UNKNOWN_PREMIUM_TYPE) {
       PremiumType = other.PremiumType;
     }
     if (other.FrameHeight != 0) {

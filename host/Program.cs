@@ -1,0 +1,95 @@
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+namespace Host
+{
+    // The start: builds the start scene, runs the player loop at the engine's fixed step and takes one command a line
+    // from standard input. After each command it prints the state and the top screen with its bound values.
+    //   <Key>                 press a key (Unity KeyCode name, or up/down/left/right/enter/esc)
+    //   hold <Key>[+<Key>] s  hold keys for s seconds (driving: hold W+D 3)
+    //   wait s                let s seconds pass
+    //   click <Method> [arg]  click the top screen's button that calls Method
+    //   # ...                 a comment
+    public static class Program
+    {
+        private const int SettleFrames = 15;
+
+        public static int Main(string[] args)
+        {
+            string data = args.Length > 1 && args[0] == "--data" ? args[1]
+                : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "drift-game");
+            StartScene.Reset(data);
+            StartScene.Build();
+            Engine.RunUntil(() => States.current is GarageGUIState, 3000);
+            Engine.RunFrames(SettleFrames);
+            Console.WriteLine(ScreenPrinter.Print());
+
+            string line;
+            while (!Engine.quitRequested && (line = Console.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                    continue;
+                Console.WriteLine("> " + line);
+                string error = Run(line);
+                if (error != null)
+                    Console.WriteLine(error);
+                Engine.RunFrames(SettleFrames);
+                Console.WriteLine(Engine.quitRequested ? "[the game quit]" : ScreenPrinter.Print());
+            }
+            return 0;
+        }
+
+        private static string Run(string line)
+        {
+            string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            switch (words[0].ToLowerInvariant())
+            {
+                case "wait":
+                    Engine.RunSeconds(Seconds(words, 1));
+                    return null;
+                case "hold":
+                    if (words.Length < 2)
+                        return "hold <Key>[+<Key>] <seconds>";
+                    KeyCode[] keys = Array.ConvertAll(words[1].Split('+'), ParseKey);
+                    foreach (KeyCode key in keys)
+                        Engine.SetKey(key, true);
+                    Engine.RunSeconds(Seconds(words, 2));
+                    foreach (KeyCode key in keys)
+                        Engine.SetKey(key, false);
+                    return null;
+                case "click":
+                    return words.Length < 2 ? "click <Method> [arg]" : ScreenPrinter.Click(words[1], words.Length > 2 ? words[2] : null);
+                default:
+                    KeyCode pressed = ParseKey(words[0]);
+                    if (pressed == KeyCode.None)
+                        return "unknown key or command: " + words[0];
+                    Engine.PressKey(pressed);
+                    return null;
+            }
+        }
+
+        private static float Seconds(string[] words, int index)
+        {
+            float seconds;
+            return words.Length > index && float.TryParse(words[index], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds) ? seconds : 1f;
+        }
+
+        private static KeyCode ParseKey(string name)
+        {
+            switch (name.ToLowerInvariant())
+            {
+                case "up": return KeyCode.UpArrow;
+                case "down": return KeyCode.DownArrow;
+                case "left": return KeyCode.LeftArrow;
+                case "right": return KeyCode.RightArrow;
+                case "enter": return KeyCode.Return;
+                case "esc": return KeyCode.Escape;
+            }
+            KeyCode key;
+            return Enum.TryParse(name, true, out key) ? key : KeyCode.None;
+        }
+    }
+}

@@ -1,0 +1,160 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Binding.Base;
+using Binding.Components;
+using UnityEngine;
+
+namespace Host
+{
+    // What the player would see, as text: the state, the screens shown, and the top screen's bound values, its lists,
+    // the key hints of the bottom bar and the buttons (public methods) a click can reach.
+    public static class ScreenPrinter
+    {
+        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        public static string Print()
+        {
+            StringBuilder text = new StringBuilder();
+            BaseState state = States.current;
+            text.Append("state: ").Append(state != null ? state.GetType().Name : "none");
+            if (States.mainCurrent != state && States.mainCurrent != null)
+                text.Append(" over ").Append(States.mainCurrent.GetType().Name);
+            text.AppendLine();
+
+            BaseContext top = TopContext();
+            List<BaseContext> shown = UnityEngine.Object.FindObjectsOfType<BaseContext>().Where(c => c.isActive && c != top).ToList();
+            if (shown.Count > 0)
+                text.AppendLine("shown: " + string.Join(", ", shown.Select(c => c.GetType().Name)));
+            if (top == null)
+                return text.Append("top: none").ToString();
+
+            text.AppendLine("top: " + top.GetType().Name);
+            AppendValues(text, top, "  ");
+            UIBaseDialogContext dialog = top as UIBaseDialogContext;
+            if (dialog != null)
+                text.AppendLine("  dialog buttons: " + string.Join(" | ", dialog.buttons.Select(b => (b.selected.value ? "*" : "") + b.text.value)));
+            foreach (BaseContext overlay in shown.Where(c => c is UITopPanelContext))
+                AppendValues(text.AppendLine("  [top panel]"), overlay, "    ");
+
+            List<string> hints = UnityEngine.Object.FindObjectsOfType<ActionElementBinding>()
+                .Where(h => h.gameObject.activeInHierarchy && !string.IsNullOrEmpty(h.hint.value))
+                .Select(h => h.actionType + ": " + h.hint.value).ToList();
+            if (hints.Count > 0)
+                text.AppendLine("  keys: " + string.Join(" | ", hints));
+            text.Append("  buttons: " + string.Join(", ", Buttons(top).Select(m => m.Name).Distinct()));
+            return text.ToString();
+        }
+
+        // Calls the top screen's button handler named `method` (with one text argument where it takes one).
+        public static string Click(string method, string arg)
+        {
+            BaseContext top = TopContext();
+            MethodInfo handler = top == null ? null : Buttons(top).FirstOrDefault(m => string.Equals(m.Name, method, StringComparison.OrdinalIgnoreCase));
+            if (handler == null)
+                return "no button " + method + " on " + (top != null ? top.GetType().Name : "the screen");
+            ParameterInfo[] parameters = handler.GetParameters();
+            object[] values = parameters.Length == 0 ? new object[0]
+                : new[] { Convert.ChangeType(arg ?? "0", parameters[0].ParameterType, CultureInfo.InvariantCulture) };
+            handler.Invoke(top, values);
+            return null;
+        }
+
+        private static BaseContext TopContext()
+        {
+            BaseGameState state = States.current as BaseGameState;
+            return state != null && state.contextOwner != null ? state.contextOwner.topContext : null;
+        }
+
+        // A button is wired in the screen's prefab to one of its public methods taking nothing or one simple value.
+        private static IEnumerable<MethodInfo> Buttons(BaseContext context)
+        {
+            for (Type type = context.GetType(); type != typeof(BaseBindingBehaviourTarget) && type != typeof(BaseContext) && type != null; type = type.BaseType)
+            {
+                foreach (MethodInfo method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                {
+                    ParameterInfo[] parameters = method.GetParameters();
+                    if (!method.IsSpecialName && method.ReturnType == typeof(void)
+                        && (parameters.Length == 0 || parameters.Length == 1 && (parameters[0].ParameterType.IsPrimitive || parameters[0].ParameterType == typeof(string))))
+                        yield return method;
+                }
+            }
+        }
+
+        private static void AppendValues(StringBuilder text, object target, string indent)
+        {
+            for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(Fields))
+                {
+                    object value = field.GetValue(target);
+                    string name = field.Name.StartsWith("m_") ? field.Name.Substring(2) : field.Name;
+                    if (value is Binding.ListProperty)
+                        AppendList(text, indent, name, (Binding.ListProperty)value);
+                    else if (IsListView(value))
+                        AppendListView(text, indent, name, value);
+                    else if (value != null && IsProperty(value.GetType()))
+                        text.Append(indent).Append(name).Append(" = ").AppendLine(Describe(value.GetType().GetProperty("value").GetValue(value)));
+                }
+            }
+        }
+
+        private static void AppendList(StringBuilder text, string indent, string name, Binding.ListProperty list)
+        {
+            text.Append(indent).Append(name).Append(": ").Append(list.count).Append(" item(s), selected ").AppendLine(list.GetSelectedIndex().ToString());
+            for (int i = 0; i < list.count && i < 20; i++)
+            {
+                StringBuilder row = new StringBuilder();
+                AppendValues(row, list[i], "");
+                text.Append(indent).Append("  [").Append(i).Append("] ").AppendLine(row.ToString().Replace(Environment.NewLine, "; ").TrimEnd(' ', ';'));
+            }
+        }
+
+        private static void AppendListView(StringBuilder text, string indent, string name, object view)
+        {
+            IList items = (IList)view.GetType().GetField("items").GetValue(view);
+            object selected = view.GetType().GetProperty("selectedIndex").GetValue(view);
+            text.Append(indent).Append(name).Append(": ").Append(items.Count).Append(" row(s), selected ").AppendLine(selected.ToString());
+            for (int i = 0; i < items.Count && i < 20; i++)
+            {
+                StringBuilder row = new StringBuilder();
+                AppendValues(row, items[i], "");
+                string line = row.ToString().Replace(Environment.NewLine, "; ").TrimEnd(' ', ';');
+                text.Append(indent).Append("  [").Append(i).Append("] ").AppendLine(line.Length > 0 ? line : items[i].ToString());
+            }
+        }
+
+        private static bool IsProperty(Type type)
+        {
+            for (; type != null; type = type.BaseType)
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Property<>))
+                    return true;
+            return false;
+        }
+
+        private static bool IsListView(object value)
+        {
+            for (Type type = value != null ? value.GetType() : null; type != null; type = type.BaseType)
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(ListView<,>))
+                    return true;
+            return false;
+        }
+
+        private static string Describe(object value)
+        {
+            if (value == null)
+                return "null";
+            if (value is UnityEngine.Object)
+                return ((UnityEngine.Object)value) ? ((UnityEngine.Object)value).name : "null";
+            if (value is float)
+                return ((float)value).ToString("0.###", CultureInfo.InvariantCulture);
+            if (value is string)
+                return "\"" + value + "\"";
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+    }
+}

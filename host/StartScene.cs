@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using DI;
+using GameInput;
+using SyncMultiplayer;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Host
+{
+    // The start scene of the game, built by code as the engine would load it: the persistent services, the UI canvas
+    // "Root"/"Contexts", the garage objects and the "States" object holding every game state. Tests build the same scene.
+    public static class StartScene
+    {
+        // Forgets the previous scene and every engine and service stand-in state (a fresh process, as far as the game sees).
+        public static void Reset(string persistentDataPath)
+        {
+            Engine.Reset();
+            States.Reset();
+            DependencyInjector.Clear();
+            Rewired.ReInput.ResetStandIn();
+            LogitechGSDK.ResetStandIn();
+            Steamworks.SteamStandIn.Reset();
+            FMODUnity.RuntimeManager.StandInReset();
+            PelvaLix.Simulator.ResetAll();
+            Directory.CreateDirectory(persistentDataPath);
+            Application.persistentDataPath = persistentDataPath;
+        }
+
+        public static void Build()
+        {
+            Persistent("EventSystem").AddComponent<EventSystem>();
+
+            GameObject root = Persistent("Root");
+            root.AddComponent<RectTransform>();
+            root.AddComponent<Canvas>();
+            root.AddComponent<UICommon>();
+            new GameObject("Contexts", typeof(RectTransform)).transform.SetParent(root.transform, false);
+
+            DependencyInjector.Register(Persistent("GameManager").AddComponent<GameManager>());
+
+            GameObject services = Persistent("Services");
+            services.AddComponent<TickManager>();
+            services.AddComponent<TimeController>();
+            services.AddComponent<SoundController>();
+            services.AddComponent<KeepAliveManager>();
+            services.AddComponent<NavigationInputModule>();
+
+            // InputManager.Awake resolves the force-feedback support, so both are registered before the object wakes.
+            GameObject input = Persistent("InputManager");
+            input.SetActive(false);
+            DependencyInjector.Register(input.AddComponent<WheelForceFeedbackSupport>());
+            DependencyInjector.Register(input.AddComponent<InputManager>());
+            input.SetActive(true);
+
+            DependencyInjector.Register(Persistent("NetworkController").AddComponent<NetworkController>());
+            DependencyInjector.Register(Persistent("GameExpController").AddComponent<GameExpController>());
+
+            Persistent("GarageCar3dView").AddComponent<GarageCar3dViewContext>();
+            GameObject garageCamera = Persistent("GarageCamera");
+            garageCamera.tag = "MainCamera";
+            garageCamera.AddComponent<Camera>();
+            garageCamera.AddComponent<CameraRotation>();
+            garageCamera.AddComponent<MainMenuCamera>();
+            new GameObject("ground").transform.SetParent(Persistent("GarageSurroundings").transform, false);
+
+            // Every state of the game sits on one object; the driver enters StartState on its first frame.
+            GameObject states = Persistent("States");
+            foreach (Type type in typeof(BaseState).Assembly.GetTypes()
+                .Where(t => typeof(BaseState).IsAssignableFrom(t) && !t.IsAbstract).OrderBy(t => t.Name))
+            {
+                states.AddComponent(type);
+            }
+            states.AddComponent<StatesDriver>();
+        }
+
+        private static GameObject Persistent(string name)
+        {
+            GameObject go = new GameObject(name);
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            return go;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+// Severity of a GameLog message; ordered, so levels compare.
+public enum AlertLevel
+{
+    Notify,
+    Warning,
+    Error,
+    FatalError
+}

@@ -1,0 +1,7 @@
+namespace Binding.Base
+{
+    // Plain data object whose Property fields a view binds to (list element data, composite values).
+    public class BaseBindingTarget
+    {
+    }
+}

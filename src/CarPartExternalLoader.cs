@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Customization;
+using UnityEngine;
+
+// Reads workshop part packages: a folder with a manifest "parts.json" (a list of parts: type, group, prefab
+// relative to the folder, carId, price) and the part files. Local packages (made by the player) live in
+// <persistentDataPath>/CarParts/<package>; "pid.txt" there holds the workshop id once uploaded.
+public static class CarPartExternalLoader
+{
+    public const string ManifestName = "parts.json";
+    public const string LocalFolderName = "CarParts";
+    public const string PidFileName = "pid.txt";
+
+    // manifests read since the last CleanUp, by folder
+    private static readonly Dictionary<string, string> s_manifests = new Dictionary<string, string>();
+
+    public static string localPackagesPath
+    {
+        get { return Path.Combine(Application.persistentDataPath, LocalFolderName); }
+    }
+
+    // The package's parts with prefab paths inside the folder, or null when it has no readable manifest.
+    public static List<CarPart> ReadPackage(string path)
+    {
+        if (string.IsNullOrEmpty(path))
+        {
+            return null;
+        }
+        if (!s_manifests.TryGetValue(path, out string text))
+        {
+            string manifest = Path.Combine(path, ManifestName);
+            if (!File.Exists(manifest))
+            {
+                GameLog.Print(AlertLevel.Warning, "CarParts", "no " + ManifestName + " in package " + path);
+                return null;
+            }
+            text = File.ReadAllText(manifest);
+            s_manifests[path] = text;
+        }
+        List<CarPart> parts;
+        try
+        {
+            parts = JsonConvert.DeserializeObject<List<CarPart>>(text);
+        }
+        catch (JsonException ex)
+        {
+            GameLog.Print(AlertLevel.Error, "CarParts", "bad manifest in package " + path + ": " + ex.Message);
+            return null;
+        }
+        if (parts == null)
+        {
+            return null;
+        }
+        parts.RemoveAll(x => x == null || string.IsNullOrEmpty(x.type));
+        foreach (CarPart part in parts)
+        {
+            part.prefab = Path.Combine(path, part.prefab ?? "");
+            part.isDefault = false;
+            part.DLCCode = GameOverlay.DLCCode.NONE;
+        }
+        return parts;
+    }
+
+    // Imports every local package; one never uploaded gets a small local id.
+    public static void LoadLocalPackages()
+    {
+        string root = localPackagesPath;
+        if (!Directory.Exists(root))
+        {
+            return;
+        }
+        var folders = new List<string>(Directory.GetDirectories(root));
+        folders.Sort(StringComparer.Ordinal);
+        ulong localId = 1;
+        foreach (string folder in folders)
+        {
+            ulong id = ReadPid(folder);
+            if (id == 0)
+            {
+                while (CarPartDatabase.externalDatabases.ContainsKey(localId))
+                {
+                    localId++;
+                }
+                id = localId;
+            }
+            CarPartDatabase.ImportPackage(folder, id, true);
+        }
+    }
+
+    // Drops the manifests kept from reading packages.
+    public static void CleanUp()
+    {
+        s_manifests.Clear();
+    }
+
+    private static ulong ReadPid(string folder)
+    {
+        string file = Path.Combine(folder, PidFileName);
+        if (!File.Exists(file))
+        {
+            return 0;
+        }
+        ulong id;
+        return ulong.TryParse(File.ReadAllText(file).Trim(), out id) ? id : 0;
+    }
+}

@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+
+namespace Customization
+{
+    // Workshop packages: imported parts get ids after the database's.
+    public static partial class CarPartDatabase
+    {
+        private const int FirstExternalId = 1000000;
+
+        // Adds a package's parts (the manifest in the package folder); a package imported again replaces its parts.
+        public static void ImportExternalData(string path, ulong id)
+        {
+            ImportPackage(path, id, false);
+        }
+
+        internal static ExternalDatabase ImportPackage(string path, ulong id, bool isLocal)
+        {
+            EnsureLoaded();
+            List<CarPart> parts = CarPartExternalLoader.ReadPackage(path);
+            if (parts == null)
+            {
+                return null;
+            }
+            RemovePackage(id);
+            var package = new ExternalDatabase { id = id, path = path, isLocal = isLocal };
+            int nextId = FirstExternalId;
+            foreach (int known in s_database.Keys)
+            {
+                if (known >= nextId)
+                {
+                    nextId = known + 1;
+                }
+            }
+            foreach (CarPart part in parts)
+            {
+                part.id = nextId++;
+                part.external = true;
+                part.packetid = id;
+                Add(part);
+                package.parts.Add(part.id);
+            }
+            externalDatabases[id] = package;
+            return package;
+        }
+
+        private static void RemovePackage(ulong id)
+        {
+            if (!externalDatabases.TryGetValue(id, out ExternalDatabase old))
+            {
+                return;
+            }
+            foreach (int partId in old.parts)
+            {
+                if (s_database.TryGetValue(partId, out CarPart part))
+                {
+                    s_database.Remove(partId);
+                    s_ordered.Remove(part);
+                }
+            }
+            externalDatabases.Remove(id);
+        }
+
+        // A local package got its workshop id (after its first upload).
+        public static void ReplaceExternalID(ulong oldId, ulong newId)
+        {
+            if (oldId == newId || !externalDatabases.TryGetValue(oldId, out ExternalDatabase package))
+            {
+                return;
+            }
+            externalDatabases.Remove(oldId);
+            package.id = newId;
+            externalDatabases[newId] = package;
+            foreach (int partId in package.parts)
+            {
+                if (s_database.TryGetValue(partId, out CarPart part))
+                {
+                    part.packetid = newId;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using CarProfile;
+using DB;
+using DB.Meta;
+using DI;
+
+// The dyno's test drive: a free ride whose car gets the tuning the player is trying out (not yet saved).
+// The in-race menu's end goes to DynoMenuState, which hands the preview back to the dyno screen.
+public class DynoRaceModeState : FreerideRaceModeState
+{
+    public override RaceMode raceMode => RaceMode.Dyno;
+
+    public ProfilesInfo.Profile profileInfoPreview { get; private set; }
+
+    public void SetPreviewProfile(ProfilesInfo.Profile profile)
+    {
+        profileInfoPreview = profile;
+    }
+
+    public override void SetRaceObjects(RaceCar car, CheckpointManager manager)
+    {
+        base.SetRaceObjects(car, manager);
+        ApplyPreview();
+    }
+
+    public override void OnEnter()
+    {
+        base.OnEnter();
+        DynoMenuState dyno = States.State<DynoMenuState>();
+        if (dyno != null && dyno.startContextOnExitToGarage == null)
+        {
+            dyno.startContextOnExitToGarage = typeof(UIGarageContext);
+        }
+        ApplyPreview();
+    }
+
+    private void ApplyPreview()
+    {
+        RaceCar car = userCar;
+        if (profileInfoPreview == null || car == null)
+        {
+            return;
+        }
+        // the preview holds phases only: its physical values as a save would store them
+        BaseModel model = DependencyInjector.Resolve<BaseModel>();
+        PlayerCarProfile setup = model != null ? model.GetById<PlayerCarProfile>(profileInfoPreview.id) : null;
+        if (setup != null)
+        {
+            profileInfoPreview.values = CarProfileController.EvaluateValues(setup.dynoInfo.controllers, profileInfoPreview.controllers);
+        }
+        car.ApplyAdvancedProfile(model, profileInfoPreview);
+        if (car.carX != null)
+        {
+            car.carX.ResetTransmission();
+        }
+    }
+}

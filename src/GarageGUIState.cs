@@ -1,0 +1,67 @@
+using System;
+using System.Linq;
+using System.Reflection;
+
+// The garage and menus: opens the main menu on enter. Time keeps running here (the 3D car view, the menu camera and
+// the splash fade run on game time), unlike the in-race menus.
+public class GarageGUIState : BaseMenuState
+{
+    private Type m_pendingContext;
+
+    // Leaves whatever runs (race, dyno, lobby) for the garage.
+    public static void ExitToGarage()
+    {
+        States.AboutToLoadLevel();
+        States.Change<GarageGUIState>();
+    }
+
+    // Goes to the garage with the given screen over the main menu (null: the main menu alone).
+    public void GotoContext(Type contextType)
+    {
+        if (States.current == this)
+        {
+            if (contextType != null)
+                PushContext(contextType);
+            return;
+        }
+
+        m_pendingContext = contextType;
+        ExitToGarage();
+    }
+
+    public override void OnEnter()
+    {
+        m_pauseOnShow = false;
+        base.OnEnter();
+
+        SoundController.PlayMusic(JukeBox.MusicSignal.Menu);
+
+        contextOwner.Push<UIMainMenuContext>();
+
+        Type pending = m_pendingContext;
+        m_pendingContext = null;
+        if (pending != null && pending != typeof(UIMainMenuContext))
+            PushContext(pending);
+    }
+
+    public override void OnResume()
+    {
+        m_pauseOnShow = false;
+        base.OnResume();
+    }
+
+    private void PushContext(Type contextType)
+    {
+        MethodInfo push = typeof(ContextOwner).GetMethods(BindingFlags.Public | BindingFlags.Instance)
+            .FirstOrDefault(m => m.Name == "Push" && m.IsGenericMethodDefinition && m.GetGenericArguments().Length == 1
+                && m.GetParameters().All(p => p.HasDefaultValue));
+        if (push == null)
+        {
+            GameLog.Print(AlertLevel.Error, "States", "GarageGUIState: ContextOwner has no Push<T>()");
+            return;
+        }
+
+        object[] args = push.GetParameters().Select(p => p.DefaultValue).ToArray();
+        push.MakeGenericMethod(contextType).Invoke(contextOwner, args);
+    }
+}

@@ -1,0 +1,9 @@
+// Music selection.
+public static class JukeBox
+{
+    public enum MusicSignal
+    {
+        Silence,
+        Menu
+    }
+}

@@ -1,0 +1,272 @@
+// Stand-in for DOTween: tweens, sequences and their runner (advanced by UnityEngine.Engine each frame).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace DG.Tweening.Core
+{
+    public delegate T DOGetter<out T>();
+    public delegate void DOSetter<in T>(T pNewValue);
+}
+
+namespace DG.Tweening
+{
+    using DG.Tweening.Core;
+
+    public delegate void TweenCallback();
+
+    public enum UpdateType
+    {
+        Normal = 0,
+        Late = 1,
+        Fixed = 2,
+        Manual = 3
+    }
+
+    public abstract class Tween
+    {
+        internal object m_target;
+        internal float m_duration;
+        internal float m_delay;
+        internal float m_delayElapsed;
+        internal float m_elapsed;
+        internal Ease m_ease = DOTween.defaultEaseType;
+        internal bool m_independentUpdate = DOTween.defaultTimeScaleIndependent;
+        internal UpdateType m_updateType = UpdateType.Normal;
+        internal bool m_playing = true;
+        internal bool m_started;
+        internal bool m_complete;
+        internal bool m_killed;
+
+        public object id;
+        public float timeScale = 1f;
+        public TweenCallback onUpdate;
+        public TweenCallback onComplete;
+
+        public object target { get { return m_target; } set { m_target = value; } }
+        public bool active { get { return !m_killed; } }
+
+        // Captures start values (at startup, after the delay).
+        internal virtual void Startup() { }
+
+        // Sets the tweened value for a normalized, already-eased position.
+        internal abstract void Apply(float easedT);
+
+        internal void EnsureStarted()
+        {
+            if (m_started) return;
+            m_started = true;
+            Startup();
+        }
+
+        internal void ApplyAt(float elapsed)
+        {
+            float t = m_duration > 0f ? Mathf.Clamp01(elapsed / m_duration) : 1f;
+            Apply(EaseFunctions.Evaluate(m_ease, t));
+        }
+
+        // Advances by dt seconds (the delay first); finishes at the end of the duration.
+        internal void Advance(float dt)
+        {
+            if (m_killed || m_complete || !m_playing) return;
+            if (m_delayElapsed < m_delay)
+            {
+                m_delayElapsed += dt;
+                if (m_delayElapsed < m_delay) return;
+                dt = m_delayElapsed - m_delay;
+            }
+            EnsureStarted();
+            m_elapsed += dt;
+            if (m_elapsed >= m_duration)
+            {
+                Finish();
+                return;
+            }
+            ApplyAt(m_elapsed);
+            if (onUpdate != null) onUpdate();
+        }
+
+        // Jumps to the end: end value set, OnComplete called, then killed (DOTween's autoKill default).
+        internal void Finish()
+        {
+            if (m_complete || m_killed) return;
+            EnsureStarted();
+            m_elapsed = m_duration;
+            ApplyAt(m_duration);
+            m_complete = true;
+            if (onUpdate != null) onUpdate();
+            if (onComplete != null) onComplete();
+            DoKill();
+        }
+
+        internal void DoKill()
+        {
+            if (m_killed) return;
+            m_killed = true;
+            TweenRunner.Remove(this);
+        }
+
+        // Goes to an absolute time (used by sequences).
+        internal void GotoTime(float time)
+        {
+            if (m_killed) return;
+            EnsureStarted();
+            ApplyAt(time);
+        }
+    }
+
+    public abstract class Tweener : Tween
+    {
+    }
+
+    internal sealed class ValueTweener<T> : Tweener
+    {
+        private readonly DOGetter<T> m_getter;
+        private readonly DOSetter<T> m_setter;
+        private readonly Func<T, T, float, T> m_lerp;
+        private readonly T m_end;
+        private T m_start;
+
+        public ValueTweener(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration, Func<T, T, float, T> lerp)
+        {
+            m_getter = getter;
+            m_setter = setter;
+            m_end = endValue;
+            m_duration = duration;
+            m_lerp = lerp;
+        }
+
+        internal override void Startup() { m_start = m_getter(); }
+
+        internal override void Apply(float easedT) { m_setter(m_lerp(m_start, m_end, easedT)); }
+    }
+
+    public sealed class Sequence : Tween
+    {
+        private sealed class Item
+        {
+            public float position;
+            public Tween tween;
+            public TweenCallback callback;
+            public bool fired;
+        }
+
+        private readonly List<Item> m_items = new List<Item>();
+        private float m_lastAppendPosition;
+
+        internal Sequence()
+        {
+            m_ease = Ease.Linear;
+        }
+
+        private void Add(float position, Tween t)
+        {
+            if (t == null) return;
+            TweenRunner.Remove(t);
+            m_items.Add(new Item { position = position, tween = t });
+            m_duration = Math.Max(m_duration, position + t.m_delay + t.m_duration);
+        }
+
+        public Sequence Append(Tween t)
+        {
+            m_lastAppendPosition = m_duration;
+            Add(m_duration, t);
+            return this;
+        }
+
+        public Sequence Join(Tween t)
+        {
+            Add(m_lastAppendPosition, t);
+            return this;
+        }
+
+        public Sequence Insert(float atPosition, Tween t)
+        {
+            Add(atPosition, t);
+            return this;
+        }
+
+        public Sequence AppendInterval(float interval)
+        {
+            m_lastAppendPosition = m_duration;
+            m_duration += interval;
+            return this;
+        }
+
+        public Sequence AppendCallback(TweenCallback callback)
+        {
+            m_items.Add(new Item { position = m_duration, callback = callback });
+            return this;
+        }
+
+        public Sequence InsertCallback(float atPosition, TweenCallback callback)
+        {
+            m_items.Add(new Item { position = atPosition, callback = callback });
+            m_duration = Math.Max(m_duration, atPosition);
+            return this;
+        }
+
+        // Like DOTween, nested tweens take their start values when the sequence starts.
+        internal override void Startup()
+        {
+            foreach (Item item in m_items)
+            {
+                if (item.tween != null) item.tween.EnsureStarted();
+            }
+        }
+
+        internal override void Apply(float easedT)
+        {
+            float time = easedT * m_duration;
+            foreach (Item item in m_items)
+            {
+                if (item.tween != null)
+                {
+                    float local = time - item.position - item.tween.m_delay;
+                    if (local >= 0f) item.tween.GotoTime(local);
+                }
+                else if (!item.fired && time >= item.position)
+                {
+                    item.fired = true;
+                    if (item.callback != null) item.callback();
+                }
+            }
+        }
+    }
+
+    // Owns the live tweens; UnityEngine.Engine calls Update every frame after the coroutines.
+    internal static class TweenRunner
+    {
+        private static readonly List<Tween> s_tweens = new List<Tween>();
+
+        public static void Add(Tween t) { s_tweens.Add(t); }
+        public static void Remove(Tween t) { s_tweens.Remove(t); }
+
+        public static IEnumerable<Tween> All { get { return s_tweens.ToArray(); } }
+
+        public static void Update(float deltaTime, float unscaledDeltaTime)
+        {
+            if (s_tweens.Count == 0) return;
+            foreach (Tween t in s_tweens.ToArray())
+            {
+                if (t.m_killed) continue;
+                float dt = (t.m_independentUpdate ? unscaledDeltaTime : deltaTime) * t.timeScale * DOTween.timeScale;
+                try
+                {
+                    t.Advance(dt);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                    t.DoKill();
+                }
+            }
+        }
+
+        public static void Clear()
+        {
+            foreach (Tween t in s_tweens.ToArray()) t.m_killed = true;
+            s_tweens.Clear();
+        }
+    }
+}

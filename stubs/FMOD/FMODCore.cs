@@ -1,0 +1,28 @@
+// Stand-in for FMOD (low-level API types of the FMOD Studio 1.x C# wrapper): results, vectors, 3D attributes.
+namespace FMOD
+{
+    public enum RESULT
+    {
+        OK,
+        ERR_BADCOMMAND,
+        ERR_INVALID_HANDLE,
+        ERR_INVALID_PARAM,
+        ERR_EVENT_NOTFOUND,
+        ERR_NOTREADY
+    }
+
+    public struct VECTOR
+    {
+        public float x;
+        public float y;
+        public float z;
+    }
+
+    public struct ATTRIBUTES_3D
+    {
+        public VECTOR position;
+        public VECTOR velocity;
+        public VECTOR forward;
+        public VECTOR up;
+    }
+}

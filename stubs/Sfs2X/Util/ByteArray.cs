@@ -1,0 +1,29 @@
+// Stand-in for SmartFox 2X client API: ByteArray (a byte buffer carried in SFSObject/SFSArray).
+namespace Sfs2X.Util
+{
+    public class ByteArray
+    {
+        private byte[] m_bytes;
+
+        public ByteArray()
+        {
+            m_bytes = new byte[0];
+        }
+
+        public ByteArray(byte[] buf)
+        {
+            m_bytes = buf ?? new byte[0];
+        }
+
+        public byte[] Bytes
+        {
+            get { return m_bytes; }
+            set { m_bytes = value ?? new byte[0]; }
+        }
+
+        public int Length
+        {
+            get { return m_bytes.Length; }
+        }
+    }
+}

@@ -1,0 +1,243 @@
+// Stand-in for Unity UI: layout components as plain settings (no layout pass), LayoutRebuilder, CanvasScaler, Mask.
+using System;
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public interface ILayoutElement
+    {
+        void CalculateLayoutInputHorizontal();
+        void CalculateLayoutInputVertical();
+    }
+
+    public interface ILayoutController
+    {
+        void SetLayoutHorizontal();
+        void SetLayoutVertical();
+    }
+
+    public interface ILayoutGroup : ILayoutController
+    {
+    }
+
+    public interface ILayoutSelfController : ILayoutController
+    {
+    }
+
+    public interface ILayoutIgnorer
+    {
+        bool ignoreLayout { get; }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
+    {
+        public RectOffset padding { get; set; } = new RectOffset();
+        public TextAnchor childAlignment { get; set; }
+
+        public virtual void CalculateLayoutInputHorizontal() { }
+        public virtual void CalculateLayoutInputVertical() { }
+        public virtual void SetLayoutHorizontal() { }
+        public virtual void SetLayoutVertical() { }
+
+        protected RectTransform rectTransform { get { return transform as RectTransform; } }
+    }
+
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    {
+        public float spacing { get; set; }
+        public bool childForceExpandWidth { get; set; } = true;
+        public bool childForceExpandHeight { get; set; } = true;
+        public bool childControlWidth { get; set; } = true;
+        public bool childControlHeight { get; set; } = true;
+        public bool childScaleWidth { get; set; }
+        public bool childScaleHeight { get; set; }
+        public bool reverseArrangement { get; set; }
+    }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+    }
+
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+    }
+
+    public class GridLayoutGroup : LayoutGroup
+    {
+        public enum Corner
+        {
+            UpperLeft = 0,
+            UpperRight = 1,
+            LowerLeft = 2,
+            LowerRight = 3
+        }
+
+        public enum Axis
+        {
+            Horizontal = 0,
+            Vertical = 1
+        }
+
+        public enum Constraint
+        {
+            Flexible = 0,
+            FixedColumnCount = 1,
+            FixedRowCount = 2
+        }
+
+        private int m_ConstraintCount = 2;
+
+        public Corner startCorner { get; set; }
+        public Axis startAxis { get; set; }
+        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
+        public Vector2 spacing { get; set; } = Vector2.zero;
+        public Constraint constraint { get; set; }
+
+        public int constraintCount
+        {
+            get { return m_ConstraintCount; }
+            set { m_ConstraintCount = Math.Max(1, value); }
+        }
+    }
+
+    public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
+    {
+        public bool ignoreLayout { get; set; }
+        public float minWidth { get; set; } = -1f;
+        public float minHeight { get; set; } = -1f;
+        public float preferredWidth { get; set; } = -1f;
+        public float preferredHeight { get; set; } = -1f;
+        public float flexibleWidth { get; set; } = -1f;
+        public float flexibleHeight { get; set; } = -1f;
+        public int layoutPriority { get; set; } = 1;
+
+        public virtual void CalculateLayoutInputHorizontal() { }
+        public virtual void CalculateLayoutInputVertical() { }
+    }
+
+    public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
+    {
+        public enum FitMode
+        {
+            Unconstrained = 0,
+            MinSize = 1,
+            PreferredSize = 2
+        }
+
+        public FitMode horizontalFit { get; set; }
+        public FitMode verticalFit { get; set; }
+
+        public virtual void SetLayoutHorizontal() { }
+        public virtual void SetLayoutVertical() { }
+    }
+
+    public class Mask : UIBehaviour
+    {
+        public bool showMaskGraphic { get; set; } = true;
+    }
+
+    public static class LayoutRebuilder
+    {
+        // Rebuild requests are recorded; the stand-in has no layout pass.
+        public static int rebuildRequests { get; private set; }
+
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { rebuildRequests++; }
+        public static void MarkLayoutForRebuild(RectTransform rect) { rebuildRequests++; }
+    }
+
+    [RequireComponent(typeof(Canvas))]
+    public class CanvasScaler : UIBehaviour
+    {
+        public enum ScaleMode
+        {
+            ConstantPixelSize = 0,
+            ScaleWithScreenSize = 1,
+            ConstantPhysicalSize = 2
+        }
+
+        public enum ScreenMatchMode
+        {
+            MatchWidthOrHeight = 0,
+            Expand = 1,
+            Shrink = 2
+        }
+
+        public ScaleMode uiScaleMode { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+        public float referencePixelsPerUnit { get; set; } = 100f;
+        public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
+        public ScreenMatchMode screenMatchMode { get; set; }
+        public float matchWidthOrHeight { get; set; }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            Apply();
+        }
+
+        // Like Unity's CanvasScaler.Update: the scale follows the settings and the screen every frame.
+        protected virtual void Update() { Apply(); }
+
+        private void Apply()
+        {
+            Canvas canvas = GetComponent<Canvas>();
+            if (canvas == null) return;
+            float scale = scaleFactor;
+            if (uiScaleMode == ScaleMode.ScaleWithScreenSize && referenceResolution.x > 0f && referenceResolution.y > 0f)
+            {
+                float w = Screen.width / referenceResolution.x;
+                float h = Screen.height / referenceResolution.y;
+                switch (screenMatchMode)
+                {
+                    case ScreenMatchMode.Expand: scale = Math.Min(w, h); break;
+                    case ScreenMatchMode.Shrink: scale = Math.Max(w, h); break;
+                    default:
+                        scale = Mathf.Pow(2f, Mathf.Lerp(Mathf.Log(w, 2f), Mathf.Log(h, 2f), matchWidthOrHeight));
+                        break;
+                }
+            }
+            canvas.scaleFactor = scale;
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    [Flags]
+    public enum DrivenTransformProperties
+    {
+        None = 0,
+        All = -1,
+        AnchoredPositionX = 2,
+        AnchoredPositionY = 4,
+        AnchoredPositionZ = 8,
+        Rotation = 16,
+        ScaleX = 32,
+        ScaleY = 64,
+        ScaleZ = 128,
+        AnchorMinX = 256,
+        AnchorMinY = 512,
+        AnchorMaxX = 1024,
+        AnchorMaxY = 2048,
+        SizeDeltaX = 4096,
+        SizeDeltaY = 8192,
+        PivotX = 16384,
+        PivotY = 32768,
+        AnchoredPosition = 6,
+        AnchoredPosition3D = 14,
+        Scale = 224,
+        AnchorMin = 768,
+        AnchorMax = 3072,
+        Anchors = 3840,
+        SizeDelta = 12288,
+        Pivot = 49152
+    }
+
+    public struct DrivenRectTransformTracker
+    {
+        public void Add(Object driver, RectTransform rectTransform, DrivenTransformProperties drivenProperties) { }
+        public void Clear() { }
+    }
+}

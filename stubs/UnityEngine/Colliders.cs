@@ -1,0 +1,223 @@
+// Stand-in for Unity engine: colliders (boxes, spheres, capsules; a mesh collider is the unit box of its transform).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Collider : Component
+    {
+        internal static readonly List<Collider> s_all = new List<Collider>();
+
+        private bool m_enabled = true;
+
+        public Collider()
+        {
+            s_all.Add(this);
+        }
+
+        public bool isTrigger;
+        public float contactOffset = 0.01f;
+
+        public bool enabled
+        {
+            get { return m_enabled; }
+            set { m_enabled = value; }
+        }
+
+        public Rigidbody attachedRigidbody
+        {
+            get { return m_gameObject != null ? m_gameObject.GetComponentInParent<Rigidbody>(true) : null; }
+        }
+
+        internal bool IsLive
+        {
+            get { return !m_destroyed && m_enabled && m_gameObject != null && !m_gameObject.m_isAsset && m_gameObject.activeInHierarchy; }
+        }
+
+        // World-space shape.
+        internal virtual Shape GetShape()
+        {
+            return Shape.Box(transform.localToWorldMatrix, Vector3.zero, Vector3.one);
+        }
+
+        public Bounds bounds
+        {
+            get
+            {
+                if (!IsLive) return new Bounds(Vector3.zero, Vector3.zero);
+                return GetShape().Bounds();
+            }
+        }
+
+        public Vector3 ClosestPoint(Vector3 position) { return GetShape().ClosestPoint(position); }
+
+        public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
+
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = new RaycastHit();
+            float distance;
+            Vector3 normal;
+            if (!IsLive || !GetShape().Raycast(ray.origin, ray.direction, out distance, out normal) || distance > maxDistance) return false;
+            hitInfo = RaycastHit.Make(this, ray.GetPoint(distance), normal, distance);
+            return true;
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center = Vector3.zero;
+        public Vector3 size = Vector3.one;
+
+        internal override Shape GetShape() { return Shape.Box(transform.localToWorldMatrix, center, size); }
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center = Vector3.zero;
+        public float radius = 0.5f;
+
+        internal override Shape GetShape()
+        {
+            Transform t = transform;
+            Vector3 s = t.lossyScale;
+            float scale = Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
+            return Shape.Sphere(t.TransformPoint(center), radius * scale);
+        }
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center = Vector3.zero;
+        public float radius = 0.5f;
+        public float height = 2f;
+        // 0 = X, 1 = Y, 2 = Z
+        public int direction = 1;
+
+        internal override Shape GetShape()
+        {
+            Transform t = transform;
+            Vector3 s = t.lossyScale;
+            float radial, axial;
+            if (direction == 0)
+            {
+                axial = Math.Abs(s.x);
+                radial = Math.Max(Math.Abs(s.y), Math.Abs(s.z));
+            }
+            else if (direction == 2)
+            {
+                axial = Math.Abs(s.z);
+                radial = Math.Max(Math.Abs(s.x), Math.Abs(s.y));
+            }
+            else
+            {
+                axial = Math.Abs(s.y);
+                radial = Math.Max(Math.Abs(s.x), Math.Abs(s.z));
+            }
+            float r = radius * radial;
+            float half = Math.Max(0f, height * axial * 0.5f - r);
+            Vector3 axis = direction == 0 ? Vector3.right : direction == 2 ? Vector3.forward : Vector3.up;
+            Vector3 c = t.TransformPoint(center);
+            Vector3 dir = t.rotation * axis;
+            return Shape.Capsule(c - dir * half, c + dir * half, r);
+        }
+    }
+
+    // No meshes are loaded: a mesh collider is the unit box of its transform (the base Collider shape).
+    public class MeshCollider : Collider
+    {
+        public bool convex;
+    }
+
+    public struct RaycastHit
+    {
+        private Collider m_Collider;
+
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Vector2 textureCoord { get { return Vector2.zero; } }
+        public int triangleIndex { get { return -1; } }
+        public Collider collider { get { return m_Collider; } }
+        public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
+
+        public Transform transform
+        {
+            get
+            {
+                Rigidbody body = rigidbody;
+                if (body != null) return body.transform;
+                return m_Collider != null ? m_Collider.transform : null;
+            }
+        }
+
+        internal static RaycastHit Make(Collider collider, Vector3 point, Vector3 normal, float distance)
+        {
+            RaycastHit hit = new RaycastHit();
+            hit.m_Collider = collider;
+            hit.point = point;
+            hit.normal = normal;
+            hit.distance = distance;
+            return hit;
+        }
+    }
+
+    public struct ContactPoint
+    {
+        internal Vector3 m_Point;
+        internal Vector3 m_Normal;
+        internal float m_Separation;
+        internal Collider m_ThisCollider;
+        internal Collider m_OtherCollider;
+
+        public Vector3 point { get { return m_Point; } }
+        public Vector3 normal { get { return m_Normal; } }
+        public float separation { get { return m_Separation; } }
+        public Collider thisCollider { get { return m_ThisCollider; } }
+        public Collider otherCollider { get { return m_OtherCollider; } }
+    }
+
+    // What one side of a contact receives: everything describes the other side.
+    public class Collision
+    {
+        internal Collider m_collider;
+        internal Vector3 m_relativeVelocity;
+        internal Vector3 m_impulse;
+        internal ContactPoint[] m_contacts;
+
+        public Collider collider { get { return m_collider; } }
+        public Rigidbody rigidbody { get { return m_collider != null ? m_collider.attachedRigidbody : null; } }
+
+        public GameObject gameObject
+        {
+            get
+            {
+                Rigidbody body = rigidbody;
+                if (body != null) return body.gameObject;
+                return m_collider != null ? m_collider.gameObject : null;
+            }
+        }
+
+        public Transform transform { get { GameObject go = gameObject; return go != null ? go.transform : null; } }
+        public Vector3 relativeVelocity { get { return m_relativeVelocity; } }
+        public Vector3 impulse { get { return m_impulse; } }
+        public ContactPoint[] contacts { get { return m_contacts; } }
+        public int contactCount { get { return m_contacts.Length; } }
+
+        public ContactPoint GetContact(int index) { return m_contacts[index]; }
+
+        public int GetContacts(ContactPoint[] contacts)
+        {
+            int n = Math.Min(contacts.Length, m_contacts.Length);
+            Array.Copy(m_contacts, contacts, n);
+            return n;
+        }
+
+        public int GetContacts(List<ContactPoint> contacts)
+        {
+            contacts.Clear();
+            contacts.AddRange(m_contacts);
+            return m_contacts.Length;
+        }
+    }
+}

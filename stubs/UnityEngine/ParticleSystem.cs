@@ -1,0 +1,195 @@
+// Stand-in for Unity engine: ParticleSystem (play state, particle count and module settings as plain state).
+using System;
+
+namespace UnityEngine
+{
+    public enum ParticleSystemStopBehavior
+    {
+        StopEmittingAndClear = 0,
+        StopEmitting = 1
+    }
+
+    public enum ParticleSystemCollisionType
+    {
+        Planes = 0,
+        World = 1
+    }
+
+    public enum ParticleSystemCollisionMode
+    {
+        Collision3D = 0,
+        Collision2D = 1
+    }
+
+    public enum ParticleSystemCollisionQuality
+    {
+        High = 0,
+        Medium = 1,
+        Low = 2
+    }
+
+    public class ParticleSystem : Component
+    {
+        [Serializable]
+        public struct MinMaxCurve
+        {
+            public MinMaxCurve(float constant) { this.constant = constant; }
+
+            public float constant { get; set; }
+
+            public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
+        }
+
+        [Serializable]
+        public struct MinMaxGradient
+        {
+            public MinMaxGradient(Color color) { this.color = color; }
+
+            public Color color { get; set; }
+
+            public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
+        }
+
+        internal sealed class MainData
+        {
+            public float duration = 5f;
+            public bool loop = true;
+            public bool playOnAwake = true;
+            public MinMaxCurve startLifetime = 5f;
+            public MinMaxCurve startSpeed = 5f;
+            public MinMaxCurve startSize = 1f;
+            public MinMaxGradient startColor = Color.white;
+            public int maxParticles = 1000;
+        }
+
+        internal sealed class EmissionData
+        {
+            public bool enabled = true;
+            public MinMaxCurve rateOverTime = 10f;
+        }
+
+        internal sealed class CollisionData
+        {
+            public bool enabled;
+            public ParticleSystemCollisionType type;
+            public ParticleSystemCollisionMode mode;
+            public ParticleSystemCollisionQuality quality;
+            public LayerMask collidesWith = -1;
+            public bool enableDynamicColliders = true;
+            public int maxCollisionShapes = 256;
+        }
+
+        public struct MainModule
+        {
+            internal ParticleSystem m_ParticleSystem;
+            private MainData D { get { return m_ParticleSystem.m_main; } }
+
+            public float duration { get { return D.duration; } set { D.duration = value; } }
+            public bool loop { get { return D.loop; } set { D.loop = value; } }
+            public bool playOnAwake { get { return D.playOnAwake; } set { D.playOnAwake = value; } }
+            public MinMaxCurve startLifetime { get { return D.startLifetime; } set { D.startLifetime = value; } }
+            public MinMaxCurve startSpeed { get { return D.startSpeed; } set { D.startSpeed = value; } }
+            public MinMaxCurve startSize { get { return D.startSize; } set { D.startSize = value; } }
+            public MinMaxGradient startColor { get { return D.startColor; } set { D.startColor = value; } }
+            public int maxParticles { get { return D.maxParticles; } set { D.maxParticles = value; } }
+        }
+
+        public struct EmissionModule
+        {
+            internal ParticleSystem m_ParticleSystem;
+            private EmissionData D { get { return m_ParticleSystem.m_emission; } }
+
+            public bool enabled { get { return D.enabled; } set { D.enabled = value; } }
+            public MinMaxCurve rateOverTime { get { return D.rateOverTime; } set { D.rateOverTime = value; } }
+        }
+
+        public struct CollisionModule
+        {
+            internal ParticleSystem m_ParticleSystem;
+            private CollisionData D { get { return m_ParticleSystem.m_collision; } }
+
+            public bool enabled { get { return D.enabled; } set { D.enabled = value; } }
+            public ParticleSystemCollisionType type { get { return D.type; } set { D.type = value; } }
+            public ParticleSystemCollisionMode mode { get { return D.mode; } set { D.mode = value; } }
+            public ParticleSystemCollisionQuality quality { get { return D.quality; } set { D.quality = value; } }
+            public LayerMask collidesWith { get { return D.collidesWith; } set { D.collidesWith = value; } }
+            public bool enableDynamicColliders { get { return D.enableDynamicColliders; } set { D.enableDynamicColliders = value; } }
+            public int maxCollisionShapes { get { return D.maxCollisionShapes; } set { D.maxCollisionShapes = value; } }
+        }
+
+        internal MainData m_main = new MainData();
+        internal EmissionData m_emission = new EmissionData();
+        internal CollisionData m_collision = new CollisionData();
+        private bool m_playing;
+        private bool m_autoPlayed;
+        private int m_particleCount;
+
+        public MainModule main { get { return new MainModule { m_ParticleSystem = this }; } }
+        public EmissionModule emission { get { return new EmissionModule { m_ParticleSystem = this }; } }
+        public CollisionModule collision { get { return new CollisionModule { m_ParticleSystem = this }; } }
+
+        // Legacy (pre-5.5) accessors the game still uses.
+        public Color startColor { get { return m_main.startColor.color; } set { m_main.startColor = value; } }
+        public float startSpeed { get { return m_main.startSpeed.constant; } set { m_main.startSpeed = value; } }
+        public float startSize { get { return m_main.startSize.constant; } set { m_main.startSize = value; } }
+        public float startLifetime { get { return m_main.startLifetime.constant; } set { m_main.startLifetime = value; } }
+        public float emissionRate { get { return m_emission.rateOverTime.constant; } set { m_emission.rateOverTime = value; } }
+
+        public bool isPlaying { get { return m_playing; } }
+        public bool isStopped { get { return !m_playing && m_particleCount == 0; } }
+        public bool isEmitting { get { return m_playing && m_emission.enabled; } }
+        public int particleCount { get { return m_particleCount; } }
+
+        public void Play() { Play(true); }
+
+        public void Play(bool withChildren)
+        {
+            m_playing = true;
+            if (withChildren) foreach (ParticleSystem child in Children()) child.Play(false);
+        }
+
+        public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
+        public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
+
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
+        {
+            m_playing = false;
+            if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) m_particleCount = 0;
+            if (withChildren) foreach (ParticleSystem child in Children()) child.Stop(false, stopBehavior);
+        }
+
+        public void Clear() { Clear(true); }
+
+        public void Clear(bool withChildren)
+        {
+            m_particleCount = 0;
+            if (withChildren) foreach (ParticleSystem child in Children()) child.Clear(false);
+        }
+
+        public void Emit(int count) { m_particleCount = Math.Min(m_main.maxParticles, m_particleCount + Math.Max(0, count)); }
+
+        private ParticleSystem[] Children()
+        {
+            System.Collections.Generic.List<ParticleSystem> result = new System.Collections.Generic.List<ParticleSystem>();
+            foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>(true))
+            {
+                if (ps != this) result.Add(ps);
+            }
+            return result.ToArray();
+        }
+
+        internal override void OnStandInActivationChanged()
+        {
+            if (!gameObject.activeInHierarchy)
+            {
+                m_playing = false;
+                    return;
+            }
+            if (m_main.playOnAwake && !m_autoPlayed)
+            {
+                m_autoPlayed = true;
+                m_playing = true;
+            }
+        }
+    }
+}

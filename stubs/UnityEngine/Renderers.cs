@@ -1,0 +1,106 @@
+// Stand-in for Unity engine: Renderer, MeshRenderer, Light (plain state).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum LightType
+    {
+        Spot = 0,
+        Directional = 1,
+        Point = 2,
+        Area = 3
+    }
+
+    public enum LightShadows
+    {
+        None = 0,
+        Hard = 1,
+        Soft = 2
+    }
+
+    public class Renderer : Component
+    {
+        private Material[] m_sharedMaterials = new Material[0];
+        private bool m_instanced;
+
+        public bool enabled { get; set; } = true;
+        public bool receiveShadows { get; set; } = true;
+        public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+
+        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+
+        public Material sharedMaterial
+        {
+            get { return m_sharedMaterials.Length > 0 ? m_sharedMaterials[0] : null; }
+            set
+            {
+                if (m_sharedMaterials.Length == 0) m_sharedMaterials = new Material[1];
+                m_sharedMaterials[0] = value;
+                m_instanced = false;
+            }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get { return (Material[])m_sharedMaterials.Clone(); }
+            set
+            {
+                m_sharedMaterials = value != null ? (Material[])value.Clone() : new Material[0];
+                m_instanced = false;
+            }
+        }
+
+        // Like Unity, reading material(s) instantiates the shared materials for this renderer.
+        public Material material
+        {
+            get
+            {
+                Instance();
+                return sharedMaterial;
+            }
+            set { sharedMaterial = value; }
+        }
+
+        public Material[] materials
+        {
+            get
+            {
+                Instance();
+                return sharedMaterials;
+            }
+            set { sharedMaterials = value; }
+        }
+
+        private void Instance()
+        {
+            if (m_instanced) return;
+            m_instanced = true;
+            for (int i = 0; i < m_sharedMaterials.Length; i++)
+            {
+                if (m_sharedMaterials[i] != null) m_sharedMaterials[i] = new Material(m_sharedMaterials[i]) { name = m_sharedMaterials[i].name + " (Instance)" };
+            }
+        }
+
+        // No meshes are loaded: a renderer covers the unit cube of its transform.
+        public Bounds bounds
+        {
+            get { return Shape.Box(transform.localToWorldMatrix, Vector3.zero, Vector3.one).Bounds(); }
+        }
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    public class Light : Behaviour
+    {
+        public LightType type = LightType.Point;
+        public Color color = Color.white;
+        public float intensity = 1f;
+        public float range = 10f;
+        public float spotAngle = 30f;
+        public LightShadows shadows;
+    }
+}

@@ -1,0 +1,249 @@
+// Stand-in for Unity engine: Rigidbody (forces, velocity integration in the physics step; no contact solver).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum ForceMode
+    {
+        Force = 0,
+        Acceleration = 5,
+        Impulse = 1,
+        VelocityChange = 2
+    }
+
+    [Flags]
+    public enum RigidbodyConstraints
+    {
+        None = 0,
+        FreezePositionX = 2,
+        FreezePositionY = 4,
+        FreezePositionZ = 8,
+        FreezeRotationX = 16,
+        FreezeRotationY = 32,
+        FreezeRotationZ = 64,
+        FreezePosition = 14,
+        FreezeRotation = 112,
+        FreezeAll = 126
+    }
+
+    public enum RigidbodyInterpolation
+    {
+        None = 0,
+        Interpolate = 1,
+        Extrapolate = 2
+    }
+
+    public enum CollisionDetectionMode
+    {
+        Discrete = 0,
+        Continuous = 1,
+        ContinuousDynamic = 2,
+        ContinuousSpeculative = 3
+    }
+
+    public class Rigidbody : Component
+    {
+        internal static readonly List<Rigidbody> s_all = new List<Rigidbody>();
+
+        private float m_mass = 1f;
+        private Vector3 m_velocity;
+        private Vector3 m_angularVelocity;
+        private Vector3 m_pendingAcceleration;
+        private Vector3 m_pendingVelocityChange;
+        private Vector3 m_pendingAngularAcceleration;
+        private Vector3 m_pendingAngularVelocityChange;
+        private Vector3? m_moveTarget;
+        private Quaternion? m_rotateTarget;
+        private Vector3? m_centerOfMass;
+        private bool m_sleeping;
+        // velocity a kinematic body had through MovePosition (for contact reports)
+        internal Vector3 m_kinematicVelocity;
+
+        public Rigidbody()
+        {
+            s_all.Add(this);
+        }
+
+        public float drag = 0f;
+        public float angularDrag = 0.05f;
+        public bool useGravity = true;
+        public bool isKinematic;
+        public bool detectCollisions = true;
+        public bool freezeRotation;
+        public RigidbodyConstraints constraints;
+        public RigidbodyInterpolation interpolation;
+        public CollisionDetectionMode collisionDetectionMode;
+        public float maxAngularVelocity = 7f;
+        public float sleepThreshold = 0.005f;
+
+        public float mass
+        {
+            get { return m_mass; }
+            set { m_mass = Math.Max(1E-07f, value); }
+        }
+
+        public Vector3 velocity
+        {
+            get { return m_velocity; }
+            set
+            {
+                m_velocity = value;
+                m_sleeping = false;
+            }
+        }
+
+        public Vector3 angularVelocity
+        {
+            get { return m_angularVelocity; }
+            set
+            {
+                m_angularVelocity = value;
+                m_sleeping = false;
+            }
+        }
+
+        public Vector3 position
+        {
+            get { return transform.position; }
+            set { transform.position = value; }
+        }
+
+        public Quaternion rotation
+        {
+            get { return transform.rotation; }
+            set { transform.rotation = value; }
+        }
+
+        public Vector3 centerOfMass
+        {
+            get { return m_centerOfMass ?? Vector3.zero; }
+            set { m_centerOfMass = value; }
+        }
+
+        public Vector3 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
+
+        public void ResetCenterOfMass() { m_centerOfMass = null; }
+
+        public void MovePosition(Vector3 position) { m_moveTarget = position; }
+        public void MoveRotation(Quaternion rot) { m_rotateTarget = rot; }
+
+        public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
+        public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z), ForceMode.Force); }
+        public void AddForce(float x, float y, float z, ForceMode mode) { AddForce(new Vector3(x, y, z), mode); }
+
+        public void AddForce(Vector3 force, ForceMode mode)
+        {
+            if (isKinematic) return;
+            m_sleeping = false;
+            switch (mode)
+            {
+                case ForceMode.Force: m_pendingAcceleration += force / m_mass; break;
+                case ForceMode.Acceleration: m_pendingAcceleration += force; break;
+                case ForceMode.Impulse: m_pendingVelocityChange += force / m_mass; break;
+                case ForceMode.VelocityChange: m_pendingVelocityChange += force; break;
+            }
+        }
+
+        public void AddRelativeForce(Vector3 force) { AddForce(transform.TransformDirection(force), ForceMode.Force); }
+        public void AddRelativeForce(Vector3 force, ForceMode mode) { AddForce(transform.TransformDirection(force), mode); }
+
+        public void AddTorque(Vector3 torque) { AddTorque(torque, ForceMode.Force); }
+
+        public void AddTorque(Vector3 torque, ForceMode mode)
+        {
+            if (isKinematic) return;
+            m_sleeping = false;
+            switch (mode)
+            {
+                case ForceMode.Force: m_pendingAngularAcceleration += torque / m_mass; break;
+                case ForceMode.Acceleration: m_pendingAngularAcceleration += torque; break;
+                case ForceMode.Impulse: m_pendingAngularVelocityChange += torque / m_mass; break;
+                case ForceMode.VelocityChange: m_pendingAngularVelocityChange += torque; break;
+            }
+        }
+
+        public void AddRelativeTorque(Vector3 torque) { AddTorque(transform.TransformDirection(torque), ForceMode.Force); }
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode) { AddTorque(transform.TransformDirection(torque), mode); }
+
+        public void AddForceAtPosition(Vector3 force, Vector3 position) { AddForceAtPosition(force, position, ForceMode.Force); }
+
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode)
+        {
+            AddForce(force, mode);
+            AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
+        }
+
+        public Vector3 GetPointVelocity(Vector3 worldPoint)
+        {
+            return m_velocity + Vector3.Cross(m_angularVelocity, worldPoint - worldCenterOfMass);
+        }
+
+        public Vector3 GetRelativePointVelocity(Vector3 relativePoint) { return GetPointVelocity(transform.TransformPoint(relativePoint)); }
+
+        public void Sleep() { m_sleeping = true; }
+        public void WakeUp() { m_sleeping = false; }
+        public bool IsSleeping() { return m_sleeping; }
+
+        internal Vector3 currentVelocity { get { return isKinematic ? m_kinematicVelocity : m_velocity; } }
+
+        // One fixed step of motion.
+        internal void Integrate(float dt)
+        {
+            Transform t = transform;
+            if (isKinematic)
+            {
+                m_kinematicVelocity = Vector3.zero;
+                if (m_moveTarget.HasValue)
+                {
+                    m_kinematicVelocity = (m_moveTarget.Value - t.position) / dt;
+                    t.position = m_moveTarget.Value;
+                }
+                if (m_rotateTarget.HasValue) t.rotation = m_rotateTarget.Value;
+                m_moveTarget = null;
+                m_rotateTarget = null;
+                ClearPending();
+                return;
+            }
+            if (m_moveTarget.HasValue) t.position = m_moveTarget.Value;
+            if (m_rotateTarget.HasValue) t.rotation = m_rotateTarget.Value;
+            m_moveTarget = null;
+            m_rotateTarget = null;
+            if (m_sleeping)
+            {
+                ClearPending();
+                return;
+            }
+
+            Vector3 v = m_velocity + m_pendingVelocityChange + m_pendingAcceleration * dt;
+            if (useGravity) v += Physics.gravity * dt;
+            v *= Mathf.Clamp01(1f - drag * dt);
+            Vector3 w = m_angularVelocity + m_pendingAngularVelocityChange + m_pendingAngularAcceleration * dt;
+            w *= Mathf.Clamp01(1f - angularDrag * dt);
+            if (w.magnitude > maxAngularVelocity) w = w.normalized * maxAngularVelocity;
+            ClearPending();
+
+            if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0f;
+            if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0f;
+            if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0f;
+            if (freezeRotation) w = Vector3.zero;
+            if ((constraints & RigidbodyConstraints.FreezeRotationX) != 0) w.x = 0f;
+            if ((constraints & RigidbodyConstraints.FreezeRotationY) != 0) w.y = 0f;
+            if ((constraints & RigidbodyConstraints.FreezeRotationZ) != 0) w.z = 0f;
+            m_velocity = v;
+            m_angularVelocity = w;
+
+            if (v.sqrMagnitude > 0f) t.position += v * dt;
+            float angle = w.magnitude * dt * Mathf.Rad2Deg;
+            if (angle > 0f) t.rotation = Quaternion.AngleAxis(angle, w) * t.rotation;
+        }
+
+        private void ClearPending()
+        {
+            m_pendingAcceleration = Vector3.zero;
+            m_pendingVelocityChange = Vector3.zero;
+            m_pendingAngularAcceleration = Vector3.zero;
+            m_pendingAngularVelocityChange = Vector3.zero;
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using Host;
+using Xunit;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    // Each test starts the game as the host does, in a fresh save folder, and drives it frame by frame.
+    public abstract class GameScene : IDisposable
+    {
+        protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "drift-tests", Guid.NewGuid().ToString("N"));
+
+        protected GameScene()
+        {
+            StartScene.Reset(dataPath);
+        }
+
+        // Builds the start scene and runs it until the garage shows the main menu.
+        protected void Boot()
+        {
+            StartScene.Build();
+            Assert.True(Engine.RunUntil(() => States.current is GarageGUIState, 3000), "boot did not reach the garage");
+            Engine.RunFrames(10);
+        }
+
+        protected static T Top<T>() where T : BaseContext
+        {
+            return (T)((BaseGameState)States.current).contextOwner.topContext;
+        }
+
+        protected static BaseContext top
+        {
+            get { return ((BaseGameState)States.current).contextOwner.topContext; }
+        }
+
+        // A key press as the player makes it, then time for the screens to react.
+        protected static void Press(KeyCode key, int frames = 15)
+        {
+            Engine.PressKey(key);
+            Engine.RunFrames(frames);
+        }
+
+        public virtual void Dispose()
+        {
+            if (!Engine.inFrame)
+                Engine.Reset();
+            try { Directory.Delete(dataPath, true); } catch (IOException) { }
+        }
+    }
+}
