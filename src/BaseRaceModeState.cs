@@ -26,12 +26,14 @@ public abstract class BaseRaceModeState : BaseRaceState
     protected GamePrefs m_prefs;
     protected BaseModel m_model;
     protected UIRaceModeContext m_hud;
+    protected RaceHudFlow m_flow;
     private bool m_raceOver;
 
     public DriftController driftController { get; protected set; }
     public int currentDriftPoints { get; protected set; }
     public bool isRaceOver => m_raceOver;
     public DetailedRaceAward lastAward { get; private set; }
+    public RaceHudFlow hudFlow => m_flow;
 
     // allowDriftOnOutsideTrack, allowRepeatDrift, considerWrongWay for DriftController.Configure
     protected virtual bool allowDriftOutsideTrack => false;
@@ -59,7 +61,22 @@ public abstract class BaseRaceModeState : BaseRaceState
         }
         if (PlayerCarControl.instance != null)
             PlayerCarControl.instance.SetBlockControl(false);
+        m_flow = m_flow ?? new RaceHudFlow(this);
+        if (m_flow.ShowLoadingScreen(ForceContinuePlay))
+        {
+            startPlayPressed = false;
+            if (PlayerCarControl.instance != null)
+                PlayerCarControl.instance.SetBlockControl(true);
+        }
+        m_flow.Begin();
         ShowHud();
+    }
+
+    public override void ForceContinuePlay()
+    {
+        base.ForceContinuePlay();
+        if (PlayerCarControl.instance != null && !m_raceOver)
+            PlayerCarControl.instance.SetBlockControl(false);
     }
 
     public override void OnExit()
@@ -71,6 +88,8 @@ public abstract class BaseRaceModeState : BaseRaceState
         }
         if (driftController != null)
             driftController.earnedPointsEvent -= OnEarnedPoints;
+        if (m_flow != null)
+            m_flow.End();
         if (!m_raceOver)
             GameEvents.RaceEnd(false, null);
         base.OnExit();
@@ -116,6 +135,8 @@ public abstract class BaseRaceModeState : BaseRaceState
         }
         if (PlayerCarControl.instance != null)
             PlayerCarControl.instance.SetBlockControl(false);
+        if (m_flow != null)
+            m_flow.Restart();
         OnRestart();
     }
 
@@ -175,7 +196,10 @@ public abstract class BaseRaceModeState : BaseRaceState
         if (completed)
             StoreResult(award);
         GameEvents.RaceEnd(completed, award);
-        ShowResult(award);
+        if (m_flow != null)
+            m_flow.Finish(outOfTime, () => ShowResult(award));
+        else
+            ShowResult(award);
     }
 
     protected virtual DetailedRaceAward BuildAward(bool outOfTime)
@@ -263,7 +287,10 @@ public abstract class BaseRaceModeState : BaseRaceState
             return;
         var result = contextOwner.Push<UIPostCombatContext>();
         if (result != null)
+        {
             result.SetResult(raceMode, GetStoredResult(), award);
+            result.SetGhostPlayer(m_flow != null ? m_flow.ReplayOfLastRun() : null);
+        }
     }
 
     protected virtual void HideResult()

@@ -8,6 +8,7 @@ public abstract class BaseRaceState : BaseGameState
     public CheckpointManager checkpointManager { get; protected set; }
     // the player has confirmed the loaded race (loading screen "continue"); the rolling start waits for it
     public bool startPlayPressed { get; protected set; }
+    private int m_startPlayFrame = -1;
 
     public abstract RaceMode raceMode { get; }
 
@@ -46,6 +47,16 @@ public abstract class BaseRaceState : BaseGameState
     public virtual void ForceContinuePlay()
     {
         startPlayPressed = true;
+        m_startPlayFrame = Time.frameCount;
+    }
+
+    // Escape in a race: the screens shown take it first (banners, results); else the pause menu opens. Not while
+    // the loading screen waits (its own hotkey continues), nor for the press that closed it.
+    protected override void OnProcessEscape()
+    {
+        if (contextOwner.HandleEscape() || !startPlayPressed || Time.frameCount == m_startPlayFrame)
+            return;
+        InGameMenuState.Show();
     }
 
     // Ends the race now as the player asked (pause menu).
