@@ -137,6 +137,8 @@ public abstract class BaseRaceModeState : BaseRaceState
             PlayerCarControl.instance.SetBlockControl(false);
         if (m_flow != null)
             m_flow.Restart();
+        // a fresh run of the loaded race: its experience starts over, as after loading
+        GameEvents.RaceLoaded();
         OnRestart();
     }
 
@@ -195,6 +197,9 @@ public abstract class BaseRaceModeState : BaseRaceState
         lastAward = award;
         if (completed)
             StoreResult(award);
+        // the cup's experience is counted before the result screen applies the run's experience
+        if (completed && award.cupIndex > 0)
+            GameEvents.RaceCupEarned(new GameEvents.CupInfo(award.cupIndex));
         GameEvents.RaceEnd(completed, award);
         if (m_flow != null)
             m_flow.Finish(outOfTime, () => ShowResult(award));

@@ -10,6 +10,8 @@ public class InGameMenuState : BaseMenuState
     {
         if (States.current is InGameMenuState)
             return;
+        // the press that opens the menu (Escape) is not also its "continue"
+        HotkeyManager.Sleep();
         States.Push<InGameMenuState>();
     }
 

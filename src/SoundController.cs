@@ -43,11 +43,16 @@ public class SoundController : MonoBehaviour
         get { return m_played.Count > 0 ? m_played[m_played.Count - 1] : (PlayedSound?)null; }
     }
 
-    // World sound effects (engine, tyres) are paused while a menu or a replay pause is up.
+    // World sound effects (engine, tyres: the FMOD events under the master bus) are paused while a menu or a replay
+    // pause is up.
     public bool fxAudioPause
     {
         get { return m_fxAudioPause; }
-        set { m_fxAudioPause = value; }
+        set
+        {
+            m_fxAudioPause = value;
+            FMODUnity.RuntimeManager.GetBus("bus:/").setPaused(value);
+        }
     }
 
     public static void Play2DUISound(SoundSample sample, float delay = 0f, float volume = 1f)

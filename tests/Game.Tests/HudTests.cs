@@ -165,5 +165,105 @@ namespace Game.Tests
             Assert.Equal(UIUtils.MakeViewBestDriftPoints(12), Top<UILoadingScreenContext>().yourResult.value);
             Assert.Contains(points.ToString(), Top<UILoadingScreenContext>().yourResult.value.Replace(" ", ""));
         }
+
+        [Fact]
+        public void A_time_attack_under_the_gold_norm_earns_the_gold_cup_with_its_coins_exp_and_stats()
+        {
+            StartRace(1, RaceMode.TimeAttack);
+            var prefs = DependencyInjector.Resolve<GamePrefs>();
+            int coins = prefs.money.coins, exp = prefs.playerProfile.exp;
+            var loading = Top<UILoadingScreenContext>();
+            Assert.Equal(new[] { "RED RING", "Time attack", "--:--.---", "1:15.000", "3 000", "1:25.000", "1 500", "1:40.000", "700" },
+                new[] { loading.trackName.value, loading.modeName.value, loading.yourResult.value, loading.cup1Data.value, loading.cup1Cost.value,
+                    loading.cup2Data.value, loading.cup2Cost.value, loading.cup3Data.value, loading.cup3Cost.value });
+            Press(KeyCode.Escape);
+            var hud = Top<HUD.UIRaceTimeModeContext>();
+            var caps = hud.GetComponentInChildren<UICapsResultContext>();
+            Assert.Equal("1:15.000", caps.goldLimit.value);
+
+            RaceCar car = race.userCar;
+            CheckpointManager cm = race.checkpointManager;
+            Drive(90, () => cm.GetTotalTime(car, true) > 10f, 1000);
+            Assert.Equal(UIUtils.TimeToMSMString(race.GetType().GetProperty("currentLapTime").GetValue(race) as float?), Value(hud, "m_time"));
+            Assert.Equal(0, caps.cupsLevel.value);
+            Drive(90, () => cm.IsFinished(car), 4000);
+            Engine.RunSeconds(5.5f);
+
+            var result = Top<UIPostCombatContext>();
+            float time = cm.GetTotalTime(car, true).Value;
+            Assert.True(time < 75f);
+            Assert.Equal(new object[] { "Gold cup", 1, false, "3000", UIUtils.TimeToMSMString(time) },
+                new object[] { result.caption.value, result.cupIndex.value, result.raceFail.value, result.line2Cost.value, result.raceTime.value });
+            Assert.Equal(1, result.GetComponentInChildren<UICapsResultContext>().cupsLevel.value);
+            var expSettings = DependencyInjector.Resolve<DB.BaseModel>().GetSingle<DB.Meta.GlobalGameSettings>().expSettings;
+            Assert.Equal(expSettings.gold, result.expByCups.value);
+            Assert.Equal(exp + result.expReward.value, prefs.playerProfile.exp);
+            Assert.Equal(coins + result.coinsReward.value, prefs.money.coins);
+            StatsManager.GetStat(StatsManager.EStats.CupsGold, out int golds);
+            Assert.Equal(1, golds);
+            Assert.Equal(1, prefs.stats.cups1);
+            Assert.Equal(result.raceTime.value, UIUtils.TimeToMSMString(UIUtils.GetRaceResult(1, RaceMode.TimeAttack).GetBestLapTime()));
+        }
+
+        [Fact]
+        public void Escape_pauses_the_race_in_the_menu_that_resumes_opens_settings_and_photo_mode_restarts_and_finishes_it()
+        {
+            StartRace(12, RaceMode.Freeride);
+            Press(KeyCode.Escape);
+            RaceCar car = race.userCar;
+            CheckpointManager cm = race.checkpointManager;
+            Drive(60, () => cm.GetTotalTime(car, true) > 3f, 1000);
+            m_pad.SetAxis("Right Trigger", 1f);
+
+            Press(KeyCode.Escape);
+            var menu = Top<UIInGameMenuContext>();
+            Assert.IsType<InGameMenuState>(States.current);
+            Assert.True(menu.isFinishRace.value && menu.isRestartVisible.value);
+            Vector3 held = car.transform.position;
+            float? time = cm.GetTotalTime(car, true);
+            Engine.RunSeconds(1f);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(FMODUnity.RuntimeManager.anyBusPaused);
+            Assert.Equal(held, car.transform.position);
+            Assert.Equal(time, cm.GetTotalTime(car, true));
+
+            ((UIInGameMenuContext)top).OnResumeClick();
+            Engine.RunFrames(10);
+            Assert.IsType<FreerideRaceModeState>(States.current);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(FMODUnity.RuntimeManager.anyBusPaused);
+            Assert.True(Vector3.Distance(held, car.transform.position) > 1f);
+
+            Press(KeyCode.Escape);
+            Press(KeyCode.X);
+            Assert.IsType<UISettingsContext>(top);
+            Press(KeyCode.Backspace);
+            Assert.IsType<UIInGameMenuContext>(top);
+
+            ((UIInGameMenuContext)top).OnPhotoSessionClick();
+            Engine.RunFrames(5);
+            Assert.IsType<UIPhotoModeContext>(top);
+            Assert.Equal(CameraSwitch.ECameraType.PhotoSession, CameraSwitch.instance.cameraType);
+            Press(KeyCode.Backspace);
+            Assert.IsType<UIInGameMenuContext>(top);
+
+            ((UIInGameMenuContext)top).OnRestartClick();
+            Engine.RunFrames(2);
+            Assert.IsType<FreerideRaceModeState>(States.current);
+            Assert.Null(cm.GetTotalTime(car, true));
+            Assert.InRange(RaceTrack.instance.Delta(cm.startLine.distance, car.positionOnSpline.distanceAlongCenterLine), 20f, 30f);
+            Assert.True(UnityEngine.Object.FindObjectOfType<UICountDownContext>().isActive);
+            Drive(60, () => cm.GetTotalTime(car, true) > 2f, 1000);
+            Engine.RunSeconds(1.5f);
+
+            Press(KeyCode.Escape);
+            ((UIInGameMenuContext)top).OnEndRaceClick();
+            Engine.RunFrames(5);
+            Assert.True((bool)Value(Top<UIFinishContext>(), "m_finish"));
+            Press(KeyCode.Escape);
+            var result = Top<UIPostCombatContext>();
+            Assert.Equal("Training", result.caption.value);
+            Assert.False(result.hasReward.value);
+        }
     }
 }
