@@ -24,6 +24,8 @@ namespace Host
             Steamworks.SteamStandIn.Reset();
             FMODUnity.RuntimeManager.StandInReset();
             PelvaLix.Simulator.ResetAll();
+            // the engine clock starts again at 0: a hotkey pause asked for before (HotkeyManager.Sleep) ends now
+            HotkeyManager.Sleep(0f);
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
         }

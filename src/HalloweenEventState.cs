@@ -74,7 +74,10 @@ public class HalloweenEventState : DriftRaceModeState
             return;
         var result = contextOwner.Push<UIPostCombatCustomEventContext>();
         if (result != null)
+        {
             result.SetResult(raceMode, GetStoredResult(), award);
+            result.SetGhostPlayer(m_flow != null ? m_flow.ReplayOfLastRun() : null);
+        }
     }
 
     protected override void HideResult()

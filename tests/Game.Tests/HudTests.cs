@@ -30,7 +30,7 @@ namespace Game.Tests
         private Rewired.Joystick m_pad;
 
         // A gamepad driver: steers toward the centre line ahead, keeps the speed.
-        private void Drive(float kmh, Func<bool> until, int maxFrames, float drift = 0f)
+        private void Drive(float kmh, Func<bool> until, int maxFrames, float ahead = 20f)
         {
             if (m_pad == null)
                 m_pad = Rewired.ReInput.controllers.ConnectJoystick("Gamepad", Rewired.JoystickKind.Gamepad);
@@ -39,9 +39,9 @@ namespace Game.Tests
             bool done = Engine.RunUntil(() =>
             {
                 line.ProjectPoint(car.transform.position, out float along, out float _);
-                line.SamplePoint(along + 20f, out Vector3 target);
+                line.SamplePoint(along + ahead, out Vector3 target);
                 Vector3 to = target - car.transform.position;
-                float turn = Vector3.SignedAngle(car.transform.forward, to, Vector3.up) / 30f + drift;
+                float turn = Vector3.SignedAngle(car.transform.forward, to, Vector3.up) / 30f;
                 m_pad.SetAxis("Left Stick X", Mathf.Clamp(turn, -1f, 1f));
                 m_pad.SetAxis("Right Trigger", car.carX.speedKMH < kmh ? 1f : 0f);
                 return until();
@@ -56,19 +56,22 @@ namespace Game.Tests
             return UnityEngine.Object.FindObjectOfType<T>();
         }
 
-        private static object Value(object target, string field)
+        private static object Raw(object target, string field)
         {
             for (Type t = target.GetType(); t != null; t = t.BaseType)
             {
                 var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
                 if (f != null)
-                {
-                    object v = f.GetValue(target);
-                    var p = v != null ? v.GetType().GetProperty("value") : null;
-                    return p != null ? p.GetValue(v) : v;
-                }
+                    return f.GetValue(target);
             }
             throw new ArgumentException(field);
+        }
+
+        // a bound property's value
+        private static object Value(object target, string field)
+        {
+            object v = Raw(target, field);
+            return v.GetType().GetProperty("value").GetValue(v);
         }
 
         [Fact]
@@ -264,6 +267,95 @@ namespace Game.Tests
             var result = Top<UIPostCombatContext>();
             Assert.Equal("Training", result.caption.value);
             Assert.False(result.hasReward.value);
+        }
+
+        [Fact]
+        public void The_halloween_event_adds_time_per_pumpkin_times_out_and_shows_its_results()
+        {
+            StartRace(12, RaceMode.HalloweenEvent);
+            var prefs = DependencyInjector.Resolve<GamePrefs>();
+            int exp = prefs.playerProfile.exp;
+            var hw = (HalloweenEventState)race;
+            Assert.Equal("Halloween event", Top<UILoadingScreenContext>().modeName.value);
+            Assert.False(Top<UILoadingScreenContext>().visibleCups.value);
+            Press(KeyCode.Escape);
+            CheckpointManager cm = race.checkpointManager;
+            Drive(60, () => hw.pumpkinCount > 0, 1000);
+            float spent = cm.GetTotalTime(race.userCar, true).Value;
+            Assert.Equal(60f + hw.eventSettings.incTimerX1 - spent, hw.timeLeft.Value, 1);
+            Assert.Equal(UIUtils.TimeToHMSMString(hw.timeLeft), Value(top, "m_timer"));
+
+            m_pad.SetButton("A", true);
+            Assert.True(Engine.RunUntil(() => race.isRaceOver, 4000));
+            var banner = Top<UIFinishContext>();
+            Assert.False((bool)Value(banner, "m_timeIsOut"));
+            Engine.RunSeconds(1.1f);
+            Assert.True((bool)Value(banner, "m_timeIsOut"));
+            Assert.False((bool)Value(banner, "m_finish"));
+            Engine.RunSeconds(5f);
+            var result = Top<UIPostCombatCustomEventContext>();
+            Assert.Equal(new object[] { 1, "Out of time", true, UIUtils.TimeToMSMString(60f + hw.eventSettings.incTimerX1) },
+                new object[] { result.pumpkinsCount.value, result.caption.value, result.isTimeout.value, result.raceTime.value });
+            Assert.True(result.expByRace.value > 0);
+            Assert.Equal(exp + result.expByRace.value, prefs.playerProfile.exp);
+            Assert.Equal(1, prefs.eventsData.pumpkinsCount);
+        }
+
+        [Fact]
+        public void Wrong_way_hint_bar_toasts_and_the_elimination_count_show_on_the_race_hud()
+        {
+            StartRace(12, RaceMode.Drift);
+            Press(KeyCode.Escape);
+            RaceCar car = race.userCar;
+            CheckpointManager cm = race.checkpointManager;
+            var hud = Top<HUD.UIRaceDriftModeContext>();
+            Drive(40, () => cm.GetTotalTime(car, true) > 1f, 1000);
+            Drive(40, () => (bool)Value(hud, "m_wrongWay"), 1000, -20f);
+            Assert.True(car.positionOnSpline.speedAlongTrack < -2f);
+            Assert.Equal(0f, (float)Value(Widget<UIRacePointsComboContext>(), "m_dpProgressVisibility"));
+            Drive(40, () => !(bool)Value(hud, "m_wrongWay"), 1000);
+
+            bool resetAsked = false;
+            HUD.UIRaceHintsContext.ShowHints(race.contextOwner, new[]
+            {
+                new ActionHintData { hint = "Reset car", type = GameInput.ActionType.ResetCar, action = () => resetAsked = true },
+                new ActionHintData { hint = "Watch", type = GameInput.ActionType.NavAdditional0BtnX, action = () => { } }
+            });
+            var hints = Array.FindAll(HUD.UIRaceHintsContext.activeInstance.GetComponentsInChildren<Binding.Components.ActionElementBinding>(false), h => h.hint.value != null);
+            Assert.Equal(new[] { "Reset car", "Watch" }, Array.ConvertAll(hints, h => h.hint.value));
+            hints[0].OnClick();
+            Engine.RunFrames(10);
+            Assert.True(resetAsked);
+
+            bool waiting = true;
+            var toasts = HUD.UINotifications.instance;
+            toasts.Add("Player joined", Color.yellow);
+            toasts.Add("Waiting for the host", Color.white, () => waiting);
+            for (int i = 0; i < 10; i++)
+                toasts.Add("Toast " + i, Color.white);
+            var list = (Binding.ListProperty)Raw(toasts, "m_list");
+            Assert.Equal(10, list.count);
+            Engine.RunSeconds(9f);
+            Assert.Equal(0, list.count);
+            toasts.Add("Waiting for the host", Color.white, () => waiting);
+            Engine.RunSeconds(9f);
+            Assert.Equal(1, list.count);
+            waiting = false;
+            Engine.RunSeconds(3f);
+            Assert.Equal(0, list.count);
+
+            var elimination = race.contextOwner.Add<UIEliminationCountdownContext>();
+            bool eliminated = false;
+            elimination.onFinishedEvent += () => eliminated = true;
+            elimination.Play();
+            var seen = new List<int>();
+            Engine.RunUntil(() => { int c = (int)Value(elimination, "m_count"); if (!seen.Contains(c)) seen.Add(c); return eliminated; }, 300);
+            Assert.Equal(new[] { 3, 2, 1, 0, -1 }, seen);
+            Assert.False(elimination.isActive);
+
+            Press(KeyCode.Escape);
+            ((UIInGameMenuContext)top).OnEndRaceClick();
+            Assert.True(Engine.RunUntil(() => States.current is GarageGUIState, 300));
         }
     }
 }
