@@ -24,6 +24,7 @@ namespace Host
             Steamworks.SteamStandIn.Reset();
             FMODUnity.RuntimeManager.StandInReset();
             PelvaLix.Simulator.ResetAll();
+            InputManager.settings = new InputSettings();
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
         }
@@ -46,6 +47,9 @@ namespace Host
             services.AddComponent<SoundController>();
             services.AddComponent<KeepAliveManager>();
             services.AddComponent<NavigationInputModule>();
+
+            // Steam is up before the scene wakes: InputManager.Awake loads input_<player hash>.cfg.
+            GameOverlay.Overlay.Create();
 
             // InputManager.Awake resolves the force-feedback support, so both are registered before the object wakes.
             GameObject input = Persistent("InputManager");
