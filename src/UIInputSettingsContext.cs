@@ -490,7 +490,7 @@ public class UIInputSettingsContext : Binding.Base.BaseBindingBehaviourTarget {
 
     public void ResetAdditional() {
         InputManager.settings.Params = new InputSettings.Parameters();
-        advancedSettingsList.UpdateList();
+        BuildAdvancedInputSettings();
     }
 
     #region AdvancedNavigate

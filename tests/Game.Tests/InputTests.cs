@@ -127,5 +127,104 @@ namespace Game.Tests
             Assert.Equal(1f, input.GetActionValue(ActionType.Accelerate));
             Assert.Equal("W", input.GetActionBinds(ActionType.Accelerate));
         }
-    }
+    
+        // What the settings panel's GoToInputSettings button does.
+        private static UIInputSettingsContext OpenInputSettings()
+        {
+            top.owner.HideStackAndPush<UIInputSettingsContext>();
+            Engine.RunFrames(3);
+            return Top<UIInputSettingsContext>();
+        }
+
+        private static SettingsDevicesList Devices(UIInputSettingsContext screen)
+        {
+            return screen.GetComponentInChildren<SettingsDevicesList>();
+        }
+
+        [Fact]
+        public void The_device_list_of_the_input_settings_follows_plugging_and_the_last_active_device()
+        {
+            Boot();
+            UIInputSettingsContext screen = OpenInputSettings();
+            SettingsDevicesList devices = Devices(screen);
+            Assert.Single(devices.items);
+            Assert.Equal("Keyboard", devices[0].deviceName);
+            Assert.True(devices[0].deviceActived);
+
+            Joystick pad = ReInput.controllers.ConnectJoystick("Xbox One For Windows", JoystickKind.Gamepad);
+            Engine.RunFrames(2);
+            Assert.Equal(2, devices.GetCount());
+            Assert.Equal("Xbox One For Windows", devices[1].deviceName);
+            Assert.Equal("Gamepad", devices[1].deviceType);
+            pad.SetAxis("Right Stick X", 0.5f);
+            Engine.RunFrames(2);
+            Assert.True(devices[1].deviceActived);
+            Assert.False(devices[0].deviceActived);
+
+            Press(KeyCode.DownArrow);
+            Assert.Equal(1, devices.selectedIndex);
+            ReInput.controllers.DisconnectJoystick(pad);
+            Engine.RunFrames(2);
+            Assert.Single(devices.items);
+            Assert.Same(ReInput.controllers.Keyboard, devices[0].controller);
+            Assert.Empty(m_exceptions);
+        }
+
+        [Fact]
+        public void The_advanced_input_settings_change_the_parameters_and_are_saved_when_the_screen_closes()
+        {
+            Boot();
+            int inputUpdates = 0;
+            GameEvents.OnGameSettingsInputUpdate.Subscribe(GameEventFlag.Global, e => inputUpdates++);
+            UIInputSettingsContext screen = OpenInputSettings();
+            Press(KeyCode.PageDown);
+            Assert.Equal(1, screen.categoryIndex.value);
+
+            // gearbox, clutch, assist, wheel angle, vibration, force, dead zone, then the five linearities
+            KeyCode[] change = { KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.LeftArrow,
+                KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.LeftArrow };
+            foreach (KeyCode key in change)
+            {
+                Press(key);
+                Press(KeyCode.DownArrow);
+            }
+            InputSettings.Parameters p = InputManager.settings.Params;
+            Assert.False(p.automaticGearboxEnabled);
+            Assert.False(p.automaticClutchEnabled);
+            Assert.Equal(2, inputUpdates);
+            Assert.Equal(PrefsModels.GlobalModel.SteeringAssist.AssistV1, DI.DependencyInjector.Resolve<GamePrefs>().globals.steeringAssistent);
+            Assert.Equal(ESteeringWheelAngle.Angle720, p.steeringWheelAngle);
+            Assert.False(p.vibrationEnabled);
+            Assert.Equal(0.9f, p.forceFeedback, 3);
+            Assert.Equal(0.1f, p.steeringDeadzone, 3);
+            Assert.Equal(new[] { 0.9f, 0.9f, 0.9f, 0.9f, 0.9f },
+                new[] { p.steeringLinearity, p.accLinearity, p.brakeLinearity, p.handbrakeLinearity, p.clutchLinearity }, new FloatNear());
+            Press(KeyCode.Escape);
+            Assert.IsType<UIMainMenuContext>(top);
+
+            // Next launch: the cfg and the globals bring the values back; Reset on the screen restores the defaults.
+            Engine.Reset();
+            Host.StartScene.Reset(dataPath);
+            Boot();
+            p = InputManager.settings.Params;
+            Assert.False(p.automaticGearboxEnabled);
+            Assert.Equal(ESteeringWheelAngle.Angle720, p.steeringWheelAngle);
+            Assert.Equal(0.9f, p.clutchLinearity, 3);
+            Assert.Equal(PrefsModels.GlobalModel.SteeringAssist.AssistV1, DI.DependencyInjector.Resolve<GamePrefs>().globals.steeringAssistent);
+            screen = OpenInputSettings();
+            Press(KeyCode.PageDown);
+            Assert.Equal(1, ((SwitchListSettingsItem)screen.advancedSettingsList[0]).index);
+            Press(KeyCode.Keypad4);
+            Assert.True(InputManager.settings.Params.automaticGearboxEnabled);
+            Assert.Equal(0, ((SwitchListSettingsItem)screen.advancedSettingsList[0]).index);
+            Assert.True(((ToggleListSettingsItem)screen.advancedSettingsList[4]).value);
+            Assert.Empty(m_exceptions);
+        }
+
+        private class FloatNear : IEqualityComparer<float>
+        {
+            public bool Equals(float a, float b) { return Mathf.Abs(a - b) < 0.001f; }
+            public int GetHashCode(float f) { return 0; }
+        }
+}
 }
