@@ -221,6 +221,74 @@ namespace Game.Tests
             Assert.Empty(m_exceptions);
         }
 
+        // Return on the device list opens the binds of the selected device.
+        private static UIInputBindsSettingsContext OpenBinds(int device = 0)
+        {
+            UIInputSettingsContext screen = OpenInputSettings();
+            Devices(screen).selectedIndex = device;
+            Press(KeyCode.Return);
+            return Top<UIInputBindsSettingsContext>();
+        }
+
+        private static SettingsInputList Rows(UIInputBindsSettingsContext binds)
+        {
+            return (SettingsInputList)PrefabRecipes.GetField(binds, "m_list");
+        }
+
+        [Fact]
+        public void A_typed_key_reaches_the_top_screens_hotkey_once_and_a_held_key_repeats()
+        {
+            Boot();
+            SettingsInputList rows = Rows(OpenBinds());
+            Assert.Equal(15, rows.GetCount());
+            Press(KeyCode.DownArrow, 30);
+            Assert.Equal(1, rows.selectedIndex);
+
+            // Held: the first repeat after 0.3 s, then every 0.08 s.
+            var times = new List<float>();
+            Engine.SetKey(KeyCode.DownArrow, true);
+            float down = Time.unscaledTime + Time.fixedDeltaTime;
+            for (int i = 0; i < 35; i++)
+            {
+                int before = rows.selectedIndex;
+                Engine.RunFrames(1);
+                if (rows.selectedIndex != before)
+                    times.Add(Time.unscaledTime);
+            }
+            Engine.SetKey(KeyCode.DownArrow, false);
+            Assert.Equal(5, times.Count);
+            Assert.InRange(times[1] - down, 0.299f, 0.321f);
+            for (int i = 2; i < times.Count; i++)
+                Assert.InRange(times[i] - times[i - 1], 0.079f, 0.101f);
+            Assert.Empty(m_exceptions);
+        }
+
+        [Fact]
+        public void Hotkeys_of_a_screen_are_blocked_under_a_dialog_and_while_an_input_field_has_focus()
+        {
+            Boot();
+            UIInputBindsSettingsContext binds = OpenBinds();
+            SettingsInputList rows = Rows(binds);
+            Press(KeyCode.Keypad4);
+            Assert.IsAssignableFrom<UIBaseDialogContext>(top);
+            Press(KeyCode.DownArrow);
+            Assert.Equal(0, rows.selectedIndex);
+            Press(KeyCode.Escape);
+            Assert.Same(binds, top);
+            Press(KeyCode.DownArrow);
+            Assert.Equal(1, rows.selectedIndex);
+
+            var field = new GameObject("field", typeof(RectTransform)).AddComponent<TMPro.TMP_InputField>();
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(field.gameObject);
+            Assert.True(field.isFocused);
+            Press(KeyCode.DownArrow);
+            Assert.Equal(1, rows.selectedIndex);
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
+            Press(KeyCode.DownArrow);
+            Assert.Equal(2, rows.selectedIndex);
+            Assert.Empty(m_exceptions);
+        }
+
         private class FloatNear : IEqualityComparer<float>
         {
             public bool Equals(float a, float b) { return Mathf.Abs(a - b) < 0.001f; }
