@@ -15,27 +15,25 @@ namespace Game.Tests
         public void Explore()
         {
             Boot();
-            var menu = Top<UIMainMenuContext>();
-            menu.OnSwitchToSettings();
+            top.owner.HideStackAndPush<UIInputSettingsContext>();
             Engine.RunFrames(3);
-            o.WriteLine("panel: " + (menu.settingsBtnsPanel != null));
-            menu.owner.HideStackAndPush<UIInputSettingsContext>();
-            Engine.RunFrames(5);
-            o.WriteLine(Host.ScreenPrinter.Print());
-            var ctx = Top<UIInputSettingsContext>();
-            var list = ctx.GetComponentInChildren<SettingsDevicesList>();
-            o.WriteLine("devices " + list.GetCount() + " sel " + list.selectedIndex);
-            var pad = ReInput.controllers.ConnectJoystick("Xbox One For Windows", JoystickKind.Gamepad);
-            Engine.RunFrames(3);
-            o.WriteLine("devices " + list.GetCount() + " sel " + list.selectedIndex);
-            Press(KeyCode.DownArrow);
-            o.WriteLine("devices " + list.GetCount() + " sel " + list.selectedIndex);
-            ReInput.controllers.DisconnectJoystick(pad);
-            Engine.RunFrames(3);
-            o.WriteLine("devices " + list.GetCount() + " sel " + list.selectedIndex);
             Press(KeyCode.Return);
-            Engine.RunFrames(3);
-            o.WriteLine(Host.ScreenPrinter.Print());
+            Press(KeyCode.Return);
+            Press(KeyCode.I);
+            o.WriteLine("after I top " + top.GetType().Name);
+            var f = typeof(HotkeyManager).GetField("m_ownerStack", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            foreach (var c in (System.Collections.IList)f.GetValue(null)) o.WriteLine(" owner " + c);
+            var hk = typeof(HotkeyManager).GetField("m_activeHotkeys", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            foreach (var a in (System.Collections.IList)hk.GetValue(null)) {
+                var t = a.GetType().GetField("type").GetValue(a);
+                var nodes = (System.Collections.IList)a.GetType().GetField("nodes").GetValue(a);
+                foreach (var n in nodes) o.WriteLine(" hk " + t + " " + n.GetType().GetField("owner").GetValue(n) + " el " + n.GetType().GetField("elementOwner").GetValue(n));
+            }
+            o.WriteLine("locked " + InputManager.IsInputLocked());
+            Press(KeyCode.Return);
+            o.WriteLine("top " + top.GetType().Name + " ts " + Time.timeScale + " sleeping " + HotkeyManager.IsSleeping());
+            Engine.PressKey(KeyCode.Escape);
+            for (int i = 0; i < 40; i++) { Engine.RunFrames(1); o.WriteLine(i + " top " + top.GetType().Name + " sleeping " + HotkeyManager.IsSleeping() + " t " + Time.unscaledTime); }
         }
     }
 }

@@ -289,6 +289,79 @@ namespace Game.Tests
             Assert.Empty(m_exceptions);
         }
 
+        private static string Bound(SettingsInputList rows, int row)
+        {
+            rows[row].UpdateBindsName();
+            return rows[row].GetElementName();
+        }
+
+        [Fact]
+        public void Binding_a_key_by_pressing_it_with_refusal_of_a_busy_key_clearing_and_device_reset()
+        {
+            Boot();
+            SettingsInputList rows = Rows(OpenBinds());
+            Assert.Equal("W", Bound(rows, 0));
+
+            // Accelerate: Return opens the polling dialog, the next key pressed is bound.
+            Press(KeyCode.Return);
+            Assert.IsType<UIPollingInputDialogContext>(top);
+            Press(KeyCode.I);
+            Assert.IsType<UIInputBindsSettingsContext>(top);
+            Assert.True(HotkeyManager.IsSleeping());
+            Engine.RunSeconds(0.3f);
+            Assert.Equal("I", Bound(rows, 0));
+            Hold(KeyCode.W, true);
+            Assert.Equal(0f, input.GetActionValue(ActionType.Accelerate));
+            Hold(KeyCode.W, false);
+
+            // Escape leaves the bind as it was.
+            Press(KeyCode.Return);
+            Assert.IsType<UIPollingInputDialogContext>(top);
+            Press(KeyCode.Escape);
+            Assert.IsType<UIInputBindsSettingsContext>(top);
+            Assert.Equal("I", Bound(rows, 0));
+            Engine.RunSeconds(0.5f);
+
+            // Brake on D (bound to steering right): refused, refused again too soon (0.04 s) and too late (3.1 s),
+            // taken on a second press 0.5 s after the last.
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
+            var dialog = Top<UIPollingInputDialogContext>();
+            var busy = (Binding.Base.Property<string>)PrefabRecipes.GetField(dialog, "replaceText");
+            Press(KeyCode.D, 2);
+            Assert.NotEqual("", busy.value);
+            Press(KeyCode.D, 2);
+            Engine.RunSeconds(3.1f);
+            Press(KeyCode.D, 2);
+            Assert.Same(dialog, top);
+            Assert.Equal("S", Bound(rows, 1));
+            Engine.RunSeconds(0.5f);
+            Press(KeyCode.D);
+            Assert.IsType<UIInputBindsSettingsContext>(top);
+            Assert.Equal("D", Bound(rows, 1));
+            Engine.RunSeconds(0.5f);
+            Assert.Equal("", Bound(rows, 3));
+            Hold(KeyCode.D, true);
+            Assert.Equal(1f, input.GetActionValue(ActionType.Brake));
+            Assert.Equal(0f, input.GetActionValue(ActionType.Turn));
+            Hold(KeyCode.D, false);
+
+            // X clears the selected bind.
+            Press(KeyCode.X);
+            Assert.Equal("", Bound(rows, 1));
+            Assert.Equal("NONE", input.GetActionBinds(ActionType.Brake));
+
+            // Reset (DPad left) asks first; OK brings the defaults back.
+            Press(KeyCode.Keypad4);
+            Press(KeyCode.RightArrow);
+            Press(KeyCode.Return);
+            Assert.IsType<UIInputBindsSettingsContext>(top);
+            Assert.Equal("W", input.GetActionBinds(ActionType.Accelerate));
+            Assert.Equal("S", input.GetActionBinds(ActionType.Brake));
+            Assert.Equal("W", Bound(rows, 0));
+            Assert.Empty(m_exceptions);
+        }
+
         private class FloatNear : IEqualityComparer<float>
         {
             public bool Equals(float a, float b) { return Mathf.Abs(a - b) < 0.001f; }
