@@ -25,6 +25,7 @@ namespace Host
             FMODUnity.RuntimeManager.StandInReset();
             PelvaLix.Simulator.ResetAll();
             InputManager.settings = new InputSettings();
+            HotkeyManager.Sleep(0f);
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
         }

@@ -45,7 +45,7 @@ public class UIInputBindsSettingsContext : BaseBindingBehaviourTarget
 
     void OnControllerDisconnected(ControllerStatusChangedEventArgs args)
     {
-        if (m_controller.id == args.controllerId)
+        if (isActive && m_controller.type == args.controllerType && m_controller.id == args.controllerId)
         {
             var ds = m_controller.GetExtension<IDualShock4Extension>();
             var deviceName = args.name;

@@ -150,6 +150,10 @@ namespace Game.Tests
             Assert.Single(devices.items);
             Assert.Equal("Keyboard", devices[0].deviceName);
             Assert.True(devices[0].deviceActived);
+            Press(KeyCode.Return);
+            Assert.IsType<UIInputBindsSettingsContext>(top);
+            Press(KeyCode.Escape);
+            Assert.Same(screen, top);
 
             Joystick pad = ReInput.controllers.ConnectJoystick("Xbox One For Windows", JoystickKind.Gamepad);
             Engine.RunFrames(2);
@@ -167,6 +171,7 @@ namespace Game.Tests
             Engine.RunFrames(2);
             Assert.Single(devices.items);
             Assert.Same(ReInput.controllers.Keyboard, devices[0].controller);
+            Assert.Same(screen, top);
             Assert.Empty(m_exceptions);
         }
 
@@ -359,6 +364,64 @@ namespace Game.Tests
             Assert.Equal("W", input.GetActionBinds(ActionType.Accelerate));
             Assert.Equal("S", input.GetActionBinds(ActionType.Brake));
             Assert.Equal("W", Bound(rows, 0));
+            Assert.Empty(m_exceptions);
+        }
+
+        [Fact]
+        public void Calibrating_a_wheel_axis_records_its_range_and_inverts_it_and_another_axis_can_be_picked()
+        {
+            Boot();
+            Joystick wheel = ReInput.controllers.ConnectJoystick("Thrustmaster T300RS", JoystickKind.Wheel, false);
+            Engine.RunFrames(2);
+            SettingsInputList rows = Rows(OpenBinds(1));
+            Assert.Equal("Wheel", Bound(rows, 2));
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.DownArrow);
+
+            // Y opens the calibration of the selected axis; X starts and ends recording.
+            Press(KeyCode.Y);
+            var calibration = Top<UICalibrationInputDialogContext>();
+            Press(KeyCode.X);
+            Assert.True(calibration.calibrationMode.value);
+            wheel.SetAxis("Wheel", -0.8f);
+            Engine.RunFrames(2);
+            wheel.SetAxis("Wheel", 0.6f);
+            Engine.RunFrames(2);
+            Press(KeyCode.X);
+            Assert.False(calibration.calibrationMode.value);
+            Assert.Equal(-800f, calibration.min.value);
+            Assert.Equal(600f, calibration.max.value);
+            Assert.Equal(1f, input.GetActionValue(ActionType.Turn), 3);
+            wheel.SetAxis("Wheel", -0.1f);
+            Engine.RunFrames(2);
+            Assert.Equal(0f, input.GetActionValue(ActionType.Turn), 3);
+
+            Press(KeyCode.Y);
+            Assert.True(calibration.invert.value);
+            wheel.SetAxis("Wheel", 0.6f);
+            Engine.RunFrames(2);
+            Assert.Equal(-1f, input.GetActionValue(ActionType.Turn), 3);
+            Press(KeyCode.Escape);
+            Assert.IsType<UIInputBindsSettingsContext>(top);
+
+            // DPad right lists every axis with its live value; Return binds the selected one (Accelerate on the clutch pedal).
+            Press(KeyCode.UpArrow);
+            Press(KeyCode.UpArrow);
+            Press(KeyCode.Keypad6);
+            var picker = Top<UISelectAxisContext>();
+            int clutch = picker.list.items.FindIndex(a => a.device == wheel && a.title == "Clutch");
+            wheel.SetAxis("Clutch", 0.25f);
+            Engine.RunFrames(2);
+            Assert.Equal(250, picker.list[clutch].currentAxis);
+            Assert.Equal(-1, picker.list.selectedIndex);
+            for (int i = 0; i <= clutch; i++)
+                Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
+            Assert.IsType<UIInputBindsSettingsContext>(top);
+            Assert.Equal("Clutch", Bound(rows, 0));
+            wheel.SetAxis("Clutch", 1f);
+            Engine.RunFrames(2);
+            Assert.Equal(1f, input.GetActionValue(ActionType.Accelerate));
             Assert.Empty(m_exceptions);
         }
 
