@@ -489,7 +489,7 @@ public class UIInputSettingsContext : Binding.Base.BaseBindingBehaviourTarget {
     }
 
     public void ResetAdditional() {
-        InputManager.settings.Params = new InputSettings.Parameters();
+        InputManager.settings.Params.Reset();
         BuildAdvancedInputSettings();
     }
 

@@ -32,6 +32,24 @@ namespace GameInput
 
             public event System.Action SteeringWheelAngleChanged;
 
+            // Back to the defaults in place: the subscribers of this object (the wheel's range) stay and hear the angle.
+            public void Reset()
+            {
+                var d = new Parameters();
+                vibrationEnabled = d.vibrationEnabled;
+                feedbackEnabled = d.feedbackEnabled;
+                forceFeedback = d.forceFeedback;
+                automaticGearboxEnabled = d.automaticGearboxEnabled;
+                automaticClutchEnabled = d.automaticClutchEnabled;
+                steeringDeadzone = d.steeringDeadzone;
+                steeringLinearity = d.steeringLinearity;
+                accLinearity = d.accLinearity;
+                brakeLinearity = d.brakeLinearity;
+                clutchLinearity = d.clutchLinearity;
+                handbrakeLinearity = d.handbrakeLinearity;
+                steeringWheelAngle = d.steeringWheelAngle;
+            }
+
             [JsonSerialize]
             public ESteeringWheelAngle steeringWheelAngle
             {
