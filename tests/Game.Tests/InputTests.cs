@@ -425,6 +425,40 @@ namespace Game.Tests
             Assert.Empty(m_exceptions);
         }
 
+        [Fact]
+        public void The_input_overlay_shows_the_action_values_against_the_car_on_r_input()
+        {
+            Boot();
+            Top<UIMainMenuContext>().GoToTraining();
+            Engine.RunFrames(3);
+            Press(KeyCode.Return);
+            Assert.True(Engine.RunUntil(() => States.current is BaseRaceState, 3000));
+            ContextOwner owner = ((BaseGameState)States.current).contextOwner;
+            // Shown once (as a HUD would) it registers r_input and hides while the cvar is off.
+            owner.Add<UIInputOverlayContext>();
+            Engine.RunFrames(1);
+            Assert.False(owner.IsActive<UIInputOverlayContext>());
+
+            GameConsole.UserCommand("r_input 1", false);
+            Engine.SetKey(KeyCode.W, true);
+            Engine.SetKey(KeyCode.D, true);
+            Engine.RunFrames(10);
+            Assert.True(owner.IsActive<UIInputOverlayContext>());
+            var overlay = owner.Get<UIInputOverlayContext>();
+            Assert.Equal(1f, overlay.accel.value);
+            Assert.Equal(1f, overlay.steer.value);
+            Assert.Equal(1f, overlay.accelI.value);
+            Assert.True(overlay.steerLI.value > 0f);
+            Assert.False(overlay.momentVisible.value);
+            Engine.SetKey(KeyCode.W, false);
+            Engine.SetKey(KeyCode.D, false);
+
+            GameConsole.UserCommand("r_input 0", false);
+            Engine.RunFrames(1);
+            Assert.False(owner.IsActive<UIInputOverlayContext>());
+            Assert.Empty(m_exceptions);
+        }
+
         private class FloatNear : IEqualityComparer<float>
         {
             public bool Equals(float a, float b) { return Mathf.Abs(a - b) < 0.001f; }
