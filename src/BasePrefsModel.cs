@@ -73,6 +73,13 @@ public abstract class BasePrefsModel
         }
     }
 
+    // Drops the queue and the lock (a new set of models starts).
+    public static void ForgetQueuedSaves()
+    {
+        s_queuedSaves.Clear();
+        s_savesLocked = false;
+    }
+
     public virtual void Load()
     {
         string main = CryptoPlayerPrefs.GetString(storageKey, null);

@@ -155,7 +155,10 @@ public abstract class BaseRaceModeState : BaseRaceState
     private void OnEarnedPoints(int points)
     {
         if (!m_raceOver && scoresDrift)
+        {
             currentDriftPoints += points;
+            m_prefs.stats.maxPointsPerDrift = Mathf.Max(m_prefs.stats.maxPointsPerDrift, points);
+        }
     }
 
     // Ends the race: banks the drift being driven, builds the award, stores the result, raises RaceEnd and shows

@@ -65,5 +65,6 @@ public class DriftRaceModeState : BaseRaceModeState
     protected override void CountRace()
     {
         m_prefs.stats.driftRacesPlayed++;
+        m_prefs.stats.averagePointsPerRace += (currentDriftPoints - m_prefs.stats.averagePointsPerRace) / m_prefs.stats.driftRacesPlayed;
     }
 }

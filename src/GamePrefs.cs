@@ -7,6 +7,9 @@ using PrefsModels;
 [SimpleJSON.JsonIgnore]
 public class GamePrefs
 {
+    // The prefs the last InitCoroutine built (the one the game stop flushes).
+    private static GamePrefs s_active;
+
     private readonly List<BasePrefsModel> m_models = new List<BasePrefsModel>();
 
     public GlobalModel globals { get; private set; }
@@ -37,8 +40,18 @@ public class GamePrefs
     public IEnumerator InitCoroutine()
     {
         isReady = false;
-        // Saves still queued by models of a previous run are written before those models are replaced.
-        BasePrefsModel.SaveAllQueries(false);
+        if (s_active == this)
+        {
+            // A restart: the models of the previous run are written before they are replaced (the session's play
+            // time, then the saves still queued).
+            FlushSaves(null);
+        }
+        else
+        {
+            // The first start: saves queued by models of another GamePrefs are not this player's.
+            BasePrefsModel.ForgetQueuedSaves();
+        }
+        s_active = this;
         m_models.Clear();
         // The models resolve GamePrefs while they are built: it must be this one (also on a restart).
         DI.DependencyInjector.Register(this);
@@ -83,6 +96,10 @@ public class GamePrefs
 
     private static void FlushSaves(GameEvents.EventInfo e)
     {
+        if (s_active != null && s_active.stats != null)
+        {
+            s_active.stats.Save();
+        }
         BasePrefsModel.SaveAllQueries(false);
     }
 

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 #if ENABLE_STEAMWORKS_NET
-using SocialPlatforms.Impl;
 #endif
 using UnityEngine.UI;
 

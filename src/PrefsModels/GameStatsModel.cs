@@ -1,11 +1,17 @@
 using System.Collections.Generic;
 using DB.Meta;
+using SimpleJSON;
+using UnityEngine;
 
 namespace PrefsModels
 {
     // Career statistics and best race results (GamePrefs.stats). Writers change the fields, then call Save().
+    // Each save also adds the play time of the session and hands the distance driven since the last save on to the
+    // platform stat Travel (km).
     public class GameStatsModel : BasePrefsModel
     {
+        private const float KM_PER_MILE = 1.60934f;
+
         // Best-result lists of one XDS track configuration (higher scores first).
         public class XDSRaceTop
         {
@@ -22,14 +28,26 @@ namespace PrefsModels
         public float maxPointsPerRace;
         public float maxPointsPerDrift;
         public float averagePointsPerRace;
-        public long timeInGame;
+        // seconds played up to m_sessionStart
+        private long m_timeInGame;
+
+        [JsonIgnore]
+        private float m_sessionStart;
+        // the part of the mileage already added to the Travel stat (the rest goes with a later save)
+        private float m_reportedMiles;
 
         public int cups
         {
             get { return cups1 + cups2 + cups3; }
         }
 
-        // car id -> distance driven
+        // Seconds played, this session included.
+        public long timeInGame
+        {
+            get { return m_timeInGame + (long)(Time.realtimeSinceStartup - m_sessionStart); }
+        }
+
+        // car id -> miles driven (the race speedometer counts them)
         public Dictionary<int, float> carMileage = new Dictionary<int, float>();
         // TrackMetaConfig.EncodeName(mode, scene) -> best XDS results
         public Dictionary<string, XDSRaceTop> xdsRaceTop = new Dictionary<string, XDSRaceTop>();
@@ -39,6 +57,39 @@ namespace PrefsModels
         public List<RaceResult> raceResults = new List<RaceResult>();
         // track id -> last race mode played there
         public Dictionary<int, RaceMode> lastRaceModeForTrack = new Dictionary<int, RaceMode>();
+
+        public override void PostLoad()
+        {
+            m_sessionStart = Time.realtimeSinceStartup;
+        }
+
+        public override void Save()
+        {
+            if (isSaveAllowed)
+            {
+                // whole seconds move to the saved total, the fraction stays with the session
+                long played = (long)(Time.realtimeSinceStartup - m_sessionStart);
+                m_timeInGame += played;
+                m_sessionStart += played;
+                float miles = TotalMiles();
+                if (miles > m_reportedMiles && !GameOverlay.Overlay.instance.isShut)
+                {
+                    StatsManager.AddToStat(StatsManager.EStats.Travel, (miles - m_reportedMiles) * KM_PER_MILE);
+                    m_reportedMiles = miles;
+                }
+            }
+            base.Save();
+        }
+
+        private float TotalMiles()
+        {
+            float miles = 0f;
+            foreach (float value in carMileage.Values)
+            {
+                miles += value;
+            }
+            return miles;
+        }
 
         public RaceResult GetRaceResult(int trackId, int carId, int profileId, RaceMode mode)
         {
