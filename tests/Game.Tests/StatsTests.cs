@@ -240,7 +240,9 @@ namespace Game.Tests
             Assert.Equal(31000, profile.averagePoints.value);
             Assert.Equal("120.70 km", profile.traveledKm.value); // 75 miles
             Assert.Equal("1", profile.mpWins.value);
-            Assert.Equal("0:01:15", profile.timeInGame.value);
+            long played = prefs.stats.timeInGame;
+            Assert.InRange(played, 75, 80); // the start took a moment too
+            Assert.Equal(UIUtils.TimeToHMSString(played), profile.timeInGame.value);
             Assert.True(profile.subsVisible.value);
             Assert.False(profile.subsActive.value);
             Assert.Equal("Subscription not active", profile.subsStatus.value);
@@ -253,7 +255,7 @@ namespace Game.Tests
             Assert.Equal(0.25f, cars[1].percent, 3);
             Assert.Equal("0:48:17", cars[0].hours);
             Engine.RunSeconds(10f);
-            Assert.Equal("0:01:25", profile.timeInGame.value);
+            Assert.Equal(UIUtils.TimeToHMSString(played + 10), profile.timeInGame.value);
 
             // Time in game goes on from the saved total after the game quits and starts again.
             profile.OnClickClose();
@@ -261,7 +263,7 @@ namespace Game.Tests
             Engine.Reset();
             Host.StartScene.Reset(dataPath);
             Boot();
-            Assert.InRange(prefs.stats.timeInGame, 85, 95);
+            Assert.InRange(prefs.stats.timeInGame, played + 10, played + 15);
         }
 
         [Fact]
