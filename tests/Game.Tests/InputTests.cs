@@ -261,10 +261,30 @@ namespace Game.Tests
                     times.Add(Time.unscaledTime);
             }
             Engine.SetKey(KeyCode.DownArrow, false);
+            Engine.RunFrames(2);
             Assert.Equal(5, times.Count);
             Assert.InRange(times[1] - down, 0.299f, 0.321f);
             for (int i = 2; i < times.Count; i++)
                 Assert.InRange(times[i] - times[i - 1], 0.079f, 0.101f);
+
+            // A gamepad stick presses past 0.8 and releases under 0.6; its D-pad stands in for the stick.
+            Joystick pad = ReInput.controllers.ConnectJoystick("Xbox One For Windows", JoystickKind.Gamepad);
+            int at = rows.selectedIndex;
+            pad.SetAxis("Left Stick Y", -1f);
+            Engine.RunFrames(3);
+            pad.SetAxis("Left Stick Y", -0.7f);
+            Engine.RunFrames(3);
+            pad.SetAxis("Left Stick Y", -0.9f);
+            Engine.RunFrames(3);
+            Assert.Equal(at + 1, rows.selectedIndex);
+            pad.SetAxis("Left Stick Y", -0.5f);
+            Engine.RunFrames(3);
+            pad.SetAxis("Left Stick Y", -0.9f);
+            Engine.RunFrames(3);
+            pad.SetAxis("Left Stick Y", 0f);
+            pad.SetButton("D-Pad Down", true);
+            Engine.RunFrames(3);
+            Assert.Equal(at + 3, rows.selectedIndex);
             Assert.Empty(m_exceptions);
         }
 
@@ -350,6 +370,17 @@ namespace Game.Tests
             Assert.Equal(1f, input.GetActionValue(ActionType.Brake));
             Assert.Equal(0f, input.GetActionValue(ActionType.Turn));
             Hold(KeyCode.D, false);
+
+            // The left half of steering takes a key of its own.
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
+            Press(KeyCode.J);
+            Assert.Equal("J", Bound(rows, 2));
+            Hold(KeyCode.J, true);
+            Assert.Equal(-1f, input.GetActionValue(ActionType.Turn));
+            Hold(KeyCode.J, false);
+            Engine.RunSeconds(0.5f);
+            Press(KeyCode.UpArrow);
 
             // X clears the selected bind.
             Press(KeyCode.X);
