@@ -24,6 +24,7 @@ namespace Host
             Steamworks.SteamStandIn.Reset();
             FMODUnity.RuntimeManager.StandInReset();
             PelvaLix.Simulator.ResetAll();
+            LocalizationService.ClearData();
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
         }

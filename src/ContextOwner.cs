@@ -261,6 +261,7 @@ public class ContextOwner
             return;
         }
 
+        int index = m_shown.IndexOf(shown);
         m_shown.Remove(shown);
         try
         {
@@ -268,7 +269,7 @@ public class ContextOwner
         }
         finally
         {
-            RestoreStackHiddenBy(context);
+            RestoreStackHiddenBy(context, index);
             CheckTopChanged();
         }
     }
@@ -284,7 +285,8 @@ public class ContextOwner
 
     // ---- internals ----
 
-    private BaseContext Show(BaseContext context, bool stacked)
+    // insertAt: the place in the shown list (restoring a hidden stack under what was shown after its page).
+    private BaseContext Show(BaseContext context, bool stacked, int insertAt = -1)
     {
         if (context == null)
             return null;
@@ -306,7 +308,10 @@ public class ContextOwner
         }
 
         shown = new Shown { context = context, stacked = stacked };
-        m_shown.Add(shown);
+        if (insertAt >= 0 && insertAt < m_shown.Count)
+            m_shown.Insert(insertAt, shown);
+        else
+            m_shown.Add(shown);
         context.transform.SetAsLastSibling();
 
         if (context.isActive)
@@ -358,18 +363,26 @@ public class ContextOwner
         }
     }
 
-    private void RestoreStackHiddenBy(BaseContext page)
+    // The hidden contexts come back where the page was: under what was shown after it (a dialog it opened).
+    private void RestoreStackHiddenBy(BaseContext page, int index)
     {
         HiddenStack record = m_hiddenStacks.Find(r => r.page == page);
         if (record == null)
             return;
 
         m_hiddenStacks.Remove(record);
+        index = Mathf.Min(index, m_shown.Count);
+        bool under = index < m_shown.Count;
         foreach (Shown shown in record.hidden)
         {
             if (shown.context != null && !shown.context.isActive)
-                Show(shown.context, shown.stacked);
+                Show(shown.context, shown.stacked, index++);
         }
+
+        // the top stays the last to take hotkeys and navigation
+        BaseContext top = topContext;
+        if (under && top != null && !record.hidden.Exists(s => s.context == top))
+            top.ResumeInput();
     }
 
     // A context hidden explicitly while it waits in a hidden stack does not come back; if it had hidden a stack

@@ -7,7 +7,8 @@ using UnityEngine;
 
 // Debug console: console variables (cvars) read through the typed indexers Bool/Int/Float/String, commands registered
 // with SetCmd, a command line ("name args": runs the command and/or sets the cvar), its history and Tab completion,
-// and the display lines the console screen shows. Cvars whose name starts with '#' are kept in PlayerPrefs.
+// and the display lines the console screen shows. Cvars whose name starts with '#', and the options in m_archived,
+// are kept in PlayerPrefs.
 public static class GameConsole
 {
     [Flags]
@@ -61,6 +62,9 @@ public static class GameConsole
         { "cl_allowselfchallenge", "0" },
         { "cl_collisions", "1" },
     };
+
+    // Options the settings screen keeps in cvars: saved like the '#' ones.
+    private static readonly HashSet<string> m_archived = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "r_fov", "r_fov_cockpit" };
 
     private static readonly Dictionary<string, string> m_cvars = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
     private static readonly Dictionary<string, Command> m_commands = new Dictionary<string, Command>(StringComparer.OrdinalIgnoreCase);
@@ -270,7 +274,7 @@ public static class GameConsole
 
     private static bool IsPersistent(string name)
     {
-        return name.Length > 0 && name[0] == '#';
+        return name.Length > 0 && name[0] == '#' || m_archived.Contains(name);
     }
 
     private static bool IsCvar(string name)

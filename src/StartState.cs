@@ -2,7 +2,8 @@ using System.Collections;
 using UnityEngine;
 
 // First state of the game (and of a restart): shows the splash, starts the platform overlay, prepares the player and
-// the saved prefs, starts the stats and the game engine, then changes to the garage (which fades the splash).
+// the saved prefs (applying the saved options), starts the stats and the game engine, then changes to the garage
+// (which fades the splash).
 public class StartState : BaseGameState
 {
     private Coroutine m_boot;
@@ -44,6 +45,10 @@ public class StartState : BaseGameState
 
         UIStartScreen.SetStatusText(LocalizationKeys.start_status_profile.Localized());
         yield return StartCoroutine(GameOverlay.Overlay.PreparePlayer());
+
+        // the saved options take effect: effects volume and camera options, then the graphics
+        DI.DependencyInjector.Resolve<GamePrefs>().globals.Apply();
+        DI.DependencyInjector.Resolve<GraphicsQuality>().ApplySettings();
 
         StatsManager.Init();
         GameEvents.GameEngineStart();
