@@ -158,7 +158,8 @@ public class ContextOwner
             Hide(top);
     }
 
-    // Offers Escape to the shown contexts from the top down; a modal (hotkey blocker) context stops it.
+    // Offers Escape to the shown contexts from the top down. A modal (hotkey blocker) context keeps it: its own cancel
+    // key (Escape is also NavCancelBtnB) answers it, and the state must not go back or ask to quit as well.
     public bool HandleEscape()
     {
         Prune();
@@ -173,7 +174,7 @@ public class ContextOwner
                 return true;
 
             if (context.IsHotkeyBlocker())
-                return false;
+                return true;
         }
         return false;
     }

@@ -482,7 +482,7 @@ public class UIGeneralSettingsContext : BaseBindingBehaviourTarget
         m_graphicsQuality.fullscreen = m_fullscreen.value;
         m_graphicsQuality.resolution = GetResolution();
 
-        bool isDirty = false;
+        bool isDirty = m_fullscreen.value != Screen.fullScreen || !GetResolution().Equals(new PrefsModels.GraphicSettings.ResolutionInfo(Screen.width, Screen.height));
         for (int i = 0; i < m_itemList.Count; i++)
         {
             var item = m_itemList[i];

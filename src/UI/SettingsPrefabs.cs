@@ -1,12 +1,13 @@
 using System;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.UI;
 
 namespace UI
 {
     // The prefabs of the settings hub (see PrefabRecipes): the panel of settings buttons, a column of ElementNavigate
     // buttons each wired to its handler, sits inside the settings screen of the pause menu and on the settings page
-    // of the main menu.
+    // of the main menu; the credits are a scroll view over a text far taller than the view.
     public static class SettingsPrefabs
     {
         [PrefabRecipe(typeof(UISettingsButtonsPanelContext))]
@@ -40,6 +41,13 @@ namespace UI
         private static void SettingsScreen(UISettingsContext screen)
         {
             PrefabRecipes.AddChild<UISettingsButtonsPanelContext>(screen, "SettingsButtonsPanel");
+        }
+
+        [PrefabRecipe(typeof(UICreditsListContext))]
+        private static void Credits(UICreditsListContext credits)
+        {
+            ScrollRect scroll = (ScrollRect)PrefabRecipes.GetField(credits, "m_scrollView");
+            scroll.content.sizeDelta = new Vector2(0f, 3000f);
         }
 
         // Only the settings page of the main menu. Its container is active while the settings tab is selected

@@ -24,8 +24,12 @@ namespace Binding.Base
             get { return m_selectedItem; }
             set
             {
+                // one control selected at a time: selecting another deselects the previous one
+                ElementNavigate previous = selectedNavigate;
                 m_selectedItem = value;
                 m_selectedNavigate = value != null ? value.GetComponent<ElementNavigate>() : null;
+                if (previous != null && previous != m_selectedNavigate && previous.selected)
+                    previous.Deselect(false);
             }
         }
 
