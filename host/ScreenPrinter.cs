@@ -124,6 +124,9 @@ namespace Host
                 StringBuilder row = new StringBuilder();
                 AppendValues(row, items[i], "");
                 string line = row.ToString().Replace(Environment.NewLine, "; ").TrimEnd(' ', ';');
+                BaseListSettingsItem setting = items[i] as BaseListSettingsItem;
+                if (setting != null)
+                    line = setting.title + " = " + setting.GetCurrentValueTitle();
                 text.Append(indent).Append("  [").Append(i).Append("] ").AppendLine(line.Length > 0 ? line : items[i].ToString());
             }
         }

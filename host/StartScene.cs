@@ -24,6 +24,7 @@ namespace Host
             Steamworks.SteamStandIn.Reset();
             FMODUnity.RuntimeManager.StandInReset();
             PelvaLix.Simulator.ResetAll();
+            LocalizationService.ClearData();
             InputManager.settings = new InputSettings();
             HotkeyManager.Sleep(0f);
             Directory.CreateDirectory(persistentDataPath);
