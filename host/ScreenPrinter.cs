@@ -127,6 +127,12 @@ namespace Host
                 BaseListSettingsItem setting = items[i] as BaseListSettingsItem;
                 if (setting != null)
                     line = setting.title + " = " + setting.GetCurrentValueTitle();
+                InputSettingsListItem bind = items[i] as InputSettingsListItem;
+                if (bind != null)
+                    line = bind.title + " = " + bind.GetElementName();
+                SettingsDeviceItemViewModel device = items[i] as SettingsDeviceItemViewModel;
+                if (device != null)
+                    line = device.deviceName + " (" + device.deviceType + (device.deviceActived ? ", active)" : ")");
                 text.Append(indent).Append("  [").Append(i).Append("] ").AppendLine(line.Length > 0 ? line : items[i].ToString());
             }
         }

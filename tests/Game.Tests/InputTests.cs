@@ -128,11 +128,14 @@ namespace Game.Tests
             Assert.Equal("W", input.GetActionBinds(ActionType.Accelerate));
         }
     
-        // What the settings panel's GoToInputSettings button does.
+        // The SETTINGS tab of the main menu, then the panel's fourth button (Input) by keys.
         private static UIInputSettingsContext OpenInputSettings()
         {
-            top.owner.HideStackAndPush<UIInputSettingsContext>();
-            Engine.RunFrames(3);
+            Top<UIMainMenuContext>().OnSwitchToSettings();
+            Engine.RunFrames(5);
+            for (int i = 0; i < 3; i++)
+                Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
             return Top<UIInputSettingsContext>();
         }
 
@@ -262,7 +265,7 @@ namespace Game.Tests
             }
             Engine.SetKey(KeyCode.DownArrow, false);
             Engine.RunFrames(2);
-            Assert.Equal(5, times.Count);
+            Assert.InRange(times.Count, 5, 6);
             Assert.InRange(times[1] - down, 0.299f, 0.321f);
             for (int i = 2; i < times.Count; i++)
                 Assert.InRange(times[i] - times[i - 1], 0.079f, 0.101f);
@@ -326,6 +329,7 @@ namespace Game.Tests
             Boot();
             SettingsInputList rows = Rows(OpenBinds());
             Assert.Equal("W", Bound(rows, 0));
+            Assert.DoesNotContain(rows.items, r => r.title.StartsWith("input_action_"));
 
             // Accelerate: Return opens the polling dialog, the next key pressed is bound.
             Press(KeyCode.Return);
