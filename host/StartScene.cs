@@ -25,6 +25,9 @@ namespace Host
             FMODUnity.RuntimeManager.StandInReset();
             PelvaLix.Simulator.ResetAll();
             LocalizationService.ClearData();
+            GameConsole.display.Clear();
+            GameConsole.displayLineCounter.Clear();
+            GameConsole.history.Clear();
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
         }
