@@ -25,6 +25,9 @@ namespace Host
             FMODUnity.RuntimeManager.StandInReset();
             PelvaLix.Simulator.ResetAll();
             LocalizationService.ClearData();
+            GameConsole.display.Clear();
+            GameConsole.displayLineCounter.Clear();
+            GameConsole.history.Clear();
             InputManager.settings = new InputSettings();
             HotkeyManager.Sleep(0f);
             Directory.CreateDirectory(persistentDataPath);
