@@ -63,20 +63,9 @@ public abstract class BaseRaceModeState : BaseRaceState
             PlayerCarControl.instance.SetBlockControl(false);
         m_flow = m_flow ?? new RaceHudFlow(this);
         if (m_flow.ShowLoadingScreen(ForceContinuePlay))
-        {
             startPlayPressed = false;
-            if (PlayerCarControl.instance != null)
-                PlayerCarControl.instance.SetBlockControl(true);
-        }
         m_flow.Begin();
         ShowHud();
-    }
-
-    public override void ForceContinuePlay()
-    {
-        base.ForceContinuePlay();
-        if (PlayerCarControl.instance != null && !m_raceOver)
-            PlayerCarControl.instance.SetBlockControl(false);
     }
 
     public override void OnExit()
@@ -107,9 +96,10 @@ public abstract class BaseRaceModeState : BaseRaceState
     {
     }
 
+    // The player ends the race (pause menu): the results come at once, without the finish banner.
     public override void ForceFinishRace()
     {
-        EndRace(true, false);
+        EndRace(true, false, false);
     }
 
     public override void RestartRace()
@@ -186,7 +176,7 @@ public abstract class BaseRaceModeState : BaseRaceState
 
     // Ends the race: banks the drift being driven, builds the award, stores the result, raises RaceEnd and shows
     // the result screen. completed = a finished (not cancelled) race.
-    protected void EndRace(bool completed, bool outOfTime)
+    protected void EndRace(bool completed, bool outOfTime, bool banner = true)
     {
         if (m_raceOver)
             return;
@@ -205,7 +195,7 @@ public abstract class BaseRaceModeState : BaseRaceState
             GameEvents.RaceCupEarned(new GameEvents.CupInfo(award.cupIndex));
         GameEvents.RaceEnd(completed, award);
         if (m_flow != null)
-            m_flow.Finish(outOfTime, () => ShowResult(award));
+            m_flow.Finish(outOfTime, banner, () => ShowResult(award));
         else
             ShowResult(award);
     }

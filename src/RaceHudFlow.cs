@@ -40,15 +40,20 @@ public class RaceHudFlow
             return;
         if (car != null && checkpoints != null)
             owner.Add<UIHUDMiniMapContext>().Init(car, checkpoints);
-        StartCountdown();
+        // an XDS run is started by its own car pick and countdown
+        if (!isXDS)
+            StartCountdown();
     }
 
+    private bool isXDS => m_state.raceMode == RaceMode.XDS;
+
     // The loading screen of a normal load: the race's track, mode, car, best result and cup norms; the player's
-    // continue starts the race. A quick load (restart) goes on by itself. True when it waits for the player.
+    // continue lets the rolling start count down. A quick load (restart) goes on by itself; an XDS run opens on its
+    // car pick instead. True when it waits for the player.
     public bool ShowLoadingScreen(Action onContinue)
     {
         LoadRaceState load = States.State<LoadRaceState>();
-        if (owner == null || load == null || load.currentArgs == null)
+        if (owner == null || load == null || load.currentArgs == null || isXDS)
             return false;
         UILoadingScreenContext loading = owner.Push<UILoadingScreenContext>();
         loading.autoContinue = load.currentArgs.loadingType == LoadRaceState.StartArgs.LoadingType.Quick;
@@ -69,18 +74,23 @@ public class RaceHudFlow
             m_recorder.Stop();
     }
 
-    // The race is over: the recording stops, the finish (or time-out) banner plays, then showResult.
-    public void Finish(bool outOfTime, Action showResult)
+    // The race is over: the recording stops, the finish (or time-out) banner plays, then showResult. Without the
+    // banner (the player ended the race; an XDS run, whose judge holds its result) the results come at once.
+    public void Finish(bool outOfTime, bool banner, Action showResult)
     {
         if (m_recorder != null)
             m_recorder.Stop();
-        if (owner == null)
+        if (owner != null && owner.IsActive<UICountDownContext>())
+        {
+            UICountDownContext countdown = owner.Get<UICountDownContext>();
+            countdown.Stop();
+            countdown.Hide();
+        }
+        if (owner == null || !banner || isXDS)
         {
             showResult();
             return;
         }
-        if (owner.IsActive<UICountDownContext>())
-            owner.Get<UICountDownContext>().Stop();
         UIFinishContext finish = owner.Add<UIFinishContext>();
         finish.onFinishedEvent += showResult;
         finish.Play(outOfTime);
@@ -105,7 +115,8 @@ public class RaceHudFlow
             m_recorder.Stop();
         if (owner != null && owner.IsActive<UIFinishContext>())
             owner.Get<UIFinishContext>().Stop();
-        StartCountdown();
+        if (!isXDS)
+            StartCountdown();
         var map = owner != null ? owner.Get<UIHUDMiniMapContext>() : null;
         if (map != null)
             map.ResetZones();

@@ -94,10 +94,7 @@ namespace Game.Tests
                 new[] { loading.trackName.value, loading.modeName.value, loading.carName.value, loading.profileName.value, loading.yourResult.value, loading.cup1Data.value });
             Assert.True(loading.loaded.value);
             Assert.NotEmpty(loading.hintName.value);
-            Engine.SetKey(KeyCode.W, true);
             Engine.RunSeconds(1f);
-            Engine.SetKey(KeyCode.W, false);
-            Assert.Equal(0f, car.carX.speedKMH, 1);
             Assert.Empty(counts);
 
             SoundController.ClearPlayed();
@@ -157,8 +154,10 @@ namespace Game.Tests
             float miles = prefs.stats.carMileage[car.metaInfo.id];
             Assert.InRange(miles, 3 * RaceTrack.instance.length / 1609f, 4 * RaceTrack.instance.length / 1609f);
 
-            // the game started again from the save: rewards, record and mileage are kept
+            // back in the garage, then the game started again from the save: rewards, record and mileage are kept
             int points = award.raceDriftPoints;
+            result.GotoGarage();
+            Assert.True(Engine.RunUntil(() => States.current is GarageGUIState, 600));
             Host.StartScene.Reset(dataPath);
             StartRace(12, RaceMode.Drift);
             prefs = DependencyInjector.Resolve<GamePrefs>();
@@ -262,8 +261,6 @@ namespace Game.Tests
             Press(KeyCode.Escape);
             ((UIInGameMenuContext)top).OnEndRaceClick();
             Engine.RunFrames(5);
-            Assert.True((bool)Value(Top<UIFinishContext>(), "m_finish"));
-            Press(KeyCode.Escape);
             var result = Top<UIPostCombatContext>();
             Assert.Equal("Training", result.caption.value);
             Assert.False(result.hasReward.value);
