@@ -40,9 +40,17 @@ namespace Host
 
             GameObject root = Persistent("Root");
             root.AddComponent<RectTransform>();
-            root.AddComponent<Canvas>();
+            // the canvas knows the scene's UI camera (screen <-> viewport: the race mirror saves its place with it)
+            Camera uiCamera = Persistent("UICamera").AddComponent<Camera>();
+            uiCamera.enabled = false;
+            root.AddComponent<Canvas>().worldCamera = uiCamera;
             root.AddComponent<UICommon>();
-            new GameObject("Contexts", typeof(RectTransform)).transform.SetParent(root.transform, false);
+            // the screens' node covers the canvas
+            RectTransform contexts = new GameObject("Contexts", typeof(RectTransform)).GetComponent<RectTransform>();
+            contexts.SetParent(root.transform, false);
+            contexts.anchorMin = Vector2.zero;
+            contexts.anchorMax = Vector2.one;
+            contexts.sizeDelta = Vector2.zero;
 
             DependencyInjector.Register(Persistent("GameManager").AddComponent<GameManager>());
 

@@ -39,6 +39,8 @@ public class CameraSwitch : MonoBehaviour
     private BaseCamera m_freeCamera;
 
     private readonly List<BaseCamera> m_all = new List<BaseCamera>();
+    // main cameras of the scenes the race replaced (the garage's, kept loaded here), off while the rig is there
+    private readonly List<Camera> m_replacedMainCameras = new List<Camera>();
     // what callers said about a car's view (InformChangeCameraView) while the camera is not on that car: {outside, front}
     private readonly Dictionary<Car, bool[]> m_informedViews = new Dictionary<Car, bool[]>();
     private readonly List<BaseBindingBehaviourTarget> m_hiddenByFreeCamera = new List<BaseBindingBehaviourTarget>();
@@ -70,11 +72,17 @@ public class CameraSwitch : MonoBehaviour
         }
         foreach (BaseCamera cam in m_all)
             cam.enabled = false;
+        ReplaceMainCamera();
         ActivateCamera(ECameraType.Race, SavedRaceCamera());
     }
 
     private void OnDestroy()
     {
+        foreach (Camera cam in m_replacedMainCameras)
+        {
+            if (cam != null)
+                cam.enabled = true;
+        }
         if (m_control != null)
             m_control.onNextCameraRequested -= NextCamera;
         if (instance == this)
@@ -313,6 +321,19 @@ public class CameraSwitch : MonoBehaviour
         m_control = control;
         if (m_control != null)
             m_control.onNextCameraRequested += NextCamera;
+    }
+
+    // The rig's camera is Camera.main while the rig is there: other main cameras are switched off.
+    private void ReplaceMainCamera()
+    {
+        foreach (Camera cam in Camera.allCameras)
+        {
+            if (cam.CompareTag("MainCamera") && !cam.transform.IsChildOf(transform))
+            {
+                cam.enabled = false;
+                m_replacedMainCameras.Add(cam);
+            }
+        }
     }
 
     // The bumper view's point on the car (cars carry it; one without gets it on its front bumper).

@@ -39,13 +39,19 @@ public class PlayerCarControl : MonoBehaviour
             Park();
     }
 
-    // Polled from the HUD's physics step: a NextCamera press asks the camera switcher for the next view.
+    // Polled each physics step (by this control, and by the spectator's HUD while watching): a NextCamera press
+    // asks the camera switcher for the next view, once a step.
     public void FixedUpdateCameraSwitch()
     {
         var input = InputManager.instance;
+        if (m_cameraPollFrame == Time.frameCount)
+            return;
+        m_cameraPollFrame = Time.frameCount;
         if (input != null && input.IsActionPressed(ActionType.NextCamera))
             onNextCameraRequested?.Invoke();
     }
+
+    private int m_cameraPollFrame = -1;
 
     private void Awake()
     {
@@ -74,6 +80,7 @@ public class PlayerCarControl : MonoBehaviour
 
     private void FixedUpdate()
     {
+        FixedUpdateCameraSwitch();
         Car carX = m_car != null ? m_car.carX : null;
         if (carX == null)
             return;

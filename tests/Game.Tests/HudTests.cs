@@ -7,15 +7,13 @@ using Xunit.Abstractions;
 
 namespace Game.Tests
 {
-    public class HudTests : GameScene
+    // A race loaded as the track selector loads it, and a gamepad driver for it (the HUD, camera and sound tests).
+    public abstract class HudRaceScene : GameScene
     {
-        private readonly ITestOutputHelper m_out;
-        public HudTests(ITestOutputHelper o) { m_out = o; }
-
-        private static BaseRaceModeState race => (BaseRaceModeState)States.mainCurrent;
+        protected static BaseRaceModeState race => (BaseRaceModeState)States.mainCurrent;
 
         // Boots, then loads the race as the track selector does: the last track in the mode last played there.
-        private void StartRace(int trackId, RaceMode mode, Action beforeLoad = null)
+        protected void StartRace(int trackId, RaceMode mode, Action beforeLoad = null)
         {
             Boot();
             beforeLoad?.Invoke();
@@ -27,10 +25,10 @@ namespace Game.Tests
             Engine.RunFrames(5);
         }
 
-        private Rewired.Joystick m_pad;
+        protected Rewired.Joystick m_pad;
 
         // A gamepad driver: steers toward the centre line ahead, keeps the speed.
-        private void Drive(float kmh, Func<bool> until, int maxFrames, float ahead = 20f)
+        protected void Drive(float kmh, Func<bool> until, int maxFrames, float ahead = 20f)
         {
             if (m_pad == null)
                 m_pad = Rewired.ReInput.controllers.ConnectJoystick("Gamepad", Rewired.JoystickKind.Gamepad);
@@ -51,12 +49,12 @@ namespace Game.Tests
             Assert.True(done, "the car did not get there");
         }
 
-        private static T Widget<T>() where T : Component
+        protected static T Widget<T>() where T : Component
         {
             return UnityEngine.Object.FindObjectOfType<T>();
         }
 
-        private static object Raw(object target, string field)
+        protected static object Raw(object target, string field)
         {
             for (Type t = target.GetType(); t != null; t = t.BaseType)
             {
@@ -68,12 +66,15 @@ namespace Game.Tests
         }
 
         // a bound property's value
-        private static object Value(object target, string field)
+        protected static object Value(object target, string field)
         {
             object v = Raw(target, field);
             return v.GetType().GetProperty("value").GetValue(v);
         }
+    }
 
+    public class HudTests : HudRaceScene
+    {
         [Fact]
         public void A_drift_race_shows_loading_countdown_live_hud_finish_and_results_and_keeps_the_rewards()
         {
