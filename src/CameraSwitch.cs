@@ -64,6 +64,9 @@ public class CameraSwitch : MonoBehaviour
         instance = this;
         m_prefs = DI.DependencyInjector.Resolve<GamePrefs>();
 
+        // before the views wake: they take Camera.main as theirs
+        EnsureMainCamera();
+        ReplaceMainCamera();
         CollectCameras();
         if (m_all.Count == 0)
         {
@@ -72,7 +75,6 @@ public class CameraSwitch : MonoBehaviour
         }
         foreach (BaseCamera cam in m_all)
             cam.enabled = false;
-        ReplaceMainCamera();
         ActivateCamera(ECameraType.Race, SavedRaceCamera());
     }
 
@@ -427,18 +429,21 @@ public class CameraSwitch : MonoBehaviour
         }
     }
 
-    // The rig prefab: the main camera below, then chase, bumper and cockpit views, the TV camera, photo and free cameras.
+    // The rig prefab's main camera below the views.
+    private void EnsureMainCamera()
+    {
+        if (GetComponentInChildren<Camera>(true) != null)
+            return;
+        GameObject camObject = new GameObject("Main Camera");
+        camObject.tag = "MainCamera";
+        camObject.transform.SetParent(transform, false);
+        camObject.AddComponent<Camera>();
+        camObject.AddComponent<UnityEngine.Experimental.Rendering.HDPipeline.HDAdditionalCameraData>();
+    }
+
+    // The rig prefab's views: chase, bumper and cockpit, the TV camera, photo and free cameras.
     private void BuildStandardRig()
     {
-        if (GetComponentInChildren<Camera>(true) == null)
-        {
-            GameObject camObject = new GameObject("Main Camera");
-            camObject.tag = "MainCamera";
-            camObject.transform.SetParent(transform, false);
-            camObject.AddComponent<Camera>();
-            camObject.AddComponent<UnityEngine.Experimental.Rendering.HDPipeline.HDAdditionalCameraData>();
-        }
-
         PrefsModels.GlobalModel globals = m_prefs != null ? m_prefs.globals : null;
 
         CARXRearCamera chase = gameObject.AddComponent<CARXRearCamera>();

@@ -12,41 +12,152 @@ namespace Game.Tests
         private readonly ITestOutputHelper m_out;
         public CameraTests(ITestOutputHelper o) { m_out = o; }
 
+        // where the main camera is, in the car's space
+        private static Vector3 CameraInCar()
+        {
+            return race.userCar.transform.InverseTransformPoint(Camera.main.transform.position);
+        }
+
+        private static float LookError()
+        {
+            Transform cam = Camera.main.transform;
+            return Vector3.Angle(cam.forward, race.userCar.transform.position - cam.position);
+        }
+
         [Fact]
-        public void Explore()
+        public void The_chase_camera_follows_orbits_shakes_and_stops_at_walls_and_the_view_key_cycles_the_views()
         {
             StartRace(12, RaceMode.Drift);
             Press(KeyCode.Escape);
             RaceCar car = race.userCar;
-            var cam = Camera.main;
-            var rig = CameraSwitch.instance;
-            string Pose() { Vector3 rel = car.transform.InverseTransformPoint(cam.transform.position); return $"type={rig.cameraType}/{rig.cameraIndex} {rig.currentCamera?.GetType().Name} rel={rel} dist={Vector3.Distance(cam.transform.position, car.transform.position):0.00} look={Vector3.Angle(cam.transform.forward, car.transform.position - cam.transform.position):0} fov={cam.fieldOfView} local={cam.transform.localPosition}"; }
-            m_out.WriteLine(Pose());
-            Drive(60, () => race.checkpointManager.GetTotalTime(car, true) > 2f, 1000);
-            m_out.WriteLine(Pose());
+            CameraSwitch rig = CameraSwitch.instance;
+            Assert.Same(rig.GetComponentInChildren<Camera>(), Camera.main);
+            Assert.IsType<CARXRearCamera>(rig.currentCamera);
+            Drive(70, () => race.checkpointManager.GetTotalTime(car, true) > 3f, 1000);
             m_pad.SetAxis("Right Trigger", 1f);
+            Engine.RunFrames(2);
+            Vector3 behind = CameraInCar();
+            m_out.WriteLine($"behind={behind} look={LookError()} local={Camera.main.transform.localPosition} v={car.carX.speedKMH}");
+            Assert.InRange(behind.z, -9f, -5f);
+            Assert.InRange(behind.y, 1f, 3f);
+            Assert.True(LookError() < 15f);
+            // the dynamic camera: inertia moves the lens, speed twitches the focus
+            Assert.NotEqual(Vector3.zero, Camera.main.transform.localPosition);
+            Assert.NotEqual(Vector3.zero, (Vector3)Raw(rig.currentCamera, "m_focusDelta"));
+
             m_pad.SetAxis("Right Stick X", 1f);
             Engine.RunSeconds(0.5f);
-            m_out.WriteLine("orbit " + Pose());
+            m_out.WriteLine($"orbit={CameraInCar()}");
+            Assert.True(CameraInCar().x < -3f);
             m_pad.SetAxis("Right Stick X", 0f);
             Engine.RunSeconds(2f);
-            m_out.WriteLine("back " + Pose());
+            Assert.InRange(CameraInCar().x, -1.5f, 1.5f);
+
+            Engine.mousePosition = new Vector3(500f, 300f, 0f);
+            Engine.SetMouseButton(1, true);
+            Engine.RunFrames(2);
+            Engine.mousePosition = new Vector3(800f, 300f, 0f);
+            Engine.RunFrames(5);
+            m_out.WriteLine($"mouse={CameraInCar()}");
+            Assert.True(CameraInCar().x < -3f);
+            Engine.SetMouseButton(1, false);
+
+            // a wall between the car and the camera
+            m_pad.SetAxis("Right Trigger", 0f);
+            m_pad.SetAxis("Left Trigger", 1f);
+            Assert.True(Engine.RunUntil(() => car.carX.speedKMH < 0.5f, 600));
+            m_pad.SetAxis("Left Trigger", 0f);
+            Engine.RunSeconds(3f);
+            var wall = new GameObject("wall");
+            wall.transform.position = car.transform.TransformPoint(new Vector3(0f, 1.5f, -4f));
+            wall.transform.rotation = car.transform.rotation;
+            wall.AddComponent<BoxCollider>().size = new Vector3(10f, 5f, 0.3f);
+            Engine.RunFrames(3);
+            m_out.WriteLine($"wall={CameraInCar()}");
+            Assert.InRange(CameraInCar().z, -4f, -2f);
+
+            // bumper (on the front, looking ahead), cockpit, chase again; the choice is kept
+            var prefs = DependencyInjector.Resolve<GamePrefs>();
             Press(KeyCode.V);
-            m_out.WriteLine("V " + Pose());
+            Assert.IsType<PelvaLix.StaticCamera>(rig.currentCamera);
+            Assert.True(CameraInCar().z > 2f && LookError() > 150f);
             Press(KeyCode.V);
-            m_out.WriteLine("V " + Pose());
+            Assert.IsType<CARXCockpitCamera>(rig.currentCamera);
+            Assert.InRange(CameraInCar().magnitude, 0.5f, 1.5f);
+            Assert.Equal(2, prefs.globals.lastCameraId);
+            prefs.globals.camDynamic = false;
             Press(KeyCode.V);
-            m_out.WriteLine("V " + Pose());
-            Press(KeyCode.V);
-            m_out.WriteLine("V " + Pose() + " saved=" + DependencyInjector.Resolve<GamePrefs>().globals.lastCameraId);
-            var map = UnityEngine.Object.FindObjectOfType<UIHUDMiniMapContext>();
+            Assert.IsType<CARXRearCamera>(rig.currentCamera);
+            Drive(70, () => car.carX.speedKMH > 60f, 1000);
+            Assert.Equal(Vector3.zero, Camera.main.transform.localPosition);
+        }
+
+        [Fact]
+        public void The_minimap_turns_with_the_car_and_scales_checkpoints_and_the_mirror_keeps_its_place_and_size()
+        {
+            StartRace(12, RaceMode.Drift, () => DependencyInjector.Resolve<GamePrefs>().globals.isRearviewMirrorVisible = true);
+            var prefs = DependencyInjector.Resolve<GamePrefs>();
+            Press(KeyCode.Escape);
+            RaceCar car = race.userCar;
+            var map = Widget<UIHUDMiniMapContext>();
             var root = (RectTransform)Raw(map, "m_root");
-            m_out.WriteLine($"map angle={root.localEulerAngles} pivot={root.pivot} size={root.sizeDelta} heading={car.transform.eulerAngles.y} icons={MinimapIcon.list.Count} items={((System.Collections.IList)Raw(map, "m_iconsList")).Count}");
-            foreach (UIMinimapItem item in (System.Collections.IEnumerable)Raw(map, "m_iconsList"))
-                m_out.WriteLine($"  item {item.icon.name} pos={item.position} scale={item.scale} size={item.size} angle={item.angle}");
-            var mirror = UnityEngine.Object.FindObjectOfType<HUD.UIRearviewMirrorContext>();
-            var mcam = (Camera)Raw(mirror, "m_camera");
-            m_out.WriteLine($"mirror visible={Value(mirror,"m_visible")} cam={mcam} pos={(mcam? car.transform.InverseTransformPoint(mcam.transform.position).ToString():"-")} tex={Value(mirror,"m_mirror")} rect={((RectTransform)mirror.transform).rect} info={DependencyInjector.Resolve<GamePrefs>().globals.rearviewMirrorInfo?.pos}/{DependencyInjector.Resolve<GamePrefs>().globals.rearviewMirrorInfo?.size}");
+            var items = (System.Collections.Generic.List<UIMinimapItem>)Raw(map, "m_iconsList");
+            Assert.Equal(race.checkpointManager.checkpoints.Count + 1, items.Count);
+            Assert.Same(car.GetComponent<MinimapIcon>(), items[items.Count - 1].icon);
+
+            foreach (float heading in new[] { 90f, 180f })
+            {
+                Drive(60, () => Mathf.Abs(Mathf.DeltaAngle(car.transform.eulerAngles.y, heading)) < 3f, 1500);
+                Engine.RunSeconds(1f);
+                float yaw = car.GetDirectionForMinimap().x >= 0 ? Vector3.Angle(car.GetDirectionForMinimap(), Vector3.forward) : -Vector3.Angle(car.GetDirectionForMinimap(), Vector3.forward);
+                Assert.InRange(Mathf.DeltaAngle(root.localEulerAngles.z, yaw), -5f, 5f);
+                Vector2 expected = new Vector2(car.transform.position.x, car.transform.position.z) - Minimap.instance.boundsCenter;
+                expected = new Vector2(expected.x / Minimap.instance.boundsSize.x, expected.y / Minimap.instance.boundsSize.y) + Vector2.one * 0.5f;
+                Assert.Equal(expected.x, root.pivot.x, 2);
+                Assert.Equal(expected.y, root.pivot.y, 2);
+            }
+            // checkpoints near the car along the track are drawn bigger than far ones
+            float along = race.checkpointManager.GetForwardDistanceFromStart(car);
+            UIMinimapItem near = null, far = null;
+            foreach (UIMinimapItem item in items)
+            {
+                if (!item.icon.isCheckpoint)
+                    continue;
+                float gap = Mathf.Abs(((Checkpoint)item.icon.host).distance - along);
+                if (near == null || gap < Mathf.Abs(((Checkpoint)near.icon.host).distance - along)) near = item;
+                if (far == null || gap > Mathf.Abs(((Checkpoint)far.icon.host).distance - along)) far = item;
+            }
+            Assert.True(near.scale.x > far.scale.x);
+
+            // the mirror: a camera on the car looking back, rendering into a picture of the mirror's size
+            var mirror = Widget<HUD.UIRearviewMirrorContext>();
+            var lens = (Camera)Raw(mirror, "m_camera");
+            Assert.True(lens.enabled);
+            Assert.Same(car.transform, lens.transform.parent);
+            Assert.True(lens.transform.localPosition.z < -car.lengthRear && lens.transform.localPosition.y > 0.5f);
+            Assert.True(Vector3.Dot(lens.transform.forward, car.transform.forward) < -0.99f);
+            var picture = (RenderTexture)Value(mirror, "m_mirror");
+            var rect = (RectTransform)mirror.transform;
+            Assert.Equal(new Vector2(300f, 100f), new Vector2(picture.width, picture.height));
+            Assert.Same(picture, lens.targetTexture);
+
+            // dragged bigger and elsewhere (the resize handle's events), kept for the next race
+            rect.sizeDelta = new Vector2(480f, 160f);
+            rect.localPosition = new Vector3(200f, 300f, 0f);
+            mirror.OnResizeOrMoveMirror();
+            mirror.SaveInfo();
+            picture = (RenderTexture)Value(mirror, "m_mirror");
+            Assert.Equal(new Vector2(480f, 160f), new Vector2(picture.width, picture.height));
+            Press(KeyCode.Escape);
+            ((UIInGameMenuContext)top).OnEndRaceClick();
+            Assert.True(Engine.RunUntil(() => States.current is GarageGUIState, 300));
+            prefs.globals.lastTrackId = 12;
+            States.State<LoadRaceState>().LoadLocalRace();
+            Assert.True(Engine.RunUntil(() => States.mainCurrent is BaseRaceModeState, 600));
+            Engine.RunFrames(5);
+            rect = (RectTransform)Widget<HUD.UIRearviewMirrorContext>().transform;
+            Assert.Equal(new Vector2(480f, 160f), rect.sizeDelta);
+            Assert.Equal(new Vector3(200f, 300f, 0f), rect.localPosition);
         }
     }
 }
