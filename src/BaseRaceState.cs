@@ -9,6 +9,7 @@ public abstract class BaseRaceState : BaseGameState
     // the player has confirmed the loaded race (loading screen "continue"); the rolling start waits for it
     public bool startPlayPressed { get; protected set; }
     private int m_startPlayFrame = -1;
+    private int m_resumeFrame = -1;
 
     public abstract RaceMode raceMode { get; }
 
@@ -50,11 +51,18 @@ public abstract class BaseRaceState : BaseGameState
         m_startPlayFrame = Time.frameCount;
     }
 
+    // A popup over the race (the pause menu) closed.
+    public override void OnResume()
+    {
+        base.OnResume();
+        m_resumeFrame = Time.frameCount;
+    }
+
     // Escape in a race: the screens shown take it first (banners, results); else the pause menu opens. Not while
-    // the loading screen waits (its own hotkey continues), nor for the press that closed it.
+    // the loading screen waits (its own hotkey continues), nor for the press that closed it or the pause menu.
     protected override void OnProcessEscape()
     {
-        if (contextOwner.HandleEscape() || !startPlayPressed || Time.frameCount == m_startPlayFrame)
+        if (!startPlayPressed || Time.frameCount == m_startPlayFrame || Time.frameCount == m_resumeFrame || contextOwner.HandleEscape())
             return;
         InGameMenuState.Show();
     }

@@ -277,8 +277,9 @@ public class CameraSwitch : MonoBehaviour
         {
             if (owner != null)
             {
-                SubscribeHud(owner.Get<HUD.UIRaceModeContext>());
+                // shown again in this order when the free camera ends: the HUD last, on top
                 SubscribeHud(owner.Get<UIHUDMiniMapContext>());
+                SubscribeHud(owner.Get<HUD.UIRaceModeContext>());
             }
             m_freeCamUI.ShowUI();
         }

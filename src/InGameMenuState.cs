@@ -1,18 +1,32 @@
+using System.Collections;
+
 // The pause menu over a race: a popup state that pauses the game and shows UIInGameMenuContext.
 public class InGameMenuState : BaseMenuState
 {
+    private bool m_opening;
+
     public override bool isPopupState
     {
         get { return true; }
     }
 
+    // Opens on the next frame: the press that asks for it (Escape) is not also its "continue" hotkey, which the
+    // paused game reads from the input as the last physics step left it.
     public static void Show()
     {
-        if (States.current is InGameMenuState)
+        InGameMenuState menu = States.State<InGameMenuState>();
+        if (States.current is InGameMenuState || menu == null || menu.m_opening)
             return;
-        // the press that opens the menu (Escape) is not also its "continue"
-        HotkeyManager.Sleep();
-        States.Push<InGameMenuState>();
+        menu.m_opening = true;
+        menu.StartCoroutine(menu.OpenNextFrame());
+    }
+
+    private IEnumerator OpenNextFrame()
+    {
+        yield return null;
+        m_opening = false;
+        if (States.mainCurrent is BaseRaceState && !(States.current is InGameMenuState))
+            States.Push<InGameMenuState>();
     }
 
     public override void OnEnter()

@@ -145,7 +145,8 @@ public class UIFreeCamContext : BaseBindingBehaviourTarget
 
     public void ClearCameraPoints()
     {
-        cameraList.Clear();
+        foreach (var item in cameraList.items.ToArray())
+            RemoveCameraPoint(item);
     }
 
     public void OnClick(FreeCamItemViewModel item)

@@ -159,5 +159,72 @@ namespace Game.Tests
             Assert.Equal(new Vector2(480f, 160f), rect.sizeDelta);
             Assert.Equal(new Vector3(200f, 300f, 0f), rect.localPosition);
         }
+
+        [Fact]
+        public void The_free_camera_flies_and_keeps_its_points_per_track_for_the_tv_camera()
+        {
+            StartRace(12, RaceMode.Drift);
+            Press(KeyCode.Escape);
+            RaceCar car = race.userCar;
+            Drive(60, () => race.checkpointManager.GetTotalTime(car, true) > 3f, 1000);
+            CameraSwitch rig = CameraSwitch.instance;
+            var tv = rig.GetComponent<CARXFollowCamera>();
+            Press(KeyCode.F);
+            var ui = Top<UIFreeCamContext>();
+            Assert.Equal(CameraSwitch.ECameraType.Free, rig.cameraType);
+            Assert.True(PlayerCarControl.instance.isBlocked);
+            Assert.False(race.contextOwner.Get<HUD.UIRaceModeContext>().isActive);
+
+            Vector3 start = rig.transform.position;
+            Engine.SetKey(KeyCode.W, true);
+            Engine.RunSeconds(1f);
+            Engine.SetKey(KeyCode.W, false);
+            Vector3 first = rig.transform.position;
+            Assert.Equal(8f, Vector3.Distance(start, first), 0);
+            Press(KeyCode.Space);
+            Engine.SetKey(KeyCode.D, true);
+            Engine.RunSeconds(1f);
+            Engine.SetKey(KeyCode.D, false);
+            Press(KeyCode.Space);
+            Assert.Equal(2, ui.cameraList.items.Count);
+            Assert.Equal(2, tv.customPoints.Count);
+            Assert.Equal(first, ui.cameraList.items[0].position);
+
+            ui.cameraList.items[0].OnClick();
+            Engine.RunFrames(1);
+            Assert.Equal(first, rig.transform.position);
+            Assert.True(Vector3.Angle(rig.transform.forward, car.transform.position - first) < 1f);
+            ui.cameraList.items[1].SelfRemove();
+            Assert.Single(ui.cameraList.items);
+            Assert.Single(tv.customPoints);
+
+            Press(KeyCode.F);
+            Assert.Equal(CameraSwitch.ECameraType.Race, rig.cameraType);
+            Assert.False(PlayerCarControl.instance.isBlocked);
+            Assert.IsType<HUD.UIRaceDriftModeContext>(top);
+            var prefs = DependencyInjector.Resolve<GamePrefs>();
+            Assert.Equal(first, prefs.customCameras.GetCameras()[0].position);
+
+            // read back on the next opening, once each
+            Press(KeyCode.F);
+            Press(KeyCode.F);
+            Press(KeyCode.F);
+            Assert.Single(Top<UIFreeCamContext>().cameraList.items);
+            Assert.Single(tv.customPoints);
+            Assert.Equal(first, tv.customPoints[0].position);
+
+            // another track has its own (none yet)
+            Press(KeyCode.F);
+            Press(KeyCode.Escape);
+            ((UIInGameMenuContext)top).OnEndRaceClick();
+            Assert.True(Engine.RunUntil(() => States.current is GarageGUIState, 300));
+            prefs.globals.lastTrackId = 1;
+            States.State<LoadRaceState>().LoadLocalRace();
+            Assert.True(Engine.RunUntil(() => States.mainCurrent is BaseRaceModeState, 600));
+            Press(KeyCode.Escape);
+            Press(KeyCode.F);
+            Assert.Empty(Top<UIFreeCamContext>().cameraList.items);
+            Assert.Equal(first, prefs.customCameras.cameras[12][0].position);
+        }
     }
 }
