@@ -283,12 +283,13 @@ public abstract class BaseRaceModeState : BaseRaceState
     {
         if (contextOwner == null)
             return;
-        var result = contextOwner.Push<UIPostCombatContext>();
-        if (result != null)
-        {
-            result.SetResult(raceMode, GetStoredResult(), award);
-            result.SetGhostPlayer(m_flow != null ? m_flow.ReplayOfLastRun() : null);
-        }
+        // the replay of the run plays behind the results from their start
+        var result = contextOwner.Preload<UIPostCombatContext>();
+        if (result == null)
+            return;
+        result.SetGhostPlayer(m_flow != null ? m_flow.ReplayOfLastRun() : null);
+        contextOwner.Push<UIPostCombatContext>();
+        result.SetResult(raceMode, GetStoredResult(), award);
     }
 
     protected virtual void HideResult()

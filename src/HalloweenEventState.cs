@@ -72,12 +72,13 @@ public class HalloweenEventState : DriftRaceModeState
     {
         if (contextOwner == null)
             return;
-        var result = contextOwner.Push<UIPostCombatCustomEventContext>();
-        if (result != null)
-        {
-            result.SetResult(raceMode, GetStoredResult(), award);
-            result.SetGhostPlayer(m_flow != null ? m_flow.ReplayOfLastRun() : null);
-        }
+        // the replay of the run plays behind the results from their start
+        var result = contextOwner.Preload<UIPostCombatCustomEventContext>();
+        if (result == null)
+            return;
+        result.SetGhostPlayer(m_flow != null ? m_flow.ReplayOfLastRun() : null);
+        contextOwner.Push<UIPostCombatCustomEventContext>();
+        result.SetResult(raceMode, GetStoredResult(), award);
     }
 
     protected override void HideResult()

@@ -226,5 +226,88 @@ namespace Game.Tests
             Assert.Empty(Top<UIFreeCamContext>().cameraList.items);
             Assert.Equal(first, prefs.customCameras.cameras[12][0].position);
         }
+
+        [Fact]
+        public void The_last_run_replays_behind_the_results_and_in_the_viewer_which_pauses_rewinds_seeks_and_takes_photos()
+        {
+            StartRace(12, RaceMode.Freeride);
+            Press(KeyCode.Escape);
+            RaceCar car = race.userCar;
+            Drive(60, () => race.checkpointManager.GetTotalTime(car, true) > 8f, 1000);
+            Press(KeyCode.Escape);
+            ((UIInGameMenuContext)top).OnEndRaceClick();
+            Engine.RunFrames(5);
+            var result = Top<UIPostCombatContext>();
+            GhostPlayer ghost = race.hudFlow.replay;
+            GhostData run = race.hudFlow.recorder.data;
+            Assert.Equal(8f, run.endTime - run.startTime, 0);
+            Assert.True(ghost.isPlaying);
+            Assert.Equal(CameraSwitch.ECameraType.Follow, CameraSwitch.instance.cameraType);
+
+            // the viewer plays the run from its start: the car is where the recording says
+            result.OnReplayClick();
+            var viewer = Top<UIViewingReplayContext>();
+            Engine.RunSeconds(2f);
+            Assert.True(run.Sample(ghost.time, out Vector3 recorded, out Quaternion _, out Vector3 _));
+            Assert.Equal(2f, ghost.time, 0);
+            Assert.True(Vector3.Distance(recorded, car.transform.position) < 0.01f);
+            Assert.Equal(CameraSwitch.ECameraType.Replay, CameraSwitch.instance.cameraType);
+
+            viewer.TogglePause();
+            float held = ghost.time;
+            Engine.RunSeconds(1f);
+            Assert.Equal(held, ghost.time);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(FMODUnity.RuntimeManager.anyBusPaused);
+            // held arrow keys run it back and forth at four times the speed
+            Engine.SetKey(KeyCode.LeftArrow, true);
+            Engine.RunSeconds(0.25f);
+            Engine.SetKey(KeyCode.LeftArrow, false);
+            Engine.RunFrames(2);
+            Assert.Equal(held - 1f, ghost.time, 1);
+            Engine.SetKey(KeyCode.RightArrow, true);
+            Engine.RunSeconds(0.5f);
+            Engine.SetKey(KeyCode.RightArrow, false);
+            Engine.RunFrames(2);
+            Assert.Equal(held + 1f, ghost.time, 1);
+            ((Binding.FloatProperty)Raw(viewer, "m_progress")).value = 0.5f;
+            Engine.RunFrames(2);
+            Assert.Equal(ghost.startTime + ghost.duration * 0.5f, ghost.time, 2);
+            run.Sample(ghost.time, out recorded, out Quaternion _, out Vector3 _);
+            Assert.True(Vector3.Distance(recorded, car.transform.position) < 0.01f);
+            viewer.NextReplayCamera();
+            Assert.Equal(1, CameraSwitch.instance.cameraIndex);
+
+            // photo mode over the replay: lens, height, tilt, target, logo; the shot goes to the overlay
+            viewer.GoToPhotoMode();
+            Engine.RunFrames(2);
+            var photo = Top<UIPhotoModeContext>();
+            var session = (CameraPhotoSession)CameraSwitch.instance.currentCamera;
+            ((Binding.FloatProperty)Raw(photo, "m_fov")).value = 0f;
+            ((Binding.FloatProperty)Raw(photo, "m_height")).value = 1f;
+            ((Binding.FloatProperty)Raw(photo, "m_tilt")).value = 0f;
+            Assert.Equal(new[] { 20f, 1f, -30f }, new[] { Camera.main.fieldOfView, session.height, session.tilt });
+            photo.NavNextPage();
+            Assert.Equal(CameraPhotoSession.PhotoSessionCameraTarget.FrontLeft, session.currentTarget);
+            Assert.Equal("FRONT LEFT", Value(photo, "m_targetName"));
+            photo.SwitchPositionLogo();
+            var logos = ((Canvas)Raw(photo, "m_logoOverlayCanvasInstance")).GetComponentsInChildren<UnityEngine.UI.Graphic>(false);
+            Assert.Single(logos);
+            Assert.Equal("LogoTopRight", logos[0].name);
+            int renders = Camera.main.renderCount;
+            photo.MakeShot();
+            Engine.RunFrames(5);
+            string shot = Assert.Single(System.IO.Directory.GetFiles(System.IO.Path.Combine(dataPath, "screenshots"), "*.png"));
+            byte[] png = System.IO.File.ReadAllBytes(shot);
+            Assert.Equal(1080, (png[20] << 24) | (png[21] << 16) | (png[22] << 8) | png[23]);
+            Assert.Equal(32, Camera.main.renderCount - renders);
+
+            Press(KeyCode.Backspace);
+            Assert.Same(viewer, top);
+            Assert.Equal(CameraSwitch.ECameraType.Replay, CameraSwitch.instance.cameraType);
+            Assert.Equal(1, CameraSwitch.instance.cameraIndex);
+            Press(KeyCode.Backspace);
+            Assert.Same(result, top);
+        }
     }
 }
