@@ -283,12 +283,12 @@ public abstract class BaseRaceModeState : BaseRaceState
     {
         if (contextOwner == null)
             return;
-        // the replay of the run plays behind the results from their start
+        // a page over the race (its HUD hidden until a retry); the replay of the run plays behind it from its start
         var result = contextOwner.Preload<UIPostCombatContext>();
         if (result == null)
             return;
         result.SetGhostPlayer(m_flow != null ? m_flow.ReplayOfLastRun() : null);
-        contextOwner.Push<UIPostCombatContext>();
+        contextOwner.HideStackAndPush<UIPostCombatContext>();
         result.SetResult(raceMode, GetStoredResult(), award);
     }
 

@@ -72,12 +72,12 @@ public class HalloweenEventState : DriftRaceModeState
     {
         if (contextOwner == null)
             return;
-        // the replay of the run plays behind the results from their start
+        // a page over the race (its HUD hidden until a retry); the replay of the run plays behind it from its start
         var result = contextOwner.Preload<UIPostCombatCustomEventContext>();
         if (result == null)
             return;
         result.SetGhostPlayer(m_flow != null ? m_flow.ReplayOfLastRun() : null);
-        contextOwner.Push<UIPostCombatCustomEventContext>();
+        contextOwner.HideStackAndPush<UIPostCombatCustomEventContext>();
         result.SetResult(raceMode, GetStoredResult(), award);
     }
 

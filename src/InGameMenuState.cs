@@ -25,7 +25,7 @@ public class InGameMenuState : BaseMenuState
     {
         yield return null;
         m_opening = false;
-        if (States.mainCurrent is BaseRaceState && !(States.current is InGameMenuState))
+        if (!(States.current is InGameMenuState))
             States.Push<InGameMenuState>();
     }
 

@@ -40,7 +40,7 @@ public class PlayerCarFactory
         PlayerCarProfile setup = model != null ? model.GetById<PlayerCarProfile>(profileId) : null;
         ProfilesInfo.Profile tuning = prefs != null && prefs.carSettings != null ? prefs.carSettings.GetProfileInfo(profileId) : null;
 
-        RaceCar car = Build(meta, setup, tuning, false);
+        RaceCar car = Build(meta, setup, tuning, false, visual);
         car.isLocalPlayer = true;
         return car;
     }
@@ -52,7 +52,7 @@ public class PlayerCarFactory
         PlayerCarProfile setup = profile != null && model != null ? model.GetById<PlayerCarProfile>(profile.id) : null;
 
         bool local = player != null && player.IsLocal;
-        RaceCar car = Build(meta, setup, profile, !local);
+        RaceCar car = Build(meta, setup, profile, !local, visual);
         car.carModel.SetLoading(true);
         yield return null;
         car.carModel.SetLoading(false);
@@ -61,7 +61,7 @@ public class PlayerCarFactory
         onDone?.Invoke(car);
     }
 
-    private RaceCar Build(PlayerCar meta, PlayerCarProfile setup, ProfilesInfo.Profile tuning, bool network)
+    private RaceCar Build(PlayerCar meta, PlayerCarProfile setup, ProfilesInfo.Profile tuning, bool network, CarVisualManager.VisualSettings visual)
     {
         var go = new GameObject("Car_" + (meta != null ? meta.name : "default"));
         go.layer = network ? NetworkCarLayer : CarLayer;
@@ -115,6 +115,7 @@ public class PlayerCarFactory
         car.wheelCapsParents = hubs;
         car.isNetworkCar = network;
         car.SetDesc(car.GetDesc(desc));
+        CarEffects.Equip(car, visual);
         return car;
     }
 

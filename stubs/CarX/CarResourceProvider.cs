@@ -6,6 +6,7 @@ public class CarResourceProvider : MonoBehaviour
     public static CarResourceProvider instance { get; private set; }
 
     public ParticleSystem exhaustSmoke;
+    public ParticleSystem wheelSmoke;
 
     protected virtual void Awake()
     {
