@@ -257,6 +257,7 @@ public class FMODBaseScript : CARXBaseScript
         {
             eventNode = new FMODEventNode(eventRef);
             m_nodes.Add(eventNode);
+            eventNode.SetCameraViewValue(FMODEventNode.GetCurrentCameraViewParamValue(raceCar));
         }
         catch
         {

@@ -187,6 +187,7 @@ public class LoadRaceState : BaseGameState
     {
         var layout = TrackLayoutController.instance;
         loadedCheckpointManager = layout.Build(m_args.configuration, m_args.raceMode);
+        RaceHudFlow.PlaceCameraRig();
         loadedCar = m_keepCar ? null : SpawnPlayerCar(layout);
 
         BaseState next = States.State(m_args.stateType);

@@ -139,11 +139,17 @@ public class RaceHudFlow
         m_recorder.Record(0f);
     }
 
-    // The parts of the track scene beyond its layout: the camera rig, the minimap and its icons, the replay objects.
-    private void DressScene()
+    // The track scene's camera rig; it is there before the cars (their sounds follow its view changes).
+    public static void PlaceCameraRig()
     {
         if (CameraSwitch.instance == null)
             new GameObject("CameraRig").AddComponent<CameraSwitch>();
+    }
+
+    // The parts of the track scene beyond its layout: the camera rig, the minimap and its icons, the replay objects.
+    private void DressScene()
+    {
+        PlaceCameraRig();
 
         if (Minimap.instance == null)
         {

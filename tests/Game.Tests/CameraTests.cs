@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using DI;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
     public class CameraTests : HudRaceScene
     {
-        private readonly ITestOutputHelper m_out;
-        public CameraTests(ITestOutputHelper o) { m_out = o; }
-
         // where the main camera is, in the car's space
         private static Vector3 CameraInCar()
         {
@@ -37,7 +33,6 @@ namespace Game.Tests
             m_pad.SetAxis("Right Trigger", 1f);
             Engine.RunFrames(2);
             Vector3 behind = CameraInCar();
-            m_out.WriteLine($"behind={behind} look={LookError()} local={Camera.main.transform.localPosition} v={car.carX.speedKMH}");
             Assert.InRange(behind.z, -9f, -5f);
             Assert.InRange(behind.y, 1f, 3f);
             Assert.True(LookError() < 15f);
@@ -47,7 +42,6 @@ namespace Game.Tests
 
             m_pad.SetAxis("Right Stick X", 1f);
             Engine.RunSeconds(0.5f);
-            m_out.WriteLine($"orbit={CameraInCar()}");
             Assert.True(CameraInCar().x < -3f);
             m_pad.SetAxis("Right Stick X", 0f);
             Engine.RunSeconds(2f);
@@ -58,7 +52,6 @@ namespace Game.Tests
             Engine.RunFrames(2);
             Engine.mousePosition = new Vector3(800f, 300f, 0f);
             Engine.RunFrames(5);
-            m_out.WriteLine($"mouse={CameraInCar()}");
             Assert.True(CameraInCar().x < -3f);
             Engine.SetMouseButton(1, false);
 
@@ -73,7 +66,6 @@ namespace Game.Tests
             wall.transform.rotation = car.transform.rotation;
             wall.AddComponent<BoxCollider>().size = new Vector3(10f, 5f, 0.3f);
             Engine.RunFrames(3);
-            m_out.WriteLine($"wall={CameraInCar()}");
             Assert.InRange(CameraInCar().z, -4f, -2f);
 
             // bumper (on the front, looking ahead), cockpit, chase again; the choice is kept

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DI;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
