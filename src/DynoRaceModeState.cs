@@ -1,6 +1,4 @@
-using CarProfile;
 using DB;
-using DB.Meta;
 using DI;
 
 // The dyno's test drive: a free ride whose car gets the tuning the player is trying out (not yet saved).
@@ -40,14 +38,7 @@ public class DynoRaceModeState : FreerideRaceModeState
         {
             return;
         }
-        // the preview holds phases only: its physical values as a save would store them
-        BaseModel model = DependencyInjector.Resolve<BaseModel>();
-        PlayerCarProfile setup = model != null ? model.GetById<PlayerCarProfile>(profileInfoPreview.id) : null;
-        if (setup != null)
-        {
-            profileInfoPreview.values = CarProfileController.EvaluateValues(setup.dynoInfo.controllers, profileInfoPreview.controllers);
-        }
-        car.ApplyAdvancedProfile(model, profileInfoPreview);
+        car.ApplyAdvancedProfile(DependencyInjector.Resolve<BaseModel>(), profileInfoPreview);
         if (car.carX != null)
         {
             car.carX.ResetTransmission();

@@ -169,15 +169,20 @@ public class RaceCar : BaseCar
         return dir.sqrMagnitude > 1e-6f ? dir.normalized : Vector3.forward;
     }
 
-    // Applies a player's dyno tuning: the setup's base physics from the factory, then the tuned physical values.
+    // Applies a player's dyno tuning: the setup's base physics from the factory, then the tuned physical values. The
+    // phases (controllers) are the tuning; the stored values are only their copy made at a save, so a preview that
+    // was never saved is evaluated here.
     public void ApplyAdvancedProfile(BaseModel model, ProfilesInfo.Profile profile)
     {
         if (carX == null)
             return;
-        DB.Meta.PlayerCarProfile setup = profile != null && model != null ? model.GetById<DB.Meta.PlayerCarProfile>(profile.id) : profileMetaInfo;
-        CarDesc desc = PlayerCarFactory.BuildCarDesc(metaInfo, setup ?? profileMetaInfo);
+        DB.Meta.PlayerCarProfile setup = profile != null && model != null ? model.GetById<DB.Meta.PlayerCarProfile>(profile.id) : null;
+        setup = setup ?? profileMetaInfo;
+        CarDesc desc = PlayerCarFactory.BuildCarDesc(metaInfo, setup);
         if (profile != null)
-            PlayerCarFactory.ApplyTunedValues(desc, profile.values);
+            PlayerCarFactory.ApplyTunedValues(desc, setup != null
+                ? CarProfile.CarProfileController.EvaluateValues(setup.dynoInfo.controllers, profile.controllers)
+                : profile.values);
         SetDesc(GetDesc(desc));
     }
 
