@@ -22,6 +22,13 @@ public class DynoRaceModeState : FreerideRaceModeState
 
     public override void OnEnter()
     {
+        // the garage's dyno keeps its car in the garage: the player's car is made here (the preview goes on it
+        // below); a drive again from the dyno state finds the one it drove before
+        if (userCar == null && PlayerCarControl.instance == null)
+        {
+            LoadRaceState loader = States.State<LoadRaceState>();
+            userCar = loader != null ? loader.SpawnPlayerCar() : null;
+        }
         base.OnEnter();
         DynoMenuState dyno = States.State<DynoMenuState>();
         if (dyno != null && dyno.startContextOnExitToGarage == null)
