@@ -3,13 +3,25 @@ using Binding.Base;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The prefabs of the customization screens (see PrefabRecipes): sliders bound both ways to the screens' number
-// properties (a view's binding), the paint screen's category tile template, colour rows and favourite slots, the
-// vinyl colour screen's rows, the dyno parameter row's slider changer.
+// The prefabs of the customization screens (see PrefabRecipes): the design menu's tiles, sliders bound both ways to
+// the screens' number properties (a view's binding), the paint screen's category tile template, colour rows and
+// favourite slots, the vinyl colour screen's rows, the dyno parameter row's slider changer.
 public static class CustomizationPrefabs
 {
     private const string CategoryIcons = "NewUI/Sprites/Icons/Customization/Categories/";
     private const int FavoriteSlots = 8;
+
+    // The design menu's tiles, left to right.
+    [PrefabRecipe(typeof(UIDesignMenuContext))]
+    private static void DesignMenu(UIDesignMenuContext menu)
+    {
+        ElementNavigate paint = PrefabRecipes.AddChild<ElementNavigate>(menu, "Paint");
+        ElementNavigate vinyls = PrefabRecipes.AddChild<ElementNavigate>(menu, "Vinyls");
+        paint.onSubmit.AddListener(menu.GoToPaint);
+        vinyls.onSubmit.AddListener(menu.GoVinyls);
+        paint.right = vinyls;
+        vinyls.left = paint;
+    }
 
     // The body kit's rim diameter sliders show and set the size captions.
     [PrefabRecipe(typeof(UIBodyCustomizationContext))]

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using DB.Meta;
 using Newtonsoft.Json;
@@ -143,9 +144,8 @@ namespace DB
             {
                 found.AddRange(byFullName);
             }
-            // keep file order across both spellings
-            found.Sort((a, b) => StringComparer.Ordinal.Compare(a.Key, b.Key));
-            return found;
+            // keep file order across both spellings (a stable sort: records keep their order within a file)
+            return found.OrderBy(x => x.Key, StringComparer.Ordinal);
         }
 
         private static void Populate(JObject source, object target)

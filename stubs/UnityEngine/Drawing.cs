@@ -72,20 +72,29 @@ namespace UnityEngine
     {
     }
 
-    // OnGUI is never called by the stand-in loop; these exist for code that calls them.
+    // OnGUI is called by the stand-in loop only for a click (Engine.ClickGUIButton): the clicked button returns true.
     public static class GUI
     {
+        internal static string s_click;
+
         public static bool enabled { get; set; } = true;
         public static Color color { get; set; } = Color.white;
 
         public static void Label(Rect position, string text) { }
-        public static bool Button(Rect position, string text) { return false; }
+        public static bool Button(Rect position, string text) { return Clicked(text); }
+
+        internal static bool Clicked(string text)
+        {
+            if (!enabled || s_click == null || s_click != text) return false;
+            s_click = null;
+            return true;
+        }
     }
 
     public static class GUILayout
     {
         public static void Label(string text, params GUILayoutOption[] options) { }
-        public static bool Button(string text, params GUILayoutOption[] options) { return false; }
+        public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Clicked(text); }
         public static void BeginArea(Rect screenRect) { }
         public static void EndArea() { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }

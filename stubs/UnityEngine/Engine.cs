@@ -187,6 +187,27 @@ namespace UnityEngine
 
         public static void SendApplicationPause(bool pause) { Broadcast("OnApplicationPause", pause); }
 
+        // The player clicks the immediate-mode (OnGUI) button with that label: one GUI pass over the active
+        // behaviours, in which that button (if drawn and enabled) returns true.
+        public static void ClickGUIButton(string label)
+        {
+            GUI.s_click = label;
+            try
+            {
+                foreach (MonoBehaviour mb in s_behaviours.ToArray())
+                {
+                    if (mb.m_destroyed || !mb.enabled || !mb.m_gameObject.activeInHierarchy) continue;
+                    GUI.enabled = true;
+                    Messages.SendTo(mb, "OnGUI", null);
+                }
+            }
+            finally
+            {
+                GUI.s_click = null;
+                GUI.enabled = true;
+            }
+        }
+
         // Sends a message to every MonoBehaviour on an active object.
         internal static void Broadcast(string message, object arg)
         {
