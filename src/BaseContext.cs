@@ -190,6 +190,22 @@ public class BaseContext : MonoBehaviour
 
         m_hotkeys = new List<HotkeyManager.HotKeyAction>();
         HotkeyManager.CollectHotkeys(this, m_hotkeys, ref m_isHotkeyBlocker, ref m_isRaycastBlocker);
+
+        // HotkeyManager reads the attributes of the class itself only. A modal subclass that re-declares just
+        // [GameHotkeyBlocker] (the wait and info dialogs) still covers the screen as its base declared: without this
+        // the hints of the screen under it would take its keys (B, A) away from it.
+        if (m_isHotkeyBlocker && !GetType().IsDefined(typeof(RaycastBlockerAttribute), false))
+        {
+            for (Type t = GetType().BaseType; t != null && t != typeof(BaseContext); t = t.BaseType)
+            {
+                RaycastBlockerAttribute[] declared = (RaycastBlockerAttribute[])t.GetCustomAttributes(typeof(RaycastBlockerAttribute), false);
+                if (declared.Length > 0)
+                {
+                    m_isRaycastBlocker = declared[0].isBlocker;
+                    break;
+                }
+            }
+        }
     }
 
     private BaseContext GetParentContext()

@@ -37,7 +37,7 @@ public static class UIMessageBox
         if (owner == null)
             return null;
 
-        UIBaseDialogContext dialog = owner.Push<UIBaseDialogContext>();
+        UIBaseDialogContext dialog = PushDialog<UIBaseDialogContext>(owner);
         dialog.title.value = Join(caption, text);
         Build(dialog, allowClose, onClick, new[] { new DialogButtonData { text = buttonText, action = onClick } });
         return dialog;
@@ -81,7 +81,7 @@ public static class UIMessageBox
         if (owner == null)
             return null;
 
-        UIInputDialogContext dialog = owner.Push<UIInputDialogContext>();
+        UIInputDialogContext dialog = PushDialog<UIInputDialogContext>(owner);
         dialog.title.value = title;
         if (contentType.HasValue)
             dialog.contentType = contentType.Value;
@@ -121,7 +121,7 @@ public static class UIMessageBox
         if (owner == null)
             return null;
 
-        UIBaseDialogContext dialog = owner.Push<UIBaseDialogContext>();
+        UIBaseDialogContext dialog = PushDialog<UIBaseDialogContext>(owner);
         dialog.title.value = text;
         Build(dialog, true, onCancel, buttons);
         return dialog;
@@ -161,6 +161,16 @@ public static class UIMessageBox
             };
         }
         dialog.BuildDialog(data.ToArray());
+    }
+
+    // One dialog of a type at a time: a new message box replaces the one shown (closed without running its actions),
+    // so it opens afresh with its first button selected.
+    private static T PushDialog<T>(ContextOwner owner) where T : UIBaseDialogContext
+    {
+        T shown = owner.Get<T>();
+        if (shown != null && shown.GetType() == typeof(T) && shown.isActive)
+            shown.Hide();
+        return owner.Push<T>();
     }
 
     private static ContextOwner GetOwner(ContextOwner owner)

@@ -51,6 +51,7 @@ namespace TMPro
         private string m_Text = "";
         private bool m_Focused;
         private int m_CaretPosition;
+        private bool m_AllSelected;
 
         public ContentType contentType { get; set; }
         public LineType lineType { get; set; }
@@ -67,10 +68,13 @@ namespace TMPro
 
         public bool isFocused { get { return m_Focused; } }
 
+        // As in TMP: focusing selects the whole text, so the first typed character replaces it.
+        public bool onFocusSelectAll { get; set; } = true;
+
         public int caretPosition
         {
             get { return m_CaretPosition; }
-            set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); }
+            set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); m_AllSelected = false; }
         }
 
         public string text
@@ -98,6 +102,7 @@ namespace TMPro
             if (!m_Focused)
             {
                 m_Focused = true;
+                m_AllSelected = onFocusSelectAll;
                 onSelect.Invoke(m_Text);
             }
             m_CaretPosition = m_Text.Length;
@@ -109,11 +114,12 @@ namespace TMPro
         {
             if (!m_Focused) return;
             m_Focused = false;
+            m_AllSelected = false;
             onEndEdit.Invoke(m_Text);
             onDeselect.Invoke(m_Text);
         }
 
-        public void MoveTextEnd(bool shift) { m_CaretPosition = m_Text.Length; }
+        public void MoveTextEnd(bool shift) { m_CaretPosition = m_Text.Length; m_AllSelected = false; }
 
         public override void OnSelect(BaseEventData eventData)
         {
@@ -151,6 +157,14 @@ namespace TMPro
             if (string.IsNullOrEmpty(typed)) return;
             string edited = m_Text;
             int caret = m_CaretPosition;
+            if (m_AllSelected && typed[0] != '\n' && typed[0] != '\r' && typed[0] != (char)27)
+            {
+                // the selection goes: replaced by a character, or deleted by backspace
+                edited = "";
+                caret = 0;
+                if (typed[0] == '\b') typed = typed.Substring(1);
+            }
+            m_AllSelected = false;
             TextEditing.Result result = TextEditing.Apply(ref edited, ref caret, typed, characterLimit, lineType == LineType.MultiLineNewline,
                 (t, i, c) => onValidateInput != null ? onValidateInput(t, i, c) : TextEditing.Validate((int)contentType, t, i, c));
             SetText(edited, true);
