@@ -3,6 +3,7 @@ using System.Linq;
 using DI;
 using UnityEngine;
 using Xunit;
+using PointerButton = UnityEngine.EventSystems.PointerEventData.InputButton;
 
 namespace Game.Tests
 {
@@ -115,7 +116,6 @@ namespace Game.Tests
             Press(KeyCode.Backspace);
             Assert.Equal("two;no;", ran);
             Assert.Same(sounds, top);
-
         }
 
         [Fact]
@@ -325,6 +325,132 @@ namespace Game.Tests
             Engine.SetKey(KeyCode.Minus, false);
             Engine.RunFrames(2);
             Assert.Equal(1f, slider.normalizedValue);
+        }
+
+        // The click widgets are wired in prefabs (device rows, chat window, ignore list): built here as a prefab holds them.
+        [Fact]
+        public void Click_widgets_tell_double_clicks_guard_against_miss_clicks_route_pointer_buttons_and_resize()
+        {
+            GameObject row = new GameObject("Row", typeof(RectTransform));
+            ButtonDoubleClicker clicker = row.AddComponent<ButtonDoubleClicker>();
+            int doubles = 0;
+            clicker.doubleClick.AddListener(() => doubles++);
+            UnityEngine.UI.Button button = row.GetComponent<UnityEngine.UI.Button>();
+            Engine.RunFrames(1);
+            button.onClick.Invoke();
+            Engine.RunFrames(5);
+            button.onClick.Invoke();
+            Assert.Equal(1, doubles);
+            button.onClick.Invoke();
+            Engine.RunFrames(15);
+            button.onClick.Invoke();
+            Assert.Equal(1, doubles);
+            Engine.RunFrames(5);
+            button.onClick.Invoke();
+            Assert.Equal(2, doubles);
+
+            // a group of rows under a MissController: only a click on the current row counts, a click on another
+            // row makes that one current; a row that hides gives the group a new default
+            GameObject devices = new GameObject("Devices", typeof(RectTransform));
+            devices.AddComponent<MissController>();
+            string opened = "";
+            ButtonMissClick keyboard = MissClickRow(devices, "keyboard", () => opened += "keyboard;");
+            ButtonMissClick pad = MissClickRow(devices, "pad", () => opened += "pad;");
+            Engine.RunFrames(1);
+            keyboard.btnSource.onClick.Invoke();
+            pad.btnSource.onClick.Invoke();
+            Assert.Equal("keyboard;", opened);
+            pad.btnSource.onClick.Invoke();
+            Assert.Equal("keyboard;pad;", opened);
+            pad.gameObject.SetActive(false);
+            keyboard.gameObject.SetActive(false);
+            keyboard.gameObject.SetActive(true);
+            keyboard.btnSource.onClick.Invoke();
+            Assert.Equal("keyboard;pad;keyboard;", opened);
+
+            // pointer buttons each reach their own event
+            ClickableObject nick = new GameObject("Nick", typeof(RectTransform)).AddComponent<ClickableObject>();
+            string clicks = "";
+            nick.LeftClick.AddListener(() => clicks += "L");
+            nick.RightClick.AddListener(() => clicks += "R");
+            nick.MiddleClick.AddListener(() => clicks += "M");
+            foreach (var pointer in new[] { PointerButton.Right, PointerButton.Left, PointerButton.Middle })
+                nick.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = pointer });
+            Assert.Equal("RLM", clicks);
+
+            // dragging the corner handle resizes its panel (right and down grow it), never below zero
+            RectTransform window = new GameObject("ChatWindow", typeof(RectTransform)).GetComponent<RectTransform>();
+            window.sizeDelta = new Vector2(400f, 300f);
+            GameObject handle = new GameObject("Corner", typeof(RectTransform));
+            handle.transform.SetParent(window, false);
+            ResizePanel resize = handle.AddComponent<ResizePanel>();
+            int resized = 0;
+            resize.onResize.AddListener(() => resized++);
+            resize.OnPointerDown(Pointer(100f, 100f));
+            resize.OnDrag(Pointer(150f, 80f));
+            Assert.Equal(new Vector2(450f, 320f), window.sizeDelta);
+            resize.OnDrag(Pointer(-400f, 500f));
+            Assert.Equal(Vector2.zero, window.sizeDelta);
+            Assert.Equal(2, resized);
+
+            UnityEngine.UI.Text label = new GameObject("Label", typeof(RectTransform)).AddComponent<UnityEngine.UI.Text>();
+            label.gameObject.AddComponent<TextFontStyleChanger>().SetFontStyle((int)FontStyle.Bold);
+            Assert.Equal(FontStyle.Bold, label.fontStyle);
+        }
+
+        private static ButtonMissClick MissClickRow(GameObject list, string name, UnityEngine.Events.UnityAction open)
+        {
+            GameObject row = new GameObject(name, typeof(RectTransform));
+            row.transform.SetParent(list.transform, false);
+            ButtonMissClick guard = row.AddComponent<ButtonMissClick>();
+            guard.missClick.AddListener(open);
+            return guard;
+        }
+
+        private static UnityEngine.EventSystems.PointerEventData Pointer(float x, float y)
+        {
+            return new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(x, y) };
+        }
+
+        // List element data in a bound list: a click selects the element alone and is reported; removed elements are released.
+        [Fact]
+        public void A_bound_list_keeps_one_selection_reports_clicks_sorts_and_releases_removed_elements()
+        {
+            Binding.ListProperty colors = new Binding.ListProperty();
+            VinylColorListElementData red = new VinylColorListElementData(Color.red) { sort = 2 };
+            VinylColorListElementData green = new VinylColorListElementData(Color.green) { sort = 0 };
+            VinylColorListElementData blue = new VinylColorListElementData(Color.blue) { sort = 1 };
+            colors.Add(red);
+            colors.Add(green);
+            colors.Add(blue);
+            string events = "";
+            colors.OnClick += d => events += "click " + colors.IndexOf(d) + ";";
+            colors.OnSelectionChanged += d => events += (d.selected ? "+" : "-") + colors.IndexOf(d) + ";";
+
+            green.Click();
+            Assert.Equal("click 1;+1;", events);
+            blue.Click();
+            Assert.Equal("click 1;+1;click 2;-1;+2;", events);
+            Assert.Same(blue, colors.GetSelected());
+            colors.Selection(7);
+            Assert.Equal(2, colors.GetSelectedIndex());
+            colors.Selection(0);
+            Assert.Equal(new[] { true, false, false }, colors.value.Select(d => d.selected));
+
+            colors.Sort();
+            Assert.Equal(new Color[] { Color.green, Color.blue, Color.red }, colors.value.Select(d => ((VinylColorListElementData)d).color));
+            Assert.Equal(2, colors.GetSelectedIndex());
+
+            colors.multiSelection = true;
+            green.Click();
+            Assert.Equal(2, colors.value.Count(d => d.selected));
+
+            // a removed element no longer reports to the list
+            colors.Remove(red);
+            events = "";
+            red.Click();
+            Assert.Equal("", events);
+            Assert.Equal(2, colors.count);
         }
     }
 }
