@@ -52,6 +52,7 @@ namespace TMPro
         private bool m_Focused;
         private int m_CaretPosition;
         private bool m_AllSelected;
+        private int m_FocusFrame;
 
         public ContentType contentType { get; set; }
         public LineType lineType { get; set; }
@@ -90,6 +91,8 @@ namespace TMPro
             string v = value ?? "";
             if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
             if (m_Text == v) return;
+            // TMP focuses on its next update: text set in the frame of the focus call is selected, later text is not
+            if (Time.frameCount != m_FocusFrame) m_AllSelected = false;
             m_Text = v;
             m_CaretPosition = Mathf.Clamp(m_CaretPosition, 0, m_Text.Length);
             if (textComponent != null) textComponent.text = m_Text;
@@ -103,6 +106,7 @@ namespace TMPro
             {
                 m_Focused = true;
                 m_AllSelected = onFocusSelectAll;
+                m_FocusFrame = Time.frameCount;
                 onSelect.Invoke(m_Text);
             }
             m_CaretPosition = m_Text.Length;

@@ -55,18 +55,18 @@ namespace Game.Tests
             UISettingsContext.Show(owner);
             Engine.RunFrames(2);
             UISettingsButtonsPanelContext panel = Top<UISettingsContext>().GetComponentInChildren<UISettingsButtonsPanelContext>();
-            Assert.Equal("GoToGameSettings", panel.selectedItem.name);
+            Assert.Equal("Game", panel.selectedItem.name);
             Press(KeyCode.UpArrow);
-            Assert.Equal("GoToGameSettings", panel.selectedItem.name);
+            Assert.Equal("Game", panel.selectedItem.name);
             Press(KeyCode.DownArrow);
-            Assert.Equal("GoToSoundsSettings", panel.selectedItem.name);
+            Assert.Equal("Sounds", panel.selectedItem.name);
             Press(KeyCode.Return);
             Assert.Equal("Sounds", Top<UIGeneralSettingsContext>().categoryTitle.value);
             Assert.False(owner.IsActive<UISettingsContext>());
 
             Press(KeyCode.Escape);
             Assert.IsType<UISettingsContext>(top);
-            Assert.Equal("GoToSoundsSettings", panel.selectedItem.name);
+            Assert.Equal("Sounds", panel.selectedItem.name);
             Assert.Equal("Settings", owner.Get<UITopPanelContext>().title.value);
             Press(KeyCode.Escape);
             Assert.Same(menu, top);

@@ -106,7 +106,11 @@ namespace Binding.Base
         {
             m_selectableControls.Remove(control);
             if (control != null && m_selectedNavigate == control)
-                selectedItem = null;
+            {
+                // the control stays selected itself: shown again, it selects itself again (ElementNavigate.OnEnable)
+                m_selectedItem = null;
+                m_selectedNavigate = null;
+            }
         }
 
         // May NavigationInputModule move the selection of this context?
