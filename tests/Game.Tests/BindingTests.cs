@@ -290,6 +290,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_list_row_acts_on_a_double_click_only_two_clicks_on_it_within_a_third_of_a_second()
+        {
+            Boot();
+            Top<UIMainMenuContext>().OnSwitchToSettings();
+            Engine.RunFrames(5);
+            for (int i = 0; i < 3; i++)
+                Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
+            Press(KeyCode.Return);
+            UIInputBindsSettingsContext binds = Top<UIInputBindsSettingsContext>();
+            SettingsInputList list = (SettingsInputList)PrefabRecipes.GetField(binds, "m_list");
+            InputSettingsItemController[] rows = list.GetComponentsInChildren<InputSettingsItemController>();
+
+            rows[2].OnClick();
+            Assert.Equal(2, list.selectedIndex);
+            Assert.True(rows[2].selected.value && !rows[0].selected.value);
+            Engine.RunSeconds(0.4f);
+            rows[2].OnClick();
+            rows[3].OnClick();
+            Assert.Equal(3, list.selectedIndex);
+            Engine.RunFrames(5);
+            Assert.Same(binds, top);
+
+            // the second click on the same row soon enough: the row's double-click action (wait for a key to bind)
+            Engine.RunSeconds(0.2f);
+            rows[3].OnClick();
+            Engine.RunFrames(5);
+            Assert.IsType<UIPollingInputDialogContext>(top);
+            Press(KeyCode.Escape);
+            Assert.Same(binds, top);
+            Assert.Equal(3, list.selectedIndex);
+        }
+
+        [Fact]
         public void A_slider_changer_steps_on_a_tap_slides_while_held_and_stops_under_a_dialog()
         {
             Boot();
