@@ -147,8 +147,11 @@ public abstract class BaseRaceModeState : BaseRaceState
 
     private void ConfigureDriftController()
     {
-        if (driftController != null && scoresDrift && checkpointManager != null)
-            driftController.Configure(allowDriftOutsideTrack, allowRepeatDrift, considerWrongWay, checkpointManager);
+        if (driftController == null || !scoresDrift || checkpointManager == null)
+            return;
+        // the property also forgets the drift window of a previous run (restart)
+        driftController.allowRepeatDrift = allowRepeatDrift;
+        driftController.Configure(allowDriftOutsideTrack, allowRepeatDrift, considerWrongWay, checkpointManager);
     }
 
     // banked before DriftController reads currentDriftPoints back for GameEvents.DriftPointsEarned

@@ -31,7 +31,7 @@ public class DriftSpeedAchievement : BaseDriftAchievement
         DriftController.DriftState state = m_driftController.driftState;
         if (state == DriftController.DriftState.Drift)
         {
-            if (m_prevState == DriftController.DriftState.Drift)
+            if (m_prevState != DriftController.DriftState.Drift)
             {
                 m_isTracking = true;
             }

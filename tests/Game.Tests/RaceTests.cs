@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using DI;
+using Rewired;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+using Trick = BaseDriftAchievement.AchievementType;
+
+namespace Game.Tests
+{
+    // Issue 8: single-player races on the test ground (DB track 12, a 60 m circle on a 120 m wide pad), started as the
+    // track selector starts them (LoadRaceState.LoadLocalRace) and driven with a gamepad through the game's input.
+    public class RaceTests : GameScene
+    {
+        private const int TestGround = 12;
+        private readonly ITestOutputHelper m_out;
+        private Joystick m_pad;
+        private int m_fails;
+        private readonly List<GameEvents.DriftPointsInfo> m_banked = new List<GameEvents.DriftPointsInfo>();
+
+        public RaceTests(ITestOutputHelper output)
+        {
+            m_out = output;
+            GameEvents.OnDriftPointsEarned += OnBanked;
+        }
+
+        public override void Dispose()
+        {
+            GameEvents.OnDriftPointsEarned -= OnBanked;
+            base.Dispose();
+        }
+
+        private void OnBanked(GameEvents.DriftPointsInfo info)
+        {
+            m_banked.Add(info);
+        }
+
+        private static BaseRaceModeState race => (BaseRaceModeState)States.mainCurrent;
+        private static RaceCar car => race.userCar;
+        private static DriftController drift => car.GetComponent<DriftController>();
+
+        private static int Tricks(Trick type)
+        {
+            int sum = 0;
+            foreach (var order in UIDriftEventsContext.countersEvents)
+                sum += order[(int)type];
+            return sum;
+        }
+
+        private T StartRace<T>(RaceMode mode) where T : BaseRaceModeState
+        {
+            Boot();
+            m_pad = ReInput.controllers.ConnectJoystick("pad", JoystickKind.Gamepad);
+            UIDriftEventsContext.ResetStatsEvents();
+            var prefs = DependencyInjector.Resolve<GamePrefs>();
+            prefs.globals.lastTrackId = TestGround;
+            prefs.stats.SetLastRaceModeForTrack(TestGround, mode);
+            States.State<LoadRaceState>().LoadLocalRace();
+            Assert.True(Engine.RunUntil(() => States.mainCurrent is T, 300), "the race did not load");
+            return (T)States.mainCurrent;
+        }
+
+        private void Pad(float steer, float throttle = 1f, bool handbrake = false, float brake = 0f)
+        {
+            m_pad.SetAxis("Left Stick X", steer);
+            m_pad.SetAxis("Right Trigger", throttle);
+            m_pad.SetAxis("Left Trigger", brake);
+            m_pad.SetButton("A", handbrake);
+        }
+
+        // Follows the circle with a light right steer up to `kmh`, then throws the car sideways (handbrake 0.3 s)
+        // and holds `steer`; the steering assist keeps the slip near steer x 55 degrees.
+        private void ThrowIntoDrift(float kmh, float steer)
+        {
+            Pad(0.15f);
+            Assert.True(Engine.RunUntil(() => car.carX.speedKMH > kmh, 1500), "the car did not reach " + kmh);
+            Pad(steer, 1f, true);
+            Engine.RunFrames(15);
+            Pad(steer);
+        }
+
+        private void Log(string what)
+        {
+            m_out.WriteLine($"{what}: {Time.time:0.00}s {car.transform.position} off={car.offRoad} ww={car.wrongWay} {car.carX.speedKMH:0} km/h {drift.driftAngle:0}deg {drift.driftState} pts={drift.pointsAndExtraPoints} combo={drift.comboMultipiler:0.###} bank={race.currentDriftPoints} fails={m_fails}");
+        }
+
+        // true once the drift is over; until then keeps its points
+        private static bool BankedOrLast(ref int points)
+        {
+            if (drift.driftState == DriftController.DriftState.No)
+                return true;
+            points = drift.pointsAndExtraPoints;
+            return false;
+        }
+
+        [Fact]
+        public void Solo_drift_banks_points_at_the_rule_rate_times_a_combo_that_rises_and_decays()
+        {
+            var state = StartRace<DriftRaceModeState>(RaceMode.Drift);
+            var exp = new List<float>();
+            GameEvents.OnDriftExpEarned.Subscribe(GameEventFlag.Race, e => exp.Add(e.expPoints));
+            drift.driftFailedEvent += () => m_fails++;
+
+            // A held drift: points at (angle - 5) x (km/h - 20) x 0.015 per second, times the combo.
+            ThrowIntoDrift(80f, 0.5f);
+            Assert.True(Engine.RunUntil(() => drift.isDrift, 200));
+            for (int i = 0; i < 150; i++)
+            {
+                Engine.Frame();
+                float rule = (Mathf.Max(drift.driftAngle, 10f) - 5f) * (drift.driftSpeed - 20f) * 0.015f;
+                Assert.Equal(rule, drift.pointsEarnSpeed, 2);
+            }
+            Log("drifting");
+            Assert.True(drift.driftAngle > 30f && drift.driftSpeed > 60f);
+            Assert.True(Engine.RunUntil(() => drift.comboMultipiler > 1.5f, 600), "the combo did not rise");
+            float combo = drift.comboMultipiler;
+            Assert.Equal(Math.Round(combo * 5f), combo * 5f, 1);        // steps of 0.2
+            int points = drift.pointsAndExtraPoints;
+            Assert.True(points > 300, "points " + points);
+            Assert.Empty(m_banked);
+            Log("combo");
+
+            // Straightened up the drift ends (Change): the combo decays while no points come, then the drift is banked.
+            Pad(0.3f, 0.15f);
+            Assert.True(Engine.RunUntil(() => drift.driftState == DriftController.DriftState.Change, 200));
+            Assert.True(Engine.RunUntil(() => drift.comboMultipiler < combo - 0.1f, 250), "the combo did not decay");
+            Assert.True(Engine.RunUntil(() => BankedOrLast(ref points), 300));
+            Log("banked");
+            Assert.Single(m_banked);
+            Assert.Equal(points, state.currentDriftPoints);
+            Assert.Equal(points, (int)m_banked[0].total);
+            Assert.Single(exp);
+            Assert.True(exp[0] > 3f, "drift exp " + exp[0]);
+            Assert.Equal(1f, drift.comboMultipiler, 3);
+
+            // Spun out (past 120 degrees) the drift fails at once: the fail is reported and the combo is gone; the points
+            // driven until then are banked (DriftController.DriftFail banks before it reports).
+            int fails = m_fails;
+            state.RestartRace();
+            Assert.Equal(0, state.currentDriftPoints);
+            ThrowIntoDrift(80f, 0.9f);
+            Assert.True(Engine.RunUntil(() => drift.driftState == DriftController.DriftState.Drift, 200));
+            int before = 0;
+            Assert.True(Engine.RunUntil(() => BankedOrLast(ref before), 300));
+            Log("spun");
+            Assert.True(drift.driftAngle > 120f, "not a spin: " + drift.driftAngle);
+            Assert.Equal(fails + 1, m_fails);
+            Assert.Equal(2, m_banked.Count);
+            Assert.Equal(before, state.currentDriftPoints);
+
+            // Up to 30 km/h a car sideways is no drift.
+            Pad(0f, 0f, false, 1f);
+            Assert.True(Engine.RunUntil(() => car.carX.speedKMH < 25f, 600));
+            Pad(1f, 0.3f, true);
+            float maxSlowAngle = 0f;
+            for (int i = 0; i < 60 && car.carX.speedKMH > 3f; i++)
+            {
+                Engine.Frame();
+                Assert.Equal(DriftController.DriftState.No, drift.driftState);
+                maxSlowAngle = Mathf.Max(maxSlowAngle, drift.driftAngle);
+            }
+            Log("slow");
+            Assert.True(maxSlowAngle > 20f, "the slow car never got sideways: " + maxSlowAngle);
+        }
+    }
+}
