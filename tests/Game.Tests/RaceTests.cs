@@ -74,6 +74,7 @@ namespace Game.Tests
         private void ThrowIntoDrift(float kmh, float steer)
         {
             Pad(0.15f);
+            Engine.Frame();
             Assert.True(Engine.RunUntil(() => car.carX.speedKMH > kmh, 1500), "the car did not reach " + kmh);
             Pad(steer, 1f, true);
             Engine.RunFrames(15);
@@ -134,7 +135,7 @@ namespace Game.Tests
             Assert.True(exp[0] > 3f, "drift exp " + exp[0]);
             Assert.Equal(1f, drift.comboMultipiler, 3);
 
-            // Spun out (past 120 degrees) the drift fails at once: the fail is reported and the combo is gone; the points
+            // Spun out (past 90 degrees backward, paid; past 120 a spin) the drift fails at once: the fail is reported and the combo is gone; the points
             // driven until then are banked (DriftController.DriftFail banks before it reports).
             int fails = m_fails;
             state.RestartRace();
@@ -146,6 +147,7 @@ namespace Game.Tests
             Log("spun");
             Assert.True(drift.driftAngle > 120f, "not a spin: " + drift.driftAngle);
             Assert.Equal(fails + 1, m_fails);
+            Assert.Equal(150, Tricks(Trick.Backward));              // 90-120 degrees on the way round
             Assert.Equal(2, m_banked.Count);
             Assert.Equal(before, state.currentDriftPoints);
 
@@ -162,6 +164,65 @@ namespace Game.Tests
             }
             Log("slow");
             Assert.True(maxSlowAngle > 20f, "the slow car never got sideways: " + maxSlowAngle);
+        }
+    
+        [Fact]
+        public void Tricks_pay_once_per_drift_and_clipping_targets_pay_with_the_speed_bonus()
+        {
+            var state = StartRace<FreerideRaceModeState>(RaceMode.Freeride);
+
+            // A fast drift (~98 km/h) through the clip zone and ~3 m past the clip point.
+            ThrowIntoDrift(105f, 0.3f);
+            Engine.RunFrames(110);
+            Log("fast");
+            Assert.Equal(500, Tricks(Trick.Speed));                 // >= 95 km/h, once (not on every frame)
+            Assert.Equal(2500 + 500, Tricks(Trick.ClippingZone));    // zone + speed bonus x2 (>= 95 km/h)
+            Assert.Equal(2500 + 500, Tricks(Trick.ClippingPoint));   // closest pass + speed bonus
+            foreach (var clip in state.checkpointManager.clippingObjects)
+                Assert.Equal(PelvaLix.Gameplay.ClippingZone.BaseClipping.State.Activated, clip.state);
+
+            // A steep circle drift: angle >= 50 degrees held, the angle kept steady (accuracy) for 3 then 4 s.
+            state.RestartRace();
+            ThrowIntoDrift(80f, 0.65f);
+            Assert.True(Engine.RunUntil(() => Tricks(Trick.Accuracy) >= 400, 400), "accuracy " + Tricks(Trick.Accuracy));
+            Log("steep");
+            Assert.Equal(100, Tricks(Trick.Angle));
+            Assert.Equal(100 + 300, Tricks(Trick.Accuracy));
+            Assert.Equal(PelvaLix.Gameplay.ClippingZone.BaseClipping.State.Idle, state.checkpointManager.clippingObjects[0].state);
+
+            // Over a crest: 1.5 m in the air while drifting pays the jump, times the combo's whole part.
+            int combo = Mathf.FloorToInt(drift.comboMultipiler);
+            car.transform.position += Vector3.up * 1.5f;
+            Assert.True(Engine.RunUntil(() => !car.onGround, 5));
+            Assert.Equal(0, car.wheelsCountOnGround);
+            Assert.True(Engine.RunUntil(() => car.onGround, 100));
+            Log("landed");
+            Assert.Equal(150 * combo, Tricks(Trick.Jump));
+            Assert.Equal(DriftController.DriftState.Drift, drift.driftState);
+        }
+
+        [Fact]
+        public void Explore()
+        {
+            var mode = Environment.GetEnvironmentVariable("MODE") == "F" ? RaceMode.Freeride : RaceMode.Drift;
+            if (mode == RaceMode.Freeride) StartRace<FreerideRaceModeState>(mode); else StartRace<DriftRaceModeState>(mode);
+            float v = float.Parse(Environment.GetEnvironmentVariable("V") ?? "80", System.Globalization.CultureInfo.InvariantCulture);
+            float st = float.Parse(Environment.GetEnvironmentVariable("STEER") ?? "0.5", System.Globalization.CultureInfo.InvariantCulture);
+            ThrowIntoDrift(v, st);
+            for (int i = 15; i < 200; i++)
+            {
+                if (i == 0) Pad(st, 1, true);
+                if (i == 15) Pad(st);
+                Engine.Frame();
+                if (i % int.Parse(Environment.GetEnvironmentVariable("EVERY") ?? "25") == 0)
+                {
+                    string t = "";
+                    foreach (Trick k in Enum.GetValues(typeof(Trick))) if (Tricks(k) != 0) t += k + "=" + Tricks(k) + " ";
+                    string c = "";
+                    foreach (var clip in race.checkpointManager.clippingObjects) c += clip.name + ":" + clip.state + clip.transform.position + " ";
+                    Log(i + " fwd=" + race.checkpointManager.GetForwardDistanceFromStart(car).ToString("0") + " " + t + c);
+                }
+            }
         }
     }
 }
