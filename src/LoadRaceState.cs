@@ -187,7 +187,7 @@ public class LoadRaceState : BaseGameState
     {
         var layout = TrackLayoutController.instance;
         loadedCheckpointManager = layout.Build(m_args.configuration, m_args.raceMode);
-        loadedCar = m_keepCar ? null : SpawnPlayerCar(layout);
+        loadedCar = m_keepCar ? null : SpawnPlayerCar();
 
         BaseState next = States.State(m_args.stateType);
         if (next == null || next.GetType() != m_args.stateType)
@@ -199,8 +199,10 @@ public class LoadRaceState : BaseGameState
         States.Change(m_args.stateType);
     }
 
-    private RaceCar SpawnPlayerCar(TrackLayoutController layout)
+    // The prefs' car with its setup and look, at the layout's spawn pose, driven by the player.
+    public RaceCar SpawnPlayerCar()
     {
+        var layout = TrackLayoutController.instance;
         var prefs = DependencyInjector.Resolve<GamePrefs>();
         var model = DependencyInjector.Resolve<BaseModel>();
         var factory = DependencyInjector.Resolve<PlayerCarFactory>();

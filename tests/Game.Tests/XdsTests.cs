@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using DI;
+using Rewired;
+using SyncMultiplayer;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests
+{
+    // Issue 9: judged XDS runs on the test ground (5 sector gates on a 60 m circle), started as the track selector
+    // starts them and driven with a gamepad through the game's input.
+    public class XdsTests : GameScene
+    {
+        private const int TestGround = 12;
+        private readonly ITestOutputHelper m_out;
+        private Joystick m_pad;
+
+        public XdsTests(ITestOutputHelper output)
+        {
+            m_out = output;
+        }
+
+        private static XDSRaceModeState xds => (XDSRaceModeState)States.mainCurrent;
+        private static RaceCar car => xds.userCar;
+        private static DriftControllerXDS judge => xds.judge;
+
+        private void Pad(float steer, float throttle = 1f, bool handbrake = false, float brake = 0f)
+        {
+            m_pad.SetAxis("Left Stick X", steer);
+            m_pad.SetAxis("Right Trigger", throttle);
+            m_pad.SetAxis("Left Trigger", brake);
+            m_pad.SetButton("A", handbrake);
+        }
+
+        private void Log(string what)
+        {
+            var o = judge != null ? judge.output : default;
+            m_out.WriteLine($"{what}: {Time.time:0.00}s {car.carX.speedKMH:0} km/h fwd={xds.checkpointManager.GetForwardDistanceFromStart(car):0} sec={o.drift_cur_sector} st={o.drift_state} ang={judge?.driftAngle:0} score={judge?.score:0.0} inRace={judge?.inRace} dq={xds.disqualifyReason} top={top?.GetType().Name}");
+        }
+
+        private void StartXds()
+        {
+            Boot();
+            m_pad = ReInput.controllers.ConnectJoystick("pad", JoystickKind.Gamepad);
+            var prefs = DependencyInjector.Resolve<GamePrefs>();
+            prefs.globals.lastTrackId = TestGround;
+            prefs.globals.lastCarId = 1;
+            prefs.stats.SetLastRaceModeForTrack(TestGround, RaceMode.XDS);
+            States.State<LoadRaceState>().LoadLocalRace();
+            Assert.True(Engine.RunUntil(() => States.mainCurrent is XDSRaceModeState, 300), "the XDS race did not load");
+            Engine.RunFrames(5);
+        }
+
+        private static float forward => xds.checkpointManager.GetForwardDistanceFromStart(car);
+
+        private static string Text(object target, string field)
+        {
+            var f = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+            return (string)((Binding.Base.Property<string>)f.GetValue(target)).value;
+        }
+
+        // Follows the circle with a light right steer, throws the car sideways past `atForward` metres and holds it.
+        private void DriveUpAndThrow(float atForward = 30f, float steer = 0.5f)
+        {
+            Pad(0.15f);
+            Assert.True(Engine.RunUntil(() => forward > atForward, 1500), "the car did not get to " + atForward);
+            Pad(steer, 1f, true);
+            Engine.RunFrames(15);
+            Pad(steer);
+        }
+
+        private void DriveToResult()
+        {
+            Assert.True(Engine.RunUntil(() => xds.isRaceOver, 2000), "the run did not end");
+            Engine.RunFrames(5);
+            Log("result");
+        }
+
+        [Fact]
+        public void A_run_after_the_car_pick_and_countdown_is_judged_by_sector_and_pays_its_reward()
+        {
+            StartXds();
+            var prefs = DependencyInjector.Resolve<GamePrefs>();
+            int coins = prefs.money.coins;
+            int exp = prefs.playerProfile.exp;
+
+            // The car pick: the catalog lists the cars; a double click on the starter car picks it and goes on.
+            var pick = Assert.IsType<UIXDSPreCombatContext>(top);
+            var catalog = UnityEngine.Object.FindObjectOfType<UICarsCatalogContext>();
+            Assert.True(catalog.isActive);
+            var spark = catalog.lines[0][0];
+            Assert.Equal(1, spark.id);
+            spark.OnDoubleClick();
+            Engine.RunFrames(2);
+            Assert.False(pick.isActive);
+            Assert.Equal(1, prefs.globals.lastCarId);
+            Assert.IsType<UICountDownContext>(top);
+            Assert.True(judge.awaitingStart);
+
+            // The rolling countdown: the run starts when the car crosses the start line, not before.
+            var counts = new List<int>();
+            GameEvents.OnRaceStartCountDown.Subscribe(GameEventFlag.Race, e => counts.Add(e.seconds));
+            Pad(0.15f);
+            Assert.True(Engine.RunUntil(() => judge.inRace, 600));
+            Assert.Equal(new[] { 3, 2, 1, 0 }, counts);
+            Assert.True(forward >= 0f && forward < 5f, "started at " + forward);
+
+            DriveUpAndThrow();
+            var info = UIXDSInfoContext.instance;
+            Assert.True(Engine.RunUntil(() => judge.output.drift_cur_sector == 2, 600));
+            Engine.RunFrames(20);
+            Log("sector 2");
+            // The panel: the angle bar (angle / 80 degrees on its side), the target angle, the sector list.
+            float bar = Mathf.Clamp(judge.driftAngle / 80f, -1f, 1f);
+            Assert.True(Mathf.Abs(judge.driftAngle) > 25f);
+            Assert.Equal(Mathf.Abs(bar), info.posAngle.value + info.negAngle.value, 3);
+            Assert.Equal(40f, judge.output.driftang_tar);
+            Assert.True(info.isTarAngleVisible.value);
+            Assert.Equal(5, info.sectorsInfo.count);
+            var s1 = judge.sectors[0].info;
+            Assert.Equal((s1.mid_score * s1.max_scores).ToString("0.0") + "/25.0", Text(info.sectorsInfo[0], "points"));
+            Assert.True(s1.mid_score > 30f && s1.mid_score <= 100f, "sector 1 " + s1.mid_score);
+
+            DriveToResult();
+            // The score: each sector's mid score x its weight x the share of its clip zones passed.
+            float sum = 0f;
+            for (int i = 0; i < judge.sectors.Length - 1; i++)
+            {
+                var sector = judge.sectors[i];
+                Assert.Equal(0.25f, sector.info.max_scores, 3);
+                Assert.False(sector.isDiscarded);
+                sum += sector.info.mid_score * sector.info.max_scores * sector.TokenZonesPercent();
+            }
+            Assert.Equal(sum, judge.score, 2);
+            Assert.True(judge.score > 30f && judge.score < 100f, "score " + judge.score);
+            Assert.Equal(judge.score, xds.firstResult);
+
+            // The result: run 1 of 2 as the leader; the sectors with their points; the track's reward for >= 30.
+            var result = Assert.IsType<UIXDSPostCombatContext>(top);
+            Assert.Equal(judge.score.ToString("0.00"), result.firstTotalResult.value);
+            Assert.Equal(LocalizationKeys.xds_ui_leader.Localized(), result.playerRole.value);
+            var rows = result.resultListNode.GetComponentsInChildren<Binding.Base.BaseBindingBehaviourTarget>();
+            Assert.Equal(5, rows.Length);
+            Assert.Equal(judge.sectors[1].GetFinalScores().ToString("0.00"), Text(rows[1], "points"));
+            Assert.Equal(judge.score.ToString("0.00"), Text(rows[4], "points"));
+            Assert.Equal("", Text(rows[4], "discard"));
+            Assert.Equal("500", result.coinsReward.value);
+            Assert.Equal(coins + 500, prefs.money.coins);
+            int raceExp = int.Parse(result.expReward.value);
+            Assert.True(raceExp >= 20, "exp " + raceExp);
+            Assert.Equal(exp + raceExp, prefs.playerProfile.exp);
+        }
+
+        [Fact]
+        public void Explore()
+        {
+            StartXds();
+            m_out.WriteLine("top " + top);
+            var pick = Assert.IsType<UIXDSPreCombatContext>(top);
+            var f = typeof(UIXDSPreCombatContext).GetField("m_carsCatalog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            var cat = (UICarsCatalogContext)f.GetValue(pick);
+            m_out.WriteLine("cat " + (cat == null) + " " + ((object)cat == null) + " active " + pick.isActive);
+            pick.OnContinueClick();
+            Engine.RunFrames(2);
+            Log("picked");
+            Pad(0.15f);
+            for (int i = 0; i < 2000; i++)
+            {
+                Engine.Frame();
+                if (i % 50 == 0) Log(i.ToString());
+                if (xds.checkpointManager.GetForwardDistanceFromStart(car) > 30f && i < 5000 && m_thrown == false) { m_thrown = true; Pad(0.5f, 1f, true); }
+                if (m_thrown && ++m_n == 15) Pad(0.5f);
+                if (xds.isRaceOver) { Log("over"); break; }
+            }
+        }
+        private bool m_thrown; private int m_n;
+    }
+}
