@@ -153,6 +153,92 @@ namespace Game.Tests
             Assert.Equal(exp + raceExp, prefs.playerProfile.exp);
         }
 
+        // Picks the preselected car (the prefs' last car) and drives a whole clean run.
+        private void CleanRun()
+        {
+            DriveUpAndThrow();
+            DriveToResult();
+            Assert.Equal(DisqualifyReason.Unknown, xds.disqualifyReason);
+        }
+
+        [Fact]
+        public void Continue_drives_run_two_and_sums_both_a_third_run_stays_behind_the_subscription_retry_starts_over()
+        {
+            StartXds();
+            DependencyInjector.Resolve<GamePrefs>().globals.lastCarId = 1;
+            Assert.IsType<UIXDSPreCombatContext>(top).OnContinueClick();
+            CleanRun();
+            float run1 = judge.score;
+            var result = Assert.IsType<UIXDSPostCombatContext>(top);
+
+            result.OnContinueClick();
+            Engine.RunFrames(2);
+            Assert.False(xds.firstRace);
+            Assert.Equal(run1, xds.firstResult);
+            Assert.True(judge.awaitingStart);
+            DriveUpAndThrow(30f, 0.6f);
+            DriveToResult();
+            float run2 = judge.score;
+            Assert.NotEqual(run1, run2);
+            result = Assert.IsType<UIXDSPostCombatContext>(top);
+            Assert.Equal(LocalizationKeys.xds_ui_chaser.Localized(), result.playerRole.value);
+            Assert.Equal(run1.ToString("0.00"), result.firstTotalResult.value);
+            Assert.Equal(run2.ToString("0.00"), result.secondTotalResult.value);
+            Assert.Equal((run1 + run2).ToString("0.00"), result.totalResult.value);
+
+            // A new pair after run 2 needs the subscription: the stand-in answers not subscribed, a dialog says so.
+            result.OnContinueClick();
+            Engine.RunFrames(5);
+            Assert.IsAssignableFrom<UIBaseDialogContext>(top);
+            Assert.False(xds.firstRace);
+            Assert.True(xds.isRaceOver);
+
+            Press(KeyCode.Escape);
+            Assert.IsType<UIXDSPostCombatContext>(top).OnRetryClick();
+            Engine.RunFrames(2);
+            Assert.True(xds.firstRace);
+            Assert.Equal(0f, xds.firstResult);
+            Assert.True(judge.awaitingStart);
+            Assert.Equal(-23f, forward, 0);
+        }
+
+        [Fact]
+        public void A_late_initiation_discards_the_first_sector_braking_in_the_speed_control_zone_disqualifies()
+        {
+            StartXds();
+            DependencyInjector.Resolve<GamePrefs>().globals.lastCarId = 1;
+            Assert.IsType<UIXDSPreCombatContext>(top).OnContinueClick();
+            var discards = new List<DisqualifyReason>();
+            judge.onSectorDiscard += discards.Add;
+
+            // Not sideways within 1.5 s of the initiation gate (37.7 m): the first sector is discarded, the run goes on.
+            DriveUpAndThrow(85f);
+            Assert.True(Engine.RunUntil(() => judge.output.drift_cur_sector == 3, 800));
+            Log("sector 3");
+            Assert.Equal(DisqualifyReason.InitiationFailedByTime, judge.sectors[0].discardReason);
+            Assert.Equal(new[] { DisqualifyReason.InitiationFailed }, discards);
+            Assert.Equal(0f, judge.sectors[0].GetFinalScores());
+            Assert.True(judge.sectors[1].GetFinalScores() > 5f);
+            Assert.True(judge.inRace);
+            Assert.Equal(DisqualifyReason.Unknown, xds.disqualifyReason);
+
+            // The speed-control zone (200-225 m) forbids the brake: the run is disqualified at once.
+            Assert.True(Engine.RunUntil(() => forward > 205f, 400));
+            Pad(0.5f, 0f, false, 0.6f);
+            Engine.RunFrames(5);
+            Log("braked");
+            Assert.Equal(DisqualifyReason.BrakeUse, xds.disqualifyReason);
+            Assert.True(xds.isRaceOver);
+            Assert.Equal(0f, judge.score);
+            var result = Assert.IsType<UIXDSPostCombatContext>(top);
+            var rows = result.resultListNode.GetComponentsInChildren<Binding.Base.BaseBindingBehaviourTarget>();
+            Assert.Equal(LocalizationKeys.xds_rsn_.AddLocalized("initiationfailedbytime"), Text(rows[0], "discard"));
+            Assert.Equal(LocalizationKeys.xds_rsn_.AddLocalized("brakeuse"), Text(rows[2], "discard"));
+            Assert.Equal(LocalizationKeys.xds_rsn_.AddLocalized("brakeuse"), Text(rows[4], "discard"));
+            Assert.Equal("0", result.coinsReward.value);
+            Assert.Equal(0f, xds.firstResult);
+        }
+
         [Fact]
         public void Explore()
         {
