@@ -239,28 +239,43 @@ namespace Game.Tests
             Assert.Equal(0f, xds.firstResult);
         }
 
+        private void Disqualified(DisqualifyReason reason)
+        {
+            Assert.True(Engine.RunUntil(() => xds.isRaceOver, 1500), "not disqualified: " + reason);
+            Log(reason.ToString());
+            Assert.Equal(reason, xds.disqualifyReason);
+            var result = Assert.IsType<UIXDSPostCombatContext>(top);
+            Assert.Equal(0f, judge.score);
+            result.OnRetryClick();
+            Engine.RunFrames(2);
+            Assert.True(judge.awaitingStart);
+        }
+
         [Fact]
-        public void Explore()
+        public void Standing_still_slowing_down_spinning_and_leaving_the_road_disqualify_the_run()
         {
             StartXds();
-            m_out.WriteLine("top " + top);
-            var pick = Assert.IsType<UIXDSPreCombatContext>(top);
-            var f = typeof(UIXDSPreCombatContext).GetField("m_carsCatalog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            var cat = (UICarsCatalogContext)f.GetValue(pick);
-            m_out.WriteLine("cat " + (cat == null) + " " + ((object)cat == null) + " active " + pick.isActive);
-            pick.OnContinueClick();
-            Engine.RunFrames(2);
-            Log("picked");
-            Pad(0.15f);
-            for (int i = 0; i < 2000; i++)
-            {
-                Engine.Frame();
-                if (i % 50 == 0) Log(i.ToString());
-                if (xds.checkpointManager.GetForwardDistanceFromStart(car) > 30f && i < 5000 && m_thrown == false) { m_thrown = true; Pad(0.5f, 1f, true); }
-                if (m_thrown && ++m_n == 15) Pad(0.5f);
-                if (xds.isRaceOver) { Log("over"); break; }
-            }
+            DependencyInjector.Resolve<GamePrefs>().globals.lastCarId = 1;
+            Assert.IsType<UIXDSPreCombatContext>(top).OnContinueClick();
+
+            // No start: still standing 3 s after the countdown.
+            Pad(0f, 0f);
+            Disqualified(DisqualifyReason.StartFailed);
+
+            // Below the sector's minimum speed (40 km/h).
+            DriveUpAndThrow();
+            Assert.True(Engine.RunUntil(() => judge.output.drift_cur_sector == 2, 800));
+            Pad(0f, 0f, false, 1f);
+            Disqualified(DisqualifyReason.LowSpeed);
+
+            // Past 130 degrees.
+            DriveUpAndThrow(30f, 1f);
+            Pad(1f, 1f, true);
+            Disqualified(DisqualifyReason.CriticalAngle);
+
+            // Off the road with all four wheels.
+            Pad(0f);
+            Disqualified(DisqualifyReason.LostRoadContact);
         }
-        private bool m_thrown; private int m_n;
     }
 }
