@@ -201,6 +201,66 @@ namespace Game.Tests
             Assert.Equal(DriftController.DriftState.Drift, drift.driftState);
         }
 
+        // The leader of a tandem, kept `gap` metres ahead of the follower along its path, turned by `heading` degrees.
+        private static void Lead(RaceCar leader, float gap, float heading)
+        {
+            Vector3 dir = car.carX.velocity.normalized;
+            leader.transform.position = car.transform.position + dir * gap;
+            leader.transform.rotation = car.transform.rotation * Quaternion.Euler(0f, heading, 0f);
+        }
+
+        // The tandem rule: x5 within 10 m of the leader along the centre line, 1 less each 5 m further; times how
+        // well the headings agree (0 at 90 degrees); nothing for a follower ahead of its leader.
+        private static float TandemRule(RaceTrack track, RaceCar leader)
+        {
+            track.centerLine.ProjectPoint(car.transform.position, out float along, out float _);
+            track.centerLine.ProjectPoint(leader.transform.position, out float leaderAlong, out float _);
+            float gap = Mathf.Abs(leaderAlong - along);
+            float byGap = gap < 10f ? 5f : Mathf.Clamp(5f - (gap - 10f) / 5f, 0f, 5f);
+            float byHeading = Mathf.Clamp01(1f - Quaternion.Angle(car.transform.rotation, leader.transform.rotation) / 90f);
+            return along > leaderAlong ? 0f : byGap * byHeading;
+        }
+
+        // A second with the leader held at gap/heading: the points the follower made, and 5 x dp x the rule.
+        private static float TandemSecond(RaceCar leader, float gap, float heading, out float earned)
+        {
+            earned = -drift.pointsAndExtraPoints;
+            float rule = 0f, multiplier = 0f;
+            for (int i = 0; i < 50; i++)
+            {
+                Lead(leader, gap, heading);
+                Engine.Frame();
+                multiplier = TandemRule(RaceTrack.instance, leader);
+                Assert.Equal(multiplier, drift.tandemMultiplier, 2);
+                rule += 5f * drift.pointsEarnSpeed * Time.deltaTime * multiplier;
+            }
+            earned += drift.pointsAndExtraPoints;
+            Assert.Equal(rule, earned, 0);
+            return multiplier;
+        }
+
+        [Fact]
+        public void Tandem_follower_points_follow_the_gap_and_the_heading_to_the_leader()
+        {
+            StartRace<DriftRaceModeState>(RaceMode.Drift);
+            var leader = DependencyInjector.Resolve<PlayerCarFactory>().CreateRaceCar(1, 0, null);
+            leader.carX.enabled = false;            // a puppet: placed by the test each step
+            ThrowIntoDrift(80f, 0.5f);
+            Assert.True(Engine.RunUntil(() => drift.isDrift, 200));
+            drift.tandemLeader = leader;
+
+            Assert.Equal(5f, TandemSecond(leader, 6f, 0f, out float close), 1);     // close behind, same heading: x5
+            Assert.True(close > 500f, "close " + close);
+            float far = TandemSecond(leader, 25f, 0f, out float farPoints);
+            Assert.InRange(far, 1f, 4.5f);
+            Assert.True(farPoints < close);
+            float turned = TandemSecond(leader, 6f, 45f, out float _);
+            Assert.InRange(turned, 2.3f, 2.7f);
+            Assert.Equal(0f, TandemSecond(leader, -6f, 0f, out float behind));
+            Assert.Equal(0f, behind);
+            Log("tandem");
+        }
+
         [Fact]
         public void Explore()
         {
