@@ -262,6 +262,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Halloween_pumpkins_add_time_twice_as_much_when_drifted_through()
+        {
+            var state = StartRace<HalloweenEventState>(RaceMode.HalloweenEvent);
+            Pad(0.15f);
+            Assert.True(Engine.RunUntil(() => state.pumpkinCount == 1, 600), "no pumpkin on the way");
+            Log("pumpkin 1");
+            Assert.False(drift.isDrift);
+            Assert.Equal(60f + 5f - state.checkpointManager.GetTotalTime(car, true).Value, state.timeLeft.Value, 2);
+            ThrowIntoDrift(80f, 0.5f);
+            Assert.True(Engine.RunUntil(() => state.pumpkinCount == 2, 600), "no pumpkin in the drift");
+            Log("pumpkin 2");
+            Assert.True(drift.isDrift);
+            Assert.Equal(60f + 5f + 10f - state.checkpointManager.GetTotalTime(car, true).Value, state.timeLeft.Value, 2);
+            Assert.Equal(5 + 10, Tricks(Trick.CustomForEvent));
+        }
+
+        [Fact]
         public void Explore()
         {
             var mode = Environment.GetEnvironmentVariable("MODE") == "F" ? RaceMode.Freeride : RaceMode.Drift;
