@@ -81,6 +81,17 @@ namespace Game.Tests
             Pad(steer);
         }
 
+        // One step along the track's centre line at about `kmh` (aims at the line 12 m ahead).
+        private void FollowLine(float kmh)
+        {
+            var line = RaceTrack.instance.centerLine;
+            line.ProjectPoint(car.transform.position, out float along, out float _);
+            line.SamplePoint(along + 12f, out Vector3 target, out Vector3 _);
+            float angle = Vector3.SignedAngle(car.transform.forward, target - car.transform.position, Vector3.up);
+            Pad(Mathf.Clamp(angle / 25f, -1f, 1f), car.carX.speedKMH < kmh ? 1f : 0.1f);
+            Engine.Frame();
+        }
+
         private void Log(string what)
         {
             m_out.WriteLine($"{what}: {Time.time:0.00}s {car.transform.position} off={car.offRoad} ww={car.wrongWay} {car.carX.speedKMH:0} km/h {drift.driftAngle:0}deg {drift.driftState} pts={drift.pointsAndExtraPoints} combo={drift.comboMultipiler:0.###} bank={race.currentDriftPoints} fails={m_fails}");
@@ -276,6 +287,43 @@ namespace Game.Tests
             Assert.True(drift.isDrift);
             Assert.Equal(60f + 5f + 10f - state.checkpointManager.GetTotalTime(car, true).Value, state.timeLeft.Value, 2);
             Assert.Equal(5 + 10, Tricks(Trick.CustomForEvent));
+        }
+
+        [Fact]
+        public void Finishing_a_drift_race_grants_the_exp_of_drift_race_and_time_left_times_the_exp_factor()
+        {
+            var state = StartRace<DriftRaceModeState>(RaceMode.Drift);
+            var prefs = DependencyInjector.Resolve<GamePrefs>();
+            var settings = DependencyInjector.Resolve<DB.BaseModel>().GetSingle<DB.Meta.GlobalGameSettings>().expSettings;
+            var driftExp = new List<float>();
+            GameEvents.OnDriftExpEarned.Subscribe(GameEventFlag.Race, e => driftExp.Add(e.expPoints));
+            prefs.expFactor = 2f;
+            int exp = prefs.playerProfile.exp;
+
+            // A drift, then the three laps driven to the finish.
+            ThrowIntoDrift(80f, 0.5f);
+            Engine.RunFrames(250);
+            for (int i = 0; i < 6000 && !state.isRaceOver; i++)
+                FollowLine(60f);
+            Engine.RunFrames(5);
+            Assert.NotEmpty(driftExp);
+            int points = state.currentDriftPoints;
+            Log("finished");
+            var result = Assert.IsType<UIPostCombatContext>(top);
+            var award = state.lastAward;
+            Assert.Equal(points, award.raceDriftPoints);
+            Assert.True(award.raceTimeLeft > 60f, "time left " + award.raceTimeLeft);
+
+            int drift = 0;
+            foreach (float e in driftExp)
+                drift += Mathf.RoundToInt(e);
+            int time = Mathf.RoundToInt(award.raceTimeLeft * settings.estimatePerSecond);
+            int total = settings.raceStart + drift + time + settings.raceEnd;
+            Assert.True(drift > 3, "drift exp " + drift);
+            Assert.Equal(total, result.expReward.value);
+            Assert.Equal(drift, result.expByCombo.value);
+            Assert.Equal(exp + total * 2, prefs.playerProfile.exp);
+            Assert.Equal(0, DependencyInjector.Resolve<GameExpController>().raceExp);
         }
 
         [Fact]
