@@ -81,15 +81,27 @@ namespace Game.Tests
             Pad(steer);
         }
 
-        // One step along the track's centre line at about `kmh` (aims at the line 12 m ahead).
-        private void FollowLine(float kmh)
+        // One step along the track's centre line (or `right` metres to its right) at about `kmh`; aims 12 m ahead.
+        private void FollowLine(float kmh, float right = 0f)
         {
             var line = RaceTrack.instance.centerLine;
             line.ProjectPoint(car.transform.position, out float along, out float _);
-            line.SamplePoint(along + 12f, out Vector3 target, out Vector3 _);
+            line.SamplePoint(along + 12f, out Vector3 target, out Vector3 dir);
+            target += Vector3.Cross(Vector3.up, dir.normalized) * right;
             float angle = Vector3.SignedAngle(car.transform.forward, target - car.transform.position, Vector3.up);
             Pad(Mathf.Clamp(angle / 25f, -1f, 1f), car.carX.speedKMH < kmh ? 1f : 0.1f);
             Engine.Frame();
+        }
+
+        private bool FollowLineUntil(Func<bool> done, int maxFrames, float kmh, float right = 0f)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                FollowLine(kmh, right);
+                if (done())
+                    return true;
+            }
+            return false;
         }
 
         private void Log(string what)
@@ -324,6 +336,41 @@ namespace Game.Tests
             Assert.Equal(drift, result.expByCombo.value);
             Assert.Equal(exp + total * 2, prefs.playerProfile.exp);
             Assert.Equal(0, DependencyInjector.Resolve<GameExpController>().raceExp);
+        }
+
+        [Fact]
+        public void Time_attack_times_the_laps_and_adds_penalties_for_missed_checkpoints_and_time_off_road()
+        {
+            var state = StartRace<TimeAttackRaceModeState>(RaceMode.TimeAttack);
+            var laps = new List<float>();
+            int passed = 0, missed = 0;
+            state.checkpointManager.OnLapCompleted += (c, lap, time, personal, absolute) => laps.Add(time);
+            state.checkpointManager.OnCheckpointPassed += (c, cp) => passed++;
+            state.checkpointManager.OnCheckpointMissed += (c, cp) => missed++;
+
+            Assert.True(FollowLineUntil(() => laps.Count == 1, 3000, 60f));
+            Assert.Equal(6, passed);
+            Assert.Equal(0, missed);
+            Assert.Equal(0f, state.currentPenaltyTime);
+            Assert.Equal(state.checkpointManager.GetTotalTime(car, true).Value, laps[0], 2);
+            Assert.InRange(laps[0], 15f, 30f);                      // the 377 m circle at about 60 km/h
+
+            // Lap 2 partly beyond the pad (its edge 60 m out): the gates there are missed, the time off road counts.
+            float offRoad = 0f;
+            Assert.True(FollowLineUntil(() => { if (state.isPenaltyGrowing) offRoad += Time.deltaTime; return missed == 2; }, 3000, 60f, -75f));
+            Log("off road");
+            Assert.True(car.offRoad);
+            Assert.True(offRoad > 1f, "off road " + offRoad);
+            Assert.Equal(2 * 5f + offRoad, state.currentPenaltyTime.Value, 1);
+            Assert.True(FollowLineUntil(() => { if (state.isPenaltyGrowing) offRoad += Time.deltaTime; return laps.Count == 3; }, 6000, 60f));
+            Engine.RunFrames(5);
+            Log("finished");
+
+            var award = state.lastAward;
+            Assert.True(state.isRaceOver);
+            Assert.Equal(state.checkpointManager.GetTotalTime(car, false).Value + 2 * 5f + offRoad, award.raceTimeSpent, 1);
+            Assert.Equal(laps[0] + laps[1] + laps[2], state.checkpointManager.GetTotalTime(car, false).Value, 2);
+            Assert.IsType<UIPostCombatContext>(top);
         }
 
         [Fact]
