@@ -212,6 +212,7 @@ namespace Game.Tests
             Assert.Equal(100, Tricks(Trick.Angle));
             Assert.Equal(100 + 300, Tricks(Trick.Accuracy));
             Assert.Equal(PelvaLix.Gameplay.ClippingZone.BaseClipping.State.Idle, state.checkpointManager.clippingObjects[0].state);
+            Assert.Null(state.timeLeft);                            // free ride: no time limit
 
             // Over a crest: 1.5 m in the air while drifting pays the jump, times the combo's whole part.
             int combo = Mathf.FloorToInt(drift.comboMultipiler);
@@ -374,27 +375,94 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Explore()
+        public void A_car_on_its_roof_is_flipped_after_a_second_and_the_reset_puts_it_back_on_the_road()
         {
-            var mode = Environment.GetEnvironmentVariable("MODE") == "F" ? RaceMode.Freeride : RaceMode.Drift;
-            if (mode == RaceMode.Freeride) StartRace<FreerideRaceModeState>(mode); else StartRace<DriftRaceModeState>(mode);
-            float v = float.Parse(Environment.GetEnvironmentVariable("V") ?? "80", System.Globalization.CultureInfo.InvariantCulture);
-            float st = float.Parse(Environment.GetEnvironmentVariable("STEER") ?? "0.5", System.Globalization.CultureInfo.InvariantCulture);
-            ThrowIntoDrift(v, st);
-            for (int i = 15; i < 200; i++)
-            {
-                if (i == 0) Pad(st, 1, true);
-                if (i == 15) Pad(st);
-                Engine.Frame();
-                if (i % int.Parse(Environment.GetEnvironmentVariable("EVERY") ?? "25") == 0)
-                {
-                    string t = "";
-                    foreach (Trick k in Enum.GetValues(typeof(Trick))) if (Tricks(k) != 0) t += k + "=" + Tricks(k) + " ";
-                    string c = "";
-                    foreach (var clip in race.checkpointManager.clippingObjects) c += clip.name + ":" + clip.state + clip.transform.position + " ";
-                    Log(i + " fwd=" + race.checkpointManager.GetForwardDistanceFromStart(car).ToString("0") + " " + t + c);
-                }
-            }
+            var state = StartRace<FreerideRaceModeState>(RaceMode.Freeride);
+            Engine.RunFrames(5);
+            Assert.True(car.onGround);
+            Assert.Equal(4, car.wheelsCountOnGround);
+            Assert.Equal(4, car.wheelsCountOnTrack);
+            Assert.False(car.offRoad);
+
+            // On its roof no wheel touches: after 4 s without contact the car counts as flipped.
+            car.transform.rotation = Quaternion.Euler(0f, 30f, 180f);
+            float upset = Time.time;
+            Engine.RunFrames(10);
+            Assert.Equal(0, car.wheelsCountOnGround);
+            Assert.False(car.onGround);
+            Assert.False(car.flipped);
+            Assert.True(Engine.RunUntil(() => car.flipped, 300));
+            Assert.InRange(Time.time - upset, 4f, 4.2f);
+
+            // The reset action (pad D-Pad Up) puts the car upright on the centre line, facing the race direction.
+            m_pad.SetButton("D-Pad Up", true);
+            Engine.RunFrames(2);
+            m_pad.SetButton("D-Pad Up", false);
+            Assert.True(Engine.RunUntil(() => !car.flipped, 100));
+            Assert.True(car.onGround);
+            Assert.True(Vector3.Dot(car.transform.up, Vector3.up) > 0.99f);
+            RaceTrack.instance.centerLine.ProjectPoint(car.transform.position, out float _, out float off);
+            Assert.True(Mathf.Abs(off) < 0.5f, "off the line " + off);
+        }
+
+        [Fact]
+        public void A_breakable_prop_breaks_when_the_car_hits_it_and_comes_back_a_minute_later()
+        {
+            StartRace<FreerideRaceModeState>(RaceMode.Freeride);
+            var prop = new GameObject("Barrel");
+            prop.transform.position = car.transform.position + car.transform.forward * 15f;
+            var trigger = prop.AddComponent<BoxCollider>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector3(2f, 2f, 2f);
+            trigger.center = Vector3.up;
+            var whole = new GameObject("whole").transform;
+            whole.SetParent(prop.transform, false);
+            var broken = new GameObject("broken");
+            broken.transform.SetParent(prop.transform, false);
+            broken.SetActive(false);
+            var piece = broken.AddComponent<Rigidbody>();
+            piece.isKinematic = true;
+            var destroy = prop.AddComponent<ControlDestroy>();
+            destroy.destroyedObjects = new[] { whole };
+            destroy.enableObjects = new[] { broken.transform };
+            destroy.kinematicDisable = new[] { piece };
+            destroy.prefab = "Props/ControlDestroy";
+            int broke = 0;
+            destroy.onDestroy.AddListener(() => broke++);
+
+            Pad(0f);
+            Assert.True(Engine.RunUntil(() => broke == 1, 300));
+            Engine.RunFrames(1);
+            Assert.True(whole == null);
+            Assert.True(broken.activeSelf);
+            Assert.False(piece.isKinematic);
+            Assert.True(piece.velocity.magnitude > 10f, "piece " + piece.velocity);
+            Assert.False(trigger.enabled);
+
+            // A minute later a new prop stands in its place; a second later the broken one is gone.
+            Vector3 place = prop.transform.position;
+            Pad(0f, 0f, false, 1f);
+            Engine.RunSeconds(60.5f);
+            Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<ControlDestroy>().Length);
+            Assert.True(Engine.RunUntil(() => prop == null, 100));
+            var respawned = UnityEngine.Object.FindObjectOfType<ControlDestroy>();
+            Assert.Equal(place, respawned.transform.position);
+        }
+
+        [Fact]
+        public void The_steering_device_in_use_picks_its_controls_preset()
+        {
+            StartRace<FreerideRaceModeState>(RaceMode.Freeride);
+            Engine.SetKey(KeyCode.D, true);
+            Engine.RunFrames(5);
+            Engine.SetKey(KeyCode.D, false);
+            Assert.Equal(4f, PelvaLix.Simulator.GetParamFloat(PelvaLix.ParamFloat.SteerSpeed));
+            Assert.Equal(1f, PelvaLix.Simulator.GetParamFloat(PelvaLix.ParamFloat.SteerAssist));
+
+            Pad(0.3f);
+            Engine.RunFrames(5);
+            Assert.Equal(6f, PelvaLix.Simulator.GetParamFloat(PelvaLix.ParamFloat.SteerSpeed));
+            Assert.Equal(0.8f, PelvaLix.Simulator.GetParamFloat(PelvaLix.ParamFloat.SteerAssist));
         }
     }
 }
