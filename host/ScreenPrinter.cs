@@ -116,7 +116,7 @@ namespace Host
 
         private static void AppendListView(StringBuilder text, string indent, string name, object view)
         {
-            IList items = (IList)view.GetType().GetField("items").GetValue(view);
+            IList items = (IList)view.GetType().GetProperty("items").GetValue(view);
             object selected = view.GetType().GetProperty("selectedIndex").GetValue(view);
             text.Append(indent).Append(name).Append(": ").Append(items.Count).Append(" row(s), selected ").AppendLine(selected.ToString());
             for (int i = 0; i < items.Count && i < 20; i++)
