@@ -489,8 +489,8 @@ public class UIInputSettingsContext : Binding.Base.BaseBindingBehaviourTarget {
     }
 
     public void ResetAdditional() {
-        InputManager.settings.Params = new InputSettings.Parameters();
-        advancedSettingsList.UpdateList();
+        InputManager.settings.Params.Reset();
+        BuildAdvancedInputSettings();
     }
 
     #region AdvancedNavigate
