@@ -1441,7 +1441,7 @@ public class UIPaintCustomizationContext : BaseBindingBehaviourTarget
 
         var paintNames = m_colorPresets[index];
         m_changeColorInProgress = true;
-        if ( prefs.globals.selectedFavoriteId.TryGetValue( m_statePaint, out string colorId ) ) {
+        prefs.globals.selectedFavoriteId.TryGetValue( m_statePaint, out string colorId ); {
             SetColorValues( materialIndex.value, paintNames.color.colorMain, paintNames.color.colorSpecular, paintNames.color.colorDuo );
         }
         showBuyButton.value = true;
