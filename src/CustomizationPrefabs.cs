@@ -71,10 +71,15 @@ public static class CustomizationPrefabs
         ColorRow(rows, "Alpha", screen.colorA);
     }
 
-    // A dyno parameter row: its value slider sits in a slider changer (held L2/R2 move it).
+    // A dyno parameter row: a button (click selects the row, a double click asks for a typed value) and the value
+    // slider in a slider changer (held L2/R2 move it).
     [PrefabRecipe(typeof(DynoParamsItemView))]
     private static void DynoParameter(DynoParamsItemView row)
     {
+        Button button = PrefabRecipes.AddChild<Button>(row, "Button");
+        button.onClick.AddListener(row.OnClick);
+        button.gameObject.AddComponent<ButtonDoubleClicker>().doubleClick.AddListener(row.OnDoubleClick);
+
         GameObject changer = new GameObject("SliderChanger", typeof(RectTransform));
         changer.SetActive(false);
         changer.transform.SetParent(row.transform, false);
