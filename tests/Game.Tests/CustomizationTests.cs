@@ -531,5 +531,45 @@ namespace Game.Tests
             Assert.Equal(id, body.selectedPart.part.packetid);
             Assert.True(Customization.CarPartDatabase.externalDatabases[id].isLocal);
         }
+
+        [Fact]
+        public void Glass_panels_share_one_glass_material_per_base_until_the_last_goes_and_shader_records_keep_their_values()
+        {
+            Material baseMaterial = new Material(Shader.Find("UI/Default"));
+            var panels = new UnityEngine.UI.Image[2];
+            for (int i = 0; i < panels.Length; i++)
+            {
+                GameObject go = new GameObject("Glass" + i, typeof(RectTransform));
+                panels[i] = go.AddComponent<UnityEngine.UI.Image>();
+                panels[i].material = baseMaterial;
+                go.AddComponent<RenderCore.UI.GlassEffect>();
+                panels[i].SetMaterialDirty();
+            }
+            Material glass = panels[0].materialForRendering;
+            Assert.NotSame(baseMaterial, glass);
+            Assert.Same(glass, panels[1].materialForRendering);
+            Assert.True(glass.IsKeywordEnabled("UI_MAT_GLASS"));
+            Assert.False(baseMaterial.IsKeywordEnabled("UI_MAT_GLASS"));
+            panels[0].GetComponent<RenderCore.UI.GlassEffect>().enabled = false;
+            Assert.True(RenderCore.UI.GlassEffect.isUsed);
+            Assert.True(glass != null);
+            panels[1].GetComponent<RenderCore.UI.GlassEffect>().enabled = false;
+            Assert.False(RenderCore.UI.GlassEffect.isUsed);
+            Assert.True(glass == null);
+
+            // a material's colour as an XML record (colour as text), and through the inspector's universal record
+            baseMaterial.SetColor("_Color", new Color32(10, 200, 30, 255));
+            ShaderParameter color = ShaderParameter.CreateFromMaterial<ShaderParameterColor>(baseMaterial, "_Color");
+            var xml = new System.Xml.Serialization.XmlSerializer(typeof(ShaderParameter));
+            var text = new StringWriter();
+            xml.Serialize(text, color);
+            var read = (ShaderParameterColor)xml.Deserialize(new StringReader(text.ToString()));
+            Assert.Equal("_Color", read.name);
+            Assert.Equal(new Color32(10, 200, 30, 255), read.value);
+            var universal = new UniversalShaderParameter();
+            universal.InitFrom(read);
+            Assert.Equal(new Color32(10, 200, 30, 255), ((ShaderParameterColor)universal.GetTypedShaderParameter()).value);
+            Assert.Null(ShaderParameter.CreateFromMaterial<UniversalShaderParameter>(baseMaterial, "_Color"));
+        }
     }
 }
