@@ -133,8 +133,24 @@ namespace Host
                 SettingsDeviceItemViewModel device = items[i] as SettingsDeviceItemViewModel;
                 if (device != null)
                     line = device.deviceName + " (" + device.deviceType + (device.deviceActived ? ", active)" : ")");
+                line = CustomizationRow(items[i]) ?? line;
                 text.Append(indent).Append("  [").Append(i).Append("] ").AppendLine(line.Length > 0 ? line : items[i].ToString());
             }
+        }
+
+        // Rows of the body kit and dyno lists (plain items without bound values).
+        private static string CustomizationRow(object item)
+        {
+            BodyCategoryItem category = item as BodyCategoryItem;
+            if (category != null)
+                return string.IsNullOrEmpty(category.target) ? "(back)" : category.title;
+            BodyPartItem part = item as BodyPartItem;
+            if (part != null)
+                return part.part.id + " " + System.IO.Path.GetFileName(part.part.prefab) + " " + part.price + (part.locked ? " locked" : "");
+            DynoParamsItemViewModel parameter = item as DynoParamsItemViewModel;
+            if (parameter != null)
+                return parameter.controller == null ? "-" : parameter.title + " = " + parameter.outputValue + " " + parameter.units;
+            return null;
         }
 
         private static bool IsProperty(Type type)
