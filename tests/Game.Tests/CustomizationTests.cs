@@ -286,6 +286,15 @@ namespace Game.Tests
             Assert.Equal(1000, prefs.money.coins);
             Assert.Equal(before, shown.wheelRimRearColor);
             Assert.Equal(before, saved.wheelRimRearColor);
+
+            // the smoke colour is shown on a revving engine
+            Answer(((UIBaseDialogContext)top).buttons[0].text.value);
+            Press(KeyCode.LeftArrow);
+            Press(KeyCode.LeftArrow);
+            Press(KeyCode.Return);
+            Assert.Equal((int)UIPaintCustomizationContext.EStateType.Smoke, paint.modeIndex.value);
+            Engine.RunSeconds(1f);
+            Assert.True(UnityEngine.Object.FindObjectOfType<GarageCar3dViewContext>().GetRaceCar().carX.rpm > 3000f);
         }
 
         [Fact]
