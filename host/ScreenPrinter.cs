@@ -58,10 +58,24 @@ namespace Host
             if (handler == null)
                 return "no button " + method + " on " + (top != null ? top.GetType().Name : "the screen");
             ParameterInfo[] parameters = handler.GetParameters();
-            object[] values = parameters.Length == 0 ? new object[0]
-                : new[] { Convert.ChangeType(arg ?? "0", parameters[0].ParameterType, CultureInfo.InvariantCulture) };
-            handler.Invoke(top, values);
+            object[] values = parameters.Length == 0 ? new object[0] : new[] { Argument(arg, parameters[0].ParameterType) };
+            try
+            {
+                handler.Invoke(top, values);
+            }
+            catch (TargetInvocationException e)
+            {
+                // As in the engine, an exception in a button's handler is logged and the game goes on.
+                Debug.LogException(e.InnerException);
+            }
             return null;
+        }
+
+        private static object Argument(string arg, Type type)
+        {
+            if (type == typeof(bool))
+                return arg == "1" || string.Equals(arg, "true", StringComparison.OrdinalIgnoreCase);
+            return Convert.ChangeType(arg ?? "0", type, CultureInfo.InvariantCulture);
         }
 
         private static BaseContext TopContext()
