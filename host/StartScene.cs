@@ -74,14 +74,16 @@ namespace Host
             garageCamera.AddComponent<MainMenuCamera>();
             new GameObject("ground").transform.SetParent(Persistent("GarageSurroundings").transform, false);
 
-            // Every state of the game sits on one object; the driver enters StartState on its first frame.
+            // Every state of the game has its object under "States"; the driver enters StartState on its first frame.
             GameObject states = Persistent("States");
+            states.AddComponent<StatesDriver>();
             foreach (Type type in typeof(BaseState).Assembly.GetTypes()
                 .Where(t => typeof(BaseState).IsAssignableFrom(t) && !t.IsAbstract).OrderBy(t => t.Name))
             {
-                states.AddComponent(type);
+                GameObject state = new GameObject(type.Name);
+                state.transform.SetParent(states.transform, false);
+                state.AddComponent(type);
             }
-            states.AddComponent<StatesDriver>();
         }
 
         private static GameObject Persistent(string name)

@@ -116,19 +116,24 @@ public class LoadRaceState : BaseGameState
             States.Change<LoadRaceState>();
     }
 
-    // The race mode states live beside this one on the States object; the missing ones are added, so that
-    // looking a mode up never lands on a subclass of it.
+    // Each race mode state has its object under the States object (the pause menu finds its race through the
+    // state's own object); the missing ones are added, so that looking a mode up never lands on a subclass of it.
     private void Awake()
     {
         Type[] modes = { typeof(DriftRaceModeState), typeof(TimeAttackRaceModeState), typeof(FreerideRaceModeState), typeof(HalloweenEventState), typeof(XDSRaceModeState) };
         foreach (Type mode in modes)
         {
-            bool present = false;
-            foreach (var state in GetComponents<BaseState>())
-                present |= state.GetType() == mode;
-            if (!present)
-                gameObject.AddComponent(mode);
+            BaseState present = States.State(mode);
+            if (present == null || present.GetType() != mode)
+                AddStateObject(mode);
         }
+    }
+
+    private BaseState AddStateObject(Type type)
+    {
+        GameObject go = new GameObject(type.Name);
+        go.transform.SetParent(transform.parent != null ? transform.parent : transform, false);
+        return (BaseState)go.AddComponent(type);
     }
 
     public override void OnEnter()
@@ -191,7 +196,7 @@ public class LoadRaceState : BaseGameState
 
         BaseState next = States.State(m_args.stateType);
         if (next == null || next.GetType() != m_args.stateType)
-            next = (BaseState)gameObject.AddComponent(m_args.stateType);
+            next = AddStateObject(m_args.stateType);
         if (next is BaseRaceState race)
             race.SetRaceObjects(loadedCar, loadedCheckpointManager);
 
