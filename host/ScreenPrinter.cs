@@ -35,11 +35,22 @@ namespace Host
 
             text.AppendLine("top: " + top.GetType().Name);
             AppendValues(text, top, "  ");
+            AppendNestedViews(text, top, "  ");
             UIBaseDialogContext dialog = top as UIBaseDialogContext;
             if (dialog != null)
                 text.AppendLine("  dialog buttons: " + string.Join(" | ", dialog.buttons.Select(b => (b.selected.value ? "*" : "") + b.text.value)));
             foreach (BaseContext overlay in shown.Where(c => c is UITopPanelContext))
                 AppendValues(text.AppendLine("  [top panel]"), overlay, "    ");
+            // a page shown beside the stack and drawn over the top one (the garage's car catalog): its values and views
+            foreach (BaseContext overlay in shown.Where(c => !(c is UITopPanelContext) && !(c is UIBottomPanelContext)
+                && c.transform.parent == top.transform.parent && c.transform.GetSiblingIndex() > top.transform.GetSiblingIndex()))
+            {
+                StringBuilder values = new StringBuilder();
+                AppendValues(values, overlay, "    ");
+                AppendNestedViews(values, overlay, "    ");
+                if (values.Length > 0)
+                    text.AppendLine("  [" + overlay.GetType().Name + "]").Append(values);
+            }
 
             List<string> hints = UnityEngine.Object.FindObjectsOfType<ActionElementBinding>()
                 .Where(h => h.gameObject.activeInHierarchy && !string.IsNullOrEmpty(h.hint.value))
@@ -50,18 +61,44 @@ namespace Host
             return text.ToString();
         }
 
-        // Calls the top screen's button handler named `method` (with one text argument where it takes one).
+        // Calls the button handler named `method` (with one text argument where it takes one) of the top screen, else
+        // of a screen shown beside it (top panel, catalog), the last shown first.
         public static string Click(string method, string arg)
         {
             BaseContext top = TopContext();
-            MethodInfo handler = top == null ? null : Buttons(top).FirstOrDefault(m => string.Equals(m.Name, method, StringComparison.OrdinalIgnoreCase));
-            if (handler == null)
-                return "no button " + method + " on " + (top != null ? top.GetType().Name : "the screen");
-            ParameterInfo[] parameters = handler.GetParameters();
-            object[] values = parameters.Length == 0 ? new object[0]
-                : new[] { Convert.ChangeType(arg ?? "0", parameters[0].ParameterType, CultureInfo.InvariantCulture) };
-            handler.Invoke(top, values);
-            return null;
+            List<BaseContext> screens = UnityEngine.Object.FindObjectsOfType<BaseContext>().Where(c => c.isActive && c != top)
+                .OrderByDescending(c => c.transform.GetSiblingIndex()).ToList();
+            if (top != null)
+                screens.Insert(0, top);
+            foreach (BaseContext screen in screens)
+            {
+                MethodInfo handler = Buttons(screen).FirstOrDefault(m => string.Equals(m.Name, method, StringComparison.OrdinalIgnoreCase));
+                if (handler == null)
+                    continue;
+                ParameterInfo[] parameters = handler.GetParameters();
+                object[] values = parameters.Length == 0 ? new object[0]
+                    : new[] { Convert.ChangeType(arg ?? "0", parameters[0].ParameterType, CultureInfo.InvariantCulture) };
+                handler.Invoke(screen, values);
+                return null;
+            }
+            return "no button " + method + " on " + (top != null ? top.GetType().Name : "the screen");
+        }
+
+        // Views inside a screen that hold their own bound values (catalog tiles, track tiles, setup tiles, specs):
+        // one line each, with the values that show something.
+        private static void AppendNestedViews(StringBuilder text, BaseContext screen, string indent)
+        {
+            foreach (BaseBindingBehaviourTarget view in screen.GetComponentsInChildren<BaseBindingBehaviourTarget>())
+            {
+                if (view == screen)
+                    continue;
+                StringBuilder row = new StringBuilder();
+                AppendValues(row, view, "");
+                string line = string.Join("; ", row.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)
+                    .Where(v => !v.EndsWith(" = null") && !v.EndsWith(" = \"\"") && !v.EndsWith(" = False")));
+                if (line.Length > 0)
+                    text.Append(indent).Append(view.name).Append(": ").AppendLine(line);
+            }
         }
 
         private static BaseContext TopContext()

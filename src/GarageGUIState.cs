@@ -36,6 +36,9 @@ public class GarageGUIState : BaseMenuState
 
         SoundController.PlayMusic(JukeBox.MusicSignal.Menu);
 
+        // The garage scene holds these screens; the garage finds them with Get and shows them itself.
+        contextOwner.Preload<UICarsCatalogContext>();
+        contextOwner.Preload<UI.UICameraRotationContext>();
         contextOwner.Push<UIMainMenuContext>();
 
         Type pending = m_pendingContext;

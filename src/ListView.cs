@@ -243,9 +243,12 @@ public class ListView<TItem, TController> : MonoBehaviour, IListView<TItem>
     private TController CreateRow(int index)
     {
         GameObject go = new GameObject(typeof(TController).Name + " " + index, typeof(RectTransform));
+        go.SetActive(false);
         go.transform.SetParent(GetContent(), false);
         TController row = go.AddComponent<TController>();
+        PrefabRecipes.Apply(row);
         row.SetController(this);
+        go.SetActive(true);
         return row;
     }
 

@@ -111,8 +111,20 @@ namespace UnityEngine
             }
             foreach (FieldInfo f in PrefabFiller.SerializedFields(src.GetType()))
             {
-                f.SetValue(dst, CopyValue(f.GetValue(src), map, 0, false));
+                if (UnitySerializes(f.FieldType))
+                    f.SetValue(dst, CopyValue(f.GetValue(src), map, 0, false));
             }
+        }
+
+        // A public field of a type Unity does not serialize (a plain class without [Serializable], a delegate, an
+        // interface) is not copied: the clone keeps the value its own field initializer gave it.
+        private static bool UnitySerializes(Type t)
+        {
+            if (t.IsArray) t = t.GetElementType();
+            else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) t = t.GetGenericArguments()[0];
+            if (t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(t))
+                return true;
+            return PrefabFiller.IsPlainSerializable(t);
         }
 
         private static FieldInfo[] EngineFields(Type type)

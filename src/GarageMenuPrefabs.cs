@@ -1,0 +1,147 @@
+using System;
+using Binding.Components;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+// The prefabs of the main menu and garage screens (see PrefabRecipes): the menu tiles and garage buttons the player
+// moves between with the arrows (ElementNavigate rows wired to the screen's handlers), the top panel's page keys, the
+// car catalog's row templates and layout, the setups screen's tiles and specs table, and the class art.
+public static class GarageMenuPrefabs
+{
+    private static readonly Color[] s_classColors =
+    {
+        new Color(0.55f, 0.8f, 0.35f), new Color(0.3f, 0.6f, 0.95f), new Color(0.65f, 0.4f, 0.9f),
+        new Color(0.95f, 0.6f, 0.2f), new Color(0.9f, 0.25f, 0.25f)
+    };
+
+    // Tiles left to right: single player, multiplayer (standalone build). The settings page holds its own panel.
+    [PrefabRecipe(typeof(UIMainMenuContext))]
+    private static void MainMenu(UIMainMenuContext menu)
+    {
+        Row(PrefabRecipes.GetField(menu, "m_singleplayerContainer") as Transform, true,
+            Tile("Garage", () => menu.GoToGarage(false)), Tile("DriftRaces", menu.GoToDriftRaces),
+            Tile("TimeAttack", menu.GoToTimeAttack), Tile("Training", menu.GoToTraining), Tile("XDS", menu.GoToXDS),
+            Tile("HalloweenEvent", menu.GoToHalloweenEvent));
+        Row(PrefabRecipes.GetField(menu, "m_multiplayerStandaloneContainer") as Transform, true,
+            Tile("Garage", () => menu.GoToGarage(true)), Tile("RoomsList", menu.GoToRoomsList),
+            Tile("Matchmaking", menu.GoToMatchmaking), Tile("Leaderboard", menu.GoToLeaderboard),
+            Tile("Discord", menu.GoToDiscord));
+    }
+
+    // The page keys (shoulder buttons / Page Up, Page Down) switch the header's pages.
+    [PrefabRecipe(typeof(UITopPanelContext))]
+    private static void TopPanel(UITopPanelContext panel)
+    {
+        PrefabRecipes.AddChild<ActionElementBinding>(panel, "PrevPage").SetData("", GameInput.ActionType.NavPrevPage, panel.OnSwitchPrevPage);
+        PrefabRecipes.AddChild<ActionElementBinding>(panel, "NextPage").SetData("", GameInput.ActionType.NavNextPage, panel.OnSwitchNextPage);
+    }
+
+    // The garage's menu, top to bottom.
+    [PrefabRecipe(typeof(UIGarageContext))]
+    private static void Garage(UIGarageContext garage)
+    {
+        garage.classGradients = ClassGradients();
+        garage.classColors = (Color[])s_classColors.Clone();
+        Transform buttons = new GameObject("Buttons", typeof(RectTransform)).transform;
+        buttons.SetParent(garage.transform, false);
+        garage.buttonsNavigate = Row(buttons, false,
+            Tile("Catalog", garage.SwitchToCatalog), Tile("Customize", garage.GoToCustomize), Tile("Paint", garage.GoToPaint),
+            Tile("Design", garage.GoToDesign), Tile("Setup", garage.GoToSetup), Tile("Dyno", garage.GoToDyno));
+    }
+
+    [PrefabRecipe(typeof(UICarsCatalogContext))]
+    private static void CarsCatalog(UICarsCatalogContext catalog)
+    {
+        catalog.classGradients = ClassGradients();
+        catalog.classColors = (Color[])s_classColors.Clone();
+        if (catalog.contentPanel.GetComponent<VerticalLayoutGroup>() == null)
+            catalog.contentPanel.gameObject.AddComponent<VerticalLayoutGroup>();
+        catalog.listCatalog.content = catalog.contentPanel;
+        catalog.listCatalog.horizontal = false;
+
+        GarageCatalogItemController classRow = UiPrefab<GarageCatalogItemController>("UI/Catalog/GarageCatalogItemController");
+        PrefabRecipes.Apply(classRow);
+        catalog.prefabItem = classRow;
+    }
+
+    // A class row of the catalog: its cars four to a line.
+    [PrefabRecipe(typeof(GarageCatalogItemController))]
+    private static void CatalogClassRow(GarageCatalogItemController row)
+    {
+        ((GridLayoutGroup)PrefabRecipes.GetField(row, "m_containerSubItems")).constraintCount = 4;
+        PrefabRecipes.SetField(row, "m_prefabSubItem", UiPrefab<GarageCatalogSubItemController>("UI/Catalog/GarageCatalogSubItemController"));
+    }
+
+    // The setup tiles Stock..Ultimate (in that order) and the specs table beside them.
+    [PrefabRecipe(typeof(UISetupsContext))]
+    private static void Setups(UISetupsContext setups)
+    {
+        foreach (string name in Enum.GetNames(typeof(CarSpecsTableContext.ProfileName)))
+            PrefabRecipes.AddChild<UISetupsItem>(setups, name);
+        PrefabRecipes.SetField(setups, "m_carSpecsTable", PrefabRecipes.AddChild<CarSpecsTableContext>(setups, "CarSpecsTable"));
+    }
+
+    [PrefabRecipe(typeof(CarSpecsTableContext))]
+    private static void SpecsTable(CarSpecsTableContext table)
+    {
+        table.classGradients = ClassGradients();
+        table.classColors = (Color[])s_classColors.Clone();
+        string[] profiles = Enum.GetNames(typeof(CarSpecsTableContext.ProfileName));
+        table.profileSprites = new Sprite[profiles.Length];
+        for (int i = 0; i < profiles.Length; i++)
+            table.profileSprites[i] = Resources.Load<Sprite>("UI/Setups/ico_" + profiles[i].ToLowerInvariant());
+    }
+
+    // A UI prefab asset (a RectTransform object) holding the script named like the path.
+    private static T UiPrefab<T>(string path) where T : Component
+    {
+        return Resources.Load<RectTransform>(path).GetComponent<T>();
+    }
+
+    private static Sprite[] ClassGradients()
+    {
+        Sprite[] sprites = new Sprite[s_classColors.Length];
+        for (int i = 0; i < sprites.Length; i++)
+            sprites[i] = Resources.Load<Sprite>("UI/Garage/class_gradient_" + (i + 1));
+        return sprites;
+    }
+
+    private struct TileData
+    {
+        public string name;
+        public UnityAction action;
+    }
+
+    private static TileData Tile(string name, UnityAction action)
+    {
+        return new TileData { name = name, action = action };
+    }
+
+    // Navigable buttons under `container`, linked left-right (or up-down), each submitting its handler.
+    private static ElementNavigate[] Row(Transform container, bool horizontal, params TileData[] tiles)
+    {
+        ElementNavigate[] row = new ElementNavigate[tiles.Length];
+        for (int i = 0; i < tiles.Length; i++)
+        {
+            row[i] = PrefabRecipes.AddChild<ElementNavigate>(container, tiles[i].name);
+            row[i].onSubmit.AddListener(tiles[i].action);
+        }
+        for (int i = 0; i < row.Length; i++)
+        {
+            ElementNavigate prev = i > 0 ? row[i - 1] : null;
+            ElementNavigate next = i < row.Length - 1 ? row[i + 1] : null;
+            if (horizontal)
+            {
+                row[i].left = prev;
+                row[i].right = next;
+            }
+            else
+            {
+                row[i].up = prev;
+                row[i].down = next;
+            }
+        }
+        return row;
+    }
+}
