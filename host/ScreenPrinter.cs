@@ -35,6 +35,9 @@ namespace Host
 
             text.AppendLine("top: " + top.GetType().Name);
             AppendValues(text, top, "  ");
+            BaseBindingBehaviourTarget navigated = top as BaseBindingBehaviourTarget;
+            if (navigated != null && navigated.selectedItem != null)
+                text.AppendLine("  selected: " + navigated.selectedItem.name);
             AppendNestedViews(text, top, "  ");
             UIBaseDialogContext dialog = top as UIBaseDialogContext;
             if (dialog != null)
@@ -92,10 +95,20 @@ namespace Host
             {
                 if (view == screen)
                     continue;
-                StringBuilder row = new StringBuilder();
-                AppendValues(row, view, "");
-                string line = string.Join("; ", row.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)
-                    .Where(v => !v.EndsWith(" = null") && !v.EndsWith(" = \"\"") && !v.EndsWith(" = False")));
+                List<string> values = new List<string>();
+                for (Type type = view.GetType(); type != typeof(BaseBindingBehaviourTarget); type = type.BaseType)
+                {
+                    foreach (FieldInfo field in type.GetFields(Fields))
+                    {
+                        object value = field.GetValue(view);
+                        if (value == null || !IsProperty(value.GetType()))
+                            continue;
+                        string shown = Describe(value.GetType().GetProperty("value").GetValue(value));
+                        if (shown != "null" && shown != "\"\"" && shown != "False")
+                            values.Add((field.Name.StartsWith("m_") ? field.Name.Substring(2) : field.Name) + " = " + shown);
+                    }
+                }
+                string line = string.Join("; ", values);
                 if (line.Length > 0)
                     text.Append(indent).Append(view.name).Append(": ").AppendLine(line);
             }

@@ -79,8 +79,8 @@ public class GameplayEvents
         string timerText;
         bool locked;
         string text = GetTimeForEndEvent(code, out timer, out timerText, out locked) && locked
-            ? LocalizationService.Localize("gameplay_event_starts_in") + " " + name + ": " + timerText
-            : LocalizationService.Localize("gameplay_event_not_running") + " " + name;
+            ? string.Format(LocalizationService.Localize("gameplay_event_starts_in"), name, timerText)
+            : string.Format(LocalizationService.Localize("gameplay_event_not_running"), name);
         UIMessageBox.ShowHint(text, name, null, owner);
     }
 
