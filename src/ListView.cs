@@ -20,6 +20,8 @@ public class ListView<TItem, TController> : MonoBehaviour, IListView<TItem>
     private readonly List<TItem> m_items = new List<TItem>();
     private readonly List<TController> m_rows = new List<TController>();
     private bool m_rowsDirty;
+    // rows laid out this frame are bound again in the layout pass (LateUpdate), with the items as the frame left them
+    private bool m_rebindInLayout;
     private int m_lastClickIndex = -1;
     private float m_lastClickTime;
 
@@ -185,6 +187,19 @@ public class ListView<TItem, TController> : MonoBehaviour, IListView<TItem>
             BindRow(i);
 
         Layout();
+        m_rebindInLayout = true;
+    }
+
+    protected virtual void LateUpdate()
+    {
+        if (!m_rebindInLayout)
+            return;
+        m_rebindInLayout = false;
+        if (m_rows.Count == m_items.Count)
+        {
+            for (int i = 0; i < m_items.Count; i++)
+                BindRow(i);
+        }
     }
 
     // After the items list was edited directly.
