@@ -213,5 +213,66 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => States.current is DriftRaceModeState, 300), "the race did not start");
             Assert.Equal("harbor_docks", States.State<LoadRaceState>().currentArgs.scene);
         }
+    
+
+        // Flags, arrow walls and banners of the drift clipping zones of the track the race builds, placed from the layout
+        // data (Red Ring: a 4 m zone along the right edge of the 24 m road from 400 to 460 m), and each zone's outline.
+        [Fact]
+        public void The_race_track_dresses_its_clip_zones_with_flags_walls_banners_and_an_outline_from_the_layout()
+        {
+            Boot();
+            OpenSelector(RaceMode.Drift);
+            Press(KeyCode.Return);
+            Assert.True(Engine.RunUntil(() => States.current is DriftRaceModeState, 300), "the race did not start");
+            var line = TrackLayout.Behaviours.TrackLayoutController.instance.centerLine;
+
+            var zones = Object.FindObjectsOfType<Transform>().Where(t => t.name.EndsWith("_Props")).OrderBy(t => t.name).ToList();
+            Assert.Equal(new[] { "ClipZone_0_Props", "ClipZone_1_Props", "ClipZone_2_Props" }, zones.Select(z => z.name));
+            Transform props = zones[0];
+            Assert.Equal(4, Children(props, "ClipzoneFlag").Length);
+            Assert.Equal(2, Children(props, "ClipzoneArrows").Length);
+            Assert.Single(Children(props, "ClipzoneBillboardBody"));
+            Assert.Equal(2, Children(props, "ClipzoneBillboardRope").Length);
+            Assert.Equal(2, Children(props, "ClipzoneBillboardLeg").Length);
+
+            // (distance along the line, metres right of it) of each flag: the zone's two sides at its entry and exit
+            var flags = Children(props, "ClipzoneFlag").Select(f => Place(line, f.position)).OrderBy(p => Mathf.Round(p.x)).ThenBy(p => p.y).ToArray();
+            Assert.Equal(new[] { 400f, 400f, 460f, 460f }, flags.Select(p => Mathf.Round(p.x)));
+            Assert.Equal(new[] { 8f, 12f, 8f, 12f }, flags.Select(p => Mathf.Round(p.y)));
+            Assert.Equal(20f, Children(props, "ClipzoneArrows").Max(a => a.localScale.x), 1);
+            Transform banner = Children(props, "ClipzoneBillboardBody")[0];
+            Assert.Equal(4f, banner.localScale.x, 1);
+            Assert.Equal(10f, Mathf.Round(Place(line, banner.position).y));
+
+            var outline = props.GetComponentInChildren<Utils.MeshGen.Spline.MeshGenSpline>();
+            Assert.True(outline.path.Count >= 6);
+            Assert.Equal(outline.path.Count * 2, outline.vertices.Length);
+            Assert.All(outline.path.Select(p => Place(line, p)), p =>
+            {
+                Assert.InRange(p.x, 399.5f, 460.5f);
+                Assert.InRange(p.y, 7.9f, 12.1f);
+            });
+
+            // The reversed configuration runs the line the other way: the zone lies along its left edge.
+            prefs.globals.lastTrackId = 2;
+            States.State<LoadRaceState>().LoadLocalRace();
+            Assert.True(Engine.RunUntil(() => States.current is DriftRaceModeState && Object.FindObjectsOfType<Transform>().Any(t => t.name == "Track Red Ring"), 300));
+            line = TrackLayout.Behaviours.TrackLayoutController.instance.centerLine;
+            props = Object.FindObjectsOfType<Transform>().Single(t => t.name == "ClipZone_0_Props");
+            flags = Children(props, "ClipzoneFlag").Select(f => Place(line, f.position)).OrderBy(p => Mathf.Round(p.x)).ThenBy(p => p.y).ToArray();
+            Assert.Equal(new[] { line.length - 460f, line.length - 460f, line.length - 400f, line.length - 400f }.Select(Mathf.Round), flags.Select(p => Mathf.Round(p.x)));
+            Assert.Equal(new[] { -12f, -8f, -12f, -8f }, flags.Select(p => Mathf.Round(p.y)));
+        }
+
+        private static Transform[] Children(Transform parent, string prop)
+        {
+            return parent.GetComponentsInChildren<Transform>().Where(t => t.name == prop + "(Clone)").ToArray();
+        }
+
+        private static Vector2 Place(SplineLogic.ISpline line, Vector3 position)
+        {
+            line.ProjectPoint(position, out float distance, out float side);
+            return new Vector2(distance, side);
+        }
     }
 }

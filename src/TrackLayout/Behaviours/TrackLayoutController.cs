@@ -30,6 +30,10 @@ namespace TrackLayout.Behaviours
         private GameObject m_preview;
         private PolylineSpline m_line;
         private bool m_reversed;
+        // the track style's props and the road edges they stand on (clip zone dressing)
+        private TrackLayout.Style.TrackStyle m_style;
+        private ISpline m_roadLeft;
+        private ISpline m_roadRight;
 
         public static TrackLayoutController instance
         {
@@ -158,6 +162,8 @@ namespace TrackLayout.Behaviours
                 manager.checkpoints.Add(cp);
             }
 
+            m_style = TrackLayout.Builders.ClipZoneDecorator.LoadStyle();
+            TrackLayout.Builders.ClipZoneDecorator.MakeEdges(m_line, data.width, out m_roadLeft, out m_roadRight);
             for (int i = 0; i < data.clipZones.Length; i++)
             {
                 BaseClipping clip = MakeClipZone(root.transform, data.clipZones[i], i, mode == RaceMode.XDS);
@@ -287,6 +293,8 @@ namespace TrackLayout.Behaviours
                     go.AddComponent<BoxCollider>();
                 var clip = go.AddComponent<ClippingZone>();
                 clip.sector = zone.sector;
+                TrackLayout.Builders.ClipZoneDecorator.Decorate(m_style, go.transform, m_line, m_roadLeft, m_roadRight,
+                    new ClipZoneData { type = zone.type, distance = start, length = zone.length, width = zone.width, bias = bias });
                 return clip;
             }
 
