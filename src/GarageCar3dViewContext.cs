@@ -83,7 +83,8 @@ public class GarageCar3dViewContext : MonoBehaviour
             return true;
         }
 
-        GameLog.Print(AlertLevel.Warning, "Garage", "car " + carId + " is not owned or unknown, not selected");
+        if (carId >= 0)
+            GameLog.Print(AlertLevel.Warning, "Garage", "car " + carId + " is not owned or unknown, not selected");
         if (selectedCarData == null || !IsSelectable(selectedCarData))
         {
             List<PlayerCar> owned = GetOwnedCars();

@@ -373,5 +373,38 @@ namespace Game.Tests
             Assert.Equal(1f, bars.Single(b => b.name == "powerSlider").value, 3);
             Assert.All(bars, b => Assert.InRange(b.value, 0.3f, 1f));
         }
+    
+        // The car preview of a UI page (GarageCameraBinding on a RawImage; no screen of the first commit places one, so
+        // the test puts it under the canvas as a page prefab would hold it).
+        [Fact]
+        public void Garage_camera_binding_renders_the_car_into_the_image_and_gives_the_camera_back_when_disabled()
+        {
+            Boot();
+            Press(KeyCode.Return);
+            GameObject walls = new GameObject("Walls");
+            walls.transform.SetParent(GameObject.Find("GarageSurroundings").transform, false);
+            var preview = new GameObject("CarPreview", typeof(RectTransform));
+            preview.SetActive(false);
+            preview.transform.SetParent(GameObject.Find("Root").transform, false);
+            ((RectTransform)preview.transform).sizeDelta = new Vector2(400f, 300f);
+            var image = preview.AddComponent<RawImage>();
+            preview.AddComponent<GarageCameraBinding>().image = image;
+            var camera = GameObject.Find("GarageCamera").GetComponent<Camera>();
+
+            preview.SetActive(true);
+            Engine.RunFrames(2);
+            Assert.Same(camera.targetTexture, image.texture);
+            Assert.Equal(new Vector2(400f, 300f), new Vector2(camera.targetTexture.width, camera.targetTexture.height));
+            Assert.False(walls.activeSelf);
+            Assert.True(GameObject.Find("GarageSurroundings").transform.Find("ground").gameObject.activeSelf);
+            Assert.False(camera.GetComponent<CameraRotation>().enabled);
+            Assert.InRange(camera.fieldOfView, 5f, 40f);
+
+            preview.SetActive(false);
+            Assert.Null(camera.targetTexture);
+            Assert.True(walls.activeSelf);
+            Assert.True(camera.GetComponent<CameraRotation>().enabled);
+            Assert.Equal(60f, camera.fieldOfView);
+        }
     }
 }
