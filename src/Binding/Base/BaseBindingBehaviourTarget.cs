@@ -24,8 +24,12 @@ namespace Binding.Base
             get { return m_selectedItem; }
             set
             {
+                // one control selected at a time: selecting another deselects the previous one
+                ElementNavigate previous = selectedNavigate;
                 m_selectedItem = value;
                 m_selectedNavigate = value != null ? value.GetComponent<ElementNavigate>() : null;
+                if (previous != null && previous != m_selectedNavigate && previous.selected)
+                    previous.Deselect(false);
             }
         }
 
@@ -102,7 +106,11 @@ namespace Binding.Base
         {
             m_selectableControls.Remove(control);
             if (control != null && m_selectedNavigate == control)
-                selectedItem = null;
+            {
+                // the control stays selected itself: shown again, it selects itself again (ElementNavigate.OnEnable)
+                m_selectedItem = null;
+                m_selectedNavigate = null;
+            }
         }
 
         // May NavigationInputModule move the selection of this context?
