@@ -15,26 +15,51 @@ public static class GarageMenuPrefabs
         new Color(0.95f, 0.6f, 0.2f), new Color(0.9f, 0.25f, 0.25f)
     };
 
-    // Tiles left to right: single player, multiplayer (standalone build). The settings page holds its own panel.
+    // Tiles left to right: single player, multiplayer (standalone build); the settings page is the settings area's.
+    // A page's container is active while its tab is selected (a view binding on indexCategory).
     [PrefabRecipe(typeof(UIMainMenuContext))]
     private static void MainMenu(UIMainMenuContext menu)
     {
-        Row(PrefabRecipes.GetField(menu, "m_singleplayerContainer") as Transform, true,
+        var single = PrefabRecipes.GetField(menu, "m_singleplayerContainer") as Transform;
+        var multi = PrefabRecipes.GetField(menu, "m_multiplayerStandaloneContainer") as Transform;
+        Action bind = () =>
+        {
+            single.gameObject.SetActive(menu.indexCategory.value == 0);
+            multi.gameObject.SetActive(menu.indexCategory.value == 1);
+        };
+        menu.indexCategory.OnValueChanged += bind;
+        menu.onActiveChanged += context =>
+        {
+            if (context.isActive)
+                bind();
+        };
+
+        Row(single, true,
             Tile("Garage", () => menu.GoToGarage(false)), Tile("DriftRaces", menu.GoToDriftRaces),
             Tile("TimeAttack", menu.GoToTimeAttack), Tile("Training", menu.GoToTraining), Tile("XDS", menu.GoToXDS),
             Tile("HalloweenEvent", menu.GoToHalloweenEvent));
-        Row(PrefabRecipes.GetField(menu, "m_multiplayerStandaloneContainer") as Transform, true,
+        Row(multi, true,
             Tile("Garage", () => menu.GoToGarage(true)), Tile("RoomsList", menu.GoToRoomsList),
             Tile("Matchmaking", menu.GoToMatchmaking), Tile("Leaderboard", menu.GoToLeaderboard),
             Tile("Discord", menu.GoToDiscord));
     }
 
-    // The page keys (shoulder buttons / Page Up, Page Down) switch the header's pages.
+    // The page keys (shoulder buttons / Page Up, Page Down) of the header's page switcher: shown, and taking their
+    // keys, while the header shows pages (visibleCategories).
     [PrefabRecipe(typeof(UITopPanelContext))]
     private static void TopPanel(UITopPanelContext panel)
     {
-        PrefabRecipes.AddChild<ActionElementBinding>(panel, "PrevPage").SetData("", GameInput.ActionType.NavPrevPage, panel.OnSwitchPrevPage);
-        PrefabRecipes.AddChild<ActionElementBinding>(panel, "NextPage").SetData("", GameInput.ActionType.NavNextPage, panel.OnSwitchNextPage);
+        var prev = PrefabRecipes.AddChild<ActionElementBinding>(panel, "PrevPage");
+        prev.SetData("", GameInput.ActionType.NavPrevPage, panel.OnSwitchPrevPage);
+        var next = PrefabRecipes.AddChild<ActionElementBinding>(panel, "NextPage");
+        next.SetData("", GameInput.ActionType.NavNextPage, panel.OnSwitchNextPage);
+        Action bind = () =>
+        {
+            prev.gameObject.SetActive(panel.visibleCategories.value);
+            next.gameObject.SetActive(panel.visibleCategories.value);
+        };
+        panel.visibleCategories.OnValueChanged += bind;
+        bind();
     }
 
     // The garage's menu, top to bottom.
@@ -48,29 +73,6 @@ public static class GarageMenuPrefabs
         garage.buttonsNavigate = Row(buttons, false,
             Tile("Catalog", garage.SwitchToCatalog), Tile("Customize", garage.GoToCustomize), Tile("Paint", garage.GoToPaint),
             Tile("Design", garage.GoToDesign), Tile("Setup", garage.GoToSetup), Tile("Dyno", garage.GoToDyno));
-    }
-
-    [PrefabRecipe(typeof(UICarsCatalogContext))]
-    private static void CarsCatalog(UICarsCatalogContext catalog)
-    {
-        catalog.classGradients = ClassGradients();
-        catalog.classColors = (Color[])s_classColors.Clone();
-        if (catalog.contentPanel.GetComponent<VerticalLayoutGroup>() == null)
-            catalog.contentPanel.gameObject.AddComponent<VerticalLayoutGroup>();
-        catalog.listCatalog.content = catalog.contentPanel;
-        catalog.listCatalog.horizontal = false;
-
-        GarageCatalogItemController classRow = UiPrefab<GarageCatalogItemController>("UI/Catalog/GarageCatalogItemController");
-        PrefabRecipes.Apply(classRow);
-        catalog.prefabItem = classRow;
-    }
-
-    // A class row of the catalog: its cars four to a line.
-    [PrefabRecipe(typeof(GarageCatalogItemController))]
-    private static void CatalogClassRow(GarageCatalogItemController row)
-    {
-        ((GridLayoutGroup)PrefabRecipes.GetField(row, "m_containerSubItems")).constraintCount = 4;
-        PrefabRecipes.SetField(row, "m_prefabSubItem", UiPrefab<GarageCatalogSubItemController>("UI/Catalog/GarageCatalogSubItemController"));
     }
 
     // The setup tiles Stock..Ultimate (in that order) and the specs table beside them.
@@ -91,12 +93,6 @@ public static class GarageMenuPrefabs
         table.profileSprites = new Sprite[profiles.Length];
         for (int i = 0; i < profiles.Length; i++)
             table.profileSprites[i] = Resources.Load<Sprite>("UI/Setups/ico_" + profiles[i].ToLowerInvariant());
-    }
-
-    // A UI prefab asset (a RectTransform object) holding the script named like the path.
-    private static T UiPrefab<T>(string path) where T : Component
-    {
-        return Resources.Load<RectTransform>(path).GetComponent<T>();
     }
 
     private static Sprite[] ClassGradients()

@@ -6,13 +6,14 @@ using UnityEngine;
 // What a prefab holds beyond the engine's rule for serialized fields: child objects its scripts find with
 // GetComponentInChildren, references to other prefabs, values set in the editor. A recipe is a static method
 // marked [PrefabRecipe(typeof(T))] taking the new component; Apply runs the recipes of the component's type and its
-// base types (base first) on a freshly made component, before it wakes.
+// base types (base first) on a freshly made component, before it wakes. Several areas may each add their part of one
+// prefab (the main menu's pages): a type's recipes run in the order of their classes' names.
 public static class PrefabRecipes
 {
     private const BindingFlags StaticMethods = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
     private const BindingFlags InstanceFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-    private static Dictionary<Type, MethodInfo> s_recipes;
+    private static Dictionary<Type, List<MethodInfo>> s_recipes;
 
     public static void Apply(Component component)
     {
@@ -26,9 +27,12 @@ public static class PrefabRecipes
             chain.Insert(0, t);
         foreach (Type t in chain)
         {
-            MethodInfo recipe;
-            if (s_recipes.TryGetValue(t, out recipe))
-                recipe.Invoke(null, new object[] { component });
+            List<MethodInfo> recipes;
+            if (s_recipes.TryGetValue(t, out recipes))
+            {
+                foreach (MethodInfo recipe in recipes)
+                    recipe.Invoke(null, new object[] { component });
+            }
         }
     }
 
@@ -68,16 +72,22 @@ public static class PrefabRecipes
         return null;
     }
 
-    private static Dictionary<Type, MethodInfo> FindRecipes()
+    private static Dictionary<Type, List<MethodInfo>> FindRecipes()
     {
-        Dictionary<Type, MethodInfo> recipes = new Dictionary<Type, MethodInfo>();
-        foreach (Type type in typeof(PrefabRecipes).Assembly.GetTypes())
+        Dictionary<Type, List<MethodInfo>> recipes = new Dictionary<Type, List<MethodInfo>>();
+        Type[] types = typeof(PrefabRecipes).Assembly.GetTypes();
+        Array.Sort(types, (a, b) => string.CompareOrdinal(a.FullName, b.FullName));
+        foreach (Type type in types)
         {
             foreach (MethodInfo method in type.GetMethods(StaticMethods))
             {
                 PrefabRecipeAttribute attribute = method.GetCustomAttribute<PrefabRecipeAttribute>();
-                if (attribute != null && attribute.type != null)
-                    recipes[attribute.type] = method;
+                if (attribute == null || attribute.type == null)
+                    continue;
+                List<MethodInfo> list;
+                if (!recipes.TryGetValue(attribute.type, out list))
+                    recipes[attribute.type] = list = new List<MethodInfo>();
+                list.Add(method);
             }
         }
         return recipes;

@@ -28,9 +28,22 @@ public static class CarsCatalogPrefabs
         }
         if (catalog.contentPanel != null && catalog.contentPanel.GetComponent<UnityEngine.UI.VerticalLayoutGroup>() == null)
             catalog.contentPanel.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+        if (catalog.listCatalog != null)
+            catalog.listCatalog.content = catalog.contentPanel;
         if (catalog.prefabItem == null)
-            catalog.prefabItem = Resources.Load<GarageCatalogItemController>("UI/GarageCatalogItemController");
+            catalog.prefabItem = UiPrefab<GarageCatalogItemController>("UI/GarageCatalogItemController");
         if (catalog.prefabItem != null && PrefabRecipes.GetField(catalog.prefabItem, "m_prefabSubItem") as GarageCatalogSubItemController == null)
-            PrefabRecipes.SetField(catalog.prefabItem, "m_prefabSubItem", Resources.Load<GarageCatalogSubItemController>("UI/GarageCatalogSubItemController"));
+            PrefabRecipes.SetField(catalog.prefabItem, "m_prefabSubItem", UiPrefab<GarageCatalogSubItemController>("UI/GarageCatalogSubItemController"));
+        // a class row shows its cars four to a line
+        var grid = catalog.prefabItem != null ? PrefabRecipes.GetField(catalog.prefabItem, "m_containerSubItems") as UnityEngine.UI.GridLayoutGroup : null;
+        if (grid != null)
+            grid.constraintCount = 4;
+    }
+
+    // A UI prefab asset (an object with a RectTransform, as the catalog scrolls to its cells) holding the script
+    // named like the path.
+    private static T UiPrefab<T>(string path) where T : Component
+    {
+        return Resources.Load<RectTransform>(path).GetComponent<T>();
     }
 }
