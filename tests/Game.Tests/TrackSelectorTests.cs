@@ -128,6 +128,34 @@ namespace Game.Tests
             Assert.NotNull(load.loadedCar);
         }
 
+        // Winterfell (tracks 37, 38) puts winter tyres on the car for a race with a track configuration (the
+        // Halloween pumpkin run); the data has none for its drift races.
+        [Fact]
+        public void A_winter_track_races_on_winter_tyres()
+        {
+            Singleton<GameplayEvents>.instance.clock = () => new System.DateTime(2025, 10, 20, 12, 0, 0, System.DateTimeKind.Utc);
+            try
+            {
+                Boot();
+                EarnExp(700f);
+                Top<UIMainMenuContext>().GoToHalloweenEvent();
+                Engine.RunSeconds(1f);
+                Assert.Equal(new[] { "RED RING", "WINTERFELL" }, Rows(Top<UISelectorTrackContext>()).SelectMany(r => r).Select(t => t.nameMap.value));
+                Press(KeyCode.RightArrow);
+                Press(KeyCode.Return);
+                Press(KeyCode.Return);
+                Assert.False(prefs.locks.GetTrackLockState(37));
+                Press(KeyCode.Return);
+                Assert.True(Engine.RunUntil(() => States.current is HalloweenEventState, 300), "the race did not start");
+                Assert.True(prefs.carSettings.GetVisualForCar(1).winterTires);
+                Assert.Equal("winterfell", States.State<LoadRaceState>().currentArgs.scene);
+            }
+            finally
+            {
+                Singleton<GameplayEvents>.instance.clock = () => System.DateTime.UtcNow;
+            }
+        }
+
         [Fact]
         public void XDS_lists_the_configurations_of_its_tracks_with_rewards_and_launches_the_chosen_one()
         {
