@@ -29,6 +29,8 @@ public class ContextOwner
     private readonly List<Shown> m_shown = new List<Shown>();
     private readonly List<HiddenStack> m_hiddenStacks = new List<HiddenStack>();
     private BaseContext m_lastTop;
+    // the first page pushed: where the state starts and Escape ends
+    private BaseContext m_rootPage;
 
     // Raised when topContext changes; the argument is the previous top.
     public event Action<BaseContext> onTopContextChanged;
@@ -56,7 +58,10 @@ public class ContextOwner
 
     public T Push<T>() where T : BaseContext
     {
-        return (T)Show(GetOrCreate(typeof(T)), true);
+        BaseContext page = GetOrCreate(typeof(T));
+        if (m_rootPage == null)
+            m_rootPage = page;
+        return (T)Show(page, true);
     }
 
     public T Add<T>() where T : BaseContext
@@ -179,7 +184,8 @@ public class ContextOwner
         return false;
     }
 
-    // True when Escape has nothing left to go back to: no hidden stack and at most one page on the stack.
+    // True when Escape has nothing left to go back to: no hidden stack and at most one page on the stack, the state's
+    // first page (a page that replaced it, like the garage over the main menu, goes back to it with its own key).
     public bool IsEndContext()
     {
         Prune();
@@ -187,12 +193,16 @@ public class ContextOwner
             return false;
 
         int pages = 0;
+        BaseContext page = null;
         foreach (Shown shown in m_shown)
         {
             if (shown.stacked)
+            {
                 pages++;
+                page = shown.context;
+            }
         }
-        return pages <= 1;
+        return pages == 0 || pages == 1 && (m_rootPage == null || page == m_rootPage);
     }
 
     // Hides every context. On leaving the state (destroy) the contexts this owner created are destroyed as well;
@@ -200,6 +210,7 @@ public class ContextOwner
     public void ClearAll(bool destroy)
     {
         m_hiddenStacks.Clear();
+        m_rootPage = null;
         Prune();
         // from the top down; a context that shows another one while deactivating gets that one hidden too
         for (int guard = 0; m_shown.Count > 0 && guard < 1000; guard++)

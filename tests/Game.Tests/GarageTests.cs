@@ -219,12 +219,13 @@ namespace Game.Tests
             Assert.Equal("2", panel.timeattackTracksComplete.value);
             Assert.NotNull(panel.avatar.value);
 
-            // Bottom panel: its hints' keys run their actions (B back to the menu).
+            // Bottom panel: its hints' keys run their actions (B back to the menu, without asking to quit).
             var hints = Shown<UIBottomPanelContext>().GetComponentsInChildren<Binding.Components.ActionElementBinding>()
                 .Where(h => !string.IsNullOrEmpty(h.hint.value));
             Assert.Equal(new[] { "NavCancelBtnB: Back", "NavSelectBtnA: Select" }, hints.Select(h => h.actionType + ": " + h.hint.value));
             Press(KeyCode.Escape);
             Assert.IsType<UIMainMenuContext>(top);
+            Assert.Null(Shown<UIBaseDialogContext>());
         }
 
         [Fact]
