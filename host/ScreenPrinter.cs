@@ -79,9 +79,16 @@ namespace Host
                 if (handler == null)
                     continue;
                 ParameterInfo[] parameters = handler.GetParameters();
-                object[] values = parameters.Length == 0 ? new object[0]
-                    : new[] { Convert.ChangeType(arg ?? "0", parameters[0].ParameterType, CultureInfo.InvariantCulture) };
-                handler.Invoke(screen, values);
+                object[] values = parameters.Length == 0 ? new object[0] : new[] { Argument(arg, parameters[0].ParameterType) };
+                try
+                {
+                    handler.Invoke(screen, values);
+                }
+                catch (TargetInvocationException e)
+                {
+                    // As in the engine, an exception in a button's handler is logged and the game goes on.
+                    Debug.LogException(e.InnerException);
+                }
                 return null;
             }
             return "no button " + method + " on " + (top != null ? top.GetType().Name : "the screen");
@@ -112,6 +119,13 @@ namespace Host
                 if (line.Length > 0)
                     text.Append(indent).Append(view.name).Append(": ").AppendLine(line);
             }
+        }
+
+        private static object Argument(string arg, Type type)
+        {
+            if (type == typeof(bool))
+                return arg == "1" || string.Equals(arg, "true", StringComparison.OrdinalIgnoreCase);
+            return Convert.ChangeType(arg ?? "0", type, CultureInfo.InvariantCulture);
         }
 
         private static BaseContext TopContext()
