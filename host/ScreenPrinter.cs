@@ -35,11 +35,25 @@ namespace Host
 
             text.AppendLine("top: " + top.GetType().Name);
             AppendValues(text, top, "  ");
+            BaseBindingBehaviourTarget navigated = top as BaseBindingBehaviourTarget;
+            if (navigated != null && navigated.selectedItem != null)
+                text.AppendLine("  selected: " + navigated.selectedItem.name);
+            AppendNestedViews(text, top, "  ");
             UIBaseDialogContext dialog = top as UIBaseDialogContext;
             if (dialog != null)
                 text.AppendLine("  dialog buttons: " + string.Join(" | ", dialog.buttons.Select(b => (b.selected.value ? "*" : "") + b.text.value)));
             foreach (BaseContext overlay in shown.Where(c => c is UITopPanelContext))
                 AppendValues(text.AppendLine("  [top panel]"), overlay, "    ");
+            // a page shown beside the stack and drawn over the top one (the garage's car catalog): its values and views
+            foreach (BaseContext overlay in shown.Where(c => !(c is UITopPanelContext) && !(c is UIBottomPanelContext)
+                && c.transform.parent == top.transform.parent && c.transform.GetSiblingIndex() > top.transform.GetSiblingIndex()))
+            {
+                StringBuilder values = new StringBuilder();
+                AppendValues(values, overlay, "    ");
+                AppendNestedViews(values, overlay, "    ");
+                if (values.Length > 0)
+                    text.AppendLine("  [" + overlay.GetType().Name + "]").Append(values);
+            }
 
             List<string> hints = UnityEngine.Object.FindObjectsOfType<ActionElementBinding>()
                 .Where(h => h.gameObject.activeInHierarchy && !string.IsNullOrEmpty(h.hint.value))
@@ -50,25 +64,61 @@ namespace Host
             return text.ToString();
         }
 
-        // Calls the top screen's button handler named `method` (with one text argument where it takes one).
+        // Calls the button handler named `method` (with one text argument where it takes one) of the top screen, else
+        // of a screen shown beside it (top panel, catalog), the last shown first.
         public static string Click(string method, string arg)
         {
             BaseContext top = TopContext();
-            MethodInfo handler = top == null ? null : Buttons(top).FirstOrDefault(m => string.Equals(m.Name, method, StringComparison.OrdinalIgnoreCase));
-            if (handler == null)
-                return "no button " + method + " on " + (top != null ? top.GetType().Name : "the screen");
-            ParameterInfo[] parameters = handler.GetParameters();
-            object[] values = parameters.Length == 0 ? new object[0] : new[] { Argument(arg, parameters[0].ParameterType) };
-            try
+            List<BaseContext> screens = UnityEngine.Object.FindObjectsOfType<BaseContext>().Where(c => c.isActive && c != top)
+                .OrderByDescending(c => c.transform.GetSiblingIndex()).ToList();
+            if (top != null)
+                screens.Insert(0, top);
+            foreach (BaseContext screen in screens)
             {
-                handler.Invoke(top, values);
+                MethodInfo handler = Buttons(screen).FirstOrDefault(m => string.Equals(m.Name, method, StringComparison.OrdinalIgnoreCase));
+                if (handler == null)
+                    continue;
+                ParameterInfo[] parameters = handler.GetParameters();
+                object[] values = parameters.Length == 0 ? new object[0] : new[] { Argument(arg, parameters[0].ParameterType) };
+                try
+                {
+                    handler.Invoke(screen, values);
+                }
+                catch (TargetInvocationException e)
+                {
+                    // As in the engine, an exception in a button's handler is logged and the game goes on.
+                    Debug.LogException(e.InnerException);
+                }
+                return null;
             }
-            catch (TargetInvocationException e)
+            return "no button " + method + " on " + (top != null ? top.GetType().Name : "the screen");
+        }
+
+        // Views inside a screen that hold their own bound values (catalog tiles, track tiles, setup tiles, specs):
+        // one line each, with the values that show something.
+        private static void AppendNestedViews(StringBuilder text, BaseContext screen, string indent)
+        {
+            foreach (BaseBindingBehaviourTarget view in screen.GetComponentsInChildren<BaseBindingBehaviourTarget>())
             {
-                // As in the engine, an exception in a button's handler is logged and the game goes on.
-                Debug.LogException(e.InnerException);
+                if (view == screen)
+                    continue;
+                List<string> values = new List<string>();
+                for (Type type = view.GetType(); type != typeof(BaseBindingBehaviourTarget); type = type.BaseType)
+                {
+                    foreach (FieldInfo field in type.GetFields(Fields))
+                    {
+                        object value = field.GetValue(view);
+                        if (value == null || !IsProperty(value.GetType()))
+                            continue;
+                        string shown = Describe(value.GetType().GetProperty("value").GetValue(value));
+                        if (shown != "null" && shown != "\"\"" && shown != "False")
+                            values.Add((field.Name.StartsWith("m_") ? field.Name.Substring(2) : field.Name) + " = " + shown);
+                    }
+                }
+                string line = string.Join("; ", values);
+                if (line.Length > 0)
+                    text.Append(indent).Append(view.name).Append(": ").AppendLine(line);
             }
-            return null;
         }
 
         private static object Argument(string arg, Type type)
