@@ -180,20 +180,6 @@ public class ContextOwner
 
             if (context.IsHotkeyBlocker())
                 return true;
-
-            // Escape is also the B button: a B hint (bottom panel) answers it, not the state's exit question
-            if (HasBackHint(context))
-                return true;
-        }
-        return false;
-    }
-
-    private static bool HasBackHint(BaseContext context)
-    {
-        foreach (Binding.Components.ActionElementBinding hint in context.GetComponentsInChildren<Binding.Components.ActionElementBinding>())
-        {
-            if (hint.actionType == GameInput.ActionType.NavCancelBtnB && !string.IsNullOrEmpty(hint.hint.value))
-                return true;
         }
         return false;
     }

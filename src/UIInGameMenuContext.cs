@@ -23,7 +23,7 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
             background.Hide();
         }
 
-        m_raceState = States.current.parent as BaseRaceState;
+        m_raceState = States.current.parent.GetComponent<BaseRaceState>();
 
         isFinishRace.value = m_raceState is FreerideRaceModeState || m_raceState is SyncNetFreerideRaceModeState;
         isRestartVisible.value  = !(m_raceState is SyncNetFreerideRaceModeState) && !(m_raceState is DynoRaceModeState) && !(m_raceState is SyncNetFreerideRaceModeState);
