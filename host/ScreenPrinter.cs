@@ -35,11 +35,25 @@ namespace Host
 
             text.AppendLine("top: " + top.GetType().Name);
             AppendValues(text, top, "  ");
+            BaseBindingBehaviourTarget navigated = top as BaseBindingBehaviourTarget;
+            if (navigated != null && navigated.selectedItem != null)
+                text.AppendLine("  selected: " + navigated.selectedItem.name);
+            AppendNestedViews(text, top, "  ");
             UIBaseDialogContext dialog = top as UIBaseDialogContext;
             if (dialog != null)
                 text.AppendLine("  dialog buttons: " + string.Join(" | ", dialog.buttons.Select(b => (b.selected.value ? "*" : "") + b.text.value)));
             foreach (BaseContext overlay in shown.Where(c => c is UITopPanelContext))
                 AppendValues(text.AppendLine("  [top panel]"), overlay, "    ");
+            // a page shown beside the stack and drawn over the top one (the garage's car catalog): its values and views
+            foreach (BaseContext overlay in shown.Where(c => !(c is UITopPanelContext) && !(c is UIBottomPanelContext)
+                && c.transform.parent == top.transform.parent && c.transform.GetSiblingIndex() > top.transform.GetSiblingIndex()))
+            {
+                StringBuilder values = new StringBuilder();
+                AppendValues(values, overlay, "    ");
+                AppendNestedViews(values, overlay, "    ");
+                if (values.Length > 0)
+                    text.AppendLine("  [" + overlay.GetType().Name + "]").Append(values);
+            }
 
             List<string> hints = UnityEngine.Object.FindObjectsOfType<ActionElementBinding>()
                 .Where(h => h.gameObject.activeInHierarchy && !string.IsNullOrEmpty(h.hint.value))
@@ -50,18 +64,68 @@ namespace Host
             return text.ToString();
         }
 
-        // Calls the top screen's button handler named `method` (with one text argument where it takes one).
+        // Calls the button handler named `method` (with one text argument where it takes one) of the top screen, else
+        // of a screen shown beside it (top panel, catalog), the last shown first.
         public static string Click(string method, string arg)
         {
             BaseContext top = TopContext();
-            MethodInfo handler = top == null ? null : Buttons(top).FirstOrDefault(m => string.Equals(m.Name, method, StringComparison.OrdinalIgnoreCase));
-            if (handler == null)
-                return "no button " + method + " on " + (top != null ? top.GetType().Name : "the screen");
-            ParameterInfo[] parameters = handler.GetParameters();
-            object[] values = parameters.Length == 0 ? new object[0]
-                : new[] { Convert.ChangeType(arg ?? "0", parameters[0].ParameterType, CultureInfo.InvariantCulture) };
-            handler.Invoke(top, values);
-            return null;
+            List<BaseContext> screens = UnityEngine.Object.FindObjectsOfType<BaseContext>().Where(c => c.isActive && c != top)
+                .OrderByDescending(c => c.transform.GetSiblingIndex()).ToList();
+            if (top != null)
+                screens.Insert(0, top);
+            foreach (BaseContext screen in screens)
+            {
+                MethodInfo handler = Buttons(screen).FirstOrDefault(m => string.Equals(m.Name, method, StringComparison.OrdinalIgnoreCase));
+                if (handler == null)
+                    continue;
+                ParameterInfo[] parameters = handler.GetParameters();
+                object[] values = parameters.Length == 0 ? new object[0] : new[] { Argument(arg, parameters[0].ParameterType) };
+                try
+                {
+                    handler.Invoke(screen, values);
+                }
+                catch (TargetInvocationException e)
+                {
+                    // As in the engine, an exception in a button's handler is logged and the game goes on.
+                    Debug.LogException(e.InnerException);
+                }
+                return null;
+            }
+            return "no button " + method + " on " + (top != null ? top.GetType().Name : "the screen");
+        }
+
+        // Views inside a screen that hold their own bound values (catalog tiles, track tiles, setup tiles, specs):
+        // one line each, with the values that show something.
+        private static void AppendNestedViews(StringBuilder text, BaseContext screen, string indent)
+        {
+            foreach (BaseBindingBehaviourTarget view in screen.GetComponentsInChildren<BaseBindingBehaviourTarget>())
+            {
+                if (view == screen)
+                    continue;
+                List<string> values = new List<string>();
+                for (Type type = view.GetType(); type != typeof(BaseBindingBehaviourTarget); type = type.BaseType)
+                {
+                    foreach (FieldInfo field in type.GetFields(Fields))
+                    {
+                        object value = field.GetValue(view);
+                        if (value == null || !IsProperty(value.GetType()))
+                            continue;
+                        string shown = Describe(value.GetType().GetProperty("value").GetValue(value));
+                        if (shown != "null" && shown != "\"\"" && shown != "False")
+                            values.Add((field.Name.StartsWith("m_") ? field.Name.Substring(2) : field.Name) + " = " + shown);
+                    }
+                }
+                string line = string.Join("; ", values);
+                if (line.Length > 0)
+                    text.Append(indent).Append(view.name).Append(": ").AppendLine(line);
+            }
+        }
+
+        private static object Argument(string arg, Type type)
+        {
+            if (type == typeof(bool))
+                return arg == "1" || string.Equals(arg, "true", StringComparison.OrdinalIgnoreCase);
+            return Convert.ChangeType(arg ?? "0", type, CultureInfo.InvariantCulture);
         }
 
         private static BaseContext TopContext()
@@ -133,8 +197,24 @@ namespace Host
                 SettingsDeviceItemViewModel device = items[i] as SettingsDeviceItemViewModel;
                 if (device != null)
                     line = device.deviceName + " (" + device.deviceType + (device.deviceActived ? ", active)" : ")");
+                line = CustomizationRow(items[i]) ?? line;
                 text.Append(indent).Append("  [").Append(i).Append("] ").AppendLine(line.Length > 0 ? line : items[i].ToString());
             }
+        }
+
+        // Rows of the body kit and dyno lists (plain items without bound values).
+        private static string CustomizationRow(object item)
+        {
+            BodyCategoryItem category = item as BodyCategoryItem;
+            if (category != null)
+                return string.IsNullOrEmpty(category.target) ? "(back)" : category.title;
+            BodyPartItem part = item as BodyPartItem;
+            if (part != null)
+                return part.part.id + " " + System.IO.Path.GetFileName(part.part.prefab) + " " + part.price + (part.locked ? " locked" : "");
+            DynoParamsItemViewModel parameter = item as DynoParamsItemViewModel;
+            if (parameter != null)
+                return parameter.controller == null ? "-" : parameter.title + " = " + parameter.outputValue + " " + parameter.units;
+            return null;
         }
 
         private static bool IsProperty(Type type)

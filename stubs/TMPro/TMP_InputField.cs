@@ -51,6 +51,8 @@ namespace TMPro
         private string m_Text = "";
         private bool m_Focused;
         private int m_CaretPosition;
+        private bool m_AllSelected;
+        private int m_FocusFrame;
 
         public ContentType contentType { get; set; }
         public LineType lineType { get; set; }
@@ -67,10 +69,13 @@ namespace TMPro
 
         public bool isFocused { get { return m_Focused; } }
 
+        // As in TMP: focusing selects the whole text, so the first typed character replaces it.
+        public bool onFocusSelectAll { get; set; } = true;
+
         public int caretPosition
         {
             get { return m_CaretPosition; }
-            set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); }
+            set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); m_AllSelected = false; }
         }
 
         public string text
@@ -86,6 +91,8 @@ namespace TMPro
             string v = value ?? "";
             if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
             if (m_Text == v) return;
+            // TMP focuses on its next update: text set in the frame of the focus call is selected, later text is not
+            if (Time.frameCount != m_FocusFrame) m_AllSelected = false;
             m_Text = v;
             m_CaretPosition = Mathf.Clamp(m_CaretPosition, 0, m_Text.Length);
             if (textComponent != null) textComponent.text = m_Text;
@@ -98,6 +105,8 @@ namespace TMPro
             if (!m_Focused)
             {
                 m_Focused = true;
+                m_AllSelected = onFocusSelectAll;
+                m_FocusFrame = Time.frameCount;
                 onSelect.Invoke(m_Text);
             }
             m_CaretPosition = m_Text.Length;
@@ -109,11 +118,12 @@ namespace TMPro
         {
             if (!m_Focused) return;
             m_Focused = false;
+            m_AllSelected = false;
             onEndEdit.Invoke(m_Text);
             onDeselect.Invoke(m_Text);
         }
 
-        public void MoveTextEnd(bool shift) { m_CaretPosition = m_Text.Length; }
+        public void MoveTextEnd(bool shift) { m_CaretPosition = m_Text.Length; m_AllSelected = false; }
 
         public override void OnSelect(BaseEventData eventData)
         {
@@ -151,6 +161,14 @@ namespace TMPro
             if (string.IsNullOrEmpty(typed)) return;
             string edited = m_Text;
             int caret = m_CaretPosition;
+            if (m_AllSelected && typed[0] != '\n' && typed[0] != '\r' && typed[0] != (char)27)
+            {
+                // the selection goes: replaced by a character, or deleted by backspace
+                edited = "";
+                caret = 0;
+                if (typed[0] == '\b') typed = typed.Substring(1);
+            }
+            m_AllSelected = false;
             TextEditing.Result result = TextEditing.Apply(ref edited, ref caret, typed, characterLimit, lineType == LineType.MultiLineNewline,
                 (t, i, c) => onValidateInput != null ? onValidateInput(t, i, c) : TextEditing.Validate((int)contentType, t, i, c));
             SetText(edited, true);
