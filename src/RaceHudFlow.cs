@@ -40,12 +40,13 @@ public class RaceHudFlow
             return;
         if (car != null && checkpoints != null)
             owner.Add<UIHUDMiniMapContext>().Init(car, checkpoints);
-        // an XDS run is started by its own car pick and countdown
-        if (!isXDS)
+        if (rollingStart)
             StartCountdown();
     }
 
     private bool isXDS => m_state.raceMode == RaceMode.XDS;
+    // an XDS run is started by its own car pick and countdown; the dyno's test drive has no start
+    private bool rollingStart => !isXDS && m_state.raceMode != RaceMode.Dyno;
 
     // The loading screen of a normal load: the race's track, mode, car, best result and cup norms; the player's
     // continue lets the rolling start count down. A quick load (restart) goes on by itself; an XDS run opens on its
@@ -115,7 +116,7 @@ public class RaceHudFlow
             m_recorder.Stop();
         if (owner != null && owner.IsActive<UIFinishContext>())
             owner.Get<UIFinishContext>().Stop();
-        if (!isXDS)
+        if (rollingStart)
             StartCountdown();
         var map = owner != null ? owner.Get<UIHUDMiniMapContext>() : null;
         if (map != null)

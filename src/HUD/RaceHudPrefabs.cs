@@ -33,6 +33,18 @@ namespace HUD
                 CapsPanel(context);
         }
 
+        // The track preview sits in a panel of its own, which the screen hides when there is no layout (dyno).
+        [PrefabRecipe(typeof(UILoadingScreenContext))]
+        private static void LoadingScreen(UILoadingScreenContext loading)
+        {
+            Stretch(loading.transform as RectTransform);
+            if (loading.minimapNode == null || loading.minimapNode.transform.parent != loading.transform)
+                return;
+            RectTransform panel = new GameObject("TrackPreview", typeof(RectTransform)).GetComponent<RectTransform>();
+            panel.SetParent(loading.transform, false);
+            loading.minimapNode.transform.SetParent(panel, false);
+        }
+
         [PrefabRecipe(typeof(UIPostCombatContext))]
         private static void PostCombat(UIPostCombatContext context)
         {

@@ -234,7 +234,7 @@ namespace Game.Tests
 
             Press(KeyCode.Y);
             Assert.True(Engine.RunUntil(() => States.current is DynoRaceModeState, 3000));
-            Engine.RunFrames(10);
+            Press(KeyCode.Backspace);   // the loading screen's continue
             DynoRaceModeState ride = (DynoRaceModeState)States.current;
             Assert.Equal(RaceMode.Dyno, ride.raceMode);
             Assert.NotSame(dyno.userCar, ride.userCar);

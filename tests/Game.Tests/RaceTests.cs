@@ -58,6 +58,8 @@ namespace Game.Tests
             prefs.stats.SetLastRaceModeForTrack(TestGround, mode);
             States.State<LoadRaceState>().LoadLocalRace();
             Assert.True(Engine.RunUntil(() => States.mainCurrent is T, 300), "the race did not load");
+            if (mode != RaceMode.XDS)
+                Press(KeyCode.Backspace);   // the loading screen's continue
             return (T)States.mainCurrent;
         }
 
@@ -322,6 +324,7 @@ namespace Game.Tests
             Assert.NotEmpty(driftExp);
             int points = state.currentDriftPoints;
             Log("finished");
+            Press(KeyCode.Escape);          // past the finish banner
             var result = Assert.IsType<UIPostCombatContext>(top);
             var award = state.lastAward;
             Assert.Equal(points, award.raceDriftPoints);
@@ -371,6 +374,7 @@ namespace Game.Tests
             Assert.True(state.isRaceOver);
             Assert.Equal(state.checkpointManager.GetTotalTime(car, false).Value + 2 * 5f + offRoad, award.raceTimeSpent, 1);
             Assert.Equal(laps[0] + laps[1] + laps[2], state.checkpointManager.GetTotalTime(car, false).Value, 2);
+            Press(KeyCode.Escape);          // past the finish banner
             Assert.IsType<UIPostCombatContext>(top);
         }
 

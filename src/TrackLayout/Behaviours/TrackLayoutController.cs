@@ -99,13 +99,16 @@ namespace TrackLayout.Behaviours
         }
 
         // Makes a layout the current one (a copy: building sorts and fills it).
+        // The layout already built given again (the loading screen's preview) keeps the built line.
         public void SetDataRAW(TrackLayoutData data, bool autoDrawing = false)
         {
+            bool rebuilt = data != m_source || data == null;
             m_source = data;
             m_data = data != null ? ParseLayout(JsonUtility.ToJson(data)) : null;
             m_data = m_data ?? new TrackLayoutData();
             Normalize(m_data);
-            m_line = null;
+            if (rebuilt)
+                m_line = null;
             if (autoDrawing && m_previewNode != null)
                 DrawPreview();
         }
