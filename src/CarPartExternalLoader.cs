@@ -1,16 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Newtonsoft.Json;
+using System.Xml;
+using System.Xml.Linq;
 using Customization;
 using UnityEngine;
 
-// Reads workshop part packages: a folder with a manifest "parts.json" (a list of parts: type, group, prefab
-// relative to the folder, carId, price) and the part files. Local packages (made by the player) live in
+// Reads workshop part packages: a folder with a manifest "car.xml" (the file the workshop manager looks for:
+// <car><part type="" group="" prefab="relative to the folder" carId="" price=""/>...</car>) and the part files. Local packages (made by the player) live in
 // <persistentDataPath>/CarParts/<package>; "pid.txt" there holds the workshop id once uploaded.
 public static class CarPartExternalLoader
 {
-    public const string ManifestName = "parts.json";
+    public const string ManifestName = "car.xml";
     public const string LocalFolderName = "CarParts";
     public const string PidFileName = "pid.txt";
 
@@ -40,26 +41,30 @@ public static class CarPartExternalLoader
             text = File.ReadAllText(manifest);
             s_manifests[path] = text;
         }
-        List<CarPart> parts;
+        var parts = new List<CarPart>();
         try
         {
-            parts = JsonConvert.DeserializeObject<List<CarPart>>(text);
+            foreach (XElement node in XDocument.Parse(text).Root.Elements("part"))
+            {
+                string type = (string)node.Attribute("type");
+                if (string.IsNullOrEmpty(type))
+                {
+                    continue;
+                }
+                parts.Add(new CarPart
+                {
+                    type = type,
+                    group = (string)node.Attribute("group") ?? "",
+                    prefab = Path.Combine(path, (string)node.Attribute("prefab") ?? ""),
+                    carId = (int?)node.Attribute("carId") ?? 0,
+                    price = (int?)node.Attribute("price") ?? 0
+                });
+            }
         }
-        catch (JsonException ex)
+        catch (Exception ex) when (ex is XmlException || ex is FormatException)
         {
             GameLog.Print(AlertLevel.Error, "CarParts", "bad manifest in package " + path + ": " + ex.Message);
             return null;
-        }
-        if (parts == null)
-        {
-            return null;
-        }
-        parts.RemoveAll(x => x == null || string.IsNullOrEmpty(x.type));
-        foreach (CarPart part in parts)
-        {
-            part.prefab = Path.Combine(path, part.prefab ?? "");
-            part.isDefault = false;
-            part.DLCCode = GameOverlay.DLCCode.NONE;
         }
         return parts;
     }

@@ -47,6 +47,7 @@ public class UISubscriptionCard : BehaviourBindingTarget {
         } else
         {
             priceCents = node.firstPaymentCents["USD"] / 100.0f;
+            currency = "USD";
         }
 
         m_price.value = string.Format("{0} {1}", priceCents, currency);

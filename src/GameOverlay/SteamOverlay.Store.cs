@@ -50,8 +50,14 @@ namespace GameOverlay
             return m_initialized && s_dlcs.TryGetValue(code, out info) && SteamApps.BIsDlcInstalled(new AppId_t(info.appId));
         }
 
+        // The subscription is sold by the game, not the Steam store: its "page" is the subscription offer.
         public void ShowBuyDLCPage(DLCCode code)
         {
+            if (code == DLCCode.Subscription)
+            {
+                UIMessageBox.ShowSubscriptionDialog(null);
+                return;
+            }
             DLCInfo info;
             if (!m_initialized || !s_dlcs.TryGetValue(code, out info))
             {

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace GameOverlay
 {
     // Drives SteamOverlay.Update every frame (Steam callbacks, subscription requests, workshop imports)
-    // and shuts Steam down when the application quits.
+    // and shuts Steam down when it goes away with the application (quit, or the whole scene torn down).
     public class SteamOverlayPump : MonoBehaviour
     {
         private SteamOverlay m_overlay;
@@ -21,7 +21,7 @@ namespace GameOverlay
             }
         }
 
-        private void OnApplicationQuit()
+        private void OnDestroy()
         {
             if (m_overlay != null)
             {

@@ -137,6 +137,8 @@ namespace Servers
             string cur;
             var order = new Order { orderId = ++m_nextOrderId, player = player, subscriptionId = subscriptionId, currency = form.TryGetValue("currency", out cur) ? cur : currency };
             m_orders[order.orderId] = order;
+            // The publisher's server hands the order to Steam (ISteamMicroTxn/InitTxn): the user is asked to authorize it.
+            Steamworks.SteamStandIn.InitTxn((ulong)order.orderId);
             return Ok(new JObject { ["orderId"] = order.orderId });
         }
 
