@@ -60,6 +60,9 @@ public abstract class BaseRaceModeState : BaseRaceState
         if (PlayerCarControl.instance != null)
             PlayerCarControl.instance.SetBlockControl(false);
         ShowHud();
+        // In a race the chat fades out unless the player looks at it (the single-player setting may hide it).
+        if (UICommon.chat)
+            UICommon.chat.SetActive(true, uguiRoot as RectTransform);
     }
 
     public override void OnExit()

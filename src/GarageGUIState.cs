@@ -36,6 +36,8 @@ public class GarageGUIState : BaseMenuState
 
         SoundController.PlayMusic(JukeBox.MusicSignal.Menu);
 
+        if (UICommon.chat)
+            UICommon.chat.SetActive(true, uguiRoot as UnityEngine.RectTransform);
         contextOwner.Push<UIMainMenuContext>();
 
         Type pending = m_pendingContext;

@@ -217,8 +217,12 @@ public static class NetworkChat
         if (m_client != null)
             m_client.Release();
         m_client = null;
+        m_reconnectTime = 0f;
         foreach (var node in m_nodes)
+        {
             node.Reset();
+            node.retryTime = 0f;
+        }
     }
 
     private static string WantedRoom(ChannelType channel)

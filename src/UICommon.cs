@@ -1,7 +1,7 @@
 using UnityEngine;
 
 // Shared UI of every state: the UI canvas (the splash and overlay screens go under it) and the chat window.
-// The host places it on the "Root" canvas.
+// The host places it on the "Root" canvas (after the Canvas component).
 public class UICommon : MonoBehaviour
 {
     private static UIChatContext m_chat;
@@ -48,6 +48,19 @@ public class UICommon : MonoBehaviour
     private void Awake()
     {
         instance = this;
+        if (GetComponentInChildren<UIChatContext>(true) == null)
+            CreateChat();
+    }
+
+    // The canvas prefab holds the chat window; it wakes once its parts are in place (and hides itself until a state
+    // shows it with SetActive).
+    private void CreateChat()
+    {
+        GameObject go = new GameObject("UIChatContext", typeof(RectTransform));
+        go.SetActive(false);
+        go.transform.SetParent(transform, false);
+        PrefabRecipes.Apply(go.AddComponent<UIChatContext>());
+        go.SetActive(true);
     }
 
     private void OnDestroy()

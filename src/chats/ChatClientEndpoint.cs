@@ -69,7 +69,7 @@ public class ChatClientEndpoint
 
     private void OnMessage(WebSocket sender, byte[] data)
     {
-        MessageHandler(data);
+        MessageHandler.Call(data);
     }
 
     private void OnClose(WebSocket sender, ushort code, string message)

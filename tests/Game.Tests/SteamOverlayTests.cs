@@ -32,6 +32,21 @@ namespace Game.Tests
             WebConfigManager.MultiplayerMasterServerUrl = null;
         }
 
+        // Runs frames until the condition holds; gives up once both the game's time and the wall clock passed the
+        // seconds (the frames run faster than real time, the servers answer in real time).
+        private static bool Until(System.Func<bool> condition, float seconds = 10f)
+        {
+            var wall = System.Diagnostics.Stopwatch.StartNew();
+            float start = Time.unscaledTime;
+            while (!condition())
+            {
+                if (Time.unscaledTime - start > seconds && wall.Elapsed.TotalSeconds > seconds)
+                    return false;
+                Engine.Frame();
+            }
+            return true;
+        }
+
         private static ContextOwner owner
         {
             get { return ((BaseGameState)States.current).contextOwner; }
@@ -46,7 +61,7 @@ namespace Game.Tests
         private void BootOnline()
         {
             Boot();
-            Assert.True(Engine.RunUntil(() => subscriptions.state.isValid != SteamSubscribtionManager.DataState.Unknown, 500));
+            Assert.True(Until(() => subscriptions.state.isValid != SteamSubscribtionManager.DataState.Unknown));
             Engine.RunFrames(5);
         }
 
@@ -176,12 +191,11 @@ namespace Game.Tests
             screen.NavRight();
             Assert.Equal(1, screen.GetSelectedCardIndex());
             screen.NavSelectBtnA();
-            Assert.True(Engine.RunUntil(() => SteamStandIn.microTxnOrders.Count == 1, 500));
-            Engine.RunFrames(30);
+            Assert.True(Until(() => SteamStandIn.microTxnOrders.Count == 1));
+            Assert.False(Until(() => m_master.GetRequestLog().Contains("POST txn/finalizeTxn"), 1f));
 
             Assert.Contains("microtxn:" + SteamStandIn.microTxnOrders[0], SteamStandIn.overlayActivations.Select(a => a.ToString()));
             Assert.Contains("POST txn/initTxn", m_master.GetRequestLog());
-            Assert.DoesNotContain("POST txn/finalizeTxn", m_master.GetRequestLog());
             Assert.Null(m_master.GetAgreement(s_player));
             Assert.False(subscriptions.hasSubscription);
             Assert.False(Overlay.instance.IsDLCInstalled(DLCCode.Subscription));
@@ -211,7 +225,7 @@ namespace Game.Tests
             Engine.RunFrames(5);
             Assert.Equal(LocalizationKeys.unsubscribe_question.Localized(), Top<UIBaseDialogContext>().title.value);
             Click(LocalizationKeys.Yes.Localized());
-            Assert.True(Engine.RunUntil(() => subscriptions.state.status == SteamSubscriptionState.CANCELED, 500));
+            Assert.True(Until(() => subscriptions.state.status == SteamSubscriptionState.CANCELED));
             Engine.RunFrames(5);
 
             Assert.Contains("\"Canceled\"", m_master.GetAgreement(s_player));
@@ -269,12 +283,12 @@ namespace Game.Tests
             ulong uploaded = 0;
             var progress = new List<string>();
             Overlay.instance.UGC.UploadCarPackage("Spark", mine, id => uploaded = id);
-            Assert.True(Engine.RunUntil(() =>
+            Assert.True(Until(() =>
             {
                 if (GUICommonGodVoice.lastText != null && GUICommonGodVoice.lastText.EndsWith("%") && !progress.Contains(GUICommonGodVoice.lastText))
                     progress.Add(GUICommonGodVoice.lastText);
                 return uploaded != 0;
-            }, 200));
+            }));
             Assert.True(progress.Count > 2);
             Assert.Equal("0%", progress[0]);
             Assert.Equal(progress.OrderBy(p => int.Parse(p.TrimEnd('%'))), progress);
