@@ -251,11 +251,16 @@ public static class NetworkChat
             }
             return;
         }
+        // The inbox goes first: its connected handler reads the user data (the ignore list) that the rooms' history
+        // lines are shown through.
+        NetworkChatNode inbox = GetNode(ChannelType.Private);
         foreach (var node in m_nodes)
         {
             node.client = m_client;
             node.wantedRoom = WantedRoom(node.channel);
             if (node.isBusy || node.roomName == node.wantedRoom || Time.unscaledTime < node.retryTime)
+                continue;
+            if (node != inbox && !node.isConnected && !inbox.isConnected && !string.IsNullOrEmpty(WantedRoom(ChannelType.Private)))
                 continue;
             if (node.isConnected)
                 Leave(node);

@@ -79,14 +79,15 @@ namespace Game.Tests
 
             public void Enter(string room)
             {
-                bool entered = false;
+                ChsOutcomingMessageDTO answer = null;
                 var info = new ChsCreateRoomInfoDTO
                 {
                     Credentials = new RtuAuthenticationCredentialsDTO { Token = "t", Authority = "STEAM", UserId = id.ToString(), UserName = m_name },
                     Name = room
                 };
-                m_client.Send(NetworkChatClient.Operation.Enter, room, null, info, answer => entered = answer.Type == ChsOutcomingMessageTypes.Ack);
-                Assert.True(Until(() => entered));
+                Assert.True(m_client.Send(NetworkChatClient.Operation.Enter, room, null, info, a => answer = a));
+                Assert.True(Until(() => answer != null), m_name + " got no answer entering " + room);
+                Assert.True(answer.Type == ChsOutcomingMessageTypes.Ack, m_name + " could not enter " + room + ": " + answer);
             }
 
             public void Leave(string room)
@@ -312,8 +313,8 @@ namespace Game.Tests
             // The list comes back from the server after a restart (names from Steam).
             Restart();
             Hear(troll, "spam 3");
-            Assert.DoesNotContain("[Troll]: spam 3", Lines());
-            Assert.Contains("spam 3", m_server.GetHistory(NetworkChat.MAIN_ROOM));
+            Assert.Contains("[Troll]: spam 3", m_server.GetHistory(NetworkChat.MAIN_ROOM).Select(t => "[Troll]: " + t));
+            Assert.Empty(Lines().Where(l => l.StartsWith("[Troll]")));
 
             Type("/bl");
             Assert.True(Part<GameObject>("m_blackList").activeSelf);
