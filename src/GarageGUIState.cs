@@ -36,6 +36,8 @@ public class GarageGUIState : BaseMenuState
 
         SoundController.PlayMusic(JukeBox.MusicSignal.Menu);
 
+        // The garage's chat is in the global room (a single-player race may have left it, see UIChatContext).
+        NetworkChat.SetMainState(true);
         if (UICommon.chat)
             UICommon.chat.SetActive(true, uguiRoot as UnityEngine.RectTransform);
         contextOwner.Push<UIMainMenuContext>();

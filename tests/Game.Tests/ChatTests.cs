@@ -221,7 +221,7 @@ namespace Game.Tests
             // A private line to Pal, then to Pal gone offline.
             UserMenu("Pal", UIChatContext.MenuAction.Private);
             Type("psst");
-            Assert.True(Until(() => pal.heard.Contains("Player: psst")));
+            Assert.True(Until(() => pal.heard.Contains("Player: psst")), "Pal heard: " + string.Join(" | ", pal.heard));
             WaitLine("[Player]>[Pal]: psst");
             Assert.DoesNotContain("psst", m_server.GetHistory(NetworkChat.MAIN_ROOM));
             pal.Leave(Inbox(pal.id));
@@ -266,11 +266,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void In_a_race_the_chat_fades_in_while_looked_at_and_the_single_player_setting_hides_it()
+        public void In_a_race_the_chat_fades_in_while_looked_at_and_the_single_player_setting_keeps_it_out()
         {
             BootChat();
+            string me = Overlay.playerId.ToString();
             var fade = UICommon.chat.GetComponent<CanvasGroup>();
             Assert.Equal(1f, fade.alpha);
+            GamePrefs prefs = DependencyInjector.Resolve<GamePrefs>();
+            prefs.globals.chatSingleplayer = false;
 
             Top<UIMainMenuContext>().GoToDriftRaces();
             Engine.RunFrames(15);
@@ -278,10 +281,13 @@ namespace Game.Tests
             selector.tracksList.items.SelectMany(i => i.subItems).First(s => s != null && s.track.id == 1).OnClick();
             selector.OnSelect();
             Assert.True(Engine.RunUntil(() => States.mainCurrent is BaseRaceModeState, 3000));
+            Assert.False(UICommon.chat.gameObject.activeSelf);
+            Assert.True(Until(() => !m_server.GetRoomMembers(NetworkChat.MAIN_ROOM).Contains(me)));
+
+            prefs.globals.chatSingleplayer = true;
             Engine.RunFrames(2);
             Assert.True(UICommon.chat.gameObject.activeSelf);
             Assert.Equal(0f, fade.alpha);
-
             UICommon.chat.OnPointerEnter(null);
             Engine.RunSeconds(0.1f);
             Assert.InRange(fade.alpha, 0.3f, 0.7f);
@@ -291,8 +297,11 @@ namespace Game.Tests
             Engine.RunSeconds(0.3f);
             Assert.Equal(0f, fade.alpha);
 
-            DependencyInjector.Resolve<GamePrefs>().globals.chatSingleplayer = false;
-            Assert.False(UICommon.chat.gameObject.activeSelf);
+            // Back in the garage the chat is whole and in the global room again.
+            GarageGUIState.ExitToGarage();
+            Assert.True(Engine.RunUntil(() => States.current is GarageGUIState, 500));
+            Assert.Equal(1f, fade.alpha);
+            Assert.True(Until(() => m_server.GetRoomMembers(NetworkChat.MAIN_ROOM).Contains(me)));
         }
 
         [Fact]
@@ -314,7 +323,7 @@ namespace Game.Tests
             Restart();
             Hear(troll, "spam 3");
             Assert.Contains("[Troll]: spam 3", m_server.GetHistory(NetworkChat.MAIN_ROOM).Select(t => "[Troll]: " + t));
-            Assert.Empty(Lines().Where(l => l.StartsWith("[Troll]")));
+            Assert.DoesNotContain(Lines(), l => l.StartsWith("[Troll]"));
 
             Type("/bl");
             Assert.True(Part<GameObject>("m_blackList").activeSelf);
