@@ -58,10 +58,24 @@ namespace Host
             if (handler == null)
                 return "no button " + method + " on " + (top != null ? top.GetType().Name : "the screen");
             ParameterInfo[] parameters = handler.GetParameters();
-            object[] values = parameters.Length == 0 ? new object[0]
-                : new[] { Convert.ChangeType(arg ?? "0", parameters[0].ParameterType, CultureInfo.InvariantCulture) };
-            handler.Invoke(top, values);
+            object[] values = parameters.Length == 0 ? new object[0] : new[] { Argument(arg, parameters[0].ParameterType) };
+            try
+            {
+                handler.Invoke(top, values);
+            }
+            catch (TargetInvocationException e)
+            {
+                // As in the engine, an exception in a button's handler is logged and the game goes on.
+                Debug.LogException(e.InnerException);
+            }
             return null;
+        }
+
+        private static object Argument(string arg, Type type)
+        {
+            if (type == typeof(bool))
+                return arg == "1" || string.Equals(arg, "true", StringComparison.OrdinalIgnoreCase);
+            return Convert.ChangeType(arg ?? "0", type, CultureInfo.InvariantCulture);
         }
 
         private static BaseContext TopContext()
@@ -116,7 +130,7 @@ namespace Host
 
         private static void AppendListView(StringBuilder text, string indent, string name, object view)
         {
-            IList items = (IList)view.GetType().GetField("items").GetValue(view);
+            IList items = (IList)view.GetType().GetProperty("items").GetValue(view);
             object selected = view.GetType().GetProperty("selectedIndex").GetValue(view);
             text.Append(indent).Append(name).Append(": ").Append(items.Count).Append(" row(s), selected ").AppendLine(selected.ToString());
             for (int i = 0; i < items.Count && i < 20; i++)
@@ -124,6 +138,15 @@ namespace Host
                 StringBuilder row = new StringBuilder();
                 AppendValues(row, items[i], "");
                 string line = row.ToString().Replace(Environment.NewLine, "; ").TrimEnd(' ', ';');
+                BaseListSettingsItem setting = items[i] as BaseListSettingsItem;
+                if (setting != null)
+                    line = setting.title + " = " + setting.GetCurrentValueTitle();
+                InputSettingsListItem bind = items[i] as InputSettingsListItem;
+                if (bind != null)
+                    line = bind.title + " = " + bind.GetElementName();
+                SettingsDeviceItemViewModel device = items[i] as SettingsDeviceItemViewModel;
+                if (device != null)
+                    line = device.deviceName + " (" + device.deviceType + (device.deviceActived ? ", active)" : ")");
                 text.Append(indent).Append("  [").Append(i).Append("] ").AppendLine(line.Length > 0 ? line : items[i].ToString());
             }
         }

@@ -24,6 +24,12 @@ namespace Host
             Steamworks.SteamStandIn.Reset();
             FMODUnity.RuntimeManager.StandInReset();
             PelvaLix.Simulator.ResetAll();
+            LocalizationService.ClearData();
+            GameConsole.display.Clear();
+            GameConsole.displayLineCounter.Clear();
+            GameConsole.history.Clear();
+            InputManager.settings = new InputSettings();
+            HotkeyManager.Sleep(0f);
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
         }
@@ -47,6 +53,9 @@ namespace Host
             services.AddComponent<KeepAliveManager>();
             services.AddComponent<NavigationInputModule>();
 
+            // Steam is up before the scene wakes: InputManager.Awake loads input_<player hash>.cfg.
+            GameOverlay.Overlay.Create();
+
             // InputManager.Awake resolves the force-feedback support, so both are registered before the object wakes.
             GameObject input = Persistent("InputManager");
             input.SetActive(false);
@@ -65,14 +74,16 @@ namespace Host
             garageCamera.AddComponent<MainMenuCamera>();
             new GameObject("ground").transform.SetParent(Persistent("GarageSurroundings").transform, false);
 
-            // Every state of the game sits on one object; the driver enters StartState on its first frame.
+            // Every state of the game has its object under "States"; the driver enters StartState on its first frame.
             GameObject states = Persistent("States");
+            states.AddComponent<StatesDriver>();
             foreach (Type type in typeof(BaseState).Assembly.GetTypes()
                 .Where(t => typeof(BaseState).IsAssignableFrom(t) && !t.IsAbstract).OrderBy(t => t.Name))
             {
-                states.AddComponent(type);
+                GameObject state = new GameObject(type.Name);
+                state.transform.SetParent(states.transform, false);
+                state.AddComponent(type);
             }
-            states.AddComponent<StatesDriver>();
         }
 
         private static GameObject Persistent(string name)

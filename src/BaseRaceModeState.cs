@@ -150,15 +150,21 @@ public abstract class BaseRaceModeState : BaseRaceState
 
     private void ConfigureDriftController()
     {
-        if (driftController != null && scoresDrift && checkpointManager != null)
-            driftController.Configure(allowDriftOutsideTrack, allowRepeatDrift, considerWrongWay, checkpointManager);
+        if (driftController == null || !scoresDrift || checkpointManager == null)
+            return;
+        // the property also forgets the drift window of a previous run (restart)
+        driftController.allowRepeatDrift = allowRepeatDrift;
+        driftController.Configure(allowDriftOutsideTrack, allowRepeatDrift, considerWrongWay, checkpointManager);
     }
 
     // banked before DriftController reads currentDriftPoints back for GameEvents.DriftPointsEarned
     private void OnEarnedPoints(int points)
     {
         if (!m_raceOver && scoresDrift)
+        {
             currentDriftPoints += points;
+            m_prefs.stats.maxPointsPerDrift = Mathf.Max(m_prefs.stats.maxPointsPerDrift, points);
+        }
     }
 
     // Ends the race: banks the drift being driven, builds the award, stores the result, raises RaceEnd and shows

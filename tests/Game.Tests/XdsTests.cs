@@ -1,0 +1,281 @@
+using System;
+using System.Collections.Generic;
+using DI;
+using Rewired;
+using SyncMultiplayer;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests
+{
+    // Issue 9: judged XDS runs on the test ground (5 sector gates on a 60 m circle), started as the track selector
+    // starts them and driven with a gamepad through the game's input.
+    public class XdsTests : GameScene
+    {
+        private const int TestGround = 12;
+        private readonly ITestOutputHelper m_out;
+        private Joystick m_pad;
+
+        public XdsTests(ITestOutputHelper output)
+        {
+            m_out = output;
+        }
+
+        private static XDSRaceModeState xds => (XDSRaceModeState)States.mainCurrent;
+        private static RaceCar car => xds.userCar;
+        private static DriftControllerXDS judge => xds.judge;
+
+        private void Pad(float steer, float throttle = 1f, bool handbrake = false, float brake = 0f)
+        {
+            m_pad.SetAxis("Left Stick X", steer);
+            m_pad.SetAxis("Right Trigger", throttle);
+            m_pad.SetAxis("Left Trigger", brake);
+            m_pad.SetButton("A", handbrake);
+        }
+
+        private void Log(string what)
+        {
+            var o = judge != null ? judge.output : default;
+            m_out.WriteLine($"{what}: {Time.time:0.00}s {car.carX.speedKMH:0} km/h fwd={xds.checkpointManager.GetForwardDistanceFromStart(car):0} sec={o.drift_cur_sector} st={o.drift_state} ang={judge?.driftAngle:0} score={judge?.score:0.0} inRace={judge?.inRace} dq={xds.disqualifyReason} top={top?.GetType().Name}");
+        }
+
+        private void StartXds()
+        {
+            Boot();
+            m_pad = ReInput.controllers.ConnectJoystick("pad", JoystickKind.Gamepad);
+            var prefs = DependencyInjector.Resolve<GamePrefs>();
+            prefs.globals.lastTrackId = TestGround;
+            prefs.globals.lastCarId = 1;
+            prefs.stats.SetLastRaceModeForTrack(TestGround, RaceMode.XDS);
+            States.State<LoadRaceState>().LoadLocalRace();
+            Assert.True(Engine.RunUntil(() => States.mainCurrent is XDSRaceModeState, 300), "the XDS race did not load");
+            Engine.RunFrames(5);
+        }
+
+        private static float forward => xds.checkpointManager.GetForwardDistanceFromStart(car);
+
+        private static string Text(object target, string field)
+        {
+            var f = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+            return (string)((Binding.Base.Property<string>)f.GetValue(target)).value;
+        }
+
+        // Follows the circle with a light right steer, throws the car sideways past `atForward` metres and holds it.
+        private void DriveUpAndThrow(float atForward = 30f, float steer = 0.5f)
+        {
+            Pad(0.15f);
+            Assert.True(Engine.RunUntil(() => forward > atForward, 1500), "the car did not get to " + atForward);
+            Pad(steer, 1f, true);
+            Engine.RunFrames(15);
+            Pad(steer);
+        }
+
+        private void DriveToResult()
+        {
+            Assert.True(Engine.RunUntil(() => xds.isRaceOver, 2000), "the run did not end");
+            Engine.RunFrames(5);
+            Log("result");
+        }
+
+        [Fact]
+        public void A_run_after_the_car_pick_and_countdown_is_judged_by_sector_and_pays_its_reward()
+        {
+            StartXds();
+            var prefs = DependencyInjector.Resolve<GamePrefs>();
+            int coins = prefs.money.coins;
+            int exp = prefs.playerProfile.exp;
+
+            // The car pick: the catalog lists the cars; a double click on the starter car picks it and goes on.
+            var pick = Assert.IsType<UIXDSPreCombatContext>(top);
+            var catalog = UnityEngine.Object.FindObjectOfType<UICarsCatalogContext>();
+            Assert.True(catalog.isActive);
+            var spark = catalog.lines[0][0];
+            Assert.Equal(1, spark.id);
+            spark.OnDoubleClick();
+            Engine.RunFrames(2);
+            Assert.False(pick.isActive);
+            Assert.Equal(1, prefs.globals.lastCarId);
+            Assert.IsType<UICountDownContext>(top);
+            Assert.True(judge.awaitingStart);
+
+            // The rolling countdown: the run starts when the car crosses the start line, not before.
+            var counts = new List<int>();
+            GameEvents.OnRaceStartCountDown.Subscribe(GameEventFlag.Race, e => counts.Add(e.seconds));
+            Pad(0.15f);
+            Assert.True(Engine.RunUntil(() => judge.inRace, 600));
+            Assert.Equal(new[] { 3, 2, 1, 0 }, counts);
+            Assert.True(forward >= 0f && forward < 5f, "started at " + forward);
+
+            DriveUpAndThrow();
+            var info = UIXDSInfoContext.instance;
+            Assert.True(Engine.RunUntil(() => judge.output.drift_cur_sector == 2, 600));
+            Engine.RunFrames(20);
+            Log("sector 2");
+            // The panel: the angle bar (angle / 80 degrees on its side), the target angle, the sector list.
+            float bar = Mathf.Clamp(judge.driftAngle / 80f, -1f, 1f);
+            Assert.True(Mathf.Abs(judge.driftAngle) > 25f);
+            Assert.Equal(Mathf.Abs(bar), info.posAngle.value + info.negAngle.value, 3);
+            Assert.Equal(40f, judge.output.driftang_tar);
+            Assert.True(info.isTarAngleVisible.value);
+            Assert.Equal(5, info.sectorsInfo.count);
+            var s1 = judge.sectors[0].info;
+            Assert.Equal((s1.mid_score * s1.max_scores).ToString("0.0") + "/25.0", Text(info.sectorsInfo[0], "points"));
+            Assert.True(s1.mid_score > 30f && s1.mid_score <= 100f, "sector 1 " + s1.mid_score);
+
+            DriveToResult();
+            // The score: each sector's mid score x its weight x the share of its clip zones passed.
+            float sum = 0f;
+            for (int i = 0; i < judge.sectors.Length - 1; i++)
+            {
+                var sector = judge.sectors[i];
+                Assert.Equal(0.25f, sector.info.max_scores, 3);
+                Assert.False(sector.isDiscarded);
+                sum += sector.info.mid_score * sector.info.max_scores * sector.TokenZonesPercent();
+            }
+            Assert.Equal(sum, judge.score, 2);
+            Assert.True(judge.score > 30f && judge.score < 100f, "score " + judge.score);
+            Assert.Equal(judge.score, xds.firstResult);
+
+            // The result: run 1 of 2 as the leader; the sectors with their points; the track's reward for >= 30.
+            var result = Assert.IsType<UIXDSPostCombatContext>(top);
+            Assert.Equal(judge.score.ToString("0.00"), result.firstTotalResult.value);
+            Assert.Equal(LocalizationKeys.xds_ui_leader.Localized(), result.playerRole.value);
+            var rows = result.resultListNode.GetComponentsInChildren<Binding.Base.BaseBindingBehaviourTarget>();
+            Assert.Equal(5, rows.Length);
+            Assert.Equal(judge.sectors[1].GetFinalScores().ToString("0.00"), Text(rows[1], "points"));
+            Assert.Equal(judge.score.ToString("0.00"), Text(rows[4], "points"));
+            Assert.Equal("", Text(rows[4], "discard"));
+            Assert.Equal("500", result.coinsReward.value);
+            Assert.Equal(coins + 500, prefs.money.coins);
+            int raceExp = int.Parse(result.expReward.value);
+            Assert.True(raceExp >= 20, "exp " + raceExp);
+            Assert.Equal(exp + raceExp, prefs.playerProfile.exp);
+        }
+
+        // Picks the preselected car (the prefs' last car) and drives a whole clean run.
+        private void CleanRun()
+        {
+            DriveUpAndThrow();
+            DriveToResult();
+            Assert.Equal(DisqualifyReason.Unknown, xds.disqualifyReason);
+        }
+
+        [Fact]
+        public void Continue_drives_run_two_and_sums_both_a_third_run_stays_behind_the_subscription_retry_starts_over()
+        {
+            StartXds();
+            DependencyInjector.Resolve<GamePrefs>().globals.lastCarId = 1;
+            Assert.IsType<UIXDSPreCombatContext>(top).OnContinueClick();
+            CleanRun();
+            float run1 = judge.score;
+            var result = Assert.IsType<UIXDSPostCombatContext>(top);
+
+            result.OnContinueClick();
+            Engine.RunFrames(2);
+            Assert.False(xds.firstRace);
+            Assert.Equal(run1, xds.firstResult);
+            Assert.True(judge.awaitingStart);
+            DriveUpAndThrow(30f, 0.6f);
+            DriveToResult();
+            float run2 = judge.score;
+            Assert.NotEqual(run1, run2);
+            result = Assert.IsType<UIXDSPostCombatContext>(top);
+            Assert.Equal(LocalizationKeys.xds_ui_chaser.Localized(), result.playerRole.value);
+            Assert.Equal(run1.ToString("0.00"), result.firstTotalResult.value);
+            Assert.Equal(run2.ToString("0.00"), result.secondTotalResult.value);
+            Assert.Equal((run1 + run2).ToString("0.00"), result.totalResult.value);
+
+            // A new pair after run 2 needs the subscription: the stand-in answers not subscribed, a dialog says so.
+            result.OnContinueClick();
+            Engine.RunFrames(5);
+            Assert.IsAssignableFrom<UIBaseDialogContext>(top);
+            Assert.False(xds.firstRace);
+            Assert.True(xds.isRaceOver);
+
+            Press(KeyCode.Escape);
+            Assert.IsType<UIXDSPostCombatContext>(top).OnRetryClick();
+            Engine.RunFrames(2);
+            Assert.True(xds.firstRace);
+            Assert.Equal(0f, xds.firstResult);
+            Assert.True(judge.awaitingStart);
+            Assert.Equal(-23f, forward, 0);
+        }
+
+        [Fact]
+        public void A_late_initiation_discards_the_first_sector_braking_in_the_speed_control_zone_disqualifies()
+        {
+            StartXds();
+            DependencyInjector.Resolve<GamePrefs>().globals.lastCarId = 1;
+            Assert.IsType<UIXDSPreCombatContext>(top).OnContinueClick();
+            var discards = new List<DisqualifyReason>();
+            judge.onSectorDiscard += discards.Add;
+
+            // Not sideways within 1.5 s of the initiation gate (37.7 m): the first sector is discarded, the run goes on.
+            DriveUpAndThrow(85f);
+            Assert.True(Engine.RunUntil(() => judge.output.drift_cur_sector == 3, 800));
+            Log("sector 3");
+            Assert.Equal(DisqualifyReason.InitiationFailedByTime, judge.sectors[0].discardReason);
+            Assert.Equal(new[] { DisqualifyReason.InitiationFailed }, discards);
+            Assert.Equal(0f, judge.sectors[0].GetFinalScores());
+            Assert.True(judge.sectors[1].GetFinalScores() > 5f);
+            Assert.True(judge.inRace);
+            Assert.Equal(DisqualifyReason.Unknown, xds.disqualifyReason);
+
+            // The speed-control zone (200-225 m) forbids the brake: the run is disqualified at once.
+            Assert.True(Engine.RunUntil(() => forward > 205f, 400));
+            Pad(0.5f, 0f, false, 0.6f);
+            Engine.RunFrames(5);
+            Log("braked");
+            Assert.Equal(DisqualifyReason.BrakeUse, xds.disqualifyReason);
+            Assert.True(xds.isRaceOver);
+            Assert.Equal(0f, judge.score);
+            var result = Assert.IsType<UIXDSPostCombatContext>(top);
+            var rows = result.resultListNode.GetComponentsInChildren<Binding.Base.BaseBindingBehaviourTarget>();
+            Assert.Equal(LocalizationKeys.xds_rsn_.AddLocalized("initiationfailedbytime"), Text(rows[0], "discard"));
+            Assert.Equal(LocalizationKeys.xds_rsn_.AddLocalized("brakeuse"), Text(rows[2], "discard"));
+            Assert.Equal(LocalizationKeys.xds_rsn_.AddLocalized("brakeuse"), Text(rows[4], "discard"));
+            Assert.Equal("0", result.coinsReward.value);
+            Assert.Equal(0f, xds.firstResult);
+        }
+
+        private void Disqualified(DisqualifyReason reason)
+        {
+            Assert.True(Engine.RunUntil(() => xds.isRaceOver, 1500), "not disqualified: " + reason);
+            Log(reason.ToString());
+            Assert.Equal(reason, xds.disqualifyReason);
+            var result = Assert.IsType<UIXDSPostCombatContext>(top);
+            Assert.Equal(0f, judge.score);
+            result.OnRetryClick();
+            Engine.RunFrames(2);
+            Assert.True(judge.awaitingStart);
+        }
+
+        [Fact]
+        public void Standing_still_slowing_down_spinning_and_leaving_the_road_disqualify_the_run()
+        {
+            StartXds();
+            DependencyInjector.Resolve<GamePrefs>().globals.lastCarId = 1;
+            Assert.IsType<UIXDSPreCombatContext>(top).OnContinueClick();
+
+            // No start: still standing 3 s after the countdown.
+            Pad(0f, 0f);
+            Disqualified(DisqualifyReason.StartFailed);
+
+            // Below the sector's minimum speed (40 km/h).
+            DriveUpAndThrow();
+            Assert.True(Engine.RunUntil(() => judge.output.drift_cur_sector == 2, 800));
+            Pad(0f, 0f, false, 1f);
+            Disqualified(DisqualifyReason.LowSpeed);
+
+            // Past 130 degrees.
+            DriveUpAndThrow(30f, 1f);
+            Pad(1f, 1f, true);
+            Disqualified(DisqualifyReason.CriticalAngle);
+
+            // Off the road with all four wheels.
+            Pad(0f);
+            Disqualified(DisqualifyReason.LostRoadContact);
+        }
+    }
+}
