@@ -21,6 +21,11 @@ namespace GameOverlay
             }
         }
 
+        private void OnApplicationQuit()
+        {
+            OnDestroy();
+        }
+
         private void OnDestroy()
         {
             if (m_overlay != null)
