@@ -40,6 +40,9 @@ public class GarageGUIState : BaseMenuState
         NetworkChat.SetMainState(true);
         if (UICommon.chat)
             UICommon.chat.SetActive(true, uguiRoot as UnityEngine.RectTransform);
+        // The garage scene holds these screens; the garage finds them with Get and shows them itself.
+        contextOwner.Preload<UICarsCatalogContext>();
+        contextOwner.Preload<UI.UICameraRotationContext>();
         contextOwner.Push<UIMainMenuContext>();
 
         Type pending = m_pendingContext;

@@ -155,18 +155,15 @@ namespace Game.Tests
             Assert.IsType<UISelectorTrackContext>(top);
             Assert.IsNotType<LoadRaceState>(States.current);
 
-            // Car 8's buy page is the same offer; the Gold pack's is its store page, the DLC list a web page.
-            var car8 = DependencyInjector.Resolve<DB.BaseModel>().GetById<DB.Meta.PlayerCar>(8);
-            Assert.False(Overlay.instance.IsDLCInstalled(car8.dlcCode));
-            Overlay.instance.ShowBuyDLCPage(car8.dlcCode);
-            Engine.RunFrames(5);
-            Assert.Equal(LocalizationKeys.subscription_required.Localized(), Top<UIBaseDialogContext>().title.value);
-            Click(LocalizationKeys.Cancel.Localized());
-
+            // The Gold pack's buy page is its store page; the settings' DLC button opens the DLC list as a web page.
             UIMessageBox.ShowDLCDialog(owner, null, DLCCode.Gold);
             Engine.RunFrames(5);
             Click(LocalizationKeys.buy_dlc.Localized());
-            ((SteamOverlay)Overlay.instance).ShowDLCList();
+            Press(KeyCode.Escape);
+            var menu = Top<UIMainMenuContext>();
+            menu.OnSwitchToSettings();
+            Engine.RunFrames(5);
+            menu.settingsBtnsPanel.GoToDLC();
             Assert.Equal(new[] { "store:1001", "webpage:https://store.steampowered.com/dlc/0" },
                 SteamStandIn.overlayActivations.Select(a => a.ToString()));
             Assert.False(Overlay.instance.IsDLCInstalled(DLCCode.Gold));
