@@ -7,8 +7,9 @@ using Customization;
 using UnityEngine;
 
 // Reads workshop part packages: a folder with a manifest "car.xml" (the file the workshop manager looks for:
-// <car><part type="" group="" prefab="relative to the folder" carId="" price=""/>...</car>) and the part files. Local packages (made by the player) live in
-// <persistentDataPath>/CarParts/<package>; "pid.txt" there holds the workshop id once uploaded.
+// <car><part type="" group="" prefab="relative to the folder" carId="" price=""/>...</car>) and the part files.
+// Local packages (made by the player) live in <persistentDataPath>/CarParts/<package>; "pid.txt" there holds the
+// workshop id once uploaded.
 public static class CarPartExternalLoader
 {
     public const string ManifestName = "car.xml";
