@@ -1,6 +1,4 @@
-using CarProfile;
 using DB;
-using DB.Meta;
 using DI;
 
 // The dyno's test drive: a free ride whose car gets the tuning the player is trying out (not yet saved).
@@ -24,6 +22,13 @@ public class DynoRaceModeState : FreerideRaceModeState
 
     public override void OnEnter()
     {
+        // the garage's dyno keeps its car in the garage: the player's car is made here (the preview goes on it
+        // below); a drive again from the dyno state finds the one it drove before
+        if (userCar == null && PlayerCarControl.instance == null)
+        {
+            LoadRaceState loader = States.State<LoadRaceState>();
+            userCar = loader != null ? loader.SpawnPlayerCar() : null;
+        }
         base.OnEnter();
         DynoMenuState dyno = States.State<DynoMenuState>();
         if (dyno != null && dyno.startContextOnExitToGarage == null)
@@ -40,14 +45,7 @@ public class DynoRaceModeState : FreerideRaceModeState
         {
             return;
         }
-        // the preview holds phases only: its physical values as a save would store them
-        BaseModel model = DependencyInjector.Resolve<BaseModel>();
-        PlayerCarProfile setup = model != null ? model.GetById<PlayerCarProfile>(profileInfoPreview.id) : null;
-        if (setup != null)
-        {
-            profileInfoPreview.values = CarProfileController.EvaluateValues(setup.dynoInfo.controllers, profileInfoPreview.controllers);
-        }
-        car.ApplyAdvancedProfile(model, profileInfoPreview);
+        car.ApplyAdvancedProfile(DependencyInjector.Resolve<BaseModel>(), profileInfoPreview);
         if (car.carX != null)
         {
             car.carX.ResetTransmission();
