@@ -513,7 +513,7 @@ namespace Game.Tests
             string package = Path.Combine(dataPath, CarPartExternalLoader.LocalFolderName, "spark_wing");
             Directory.CreateDirectory(package);
             File.WriteAllText(Path.Combine(package, CarPartExternalLoader.ManifestName),
-                "[{\"carId\": 1, \"type\": \"wing\", \"group\": \"workshop\", \"prefab\": \"wing_home.prefab\"}]");
+                "<car><part carId=\"1\" type=\"wing\" group=\"workshop\" prefab=\"wing_home.prefab\"/></car>");
             File.WriteAllText(Path.Combine(package, "wing_home.prefab"), "wing");
             File.WriteAllText(Path.Combine(package, CarPartExternalLoader.PidFileName), "0");
 

@@ -30,6 +30,8 @@ namespace Game.Tests
             base.Dispose();
             m_master.Stop();
             WebConfigManager.MultiplayerMasterServerUrl = null;
+            // Downloaded workshop packages stay as long as the process (a reload of the parts keeps them).
+            Customization.CarPartDatabase.externalDatabases.Clear();
         }
 
         // Runs frames until the condition holds; gives up once both the game's time and the wall clock passed the
