@@ -60,6 +60,7 @@ public static class NetworkChat
     private static bool m_mainState = true;
     private static string m_room = "";
     private static float m_reconnectTime;
+    private static bool m_noServerTold;
 
     public static NetworkChatNode GetNode(ChannelType channel)
     {
@@ -203,7 +204,9 @@ public static class NetworkChat
             string url = WebConfigManager.ChatServerUrl;
             if (string.IsNullOrEmpty(url))
             {
-                GameLog.Print(AlertLevel.Warning, "System", "Chat: no chat server address");
+                if (!m_noServerTold)
+                    GameLog.Print(AlertLevel.Warning, "System", "Chat: no chat server address");
+                m_noServerTold = true;
                 return;
             }
             m_client = new NetworkChatClient(url);
@@ -218,6 +221,7 @@ public static class NetworkChat
             m_client.Release();
         m_client = null;
         m_reconnectTime = 0f;
+        m_noServerTold = false;
         foreach (var node in m_nodes)
         {
             node.Reset();
