@@ -80,12 +80,6 @@ namespace Game.Tests
             Engine.RunFrames(15);
         }
 
-        private static Color32 Pixel(byte[] rgba, int width, int x, int y)
-        {
-            int i = (y * width + x) * 4;
-            return new Color32(rgba[i], rgba[i + 1], rgba[i + 2], rgba[i + 3]);
-        }
-
         [Fact]
         public void The_signed_in_player_name_and_avatar_reach_the_top_panel_and_the_profile()
         {
@@ -101,15 +95,13 @@ namespace Game.Tests
             SteamStandIn.SetAvatar(SteamStandIn.localSteamId, 4, 4, picture);
             Boot();
 
-            // Steam's large picture (16 px, rows top down), decoded with its colours and turned the right way up.
+            // Steam's large picture (16 px, rows top down), decoded with its colours and turned the right way up
+            // (a texture's first row is its bottom one).
             Texture2D avatar = GameManager.mainPlayerAvatar;
             Assert.Equal(16, avatar.width);
             Assert.Same(avatar, owner.Get<UITopPanelContext>().avatar.value);
-            SteamUtils.GetImageSize(SteamFriends.GetLargeFriendAvatar(new CSteamID(SteamStandIn.localSteamId)), out uint w, out uint h);
-            var steam = new byte[w * h * 4];
-            SteamUtils.GetImageRGBA(SteamFriends.GetLargeFriendAvatar(new CSteamID(SteamStandIn.localSteamId)), steam, steam.Length);
-            Assert.Equal(Pixel(steam, 16, 0, 0), (Color32)avatar.GetPixel(0, 15));
-            Assert.Equal(Pixel(steam, 16, 15, 15), (Color32)avatar.GetPixel(15, 0));
+            Assert.Equal(new Color32(0, 200, 30, 255), (Color32)avatar.GetPixel(0, 15));
+            Assert.Equal(new Color32(240, 50, 30, 255), (Color32)avatar.GetPixel(15, 0));
 
             owner.Get<UITopPanelContext>().GoToProfile();
             Engine.RunFrames(15);
