@@ -66,6 +66,9 @@ public abstract class BaseRaceModeState : BaseRaceState
             startPlayPressed = false;
         m_flow.Begin();
         ShowHud();
+        // In a race the chat fades out unless the player looks at it (the single-player setting may hide it).
+        if (UICommon.chat)
+            UICommon.chat.SetActive(true, uguiRoot as RectTransform);
     }
 
     public override void OnExit()

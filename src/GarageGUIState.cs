@@ -36,6 +36,10 @@ public class GarageGUIState : BaseMenuState
 
         SoundController.PlayMusic(JukeBox.MusicSignal.Menu);
 
+        // The garage's chat is in the global room (a single-player race may have left it, see UIChatContext).
+        NetworkChat.SetMainState(true);
+        if (UICommon.chat)
+            UICommon.chat.SetActive(true, uguiRoot as UnityEngine.RectTransform);
         // The garage scene holds these screens; the garage finds them with Get and shows them itself.
         contextOwner.Preload<UICarsCatalogContext>();
         contextOwner.Preload<UI.UICameraRotationContext>();

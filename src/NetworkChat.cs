@@ -60,6 +60,7 @@ public static class NetworkChat
     private static bool m_mainState = true;
     private static string m_room = "";
     private static float m_reconnectTime;
+    private static bool m_noServerTold;
 
     public static NetworkChatNode GetNode(ChannelType channel)
     {
@@ -203,7 +204,9 @@ public static class NetworkChat
             string url = WebConfigManager.ChatServerUrl;
             if (string.IsNullOrEmpty(url))
             {
-                GameLog.Print(AlertLevel.Warning, "System", "Chat: no chat server address");
+                if (!m_noServerTold)
+                    GameLog.Print(AlertLevel.Warning, "System", "Chat: no chat server address");
+                m_noServerTold = true;
                 return;
             }
             m_client = new NetworkChatClient(url);
@@ -217,8 +220,13 @@ public static class NetworkChat
         if (m_client != null)
             m_client.Release();
         m_client = null;
+        m_reconnectTime = 0f;
+        m_noServerTold = false;
         foreach (var node in m_nodes)
+        {
             node.Reset();
+            node.retryTime = 0f;
+        }
     }
 
     private static string WantedRoom(ChannelType channel)
@@ -247,11 +255,16 @@ public static class NetworkChat
             }
             return;
         }
+        // The inbox goes first: its connected handler reads the user data (the ignore list) that the rooms' history
+        // lines are shown through.
+        NetworkChatNode inbox = GetNode(ChannelType.Private);
         foreach (var node in m_nodes)
         {
             node.client = m_client;
             node.wantedRoom = WantedRoom(node.channel);
             if (node.isBusy || node.roomName == node.wantedRoom || Time.unscaledTime < node.retryTime)
+                continue;
+            if (node != inbox && !node.isConnected && !inbox.isConnected && !string.IsNullOrEmpty(WantedRoom(ChannelType.Private)))
                 continue;
             if (node.isConnected)
                 Leave(node);

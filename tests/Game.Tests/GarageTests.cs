@@ -315,9 +315,10 @@ namespace Game.Tests
             Assert.EndsWith("Halloween event starts in 317d:12h.", Top<UIBaseDialogContext>().title.value);
             Press(KeyCode.Return);
 
-            // the subscription car goes to the subscription's store page (none on Steam): it stays locked
+            // the subscription car's buy page is the subscription offer: it stays locked
             Pick(catalog, "Tempest");
-            Assert.IsType<UIGarageContext>(top);
+            Assert.Equal(LocalizationKeys.subscription_required.Localized(), Top<UIBaseDialogContext>().title.value);
+            Press(KeyCode.Return);
 
             Pick(catalog, "Hornet GT");
             Assert.Equal("Reach level 3 to unlock this.", Top<UIBaseDialogContext>().title.value);
