@@ -2,8 +2,8 @@ using UnityEngine;
 
 // What a car prefab carries beside its physics: the engine, turbo, gearbox, back-fire, tyre and crash sounds, exhaust
 // smoke from a pipe at the rear and tyre smoke in the car's smoke colour. (The custom rev limiter is not on the
-// cars: over the engine's own limiter it stalls a launch at full throttle.) The shared
-// particle prefabs come from the scene's CarResourceProvider (made once, kept for every scene).
+// cars: over the engine's own limiter it stalls a launch at full throttle.) The shared particle prefabs come from
+// the scene's CarResourceProvider (made once, kept for every scene).
 public static class CarEffects
 {
     public static void Equip(RaceCar car, CarVisualManager.VisualSettings visual)
