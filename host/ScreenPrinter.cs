@@ -116,15 +116,27 @@ namespace Host
 
         private static void AppendListView(StringBuilder text, string indent, string name, object view)
         {
-            IList items = (IList)view.GetType().GetField("items").GetValue(view);
+            IList items = (IList)view.GetType().GetProperty("items").GetValue(view);
             object selected = view.GetType().GetProperty("selectedIndex").GetValue(view);
             text.Append(indent).Append(name).Append(": ").Append(items.Count).Append(" row(s), selected ").AppendLine(selected.ToString());
             for (int i = 0; i < items.Count && i < 20; i++)
             {
                 StringBuilder row = new StringBuilder();
                 AppendValues(row, items[i], "");
+                if (row.Length == 0)
+                    AppendPlainFields(row, items[i]);
                 string line = row.ToString().Replace(Environment.NewLine, "; ").TrimEnd(' ', ';');
                 text.Append(indent).Append("  [").Append(i).Append("] ").AppendLine(line.Length > 0 ? line : items[i].ToString());
+            }
+        }
+
+        // A data row without bound properties: its public fields of simple values.
+        private static void AppendPlainFields(StringBuilder text, object item)
+        {
+            foreach (FieldInfo field in item.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (field.FieldType.IsPrimitive || field.FieldType.IsEnum || field.FieldType == typeof(string))
+                    text.Append(field.Name).Append(" = ").Append(Describe(field.GetValue(item))).Append("; ");
             }
         }
 

@@ -42,6 +42,10 @@ public class GarageGUIState : BaseMenuState
         m_pendingContext = null;
         if (pending != null && pending != typeof(UIMainMenuContext))
             PushContext(pending);
+
+        // an invitation restarted the game: straight on to the lobby, which joins the invited room
+        if (SyncMultiplayer.NetworkController.NeedAutoJoin())
+            SyncMultiplayer.NetworkController.TryEnterToMultiplayer(contextOwner);
     }
 
     public override void OnResume()

@@ -124,7 +124,7 @@ public class UICreateRoomContext : Binding.Base.BaseBindingBehaviourTarget
 		m_passwordMode.list.Add(LocalizationKeys.control_on.Localized());
 		m_passwordMode.onChangeValue += () =>
 		{
-			m_passwordRoom = DependencyInjector.Resolve<NetworkController>().GenerateRoomCode();
+			m_passwordRoom = m_passwordMode.index > 0 ? DependencyInjector.Resolve<NetworkController>().GenerateRoomCode() : "";
 			m_passwordMode.list[1] = GameConsole.Bool["ChampionshipMode"] ? "****" : m_passwordRoom;
 			paramsList.UpdateList();
 		};

@@ -466,7 +466,7 @@ namespace SyncMultiplayer
             }
             SyncNetFreerideRaceModeState mainCurrent = States.mainCurrent as SyncNetFreerideRaceModeState;
             if (mainCurrent != null && !mainCurrent.isRaceEnded) {
-                if (State == ClientState.Uninitialized || State == ClientState.Disconnected) {
+                if ((State == ClientState.Uninitialized || State == ClientState.Disconnected) && !NetworkController.IsActive) {
                     NetworkController.LobbyEnter ();
                 }
                 if (LobbyState == ClientState.JoinedLobby) {
