@@ -1,14 +1,19 @@
 using System;
+using System.Reflection;
 
-// Lazy single instance of a class from outside code (same as Singleton, other spelling used there).
+// The single instance of a class from outside code (same as Singleton, other spelling used there): the class's own
+// static `instance` when it keeps one (the physics Simulator does, and raises its events on it), else one made lazily.
 public static class Singletone<T> where T : class
 {
+    private static readonly PropertyInfo m_own = typeof(T).GetProperty("instance", BindingFlags.Public | BindingFlags.Static);
     private static T m_instance;
 
     public static T instance
     {
         get
         {
+            if (m_own != null && m_own.PropertyType == typeof(T))
+                return (T)m_own.GetValue(null);
             if (m_instance == null)
                 m_instance = (T)Activator.CreateInstance(typeof(T), true);
             return m_instance;

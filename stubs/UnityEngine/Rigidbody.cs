@@ -125,8 +125,9 @@ namespace UnityEngine
 
         public void ResetCenterOfMass() { m_centerOfMass = null; }
 
-        public void MovePosition(Vector3 position) { m_moveTarget = position; }
-        public void MoveRotation(Quaternion rot) { m_rotateTarget = rot; }
+        // A kinematic body moves there in the next step; a dynamic one is put there now (as setting rigidbody.position).
+        public void MovePosition(Vector3 position) { if (isKinematic) m_moveTarget = position; else transform.position = position; }
+        public void MoveRotation(Quaternion rot) { if (isKinematic) m_rotateTarget = rot; else transform.rotation = rot; }
 
         public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
         public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z), ForceMode.Force); }

@@ -71,9 +71,19 @@ namespace Game.Tests
             get { return NetworkController.InstanceGame; }
         }
 
-        protected static bool RunUntil(Func<bool> condition, float seconds = 10f)
+        // Runs frames until the condition holds; gives up once both the game's time and the wall clock passed the
+        // seconds (the frames run faster than real time, the servers answer in real time).
+        public static bool RunUntil(Func<bool> condition, float seconds = 10f)
         {
-            return Engine.RunUntil(condition, (int)(seconds / Time.fixedDeltaTime));
+            var wall = System.Diagnostics.Stopwatch.StartNew();
+            float start = Time.unscaledTime;
+            while (!condition())
+            {
+                if (Time.unscaledTime - start > seconds && wall.Elapsed.TotalSeconds > seconds)
+                    return false;
+                Engine.Frame();
+            }
+            return true;
         }
 
         // The room variables a room created through the master server holds (Steam players only).
@@ -158,7 +168,7 @@ namespace Game.Tests
         public BaseEvent WaitFor(string type, Func<BaseEvent, bool> match = null, float seconds = 10f)
         {
             BaseEvent found = null;
-            Engine.RunUntil(() => (found = events.FirstOrDefault(e => e.Type == type && (match == null || match(e)))) != null, (int)(seconds / Time.fixedDeltaTime));
+            NetScene.RunUntil(() => (found = events.FirstOrDefault(e => e.Type == type && (match == null || match(e)))) != null, seconds);
             Assert.True(found != null, "the other player got no " + type);
             events.Remove(found);
             return found;
