@@ -42,6 +42,14 @@ namespace HUD
             SetHints(context, "m_hintsPanel");
         }
 
+        // A hint bar a screen adds on its own (votes, competitions) carries its hint template too.
+        [PrefabRecipe(typeof(UIRaceHintsContext))]
+        private static void RaceHints(UIRaceHintsContext hints)
+        {
+            if (PrefabRecipes.GetField(hints, "m_prefabHint") as ActionElementBinding == null)
+                PrefabRecipes.SetField(hints, "m_prefabHint", PrefabRecipes.AddChild<ActionElementBinding>(hints, "m_prefabHint"));
+        }
+
         private static void SetHints(Component context, string field)
         {
             if (PrefabRecipes.GetField(context, field) as UIRaceHintsContext == null)
@@ -52,10 +60,7 @@ namespace HUD
         private static UIRaceHintsContext HintBar(Component parent)
         {
             UIRaceHintsContext hints = PrefabRecipes.AddChild<UIRaceHintsContext>(parent, "Hints");
-            if (PrefabRecipes.GetField(hints, "m_prefabHint") as ActionElementBinding == null)
-            {
-                PrefabRecipes.SetField(hints, "m_prefabHint", PrefabRecipes.AddChild<ActionElementBinding>(hints, "m_prefabHint"));
-            }
+            RaceHints(hints);
             return hints;
         }
     }

@@ -198,6 +198,7 @@ namespace SyncMultiplayer {
 		public void Disconnect(SmartfoxRoomClient clientToKeepConnected) {
 			if (Nodes != null) {
 				Nodes
+				.Where((node) => {return !node.Equals(clientToKeepConnected);})
 				.Map((nodeClient) => {
 					nodeClient.JoinedLobby -= NodeJoinedLobby;
 					nodeClient.RoomOptionsChanged -= NodeRoomUpdated;
@@ -209,7 +210,6 @@ namespace SyncMultiplayer {
 					nodeClient.ServerCommand -= NodeServerCommand;
 					return nodeClient;
 				})
-				.Where((node) => {return !node.Equals(clientToKeepConnected);})
 				.ToList()
 				.ForEach((node) => {
 					try {

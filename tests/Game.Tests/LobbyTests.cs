@@ -236,12 +236,10 @@ namespace Game.Tests
             OtherPlayer bob = OtherPlayer.Connect(server, BOB, "Bob");
             bob.Join("@123");
             server.CreateRoom("r5", 16, RoomVars("Newcomers", 1, 1));
-            Engine.RunSeconds(3.5f);
-            Assert.Contains("Newcomers", Captions());
+            Assert.True(RunUntil(() => Captions().Contains("Newcomers")), "the new room was not listed");
             Assert.Equal("1/2", Row("Secret").countText.value);
             bob.sfs.Send(new LeaveRoomRequest());
-            Engine.RunSeconds(3.5f);
-            Assert.DoesNotContain("Secret", Captions());
+            Assert.True(RunUntil(() => !Captions().Contains("Secret")), "the emptied room stayed listed");
 
             // sort by caption, reversed on the second click; cross-play off hides the cross-platform room
             rooms.OnClickSortByCaption();
@@ -250,7 +248,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "Drifters", "Everyone", "Newcomers" }, Captions());
             rooms.OnEnableCrossMpPress();
             rooms.OnEnableWorkshopPress();
-            Engine.RunSeconds(3.5f);
+            Assert.True(RunUntil(() => Captions().Count == 2), "the cross-platform room stayed listed");
             Assert.Equal(new[] { "Drifters", "Newcomers" }, Captions());
 
             // leaving and coming back: the same order and filters

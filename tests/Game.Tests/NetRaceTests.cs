@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DI;
 using GameOverlay;
 using Sfs2X.Core;
 using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
 using Sfs2X.Util;
+using HUD;
 using SyncMultiplayer;
 using UnityEngine;
 using Xunit;
@@ -16,6 +18,7 @@ namespace Game.Tests
     public class NetRaceTests : NetScene
     {
         private const ulong BOB = 76561198000000002ul;
+        private const ulong CAROL = 76561198000000003ul;
         private OtherPlayer bob;
 
         private static NetGameSyncTimeSystem clock
@@ -41,6 +44,43 @@ namespace Game.Tests
             row.OnClick();
             Assert.True(RunUntil(() => States.current is SyncNetFreerideRaceModeState && game.Players.Count == 2, 20), "the race did not load");
             Assert.True(RunUntil(() => clock.inSync, 10), "no clock sync");
+        }
+
+        // The player's own room from the lobby (the create screen restores the modes last saved), Bob and Carol join it.
+        private OtherPlayer CreateRoomWithBobAndCarol()
+        {
+            GameConsole.Int["#network_lobby_lastsettings"] = 0x1F;
+            EnterLobby();
+            ((UINetworkRoomsContext)top).OnCreateRoomPress();
+            Engine.RunFrames(5);
+            ((UICreateRoomContext)top).CreateRoom();
+            Assert.True(RunUntil(() => States.current is SyncNetFreerideRaceModeState && game.State == ClientState.Joined, 20), "the race did not load");
+            bob = OtherPlayer.Connect(server, BOB, "Bob");
+            bob.Join(game.CurrentRoom.Name);
+            OtherPlayer carol = OtherPlayer.Connect(server, CAROL, "Carol");
+            carol.Join(game.CurrentRoom.Name);
+            Assert.True(RunUntil(() => game.Players.Count == 3 && clock.inSync));
+            return carol;
+        }
+
+        private static void Vote(OtherPlayer player, bool yes)
+        {
+            player.sfs.Send(new SetUserVariablesRequest(new List<Sfs2X.Entities.Variables.UserVariable> { new Sfs2X.Entities.Variables.SFSUserVariable("v", yes) }));
+        }
+
+        // A click on the race hint bar's button of that action (the screens over the race show their actions there).
+        private static void ClickHint(GameInput.ActionType action)
+        {
+            UnityEngine.Object.FindObjectsOfType<Binding.Components.ActionElementBinding>()
+                .First(h => h.isActiveAndEnabled && h.actionType == action && !string.IsNullOrEmpty(h.hint.value)).OnClick();
+            Engine.RunFrames(2);
+        }
+
+        private static UIVoteContext OpenVotes()
+        {
+            ((HUD.UIRaceNetworkModeContext)top).ShowVote();
+            Engine.RunFrames(2);
+            return Assert.IsType<UIVoteContext>(top);
         }
 
         // Bob's car packet as the game writes it: generation, model time, controls and pose (CustomTypes layout).
@@ -146,6 +186,95 @@ namespace Game.Tests
                 Engine.RunSeconds(0.3f);
                 Assert.Equal(quality, bobCar.networkQuality);
             }
+        }
+
+        [Fact]
+        public void Kick_and_ban_votes_tally_the_players_votes_and_send_the_loser_away()
+        {
+            OtherPlayer carol = CreateRoomWithBobAndCarol();
+            NetGameServerVoteSystem votes = game.systems.Get<NetGameServerVoteSystem>();
+            string room = game.CurrentRoom.Name;
+
+            // the player starts a kick vote against Bob from the HUD: the player's own vote is yes
+            UIVoteContext screen = OpenVotes();
+            screen.FillPlayersKick();
+            ClickHint(GameInput.ActionType.NavSelectBtnA);
+            Assert.True(RunUntil(() => votes.currentVote != null && votes.currentVote.voteType == VoteType.Kick));
+            Assert.Equal("Bob", votes.currentVote.GetTarget());
+            Vote(bob, false);
+            Assert.True(RunUntil(() => Tally(votes) == (1, 1)));
+            Vote(carol, true);
+            Assert.True(RunUntil(() => game.Players.Count == 2), "Bob was not kicked");
+            Assert.Null(votes.currentVote);
+            Assert.Contains(GUICommonGodVoice.lastTexts, t => t.StartsWith("Bob") && t.EndsWith("was kicked."));
+            Assert.DoesNotContain(bob.id.ToString(), server.GetRoomUsers(room));
+
+            // Bob comes back; Carol starts a ban vote against the player: two yes of three and the player is out
+            bob.Join(room);
+            Assert.True(RunUntil(() => game.Players.Count == 3));
+            carol.sfs.Send(new ExtensionRequest("sv", BanOf(game.LocalPlayer, "Carol"), carol.sfs.LastJoinedRoom));
+            Assert.True(RunUntil(() => votes.currentVote != null && votes.currentVote.voteType == VoteType.Ban));
+            Vote(carol, true);
+            Vote(bob, true);
+            Assert.True(RunUntil(() => States.current is GarageGUIState, 20), "the banned player stayed in " + States.current);
+            Assert.Contains(LocalizationKeys.voteresult_ban_self.Localized(), GUICommonGodVoice.lastTexts);
+            Assert.DoesNotContain(Overlay.playerId.ToString(), server.GetRoomUsers(room));
+
+            // the ban holds: the server turns the player away from that room
+            EnterLobbyFromMenu();
+            NetworkRoomItemController row = ((UINetworkRoomsContext)top).networkRoomList.GetComponentsInChildren<NetworkRoomItemController>()[0];
+            GUICommonGodVoice.Clear();
+            row.OnClick();
+            row.OnClick();
+            float asked = Time.unscaledTime;
+            Assert.True(RunUntil(() => GUICommonGodVoice.lastText != null, 30), "no answer to the banned player");
+            Assert.Equal("Join room error: 401 " + LocalizationKeys.error_server_error.Localized(), GUICommonGodVoice.lastText);
+            Assert.True(Time.unscaledTime - asked < 5f);
+            Assert.IsType<MultiplayerPCState>(States.current);
+            Assert.DoesNotContain(Overlay.playerId.ToString(), server.GetRoomUsers(room));
+        }
+
+        [Fact]
+        public void Map_vote_won_makes_the_master_change_the_rooms_track_and_everyone_reloads_it()
+        {
+            OtherPlayer carol = CreateRoomWithBobAndCarol();
+            NetGameServerVoteSystem votes = game.systems.Get<NetGameServerVoteSystem>();
+            string room = game.CurrentRoom.Name;
+            Assert.Same(game.LocalPlayer, game.MasterPlayer);
+
+            UIVoteContext screen = OpenVotes();
+            screen.FillMapList();
+            ClickHint(GameInput.ActionType.NavSelectBtnA);
+            Assert.True(RunUntil(() => votes.currentVote != null && votes.currentVote.voteType == VoteType.Map));
+            Assert.Equal("Harbor Docks", votes.currentVote.GetTarget());
+            Vote(carol, false);
+            Assert.True(RunUntil(() => Tally(votes) == (1, 1)));
+            Vote(bob, true);
+            GamePrefs prefs = DependencyInjector.Resolve<GamePrefs>();
+            Assert.True(RunUntil(() => prefs.globals.lastTrackId == 10 && States.current is SyncNetFreerideRaceModeState, 20), "the track was not reloaded");
+            Assert.Equal(10, server.GetRoomVariable(room, "2"));
+            Assert.Equal("Harbor Docks", TrackLayout.Behaviours.TrackLayoutController.instance.GetData().name);
+            Assert.Equal(room, game.CurrentRoom.Name);
+            Assert.True(RunUntil(() => game.Players.Count == 3 && game.State == ClientState.Joined));
+        }
+
+        private static (int, int) Tally(NetGameServerVoteSystem votes)
+        {
+            int yes, no, none;
+            bool? self;
+            votes.GetVoteStats(out yes, out no, out none, out self);
+            return (yes, no);
+        }
+
+        private static SFSObject BanOf(NetworkPlayer target, string host)
+        {
+            SFSObject vote = new SFSObject();
+            vote.PutUtfString("vt", "BAN");
+            vote.PutUtfString("vc", ((int)VoteType.Ban).ToString());
+            vote.PutUtfString("c", target.PlayerId.ToString());
+            vote.PutUtfString("n", target.OriginaNickName);
+            vote.PutUtfString("h", host);
+            return vote;
         }
     }
 }
