@@ -66,6 +66,15 @@ namespace Game.Tests
             base.Dispose();
         }
 
+        // The values of one bound property of each row of a screen's bound list (what the host prints of it).
+        protected static List<object> BoundList(object screen, string listField, string itemField)
+        {
+            const BindingFlags Fields = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+            var list = (Binding.ListProperty)screen.GetType().GetField(listField, Fields).GetValue(screen);
+            return list.value.Select(item => item.GetType().GetField(itemField, Fields).GetValue(item))
+                .Select(property => property.GetType().GetProperty("value").GetValue(property)).ToList();
+        }
+
         protected static NetworkGame game
         {
             get { return NetworkController.InstanceGame; }
@@ -417,12 +426,9 @@ namespace Game.Tests
             Assert.Equal(LocalizationKeys.no_server_connection.Localized(), GUICommonGodVoice.lastText);
         }
 
-        // The toasts of the race HUD (the screen prints its bound list; here read the same way).
         private static List<string> NotificationTexts()
         {
-            const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
-            var list = (Binding.ListProperty)typeof(HUD.UINotifications).GetField("m_list", Private).GetValue(HUD.UINotifications.instance);
-            return list.value.Select(item => ((Binding.Base.Property<string>)item.GetType().GetField("m_text", Private).GetValue(item)).value).ToList();
+            return BoundList(HUD.UINotifications.instance, "m_list", "m_text").Cast<string>().ToList();
         }
     }
 }

@@ -258,6 +258,80 @@ namespace Game.Tests
             Assert.True(RunUntil(() => game.Players.Count == 3 && game.State == ClientState.Joined));
         }
 
+        [Fact]
+        public void Competition_waits_for_players_starts_after_the_ignition_and_ranks_the_results()
+        {
+            JoinBobsRoom(settings: 1 | 2 | 4);
+            OtherPlayer carol = OtherPlayer.Connect(server, CAROL, "Carol");
+            carol.Join("room");
+            Assert.True(RunUntil(() => game.Players.Count == 3));
+            NetGameSubroomsSystem rooms = game.systems.Get<NetGameSubroomsSystem>();
+
+            // the HUD's competition button: a challenge for up to four at the track's first drift start point
+            var hud = (UIRaceNetworkModeContext)top;
+            hud.ShowCreateCompetition();
+            Engine.RunFrames(2);
+            var create = Assert.IsType<UICreateCompetitionContext>(top);
+            create.NavSelectBtnA();
+            Engine.RunFrames(2);
+            SubroomInfo room = rooms.myRoom;
+            Assert.Equal((SubroomMode.Challenge, 4, SubroomState.Wait), (room.settings.subroomMode, room.settings.playersCount, room.state));
+            Assert.StartsWith("drift", room.settings.pointName);
+            Assert.IsType<UIPlayersWaitingContext>(top);
+            Assert.InRange(room.GetLiveTime(), 59f, 60f);
+
+            // Bob and Carol take places; after the waiting time it starts with three
+            JoinCompetition(bob);
+            JoinCompetition(carol);
+            Assert.True(RunUntil(() => room.players.Count == 3));
+            Assert.True(RunUntil(() => room.state == SubroomState.Init, 70), "the competition did not start");
+            Assert.IsType<UIRaceNetworkModeContext>(top);
+            Assert.Equal(3, room.positions.Count);
+            Assert.InRange(room.launchTime - Time.unscaledTime, 4.9f, 5.1f);
+            Assert.True(PlayerCarControl.instance.isBlocked);
+            Assert.True(RunUntil(() => Time.unscaledTime > room.launchTime + 0.1f));
+            Assert.False(PlayerCarControl.instance.isBlocked);
+
+            // Bob's run gives 5000 points, Carol is disqualified; the player's time runs out with none
+            SendResult(bob, room.id, new SubroomInfoRaceResult(5000, true));
+            SendResult(carol, room.id, new SubroomInfoRaceResult(300, false, DisqualifyReason.ReverseDrive));
+            Assert.True(RunUntil(() => top is UIPostCombatNetworkContext, 200), "no results");
+            var results = (UIPostCombatNetworkContext)top;
+            Assert.Equal(new object[] { "Bob", "Player", "Carol" }, BoundList(results, "m_playersList", "m_name"));
+            Assert.Equal(new object[] { "5000", "0", "300" }, BoundList(results, "m_playersList", "m_result"));
+            Assert.Equal(new object[] { true, false, false }, BoundList(results, "m_playersList", "m_winer"));
+            Assert.Equal(new object[] { false, false, true }, BoundList(results, "m_playersList", "m_disqualified"));
+            Assert.Null(rooms.myRoom);
+            Assert.Equal(1, game.stats.GetSubroomStats().Single(s => s.mode == SubroomMode.Challenge).tryCount);
+        }
+
+        // A raw client answers the sub-room spawn it is told about by asking to join it.
+        private static void JoinCompetition(OtherPlayer player)
+        {
+            BaseEvent spawn = player.WaitFor(SFSEvent.OBJECT_MESSAGE, e => IsSubroomOp(e, 1));
+            SFSObject join = new SFSObject();
+            join.PutByte("0", (byte)PacketId.Subroom);
+            join.PutByte("1", 3);
+            join.PutText("r", ((ISFSObject)spawn.Params["message"]).GetText("r"));
+            player.sfs.Send(new ObjectMessageRequest(join, player.sfs.LastJoinedRoom));
+        }
+
+        private static void SendResult(OtherPlayer player, string roomId, SubroomInfoRaceResult result)
+        {
+            SFSObject message = new SFSObject();
+            message.PutByte("0", (byte)PacketId.Subroom);
+            message.PutByte("1", 6);
+            message.PutText("r", roomId);
+            message.PutText("rr", SimpleJSON.JSON.Serialize(result));
+            player.sfs.Send(new ObjectMessageRequest(message, player.sfs.LastJoinedRoom));
+        }
+
+        private static bool IsSubroomOp(BaseEvent e, byte op)
+        {
+            ISFSObject message = (ISFSObject)e.Params["message"];
+            return message.GetByte("0") == (byte)PacketId.Subroom && message.GetByte("1") == op;
+        }
+
         private static (int, int) Tally(NetGameServerVoteSystem votes)
         {
             int yes, no, none;
