@@ -80,6 +80,19 @@ public class SyncNetFreerideRaceModeState : BaseRaceModeState
         }
         configuration = ConfigurationManager.GetOrCreate(checkpointManager);
         EnsureGhosts();
+        BindLocalPlayerCar();
+    }
+
+    // The room's local player drives the new car: the network systems (collisions, sub-races, stats) see it, and
+    // like any car that appears it passes through the others for a while.
+    private void BindLocalPlayerCar()
+    {
+        NetworkGame game = NetworkController.InstanceGame;
+        if (game == null || userCar == null || game.LocalPlayer.NetworkID == -1)
+            return;
+        game.LocalPlayer.userCar = userCar;
+        userCar.networkPlayer = game.LocalPlayer;
+        game.systems.Get<NetGameCollisionManager>().PlayerSpawned(game.LocalPlayer);
     }
 
     public override void OnExit()

@@ -305,6 +305,77 @@ namespace Game.Tests
             Assert.Equal(1, game.stats.GetSubroomStats().Single(s => s.mode == SubroomMode.Challenge).tryCount);
         }
 
+        [Fact]
+        public void Collisions_ghost_a_new_car_for_a_while_and_cars_of_different_competitions()
+        {
+            JoinBobsRoom();
+            NetGameCollisionManager collisions = game.systems.Get<NetGameCollisionManager>();
+            RaceCar myCar = PlayerCarControl.instance.car;
+            Vector3 near = myCar.transform.position + new Vector3(0f, 0f, 30f);
+            SendBobCar(near, Vector3.zero, clock.GetModelFixedTime() + 0.1f);
+            Assert.True(RunUntil(() => bobInGame.userCar != null));
+            RaceCar bobCar = bobInGame.userCar;
+            Func<bool> ghosted = () => Physics.GetIgnoreCollision(myCar.GetComponent<Collider>(), bobCar.GetComponent<Collider>());
+            float left;
+
+            // a new car passes through the others for 15 s (it is in no competition)
+            Engine.RunFrames(2);
+            Assert.True(ghosted());
+            Assert.Equal(NetGameCollisionManager.CollideState.TurningOn, collisions.GetPlayerCollideState(bobCar, out left));
+            Assert.InRange(left, 14f, 15f);
+            Engine.RunSeconds(15.5f);
+            Assert.False(ghosted());
+            Assert.Equal(NetGameCollisionManager.CollideState.On, collisions.GetPlayerCollideState(bobCar, out left));
+
+            // Bob starts a one-player competition: his car and the player's pass through each other until it is over
+            string roomId = "bobs-run";
+            SendSubroom(bob, 1, roomId, SubroomState.Wait, 0f);
+            SendSubroom(bob, 2, roomId, SubroomState.Init, 5f);
+            Assert.True(RunUntil(() => bobInGame.collideGroup == roomId));
+            Engine.RunFrames(2);
+            Assert.True(ghosted());
+            Assert.Equal(NetGameCollisionManager.CollideState.Off, collisions.GetPlayerCollideState(bobCar, out left));
+            SFSObject destroy = new SFSObject();
+            destroy.PutByte("0", (byte)PacketId.Subroom);
+            destroy.PutByte("1", 5);
+            destroy.PutText("r", roomId);
+            bob.sfs.Send(new ObjectMessageRequest(destroy, bob.sfs.LastJoinedRoom));
+            Assert.True(RunUntil(() => bobInGame.collideGroup == ""));
+            Engine.RunFrames(2);
+            Assert.Equal(NetGameCollisionManager.CollideState.TurningOn, collisions.GetPlayerCollideState(bobCar, out left));
+            Assert.InRange(left, 4f, 5f);
+            Engine.RunSeconds(5.5f);
+            Assert.False(ghosted());
+        }
+
+        // A sub-room of Bob's as the game writes it (NetGameSubroomsSystem.WriteInfo): Bob alone, a challenge.
+        private static void SendSubroom(OtherPlayer creator, byte op, string roomId, SubroomState state, float launchIn)
+        {
+            SFSObject info = new SFSObject();
+            info.PutText("id", roomId);
+            info.PutText("c", creator.id.ToString());
+            info.PutFloat("a", 1f);
+            info.PutBool("hl", launchIn > 0f);
+            info.PutFloat("l", launchIn);
+            info.PutFloat("t", 180f);
+            info.PutInt("s", (int)state);
+            info.PutInt("m", (int)SubroomMode.Challenge);
+            info.PutInt("n", 1);
+            info.PutText("p", "drift");
+            info.PutInt("f", 0);
+            info.PutInt("ts", 0);
+            info.PutText("tl", PlayerId.Invalid.ToString());
+            info.PutUtfStringArray("pi", new[] { creator.id.ToString() });
+            info.PutUtfStringArray("pn", new[] { "Bob" });
+            info.PutUtfStringArray("po", state == SubroomState.Wait ? new string[0] : new[] { creator.id.ToString() });
+            SFSObject message = new SFSObject();
+            message.PutByte("0", (byte)PacketId.Subroom);
+            message.PutByte("1", op);
+            message.PutText("r", roomId);
+            message.PutSFSObject("i", info);
+            creator.sfs.Send(new ObjectMessageRequest(message, creator.sfs.LastJoinedRoom));
+        }
+
         // A raw client answers the sub-room spawn it is told about by asking to join it.
         private static void JoinCompetition(OtherPlayer player)
         {
