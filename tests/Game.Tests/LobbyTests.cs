@@ -112,8 +112,10 @@ namespace Game.Tests
             EnterLobbyFromMenu();
         }
 
+        // (the start screen has faded: a join error while it shows sends the game back to the garage)
         protected static void EnterLobbyFromMenu()
         {
+            Assert.True(RunUntil(() => !UIStartScreen.IsShow), "the start screen stays");
             ((UIMainMenuContext)top).GoToRoomsList();
             Assert.True(RunUntil(() => game.LobbyState == ClientState.JoinedLobby), "the lobby did not connect");
             Engine.RunFrames(5);
