@@ -376,6 +376,88 @@ namespace Game.Tests
             creator.sfs.Send(new ObjectMessageRequest(message, creator.sfs.LastJoinedRoom));
         }
 
+        [Fact]
+        public void Rating_matchmaking_finds_bob_plays_two_races_and_shows_the_rating_change()
+        {
+            Boot();
+            Assert.True(RunUntil(() => !UIStartScreen.IsShow));
+            ((GarageGUIState)States.current).GotoContext(typeof(UIMatchmakingScreenContext));
+            var search = Assert.IsType<UIMatchmakingScreenContext>(top);
+            Assert.True(RunUntil(() => master.GetQueue().Count == 1));
+            Assert.True(RunUntil(() => search.usersInQueue.value == LocalizationKeys.matchmaking_players_in_queue_title.LocalizedFormat(1)));
+
+            // Bob is the second seeker: the game is found, the opponent shown, the room joined after 3 s
+            string bobToken = "{\"token\":\"" + new PlayerId(UserPlatform.Id.Steam, BOB) + ":other\", \"authority\":\"STEAM\"}";
+            Newtonsoft.Json.Linq.JObject found = null;
+            Assert.True(RunUntil(() => (found = (Newtonsoft.Json.Linq.JObject)BobSeeks(bobToken)["foundGame"]) != null));
+            Assert.True(RunUntil(() => search.searchDone.value));
+            Assert.Equal(("Bob", 1000), (search.opponentName.value, search.opponentRating.value));
+            Assert.True(RunUntil(() => States.current is SyncNetFreerideRaceModeState && game.State == ClientState.Joined, 20), "the rating room was not joined");
+            Assert.True(game.isMatchmaking);
+            bob = OtherPlayer.Connect(server, BOB, "Bob");
+            bob.Join((string)found["name"]);
+            Assert.True(RunUntil(() => game.Players.Count == 2 && clock.inSync));
+            Assert.True(game.LocalPlayer.IsMasterClient);
+
+            NetGameSubroomsSystem rooms = game.systems.Get<NetGameSubroomsSystem>();
+            for (int race = 1; race <= 2; race++)
+            {
+                // both ready: the master's rating race starts (the first start only makes the opponent wait)
+                int points = 1000 * race;
+                BobReady(race == 1 ? 2 : 1);
+                JoinCompetition(bob);
+                Assert.True(RunUntil(() => rooms.myRoom != null && rooms.myRoom.state == SubroomState.Init, 20), "rating race " + race + " did not start");
+                Assert.Equal((SubroomMode.Challenge, 2), (rooms.myRoom.settings.subroomMode, rooms.myRoom.positions.Count));
+                string roomId = rooms.myRoom.id;
+                SendResult(bob, roomId, new SubroomInfoRaceResult(points, true));
+                SFSObject finished = new SFSObject();
+                finished.PutText("rr", new NetGameMatchMakingSystem.RtgRaceResult { steamUserId = bob.id.ToString(), driftPoints = points, time = 60000 }.ToJson());
+                bob.sfs.Send(new ExtensionRequest("rf", finished, bob.sfs.LastJoinedRoom));
+                Assert.True(RunUntil(() => top is UIRatingGameResultContext, 200), "no results of race " + race);
+                var results = (UIRatingGameResultContext)top;
+                if (race == 1)
+                {
+                    Assert.False(results.gameFinished.value);
+                    Assert.Equal(new[] { "Bob", "Player" }, results.races.value.Cast<UIRatingGameResultContext.RaceResultItem>().Select(r => r.name.value.Split(' ')[0]));
+                    Assert.Equal(new[] { points, 0 }, results.races.value.Cast<UIRatingGameResultContext.RaceResultItem>().Select(r => r.points.value));
+                }
+            }
+
+            // after the second race: the game's result, the player's place and rating change
+            var final = (UIRatingGameResultContext)top;
+            Assert.True(RunUntil(() => final.gameFinished.value));
+            Assert.Equal((2, -20, 980), (final.place.value, final.ratingIncrease.value, final.overallRating.value));
+            final.Close();
+            Assert.True(RunUntil(() => States.current is GarageGUIState), "not back in the garage");
+        }
+
+        // Bob's poll of the rating queue (the master server's HTTP form, as the game posts it).
+        private Newtonsoft.Json.Linq.JObject BobSeeks(string token)
+        {
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                var form = new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string>
+                {
+                    { "token", token }, { "name", "Bob" }, { "version", GameVersion.networkVersion }, { "crossPlayMask", "2" }
+                });
+                string body = http.PostAsync(master.url + "matchmaking/findRatingGame", form).Result.Content.ReadAsStringAsync().Result;
+                return Newtonsoft.Json.Linq.JObject.Parse(body);
+            }
+        }
+
+        // Bob's "ready" as often as the server must hear it before the next start.
+        private void BobReady(int times)
+        {
+            for (int i = 0; i < times; i++)
+            {
+                SFSObject ready = new SFSObject();
+                ready.PutByte("0", (byte)PacketId.KeepAlive);
+                bob.sfs.Send(new ExtensionRequest("ur", ready, bob.sfs.LastJoinedRoom));
+                if (i + 1 < times)
+                    bob.WaitFor(SFSEvent.EXTENSION_RESPONSE, e => (string)e.Params["cmd"] == "sr", 20);
+            }
+        }
+
         // A raw client answers the sub-room spawn it is told about by asking to join it.
         private static void JoinCompetition(OtherPlayer player)
         {
