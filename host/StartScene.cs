@@ -24,6 +24,12 @@ namespace Host
             Steamworks.SteamStandIn.Reset();
             FMODUnity.RuntimeManager.StandInReset();
             PelvaLix.Simulator.ResetAll();
+            LocalizationService.ClearData();
+            GameConsole.display.Clear();
+            GameConsole.displayLineCounter.Clear();
+            GameConsole.history.Clear();
+            InputManager.settings = new InputSettings();
+            HotkeyManager.Sleep(0f);
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
         }
@@ -46,6 +52,9 @@ namespace Host
             services.AddComponent<SoundController>();
             services.AddComponent<KeepAliveManager>();
             services.AddComponent<NavigationInputModule>();
+
+            // Steam is up before the scene wakes: InputManager.Awake loads input_<player hash>.cfg.
+            GameOverlay.Overlay.Create();
 
             // InputManager.Awake resolves the force-feedback support, so both are registered before the object wakes.
             GameObject input = Persistent("InputManager");
