@@ -75,6 +75,12 @@ namespace Game.Tests
                 .Select(property => property.GetType().GetProperty("value").GetValue(property)).ToList();
         }
 
+        protected static object Bound(object screen, string field)
+        {
+            object property = screen.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(screen);
+            return property.GetType().GetProperty("value").GetValue(property);
+        }
+
         protected static NetworkGame game
         {
             get { return NetworkController.InstanceGame; }

@@ -86,6 +86,11 @@ namespace Game.Tests
         // Bob's car packet as the game writes it: generation, model time, controls and pose (CustomTypes layout).
         private void SendBobCar(Vector3 position, Vector3 velocity, float modelTime, byte generation = 1, int[] points = null)
         {
+            SendCar(bob, position, velocity, modelTime, generation, points);
+        }
+
+        private static void SendCar(OtherPlayer sender, Vector3 position, Vector3 velocity, float modelTime, byte generation = 1, int[] points = null)
+        {
             byte[] pose = new byte[70];
             Buffer.BlockCopy(BitConverter.GetBytes(1f), 0, pose, 0, 4);
             pose[8] = 2;
@@ -94,7 +99,7 @@ namespace Game.Tests
                 Buffer.BlockCopy(BitConverter.GetBytes(values[i]), 0, pose, 18 + 4 * i, 4);
             SFSObject data = new SFSObject();
             data.PutByte("0", (byte)PacketId.Controls);
-            data.PutInt("_", bob.self.Id);
+            data.PutInt("_", sender.self.Id);
             SFSArray frame = new SFSArray();
             frame.AddByte(generation);
             frame.AddFloat(modelTime);
@@ -109,9 +114,9 @@ namespace Game.Tests
                 data.PutSFSArray("p", packed);
                 data.PutInt("s", 42);
             }
-            bob.sfs.Send(new ExtensionRequest("1", data, bob.sfs.LastJoinedRoom, true));
+            sender.sfs.Send(new ExtensionRequest("1", data, sender.sfs.LastJoinedRoom, true));
             // frames run faster than the network: the packet is in before the game goes on (a fast link)
-            NetGameSyncPosSystem.PosSyncInfo sync = game.systems.Get<NetGameSyncPosSystem>().GetRAWInfo(bobInGame.NetworkID);
+            NetGameSyncPosSystem.PosSyncInfo sync = game.systems.Get<NetGameSyncPosSystem>().GetRAWInfo(game.FindPlayer(sender.id).NetworkID);
             Assert.True(RunUntil(() => sync.lastTimeUpdated == modelTime, 5), "Bob's packet did not arrive");
         }
 
@@ -456,6 +461,44 @@ namespace Game.Tests
                 if (i + 1 < times)
                     bob.WaitFor(SFSEvent.EXTENSION_RESPONSE, e => (string)e.Params["cmd"] == "sr", 20);
             }
+        }
+
+        [Fact]
+        public void Network_hud_lists_the_players_on_tab_spectates_them_and_keeps_session_stats()
+        {
+            JoinBobsRoom();
+            OtherPlayer carol = OtherPlayer.Connect(server, CAROL, "Carol");
+            carol.Join("room");
+            Assert.True(RunUntil(() => game.Players.Count == 3));
+            Vector3 here = PlayerCarControl.instance.car.transform.position;
+            SendCar(bob, here + new Vector3(0f, 0f, 20f), Vector3.zero, clock.GetModelFixedTime() + 0.1f, 1, new[] { 1500, 900, 100, 1500 });
+            SendCar(carol, here + new Vector3(0f, 0f, 40f), Vector3.zero, clock.GetModelFixedTime() + 0.1f, 1, new[] { 700, 700, 100, 700 });
+            Assert.True(RunUntil(() => game.Players.All(p => p.userCar != null)));
+            var hud = (UIRaceNetworkModeContext)top;
+            Assert.Equal(3, Bound(hud, "m_playersCount"));
+
+            // Tab: the room's players by points, with their ping
+            Press(KeyCode.Tab);
+            var stats = Assert.IsType<UIRaceStatsContext>(top);
+            Console.WriteLine(Host.ScreenPrinter.Print());
+            Assert.Equal(new object[] { "Bob", "Carol", "Player" }, BoundList(stats, "m_playersList", "nickName"));
+            Assert.Equal(new object[] { 1500, 700, 0 }, BoundList(stats, "m_playersList", "points"));
+            Assert.Equal(42, BoundList(stats, "m_playersList", "ping")[0]);
+
+            // watch Bob, then the next and the previous car
+            Press(KeyCode.UpArrow);
+            Press(KeyCode.UpArrow);
+            stats.NavSelectBtnA();
+            Engine.RunFrames(2);
+            Assert.IsType<UIWatchPlayerContext>(top);
+            Assert.Same(game.FindPlayer(bob.id).userCar, CameraSwitch.instance.GetCar());
+            Press(KeyCode.RightArrow);
+            Assert.Same(game.FindPlayer(carol.id).userCar, CameraSwitch.instance.GetCar());
+            Press(KeyCode.LeftArrow);
+            Assert.Same(game.FindPlayer(bob.id).userCar, CameraSwitch.instance.GetCar());
+            Press(KeyCode.Escape);
+            Assert.Same(hud, top);
+            Assert.Same(PlayerCarControl.instance.car, CameraSwitch.instance.GetCar());
         }
 
         // A raw client answers the sub-room spawn it is told about by asking to join it.
