@@ -101,6 +101,17 @@ namespace Game.Tests
             return true;
         }
 
+        // The room's race is on: past its loading screen (the player continues as soon as it is loaded).
+        protected static void IntoTheRace()
+        {
+            Assert.True(RunUntil(() => States.current is SyncNetFreerideRaceModeState && game.State == ClientState.Joined, 20), "the race did not load");
+            if (top is UILoadingScreenContext)
+            {
+                Assert.True(RunUntil(() => ((UILoadingScreenContext)top).loaded.value));
+                Press(KeyCode.Escape);
+            }
+        }
+
         // The room variables a room created through the master server holds (Steam players only).
         protected static Dictionary<string, object> RoomVars(string caption, int track, int settings, int maxPlayers = 16)
         {

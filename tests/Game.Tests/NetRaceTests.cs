@@ -42,8 +42,8 @@ namespace Game.Tests
             NetworkRoomItemController row = ((UINetworkRoomsContext)top).networkRoomList.GetComponentsInChildren<NetworkRoomItemController>()[0];
             row.OnClick();
             row.OnClick();
-            Assert.True(RunUntil(() => States.current is SyncNetFreerideRaceModeState && game.Players.Count == 2, 20), "the race did not load");
-            Assert.True(RunUntil(() => clock.inSync, 10), "no clock sync");
+            IntoTheRace();
+            Assert.True(RunUntil(() => game.Players.Count == 2 && clock.inSync, 10), "no clock sync");
         }
 
         // The player's own room from the lobby (the create screen restores the modes last saved), Bob and Carol join it.
@@ -54,7 +54,7 @@ namespace Game.Tests
             ((UINetworkRoomsContext)top).OnCreateRoomPress();
             Engine.RunFrames(5);
             ((UICreateRoomContext)top).CreateRoom();
-            Assert.True(RunUntil(() => States.current is SyncNetFreerideRaceModeState && game.State == ClientState.Joined, 20), "the race did not load");
+            IntoTheRace();
             bob = OtherPlayer.Connect(server, BOB, "Bob");
             bob.Join(game.CurrentRoom.Name);
             OtherPlayer carol = OtherPlayer.Connect(server, CAROL, "Carol");
@@ -397,7 +397,7 @@ namespace Game.Tests
             Assert.True(RunUntil(() => (found = (Newtonsoft.Json.Linq.JObject)BobSeeks(bobToken)["foundGame"]) != null));
             Assert.True(RunUntil(() => search.searchDone.value));
             Assert.Equal(("Bob", 1000), (search.opponentName.value, search.opponentRating.value));
-            Assert.True(RunUntil(() => States.current is SyncNetFreerideRaceModeState && game.State == ClientState.Joined, 20), "the rating room was not joined");
+            IntoTheRace();
             Assert.True(game.isMatchmaking);
             bob = OtherPlayer.Connect(server, BOB, "Bob");
             bob.Join((string)found["name"]);
@@ -492,6 +492,8 @@ namespace Game.Tests
             Engine.RunFrames(2);
             Assert.IsType<UIWatchPlayerContext>(top);
             Assert.Same(game.FindPlayer(bob.id).userCar, CameraSwitch.instance.GetCar());
+            var panel = (UIMultiplayerButtonsPanel)typeof(UIRaceNetworkModeContext).GetField("m_buttonsPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hud);
+            Assert.False(panel.gameObject.activeSelf);
             Press(KeyCode.RightArrow);
             Assert.Same(game.FindPlayer(carol.id).userCar, CameraSwitch.instance.GetCar());
             Press(KeyCode.LeftArrow);
@@ -499,6 +501,31 @@ namespace Game.Tests
             Press(KeyCode.Escape);
             Assert.Same(hud, top);
             Assert.Same(PlayerCarControl.instance.car, CameraSwitch.instance.GetCar());
+
+            // the multiplayer buttons panel opens and closes, beside the minimap or without it
+            Assert.True(panel.gameObject.activeSelf);
+            GamePrefs prefs = DependencyInjector.Resolve<GamePrefs>();
+            prefs.globals.showMinimap = true;
+            hud.ToggleButtonsPanel();
+            Assert.Equal(0, Bound(panel, "m_mode"));
+            hud.ToggleButtonsPanel();
+            Assert.Equal(1, Bound(panel, "m_mode"));
+            prefs.globals.showMinimap = false;
+            Assert.Equal(3, Bound(panel, "m_mode"));
+
+            // the session's idle time: what passes 10 s without driving counts
+            Drive(0.5f);
+            float idleBefore = game.stats.badTime;
+            Engine.RunSeconds(15f);
+            Drive(0.5f);
+            Assert.InRange(game.stats.badTime - idleBefore, 4.8f, 5.3f);
+        }
+
+        private static void Drive(float seconds)
+        {
+            Engine.SetKey(KeyCode.W, true);
+            Engine.RunSeconds(seconds);
+            Engine.SetKey(KeyCode.W, false);
         }
 
         // A raw client answers the sub-room spawn it is told about by asking to join it.
