@@ -19,6 +19,7 @@ namespace Game.Tests
     {
         private const ulong BOB = 76561198000000002ul;
         private const ulong CAROL = 76561198000000003ul;
+        private const ulong DAVE = 76561198000000004ul;
         private OtherPlayer bob;
 
         private static NetGameSyncTimeSystem clock
@@ -296,6 +297,8 @@ namespace Game.Tests
             Assert.True(PlayerCarControl.instance.isBlocked);
             Assert.True(RunUntil(() => Time.unscaledTime > room.launchTime + 0.1f));
             Assert.False(PlayerCarControl.instance.isBlocked);
+            Engine.RunFrames(2);
+            Assert.Equal((true, "Challenge", 3), (Bound(hud, "m_inSubroom"), Bound(hud, "m_subroomMode"), BoundList(hud, "m_roomPlayers", "m_name").Count));
 
             // Bob's run gives 5000 points, Carol is disqualified; the player's time runs out with none
             SendResult(bob, room.id, new SubroomInfoRaceResult(5000, true));
@@ -466,6 +469,7 @@ namespace Game.Tests
         [Fact]
         public void Network_hud_lists_the_players_on_tab_spectates_them_and_keeps_session_stats()
         {
+            Steamworks.SteamStandIn.AddFriend(DAVE, "Dave");
             JoinBobsRoom();
             OtherPlayer carol = OtherPlayer.Connect(server, CAROL, "Carol");
             carol.Join("room");
@@ -484,6 +488,13 @@ namespace Game.Tests
             Assert.Equal(new object[] { "Bob", "Carol", "Player" }, BoundList(stats, "m_playersList", "nickName"));
             Assert.Equal(new object[] { 1500, 700, 0 }, BoundList(stats, "m_playersList", "points"));
             Assert.Equal(42, BoundList(stats, "m_playersList", "ping")[0]);
+
+            // the friends page: a Steam friend who is not in the room is invited to it
+            stats.NavAdditional1BtnY();
+            Assert.Equal(new object[] { "Dave" }, BoundList(stats, "m_friendsList", "nickName"));
+            stats.NavSelectBtnA();
+            Assert.Equal(new KeyValuePair<ulong, string>(DAVE, "room"), Steamworks.SteamStandIn.invites.Single());
+            stats.NavCancelBtnB();
 
             // watch Bob, then the next and the previous car
             Press(KeyCode.UpArrow);
