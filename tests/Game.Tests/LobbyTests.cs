@@ -15,7 +15,6 @@ using Sfs2X.Util;
 using SyncMultiplayer;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {

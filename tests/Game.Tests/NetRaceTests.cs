@@ -484,7 +484,6 @@ namespace Game.Tests
             // Tab: the room's players by points, with their ping
             Press(KeyCode.Tab);
             var stats = Assert.IsType<UIRaceStatsContext>(top);
-            Console.WriteLine(Host.ScreenPrinter.Print());
             Assert.Equal(new object[] { "Bob", "Carol", "Player" }, BoundList(stats, "m_playersList", "nickName"));
             Assert.Equal(new object[] { 1500, 700, 0 }, BoundList(stats, "m_playersList", "points"));
             Assert.Equal(42, BoundList(stats, "m_playersList", "ping")[0]);
