@@ -187,6 +187,8 @@ namespace Host
             {
                 StringBuilder row = new StringBuilder();
                 AppendValues(row, items[i], "");
+                if (row.Length == 0)
+                    AppendPlainFields(row, items[i]);
                 string line = row.ToString().Replace(Environment.NewLine, "; ").TrimEnd(' ', ';');
                 BaseListSettingsItem setting = items[i] as BaseListSettingsItem;
                 if (setting != null)
@@ -215,6 +217,16 @@ namespace Host
             if (parameter != null)
                 return parameter.controller == null ? "-" : parameter.title + " = " + parameter.outputValue + " " + parameter.units;
             return null;
+        }
+
+        // A data row without bound properties: its public fields of simple values.
+        private static void AppendPlainFields(StringBuilder text, object item)
+        {
+            foreach (FieldInfo field in item.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (field.FieldType.IsPrimitive || field.FieldType.IsEnum || field.FieldType == typeof(string))
+                    text.Append(field.Name).Append(" = ").Append(Describe(field.GetValue(item))).Append("; ");
+            }
         }
 
         private static bool IsProperty(Type type)
