@@ -8,7 +8,7 @@ using UnityEngine;
 // runs its systems while this is the main state and the race is not ended). A sub-race restarts the run from a
 // start point (Reset, ResetPoints); its lap and penalty times are kept here. Ending the race (pause menu) shows the
 // session's result. Leaving the state leaves the room, except while the room's track changes (map vote).
-public class SyncNetFreerideRaceModeState : BaseRaceModeState
+public class SyncNetFreerideRaceModeState : NetworkRaceState
 {
     // a race result of a rating game stays this long before the player is ready for the next race
     private const float RATING_RESULT_SECONDS = 8f;

@@ -23,10 +23,10 @@ public class UIInGameMenuContext : BaseBindingBehaviourTarget
             background.Hide();
         }
 
-        m_raceState = States.current.parent as BaseRaceState;
+        m_raceState = States.current.parent.GetComponent<BaseRaceState>();
 
-        isFinishRace.value = m_raceState is FreerideRaceModeState || m_raceState is SyncNetFreerideRaceModeState;
-        isRestartVisible.value  = !(m_raceState is SyncNetFreerideRaceModeState) && !(m_raceState is DynoRaceModeState) && !(m_raceState is SyncNetFreerideRaceModeState);
+        isFinishRace.value = m_raceState is FreerideRaceModeState || m_raceState is NetworkRaceState;
+        isRestartVisible.value  = !(m_raceState is NetworkRaceState) && !(m_raceState is DynoRaceModeState) && !(m_raceState is SyncNetFreerideRaceModeState);
         if (States.mainCurrent is SyncNetFreerideRaceModeState)
         {
             var net = SyncMultiplayer.NetworkController.InstanceGame;

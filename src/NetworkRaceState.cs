@@ -1,0 +1,4 @@
+// A race in a network room (the pause menu offers finishing it, not restarting it).
+public abstract class NetworkRaceState : BaseRaceModeState
+{
+}
