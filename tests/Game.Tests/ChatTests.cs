@@ -37,20 +37,6 @@ namespace Game.Tests
             WebConfigManager.ChatServerUrl = null;
         }
 
-        // Runs frames until the condition holds; gives up once both the game's time and the wall clock passed the
-        // seconds (the frames run faster than real time, the servers answer in real time).
-        private static bool Until(System.Func<bool> condition, float seconds = 10f)
-        {
-            var wall = System.Diagnostics.Stopwatch.StartNew();
-            float start = Time.unscaledTime;
-            while (!condition())
-            {
-                if (Time.unscaledTime - start > seconds && wall.Elapsed.TotalSeconds > seconds)
-                    return false;
-                Engine.Frame();
-            }
-            return true;
-        }
 
         // Another player's chat program.
         private class OtherPlayer
@@ -74,7 +60,7 @@ namespace Game.Tests
                         heard.Add(item.AuthorName + ": " + item.RawContent.ToStringUtf8());
                     }
                 };
-                Assert.True(Until(() => m_client.isConnected));
+                Assert.True(RunUntil(() => m_client.isConnected));
             }
 
             public void Enter(string room)
@@ -86,7 +72,7 @@ namespace Game.Tests
                     Name = room
                 };
                 Assert.True(m_client.Send(NetworkChatClient.Operation.Enter, room, null, info, a => answer = a));
-                Assert.True(Until(() => answer != null), m_name + " got no answer entering " + room);
+                Assert.True(RunUntil(() => answer != null), m_name + " got no answer entering " + room);
                 Assert.True(answer.Type == ChsOutcomingMessageTypes.Ack, m_name + " could not enter " + room + ": " + answer);
             }
 
@@ -94,7 +80,7 @@ namespace Game.Tests
             {
                 bool left = false;
                 m_client.Send(NetworkChatClient.Operation.Leave, room, null, null, answer => left = true);
-                Assert.True(Until(() => left));
+                Assert.True(RunUntil(() => left));
             }
 
             public void Say(string room, string text)
@@ -113,7 +99,7 @@ namespace Game.Tests
         {
             int heard = other.heard.Count;
             other.Say(NetworkChat.MAIN_ROOM, text);
-            Assert.True(Until(() => other.heard.Skip(heard).Any(h => h.EndsWith(": " + text))));
+            Assert.True(RunUntil(() => other.heard.Skip(heard).Any(h => h.EndsWith(": " + text))));
             Engine.RunFrames(5);
         }
 
@@ -135,7 +121,7 @@ namespace Game.Tests
         private void BootChat()
         {
             Boot();
-            Assert.True(Until(() => NetworkChat.GetNode(NetworkChat.ChannelType.Main).isConnected
+            Assert.True(RunUntil(() => NetworkChat.GetNode(NetworkChat.ChannelType.Main).isConnected
                 && NetworkChat.GetNode(NetworkChat.ChannelType.Private).isConnected));
         }
 
@@ -165,7 +151,7 @@ namespace Game.Tests
 
         private static void WaitLine(string line)
         {
-            Assert.True(Until(() => Lines().Contains(line)), "no line \"" + line + "\" in:\n" + string.Join("\n", Lines()));
+            Assert.True(RunUntil(() => Lines().Contains(line)), "no line \"" + line + "\" in:\n" + string.Join("\n", Lines()));
         }
 
         // Clicks into the input box, types and presses Return.
@@ -200,7 +186,7 @@ namespace Game.Tests
             OtherPlayer pal = Other(PalUid, "Pal", NetworkChat.MAIN_ROOM, Inbox(new PlayerId(UserPlatform.Id.Steam, PalUid)));
 
             Type("hello all");
-            Assert.True(Until(() => pal.heard.Contains("Player: hello all")));
+            Assert.True(RunUntil(() => pal.heard.Contains("Player: hello all")));
             WaitLine("[Player]: hello all");
             pal.Say(NetworkChat.MAIN_ROOM, "hi there");
             WaitLine("[Pal]: hi there");
@@ -208,20 +194,20 @@ namespace Game.Tests
 
             // The multiplayer room's channel (NetworkGame changes the room when it joins one).
             NetworkChat.ChangeRoom("Room 7");
-            Assert.True(Until(() => NetworkChat.GetNode(NetworkChat.ChannelType.Room).isConnected));
+            Assert.True(RunUntil(() => NetworkChat.GetNode(NetworkChat.ChannelType.Room).isConnected));
             pal.Enter("Room 7");
             pal.Say("Room 7", "in the room");
             WaitLine("[Pal]: in the room");
             NetworkChat.Say(NetworkChat.ChannelType.Room, "room reply");
-            Assert.True(Until(() => pal.heard.Contains("Player: room reply")));
+            Assert.True(RunUntil(() => pal.heard.Contains("Player: room reply")));
             Assert.Equal(new[] { "room reply" }, m_server.GetHistory("Room 7").Skip(1));
             NetworkChat.ChangeRoom("");
-            Assert.True(Until(() => !m_server.GetRoomMembers("Room 7").Contains(Overlay.playerId.ToString())));
+            Assert.True(RunUntil(() => !m_server.GetRoomMembers("Room 7").Contains(Overlay.playerId.ToString())));
 
             // A private line to Pal, then to Pal gone offline.
             UserMenu("Pal", UIChatContext.MenuAction.Private);
             Type("psst");
-            Assert.True(Until(() => pal.heard.Contains("Player: psst")), "Pal heard: " + string.Join(" | ", pal.heard));
+            Assert.True(RunUntil(() => pal.heard.Contains("Player: psst")), "Pal heard: " + string.Join(" | ", pal.heard));
             WaitLine("[Player]>[Pal]: psst");
             Assert.DoesNotContain("psst", m_server.GetHistory(NetworkChat.MAIN_ROOM));
             pal.Leave(Inbox(pal.id));
@@ -282,7 +268,7 @@ namespace Game.Tests
             selector.OnSelect();
             Assert.True(Engine.RunUntil(() => States.mainCurrent is BaseRaceModeState, 3000));
             Assert.False(UICommon.chat.gameObject.activeSelf);
-            Assert.True(Until(() => !m_server.GetRoomMembers(NetworkChat.MAIN_ROOM).Contains(me)));
+            Assert.True(RunUntil(() => !m_server.GetRoomMembers(NetworkChat.MAIN_ROOM).Contains(me)));
 
             prefs.globals.chatSingleplayer = true;
             Engine.RunFrames(2);
@@ -301,7 +287,7 @@ namespace Game.Tests
             GarageGUIState.ExitToGarage();
             Assert.True(Engine.RunUntil(() => States.current is GarageGUIState, 500));
             Assert.Equal(1f, fade.alpha);
-            Assert.True(Until(() => m_server.GetRoomMembers(NetworkChat.MAIN_ROOM).Contains(me)));
+            Assert.True(RunUntil(() => m_server.GetRoomMembers(NetworkChat.MAIN_ROOM).Contains(me)));
         }
 
         [Fact]
@@ -315,7 +301,7 @@ namespace Game.Tests
             WaitLine("[Troll]: spam 1");
 
             UserMenu("Troll", UIChatContext.MenuAction.Ignore);
-            Assert.True(Until(() => m_server.GetUserData(Overlay.playerId.ToString(), "i").Contains(troll.id.ToString())));
+            Assert.True(RunUntil(() => m_server.GetUserData(Overlay.playerId.ToString(), "i").Contains(troll.id.ToString())));
             Hear(troll, "spam 2");
             Assert.DoesNotContain("[Troll]: spam 2", Lines());
 
@@ -334,7 +320,7 @@ namespace Game.Tests
             row.OnClickRemove();
             Engine.RunFrames(5);
             Assert.Empty(Part<ChatIgnoreList>("m_ignoreList").items);
-            Assert.True(Until(() => m_server.GetUserData(Overlay.playerId.ToString(), "i").Count == 0));
+            Assert.True(RunUntil(() => m_server.GetUserData(Overlay.playerId.ToString(), "i").Count == 0));
             troll.Say(NetworkChat.MAIN_ROOM, "sorry");
             WaitLine("[Troll]: sorry");
         }
@@ -350,8 +336,8 @@ namespace Game.Tests
 
             // The server drops the player: the chat connects again and goes back into its rooms.
             Assert.True(m_server.DropUser(me));
-            Assert.True(Until(() => !NetworkChat.GetNode(NetworkChat.ChannelType.Main).isConnected));
-            Assert.True(Until(() => m_server.GetRoomMembers(NetworkChat.MAIN_ROOM).Contains(me)));
+            Assert.True(RunUntil(() => !NetworkChat.GetNode(NetworkChat.ChannelType.Main).isConnected));
+            Assert.True(RunUntil(() => m_server.GetRoomMembers(NetworkChat.MAIN_ROOM).Contains(me)));
             OtherPlayer pal = Other(PalUid, "Pal", NetworkChat.MAIN_ROOM);
             pal.Say(NetworkChat.MAIN_ROOM, "welcome back");
             WaitLine("[Pal]: welcome back");
@@ -370,7 +356,7 @@ namespace Game.Tests
             Engine.RunSeconds(58f);
             Assert.Contains(me, m_server.GetRoomMembers(NetworkChat.MAIN_ROOM));
             Engine.RunSeconds(3f);
-            Assert.True(Until(() => !m_server.GetRoomMembers(NetworkChat.MAIN_ROOM).Contains(me)));
+            Assert.True(RunUntil(() => !m_server.GetRoomMembers(NetworkChat.MAIN_ROOM).Contains(me)));
             Application.logMessageReceived -= onLog;
             Assert.Empty(failures);
         }

@@ -34,6 +34,21 @@ namespace Game.Tests
             get { return ((BaseGameState)States.current).contextOwner.topContext; }
         }
 
+        // Runs frames until the condition holds; gives up once both the game's time and the wall clock passed the
+        // seconds (the frames run faster than real time, the server stand-ins answer in real time).
+        public static bool RunUntil(Func<bool> condition, float seconds = 10f)
+        {
+            var wall = System.Diagnostics.Stopwatch.StartNew();
+            float start = Time.unscaledTime;
+            while (!condition())
+            {
+                if (Time.unscaledTime - start > seconds && wall.Elapsed.TotalSeconds > seconds)
+                    return false;
+                Engine.Frame();
+            }
+            return true;
+        }
+
         // A key press as the player makes it, then time for the screens to react.
         protected static void Press(KeyCode key, int frames = 15)
         {

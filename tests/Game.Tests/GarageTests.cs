@@ -147,7 +147,7 @@ namespace Game.Tests
                 Press(KeyCode.Return);
                 Press(KeyCode.Escape);
                 Assert.Same(menu, top);
-                Assert.True(LobbyWait(() => menu.ratingPosition.value != "N/A"), "no answer from the master server");
+                Assert.True(RunUntil(() => menu.ratingPosition.value != "N/A"), "no answer from the master server");
                 Engine.RunFrames(2);
                 Assert.Equal("1 Position / Division 3/ League 2", menu.ratingPosition.value);
                 Assert.True(menu.visibleMatchmakingStatus.value);
@@ -161,18 +161,6 @@ namespace Game.Tests
             }
         }
 
-        // Frames until the condition holds, within the wall-clock seconds (the server answers in real time).
-        private static bool LobbyWait(Func<bool> condition, float seconds = 10f)
-        {
-            var wall = System.Diagnostics.Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (wall.Elapsed.TotalSeconds > seconds)
-                    return false;
-                Engine.Frame();
-            }
-            return true;
-        }
 
         [Fact]
         public void Event_timer_counts_down_the_Halloween_event_which_opens_its_tile_while_it_runs()

@@ -85,20 +85,6 @@ namespace Game.Tests
             get { return NetworkController.InstanceGame; }
         }
 
-        // Runs frames until the condition holds; gives up once both the game's time and the wall clock passed the
-        // seconds (the frames run faster than real time, the servers answer in real time).
-        public static bool RunUntil(Func<bool> condition, float seconds = 10f)
-        {
-            var wall = System.Diagnostics.Stopwatch.StartNew();
-            float start = Time.unscaledTime;
-            while (!condition())
-            {
-                if (Time.unscaledTime - start > seconds && wall.Elapsed.TotalSeconds > seconds)
-                    return false;
-                Engine.Frame();
-            }
-            return true;
-        }
 
         // The room's race is on: past its loading screen (the player continues as soon as it is loaded).
         protected static void IntoTheRace()
@@ -195,7 +181,7 @@ namespace Game.Tests
         public BaseEvent WaitFor(string type, Func<BaseEvent, bool> match = null, float seconds = 10f)
         {
             BaseEvent found = null;
-            NetScene.RunUntil(() => (found = events.FirstOrDefault(e => e.Type == type && (match == null || match(e)))) != null, seconds);
+            GameScene.RunUntil(() => (found = events.FirstOrDefault(e => e.Type == type && (match == null || match(e)))) != null, seconds);
             Assert.True(found != null, "the other player got no " + type);
             events.Remove(found);
             return found;

@@ -34,20 +34,6 @@ namespace Game.Tests
             Customization.CarPartDatabase.externalDatabases.Clear();
         }
 
-        // Runs frames until the condition holds; gives up once both the game's time and the wall clock passed the
-        // seconds (the frames run faster than real time, the servers answer in real time).
-        private static bool Until(System.Func<bool> condition, float seconds = 10f)
-        {
-            var wall = System.Diagnostics.Stopwatch.StartNew();
-            float start = Time.unscaledTime;
-            while (!condition())
-            {
-                if (Time.unscaledTime - start > seconds && wall.Elapsed.TotalSeconds > seconds)
-                    return false;
-                Engine.Frame();
-            }
-            return true;
-        }
 
         private static ContextOwner owner
         {
@@ -63,7 +49,7 @@ namespace Game.Tests
         private void BootOnline()
         {
             Boot();
-            Assert.True(Until(() => subscriptions.state.isValid != SteamSubscribtionManager.DataState.Unknown));
+            Assert.True(RunUntil(() => subscriptions.state.isValid != SteamSubscribtionManager.DataState.Unknown));
             Engine.RunFrames(5);
         }
 
@@ -182,8 +168,8 @@ namespace Game.Tests
             screen.NavRight();
             Assert.Equal(1, screen.GetSelectedCardIndex());
             screen.NavSelectBtnA();
-            Assert.True(Until(() => SteamStandIn.microTxnOrders.Count == 1));
-            Assert.False(Until(() => m_master.GetRequestLog().Contains("POST txn/finalizeTxn"), 1f));
+            Assert.True(RunUntil(() => SteamStandIn.microTxnOrders.Count == 1));
+            Assert.False(RunUntil(() => m_master.GetRequestLog().Contains("POST txn/finalizeTxn"), 1f));
 
             Assert.Contains("microtxn:" + SteamStandIn.microTxnOrders[0], SteamStandIn.overlayActivations.Select(a => a.ToString()));
             Assert.Contains("POST txn/initTxn", m_master.GetRequestLog());
@@ -216,7 +202,7 @@ namespace Game.Tests
             Engine.RunFrames(5);
             Assert.Equal(LocalizationKeys.unsubscribe_question.Localized(), Top<UIBaseDialogContext>().title.value);
             Click(LocalizationKeys.Yes.Localized());
-            Assert.True(Until(() => subscriptions.state.status == SteamSubscriptionState.CANCELED));
+            Assert.True(RunUntil(() => subscriptions.state.status == SteamSubscriptionState.CANCELED));
             Engine.RunFrames(5);
 
             Assert.Contains("\"Canceled\"", m_master.GetAgreement(s_player));
@@ -274,7 +260,7 @@ namespace Game.Tests
             ulong uploaded = 0;
             var progress = new List<string>();
             Overlay.instance.UGC.UploadCarPackage("Spark", mine, id => uploaded = id);
-            Assert.True(Until(() =>
+            Assert.True(RunUntil(() =>
             {
                 if (GUICommonGodVoice.lastText != null && GUICommonGodVoice.lastText.EndsWith("%") && !progress.Contains(GUICommonGodVoice.lastText))
                     progress.Add(GUICommonGodVoice.lastText);
