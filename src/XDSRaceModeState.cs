@@ -9,10 +9,16 @@ using UnityEngine;
 // track's XDS rewards for the run's score.
 public class XDSRaceModeState : BaseRaceModeState
 {
-    // The recording of the first run, replayed as the ghost of the second (no recorder is kept here: none).
+    // Run 1 is recorded from its start at the spawn; in run 2 it plays back on a ghost car (no collisions) from the
+    // spawn as the run starts, and the judge takes the ghost as the tandem leader the player chases (the result screen
+    // of run 2 plays the leader back once more).
     public class GhostController
     {
+        public GhostRecorder recorder;
         public GhostPlayer player;
+        // run 1 as driven, the leader of run 2
+        public GhostData leaderRun;
+        public RaceCar leader;
     }
 
     private DriftControllerXDS m_judge;
@@ -41,6 +47,13 @@ public class XDSRaceModeState : BaseRaceModeState
         firstResult = 0f;
         disqualifyReason = DisqualifyReason.Unknown;
         m_running = false;
+        ghostController.leaderRun = null;
+        if (ghostController.player == null)
+        {
+            GameObject ghost = new GameObject("XDSGhost");
+            ghostController.recorder = ghost.AddComponent<GhostRecorder>();
+            ghostController.player = ghost.AddComponent<GhostPlayer>();
+        }
         if (PlayerCarControl.instance != null)
             PlayerCarControl.instance.SetBlockControl(true);
         PickCar();
@@ -52,6 +65,10 @@ public class XDSRaceModeState : BaseRaceModeState
             m_judge.onRaceDisqualify -= OnDisqualified;
         if (m_countDown != null)
             m_countDown.Stop();
+        if (ghostController.player != null)
+            ghostController.player.ClearPlayers();
+        if (ghostController.recorder != null)
+            ghostController.recorder.Stop();
         m_running = false;
         base.OnExit();
     }
@@ -95,7 +112,17 @@ public class XDSRaceModeState : BaseRaceModeState
     // A run from the spawn: the judge waits for the start line, the countdown rolls while the player drives up.
     private void StartRun()
     {
+        var ghost = ghostController;
+        ghost.player.ClearPlayers();
+        ghost.leader = null;
         PutCarAtSpawn(userCar);
+        if (!firstRace && ghost.leaderRun != null)
+        {
+            ghost.player.AddPlayer(new GhostPlayer.StartArgs { data = ghost.leaderRun });
+            ghost.leader = ghost.player.ghostCar;
+            PutBehind(userCar, ghost.leader);
+            ghost.player.Play();
+        }
         if (checkpointManager != null)
             checkpointManager.ResetRace();
         disqualifyReason = DisqualifyReason.Unknown;
@@ -115,7 +142,10 @@ public class XDSRaceModeState : BaseRaceModeState
         else if (!m_countDown.isActive)
             contextOwner.Add<UICountDownContext>();
         m_info.PrepareForStart(m_countDown.GetCountdownTime());
+        m_info.SetupTandemLead(ghost.leader);
         m_countDown.DoStart(userCar, checkpointManager.startLine);
+        ghost.recorder.SetRecordSource(userCar);
+        ghost.recorder.Record(0f);
 
         m_running = true;
         if (PlayerCarControl.instance != null)
@@ -138,9 +168,26 @@ public class XDSRaceModeState : BaseRaceModeState
         EndRun();
     }
 
+    // The chaser waits behind its leader at the gap the judge allows before the first sector (twice the bumper to
+    // bumper minimum).
+    private static void PutBehind(RaceCar car, RaceCar leader)
+    {
+        var line = RaceTrack.instance != null ? RaceTrack.instance.centerLine : null;
+        if (line == null || leader == null)
+            return;
+        float gap = 2f * (car.lengthFront + leader.lengthRear + 1f);
+        line.ProjectPoint(car.transform.position, out float along, out float _);
+        line.SamplePoint(along - gap, out Vector3 position, out Vector3 dir);
+        dir.y = 0f;
+        PlaceCar(car, position, Quaternion.LookRotation(dir.normalized, Vector3.up));
+    }
+
     private void EndRun()
     {
         m_running = false;
+        ghostController.recorder.Stop();
+        if (firstRace)
+            ghostController.leaderRun = ghostController.recorder.data;
         m_runScore = disqualifyReason == DisqualifyReason.Unknown ? m_judge.score : 0f;
         if (firstRace)
             firstResult = m_runScore;

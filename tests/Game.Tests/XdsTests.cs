@@ -161,23 +161,76 @@ namespace Game.Tests
             Assert.Equal(DisqualifyReason.Unknown, xds.disqualifyReason);
         }
 
+        // A car's place and the judge's angle each physics step (the judge's own drift angle for the player's car,
+        // the leader's angle it was given for a chaser).
+        private class Probe : MonoBehaviour
+        {
+            public Transform target;
+            public bool leaderAngle;
+            public readonly List<Vector3> path = new List<Vector3>();
+            public readonly List<float> angles = new List<float>();
+
+            private void FixedUpdate()
+            {
+                path.Add(target.position);
+                angles.Add(leaderAngle ? judge.output.driftang_tar : Mathf.Abs(judge.driftAngle));
+            }
+        }
+
+        private static Probe Watch(Transform target, bool leaderAngle = false)
+        {
+            var probe = new GameObject("probe").AddComponent<Probe>();
+            probe.target = target;
+            probe.leaderAngle = leaderAngle;
+            return probe;
+        }
+
         [Fact]
         public void Continue_drives_run_two_and_sums_both_a_third_run_stays_behind_the_subscription_retry_starts_over()
         {
             StartXds();
             DependencyInjector.Resolve<GamePrefs>().globals.lastCarId = 1;
             Assert.IsType<UIXDSPreCombatContext>(top).OnContinueClick();
+            var run1Probe = Watch(car.transform);
             CleanRun();
             float run1 = judge.score;
             var result = Assert.IsType<UIXDSPostCombatContext>(top);
+            UnityEngine.Object.Destroy(run1Probe);
 
+            // Run 2: the ghost of run 1 leads from the spawn, the player waits behind it at twice the judge's minimum gap.
             result.OnContinueClick();
+            var leader = xds.ghostController.leader;
+            Assert.NotNull(leader);
+            Assert.NotSame(car, leader);
+            Assert.Same(leader, judge.tandemLeader);
+            Assert.False(judge.isSelfTandemLeader);
+            Assert.Equal(2f * (car.lengthFront + leader.lengthRear + 1f), (leader.transform.position - car.transform.position).magnitude, 0.1f);
+            var leaderProbe = Watch(leader.transform, true);
             Engine.RunFrames(2);
             Assert.False(xds.firstRace);
             Assert.Equal(run1, xds.firstResult);
             Assert.True(judge.awaitingStart);
             DriveUpAndThrow(30f, 0.6f);
+
+            // The chaser's points factor follows its gap to the leader: x1.03 close, falling with the 5th power
+            // over 100 m (the allowed gap closes from twice the minimum over the run's first seconds).
+            Assert.True(Engine.RunUntil(() => judge.output.drift_cur_sector == 4, 1500));
+            Engine.RunFrames(150);
+            float gap = (car.transform.position - leader.transform.position).magnitude;
+            float byGap = Mathf.Clamp01(1f - (gap - (car.lengthFront + leader.lengthRear + 1f)) / 100f);
+            Assert.Equal(1.03f * Mathf.Max(0.1f, Mathf.Pow(byGap, 5)), judge.tandemFactor, 0.02f);
+            Assert.InRange(judge.tandemFactor, 0.3f, 0.9f);
             DriveToResult();
+
+            // The leader drove run 1 again: its path, and the angle the judge took from it, are run 1's.
+            int steps = Mathf.Min(run1Probe.path.Count, leaderProbe.path.Count);
+            Assert.True(steps > 600, "steps " + steps);
+            for (int i = 0; i < steps; i++)
+            {
+                Assert.True((run1Probe.path[i] - leaderProbe.path[i]).magnitude < 0.05f, "off run 1's path at " + i);
+                if (run1Probe.angles[i] > 20f && leaderProbe.angles[i] > 0f)
+                    Assert.Equal(run1Probe.angles[i], leaderProbe.angles[i], 0.5f);
+            }
             float run2 = judge.score;
             Assert.NotEqual(run1, run2);
             result = Assert.IsType<UIXDSPostCombatContext>(top);
