@@ -298,7 +298,7 @@ namespace PelvaLix
             vz += az * h;
             yawAccel = mz / yawInertia;
             yawRate += yawAccel * h;
-            if (onGround && spd < 0.3f && Math.Abs(throttle) < 0.01f)
+            if (onGround && spd < 0.3f && engineThrottle < 0.01f)
             {
                 // parked: kill creeping from the tyre model's low speed limit
                 vx *= 0.9f; vz *= 0.9f; yawRate *= 0.9f;

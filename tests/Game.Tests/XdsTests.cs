@@ -305,7 +305,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Standing_still_slowing_down_spinning_and_leaving_the_road_disqualify_the_run()
+        public void Standing_still_reversing_slowing_down_spinning_leaving_the_road_not_drifting_or_hitting_a_wall_disqualify_the_run()
         {
             StartXds();
             DependencyInjector.Resolve<GamePrefs>().globals.lastCarId = 1;
@@ -314,6 +314,11 @@ namespace Game.Tests
             // No start: still standing 3 s after the countdown.
             Pad(0f, 0f);
             Disqualified(DisqualifyReason.StartFailed);
+
+            // Backing away: the brake held at a standstill puts the gearbox in reverse.
+            Pad(0f, 0f, false, 1f);
+            Assert.True(Engine.RunUntil(() => car.carX.gear < 0 && car.carX.speedKMH > 5f, 200));
+            Disqualified(DisqualifyReason.ReverseDrive);
 
             // Below the sector's minimum speed (40 km/h).
             DriveUpAndThrow();
@@ -325,6 +330,22 @@ namespace Game.Tests
             DriveUpAndThrow(30f, 1f);
             Pad(1f, 1f, true);
             Disqualified(DisqualifyReason.CriticalAngle);
+
+            // The leader straightened up in a sector: no drift.
+            DriveUpAndThrow();
+            Assert.True(Engine.RunUntil(() => judge.output.drift_cur_sector == 2, 800));
+            Pad(0.15f);
+            Disqualified(DisqualifyReason.NoDrift);
+
+            // Into a wall at speed: the impact (relative speed x mass) is past 7 x the car's mass.
+            DriveUpAndThrow();
+            Assert.True(Engine.RunUntil(() => judge.output.drift_cur_sector == 2, 800));
+            var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+            wall.size = new Vector3(30f, 3f, 1f);
+            wall.transform.rotation = Quaternion.LookRotation(car.carX.velocity.normalized, Vector3.up);
+            wall.transform.position = car.transform.position + car.carX.velocity.normalized * 8f + Vector3.up * 1.5f;
+            Disqualified(DisqualifyReason.CarCollide);
+            UnityEngine.Object.Destroy(wall.gameObject);
 
             // Off the road with all four wheels.
             Pad(0f);
