@@ -40,7 +40,7 @@ namespace Game.Tests
             m_out.WriteLine($"{what}: {Time.time:0.00}s {car.carX.speedKMH:0} km/h fwd={xds.checkpointManager.GetForwardDistanceFromStart(car):0} sec={o.drift_cur_sector} st={o.drift_state} ang={judge?.driftAngle:0} score={judge?.score:0.0} inRace={judge?.inRace} dq={xds.disqualifyReason} top={top?.GetType().Name}");
         }
 
-        private void StartXds()
+        private void StartXds(TrackLayout.Data.TrackLayoutData layout = null)
         {
             Boot();
             m_pad = ReInput.controllers.ConnectJoystick("pad", JoystickKind.Gamepad);
@@ -48,7 +48,10 @@ namespace Game.Tests
             prefs.globals.lastTrackId = TestGround;
             prefs.globals.lastCarId = 1;
             prefs.stats.SetLastRaceModeForTrack(TestGround, RaceMode.XDS);
-            States.State<LoadRaceState>().LoadLocalRace();
+            if (layout != null)
+                States.State<LoadRaceState>().LoadLocalRace(layout);
+            else
+                States.State<LoadRaceState>().LoadLocalRace();
             Assert.True(Engine.RunUntil(() => States.mainCurrent is XDSRaceModeState, 300), "the XDS race did not load");
             Engine.RunFrames(5);
         }
@@ -256,9 +259,13 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void A_late_initiation_discards_the_first_sector_braking_in_the_speed_control_zone_disqualifies()
+        public void A_late_initiation_discards_a_sector_brake_or_speed_up_in_a_speed_control_zone_disqualify_the_leader_not_the_chaser()
         {
-            StartXds();
+            // The test ground with a second speed-control zone (270-290 m, sector 4), one where the speed may not rise.
+            var layout = TrackLayout.Behaviours.TrackLayoutController.LoadLayoutFile("test_ground");
+            layout.clipZones = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(layout.clipZones,
+                new TrackLayout.Data.ClipZoneData { type = "SpeedControl", distance = 270f, length = 20f, width = 120f, bias = 0.5f, pointsFactor = -1f, sector = 3 }));
+            StartXds(layout);
             DependencyInjector.Resolve<GamePrefs>().globals.lastCarId = 1;
             Assert.IsType<UIXDSPreCombatContext>(top).OnContinueClick();
             var discards = new List<DisqualifyReason>();
@@ -290,6 +297,42 @@ namespace Game.Tests
             Assert.Equal(LocalizationKeys.xds_rsn_.AddLocalized("brakeuse"), Text(rows[4], "discard"));
             Assert.Equal("0", result.coinsReward.value);
             Assert.Equal(0f, xds.firstResult);
+
+            // Again: drifting on through both zones (the speed falling) is fine; speeding up in the second disqualifies.
+            result.OnRetryClick();
+            Engine.RunFrames(2);
+            DriveUpAndThrow();
+            Assert.True(Engine.RunUntil(() => forward > 278f, 1500));
+            Assert.True(judge.inRace);
+            Pad(0.15f);
+            Assert.True(Engine.RunUntil(() => xds.isRaceOver, 100));
+            Log("sped up");
+            Assert.Equal(DisqualifyReason.AccelerateUse, xds.disqualifyReason);
+
+            // After a clean run 1, run 2 as the chaser: no drift in a sector only discards it, the brake in the zone
+            // is no fault.
+            Assert.IsType<UIXDSPostCombatContext>(top).OnRetryClick();
+            Engine.RunFrames(2);
+            CleanRun();
+            Assert.IsType<UIXDSPostCombatContext>(top).OnContinueClick();
+            Engine.RunFrames(2);
+            Assert.False(judge.isSelfTandemLeader);
+            discards.Clear();
+            DriveUpAndThrow();
+            Assert.True(Engine.RunUntil(() => judge.output.drift_cur_sector == 2, 800));
+            Pad(0.15f);
+            Assert.True(Engine.RunUntil(() => discards.Count > 0, 400), "no drift was not judged");
+            Log("chaser straight");
+            Assert.Equal(new[] { DisqualifyReason.NoDrift }, discards);
+            Assert.Equal(DisqualifyReason.NoDrift, judge.sectors[judge.output.drift_cur_sector - 1].discardReason);
+            Assert.True(judge.inRace);
+            Assert.True(Engine.RunUntil(() => forward > 205f, 800));
+            Pad(0.5f, 0f, false, 0.6f);
+            Engine.RunFrames(5);
+            Assert.True(judge.inRace);
+            Pad(0.5f);
+            DriveToResult();
+            Assert.Equal(DisqualifyReason.Unknown, xds.disqualifyReason);
         }
 
         private void Disqualified(DisqualifyReason reason)
