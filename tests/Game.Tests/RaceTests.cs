@@ -225,6 +225,30 @@ namespace Game.Tests
             Log("landed");
             Assert.Equal(150 * combo, Tricks(Trick.Jump));
             Assert.Equal(DriftController.DriftState.Drift, drift.driftState);
+
+            // Round the pad at 100 km/h into a long shallow drift; after 3 s straightened for a moment and caught again
+            // at >= 95 km/h: the side change. Then steepened: >= 45 dp/s held for 2.5 s pays the quality, once.
+            state.RestartRace();
+            Assert.True(FollowLineUntil(() => car.carX.speedKMH >= 100f, 2000, 105f, -20f));
+            Pad(0.3f, 1f, true);
+            Engine.RunFrames(15);
+            Pad(0.3f);
+            Engine.RunFrames(160);
+            int sideChanges = Tricks(Trick.SideChange), quality = Tricks(Trick.Quality);
+            Pad(0.05f);
+            Assert.True(Engine.RunUntil(() => drift.driftState == DriftController.DriftState.Change, 100));
+            Pad(0.3f);
+            Assert.True(Engine.RunUntil(() => drift.driftState == DriftController.DriftState.Drift, 100));
+            Log("side change");
+            Assert.True(car.carX.speedKMH >= 95f);
+            Assert.Equal(sideChanges + 100 * Mathf.FloorToInt(drift.comboMultipiler), Tricks(Trick.SideChange));
+            Pad(0.9f);
+            Assert.True(Engine.RunUntil(() => Tricks(Trick.Quality) > quality, 250), "no quality");
+            Log("quality");
+            Assert.Equal(quality + 100 * Mathf.FloorToInt(drift.comboMultipiler), Tricks(Trick.Quality));
+            quality = Tricks(Trick.Quality);
+            Engine.RunFrames(100);
+            Assert.Equal(quality, Tricks(Trick.Quality));
         }
 
         // The leader of a tandem, kept `gap` metres ahead of the follower along its path, turned by `heading` degrees.
