@@ -1,11 +1,14 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using UnityEngine.SceneManagement;
 
 // The garage and menus: opens the main menu on enter. Time keeps running here (the 3D car view, the menu camera and
 // the splash fade run on game time), unlike the in-race menus.
 public class GarageGUIState : BaseMenuState
 {
+    private const string GarageScene = "Garage";
+
     private Type m_pendingContext;
 
     // Leaves whatever runs (race, dyno, lobby) for the garage.
@@ -32,6 +35,7 @@ public class GarageGUIState : BaseMenuState
     public override void OnEnter()
     {
         m_pauseOnShow = false;
+        LeaveTrackScene();
         base.OnEnter();
 
         SoundController.PlayMusic(JukeBox.MusicSignal.Menu);
@@ -53,6 +57,17 @@ public class GarageGUIState : BaseMenuState
         // an invitation restarted the game: straight on to the lobby, which joins the invited room
         if (SyncMultiplayer.NetworkController.NeedAutoJoin())
             SyncMultiplayer.NetworkController.TryEnterToMultiplayer(contextOwner);
+    }
+
+    // Back from a track: the garage scene is loaded again, which takes the track scene's objects away with it (the
+    // track, its checkpoints and clip zones, the cars, the camera rig) as the engine unloads a scene; the garage's
+    // own objects (start scene) are persistent.
+    private static void LeaveTrackScene()
+    {
+        LoadRaceState loader = States.State<LoadRaceState>();
+        LoadRaceState.StartArgs track = loader != null ? loader.currentArgs : null;
+        if (track != null && SceneManager.GetActiveScene().name == track.scene)
+            SceneManager.LoadScene(GarageScene);
     }
 
     public override void OnResume()

@@ -478,6 +478,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Leaving_a_race_for_the_garage_unloads_the_track_scene_and_the_drift_score_goes_to_the_stats()
+        {
+            StartRace<DriftRaceModeState>(RaceMode.Drift);
+            RaceCar raceCar = car;
+            ThrowIntoDrift(80f, 0.5f);
+            Assert.True(Engine.RunUntil(() => drift.pointsAndExtraPoints > 200, 600));
+            Press(KeyCode.Escape);
+            int driven = drift.pointsAndExtraPoints;
+            // the score goes to the platform stat in steps of 5000, the rest when the controller is disabled
+            Assert.False(Steamworks.SteamStandIn.TryGetStat("DriftScore", out double _));
+            ((UIInGameMenuContext)top).OnEndRaceClick();
+            Assert.True(Engine.RunUntil(() => States.current is GarageGUIState, 300));
+            Engine.RunFrames(2);
+            Assert.True(raceCar == null);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<CheckpointManager>());
+            Assert.Null(UnityEngine.Object.FindObjectOfType<RaceTrack>());
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<DriftController>());
+            Assert.True(Steamworks.SteamStandIn.TryGetStat("DriftScore", out double score));
+            Assert.InRange(score, driven, driven + 1);
+
+            // the next race loads its track afresh
+            States.State<LoadRaceState>().LoadLocalRace();
+            Assert.True(Engine.RunUntil(() => States.mainCurrent is DriftRaceModeState, 300));
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<CheckpointManager>());
+            Assert.True(car != null && car != raceCar);
+        }
+
+        [Fact]
         public void The_steering_device_in_use_picks_its_controls_preset()
         {
             StartRace<FreerideRaceModeState>(RaceMode.Freeride);
