@@ -216,6 +216,7 @@ public class LogitechFeedback : IForceFeedbackSystem
             return;
         }
         m_stopEffectsRequested = false;
+        m_grassEffect = m_groundEffect = 0.0f;
 
         if (!isInitiated)
         {

@@ -4,7 +4,8 @@ using UnityEngine;
 
 // The local player's driving: each physics step reads the driving actions (Accelerate, Brake, HandBrake, Clutch,
 // Turn, GearUp/GearDown, ResetCar) from the input manager and drives the car's physics (carX). It sits on the
-// player's car. Blocked (spectating, result screens) it parks the car.
+// player's car. Blocked (spectating, result screens) it parks the car. It also feeds the wheel's force feedback and the
+// pad's rumble from the car; disabled (menus, pause) or blocked, those effects stop.
 public class PlayerCarControl : MonoBehaviour
 {
     public static PlayerCarControl instance { get; private set; }
@@ -14,6 +15,10 @@ public class PlayerCarControl : MonoBehaviour
     private SteeringMode? m_appliedMode;
     private int m_appliedAssist = -1;
     private GamePrefs m_prefs;
+    private WheelForceFeedbackSupport m_ffb;
+
+    private const float ImpactFullSpeed = 20f;     // closing speed (m/s) of a full-strength impact
+    private const float SurfaceFullSpeed = 20f;    // speed (m/s) of full surface rumble
 
     // The player asked for the next camera view (NextCamera action); the camera switcher listens.
     public event System.Action onNextCameraRequested;
@@ -36,7 +41,13 @@ public class PlayerCarControl : MonoBehaviour
     {
         m_blocked = block;
         if (block)
+        {
             Park();
+            if (InputManager.instance)
+                InputManager.instance.StopAllVibro();
+            if (feedback)
+                feedback.StopFFBEffects();
+        }
     }
 
     // Polled each physics step (by this control, and by the spectator's HUD while watching): a NextCamera press
@@ -66,8 +77,17 @@ public class PlayerCarControl : MonoBehaviour
             instance = null;
     }
 
+    private void OnEnable()
+    {
+        if (InputManager.instance)
+            InputManager.instance.EnableAllInputFX();
+    }
+
     private void OnDisable()
     {
+        // the menus leave stopping the input effects to the control (BaseMenuState)
+        if (InputManager.instance)
+            InputManager.instance.StopAllInputFX();
         // menus disable the control: leave the car without pedals held
         Car carX = m_car != null ? m_car.carX : null;
         if (carX != null)
@@ -117,6 +137,40 @@ public class PlayerCarControl : MonoBehaviour
 
         if (input.IsActionPressed(ActionType.ResetCar))
             onResetCarRequested?.Invoke(m_car);
+        FeedEffects(carX);
+    }
+
+    private WheelForceFeedbackSupport feedback => m_ffb ? m_ffb : (m_ffb = DI.DependencyInjector.Resolve<WheelForceFeedbackSupport>());
+
+    // The self-aligning moment of the steering on the wheel, and the loose ground under the front wheels (grass, any
+    // other off-track surface as gravel), stronger with speed.
+    private void FeedEffects(Car carX)
+    {
+        if (!feedback)
+            return;
+        feedback.SetConstantForce(carX.steerAlignMom);
+        float grass = 0f, gravel = 0f;
+        float k = 0.5f * Mathf.Clamp01(carX.speedMPS / SurfaceFullSpeed);
+        for (int i = 0; i < 2; i++)
+        {
+            CARXSurfaceTemplate surface = carX.GetWheel((WheelIndex)i).GetUserData(out int id) ? CarXSurfaceManager.Get(id) : null;
+            if (surface == null || surface.isTrack)
+                continue;
+            if (surface.name == "Grass")
+                grass += k;
+            else
+                gravel += k;
+        }
+        // every step: at 0 it also ends the pad's surface rumble
+        feedback.PlayGrassSurfaceEffect(grass);
+        if (gravel > 0f)
+            feedback.PlayGravelSurfaceEffect(gravel);
+    }
+
+    private void OnCollisionEnter(Collision collision)
+    {
+        if (!m_blocked && isActiveAndEnabled && feedback)
+            feedback.PlayImpactEffect(Mathf.Clamp01(collision.relativeVelocity.magnitude / ImpactFullSpeed));
     }
 
     private void Park()

@@ -25,14 +25,16 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        // Out of the menus (a training run) the input effects are on.
-        private void BootToTraining()
+        // Out of the menus (a training run) the input effects are on. Unless the car drives, its control is blocked:
+        // the test feeds the effects itself.
+        private void BootToTraining(bool drive = false)
         {
             Boot();
             Top<UIMainMenuContext>().GoToTraining();
             Engine.RunFrames(3);
             Press(KeyCode.Return);
             Assert.True(Engine.RunUntil(() => States.current is BaseRaceState, 3000));
+            PlayerCarControl.instance.SetBlockControl(!drive);
         }
 
         // The player steers with the device: it becomes the steering device.
@@ -77,6 +79,80 @@ namespace Game.Tests
             Assert.Equal(900, g29.operatingRange);
             InputManager.settings.Params.steeringWheelAngle = ESteeringWheelAngle.Angle450;
             Assert.Equal(450, g29.operatingRange);
+        }
+
+        [Fact]
+        public void In_a_race_the_car_feeds_the_wheel_its_aligning_force_grass_and_impacts_and_a_gamepad_rumbles_on_impact()
+        {
+            LogitechGSDK.StandInWheel g29 = LogitechGSDK.ConnectStandInWheel("Logitech G29 Driving Force Racing Wheel", true);
+            BootToTraining(true);
+            Press(KeyCode.Escape);
+            InputManager.settings.Params.forceFeedback = 0.5f;
+            RaceCar car = PlayerCarControl.instance.car;
+            Joystick wheel = g29.joystick;
+
+            // into a right-hand corner the tyres pull the wheel back to the left
+            wheel.SetAxis("Accelerator", 1f);
+            Engine.RunSeconds(1.5f);
+            wheel.SetAxis("Wheel", 0.4f);
+            Engine.RunSeconds(0.3f);
+            Assert.InRange(g29.constantForce, -50, -10);
+
+            // on, off the road: the grass rumbles on the wheel
+            Assert.True(Engine.RunUntil(() => car.offRoad, 1000));
+            Engine.RunFrames(2);
+            Assert.True(g29.dirtRoadPlaying);
+            Assert.InRange(g29.dirtRoadMagnitude, 1, 50);
+            Assert.False(g29.bumpyRoadPlaying);
+
+            // the pause menu (the countdown banner takes the first Escape) stops the forces while it is open
+            Press(KeyCode.Escape, 1);
+            Assert.True(g29.constantForce != 0 && g29.dirtRoadPlaying);
+            Press(KeyCode.Escape);
+            Assert.IsType<InGameMenuState>(States.current);
+            Assert.Equal(0, g29.constantForce);
+            Assert.False(g29.dirtRoadPlaying);
+            ((UIInGameMenuContext)top).OnResumeClick();
+            wheel.SetAxis("Wheel", 0f);
+
+            // a wall: an impact as strong as the hit (full at 20 m/s), at the force setting
+            float speed = HitWall(car, wheel, "Accelerator", "X");
+            Assert.Equal(1, g29.frontalCollisionCount);
+            Assert.InRange(g29.lastFrontalCollision, Mathf.RoundToInt(50f * speed / 20f) - 1, Mathf.RoundToInt(50f * speed / 20f) + 1);
+
+            // steering with a gamepad: it rumbles on the next hit
+            Joystick pad = ReInput.controllers.ConnectJoystick("Xbox One For Windows", JoystickKind.Gamepad);
+            Steer(pad, "Left Stick X");
+            pad.SetAxis("Left Stick X", 0f);
+            speed = HitWall(car, pad, "Right Trigger", "A");
+            Engine.RunFrames(1);
+            Assert.Equal(1, g29.frontalCollisionCount);
+            // the impact's rumble: twice its strength, fading, over the grass rumble (at most 0.4)
+            Assert.InRange(pad.GetVibration(1), speed / 10f - 0.1f, 1f);
+            Assert.InRange(pad.GetVibration(1), 0.5f, 1f);
+        }
+
+        // Stops the car, puts a wall across its way and drives into it; the speed before the hit.
+        private static float HitWall(RaceCar car, Joystick device, string throttle, string handbrake)
+        {
+            device.SetAxis(throttle, 0f);
+            device.SetButton(handbrake, true);
+            Assert.True(Engine.RunUntil(() => car.carX.speedMPS < 0.5f, 1000));
+            device.SetButton(handbrake, false);
+            var wall = new GameObject("wall");
+            wall.transform.position = car.transform.TransformPoint(new Vector3(0f, 1f, 12f));
+            wall.transform.rotation = car.transform.rotation;
+            wall.AddComponent<BoxCollider>().size = new Vector3(20f, 4f, 1f);
+            bool hit = false;
+            System.Action<Collision> onHit = c => hit = true;
+            car.OnCollisionEnterEvent += onHit;
+            float speed = 0f;
+            device.SetAxis(throttle, 1f);
+            Assert.True(Engine.RunUntil(() => { if (!hit) speed = car.carX.speedMPS; return hit; }, 600));
+            car.OnCollisionEnterEvent -= onHit;
+            device.SetAxis(throttle, 0f);
+            Object.Destroy(wall);
+            return speed;
         }
 
         [Fact]
