@@ -115,10 +115,11 @@ namespace Game.Tests
             ((UIInGameMenuContext)top).OnResumeClick();
             wheel.SetAxis("Wheel", 0f);
 
-            // a wall: an impact as strong as the hit (full at 20 m/s), at the force setting
+            // back from the menu, a wall: an impact as strong as the hit (full at 20 m/s), at the force setting
             float speed = HitWall(car, wheel, "Accelerator", "X");
+            int impact = Mathf.RoundToInt(50f * speed / 20f);
             Assert.Equal(1, g29.frontalCollisionCount);
-            Assert.InRange(g29.lastFrontalCollision, Mathf.RoundToInt(50f * speed / 20f) - 1, Mathf.RoundToInt(50f * speed / 20f) + 1);
+            Assert.InRange(g29.lastFrontalCollision, impact - 1, impact + 1);
 
             // steering with a gamepad: it rumbles on the next hit
             Joystick pad = ReInput.controllers.ConnectJoystick("Xbox One For Windows", JoystickKind.Gamepad);
@@ -128,8 +129,7 @@ namespace Game.Tests
             Engine.RunFrames(1);
             Assert.Equal(1, g29.frontalCollisionCount);
             // the impact's rumble: twice its strength, fading, over the grass rumble (at most 0.4)
-            Assert.InRange(pad.GetVibration(1), speed / 10f - 0.1f, 1f);
-            Assert.InRange(pad.GetVibration(1), 0.5f, 1f);
+            Assert.InRange(pad.GetVibration(1), Mathf.Max(0.5f, speed / 10f - 0.1f), 1f);
         }
 
         // Stops the car, puts a wall across its way and drives into it; the speed before the hit.
