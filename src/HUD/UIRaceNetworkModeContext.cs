@@ -261,6 +261,8 @@ namespace HUD
                 if (pair.Count < 2)
                     pair.Add(id);
             }
+            if (room.tandemState != TandemState.None && pair.IndexOf(room.tandemLeadId) > 0)
+                pair.Reverse();
             FillPair(room, pair.Count > 0 ? pair[0] : GameOverlay.PlayerId.Invalid, m_leftName, m_leftPoints);
             FillPair(room, pair.Count > 1 ? pair[1] : GameOverlay.PlayerId.Invalid, m_rightName, m_rightPoints);
         }

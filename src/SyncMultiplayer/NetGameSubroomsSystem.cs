@@ -264,7 +264,9 @@ namespace SyncMultiplayer
                 room.PrepareStartRace(ghost, recorder);
             else if (ghost == null || recorder == null)
                 DrawPositions(room);
-            room.tandemLeadId = room.tandemState != TandemState.None && room.positions.Count > 0 ? room.positions[0] : PlayerId.Invalid;
+            // the leader is the last of the start order (SubroomInfo: "creator leads" puts the creator last, a ghost
+            // lead is the invalid id after the player)
+            room.tandemLeadId = room.tandemState != TandemState.None && room.positions.Count > 0 ? room.positions[room.positions.Count - 1] : PlayerId.Invalid;
 
             SendInfo(Op.Update, room);
             OnLaunched(room);

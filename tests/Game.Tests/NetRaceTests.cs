@@ -314,6 +314,156 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Time_attack_competition_ranks_the_laps_by_time_and_an_unfinished_run_last()
+        {
+            JoinBobsRoom(settings: 1 | 2 | 4, track: TestGround);
+            OtherPlayer carol = OtherPlayer.Connect(server, CAROL, "Carol");
+            carol.Join("room");
+            Assert.True(RunUntil(() => game.Players.Count == 3));
+            NetGameSubroomsSystem rooms = game.systems.Get<NetGameSubroomsSystem>();
+            Rewired.Joystick pad = Rewired.ReInput.controllers.ConnectJoystick("pad", Rewired.JoystickKind.Gamepad);
+            var state = (SyncNetFreerideRaceModeState)States.mainCurrent;
+            var laps = new List<float>();
+            state.checkpointManager.OnLapCompleted += (c, lap, time, personal, absolute) => laps.Add(time);
+
+            // a time attack (the mode after the challenge) for three (one less than offered) at the "time" start point:
+            // full, it starts at once
+            var hud = (UIRaceNetworkModeContext)top;
+            UICreateCompetitionContext create = OpenCreateCompetition(hud);
+            Switcher<SubroomMode>(create).Next();
+            Switcher<int>(create).Prev();
+            create.NavSelectBtnA();
+            Engine.RunFrames(2);
+            SubroomInfo room = rooms.myRoom;
+            Assert.Equal((SubroomMode.TimeAttack, 3, "time"), (room.settings.subroomMode, room.settings.playersCount, room.settings.pointName));
+            JoinCompetition(bob);
+            JoinCompetition(carol);
+            Assert.True(RunUntil(() => room.state == SubroomState.Init && room.launchTime > 0f), "the competition did not start");
+            Assert.Equal(150f, room.raceTime);
+            Assert.True(RunUntil(() => Time.unscaledTime > room.launchTime));
+
+            // Bob's lap comes in, Carol's time runs out: the HUD's standings put Bob first, the driving player next
+            SendResult(bob, room.id, new SubroomInfoRaceResult(19.5f, true));
+            SendResult(carol, room.id, new SubroomInfoRaceResult(150f, false));
+            Assert.True(RunUntil(() => room.roomResults.Count == 2));
+            Engine.RunFrames(2);
+            Assert.Equal(new object[] { "Bob", "Player", "Carol" }, BoundList(hud, "m_roomPlayers", "m_name"));
+            Assert.Equal(new object[] { false, false, true }, BoundList(hud, "m_roomPlayers", "m_disqualified"));
+
+            // the player's lap, driven with the pad, ends the run: the results by time, the unfinished run last
+            for (int i = 0; i < 3000 && !(top is UIPostCombatNetworkContext); i++)
+                FollowLine(pad, state.userCar, 60f);
+            var results = Assert.IsType<UIPostCombatNetworkContext>(top);
+            Assert.InRange(laps.Single(), 15f, 30f);
+            Assert.Equal(new object[] { "Bob", "Player", "Carol" }, BoundList(results, "m_playersList", "m_name"));
+            Assert.Equal(new object[] { "0:19.500", UIUtils.TimeToMSMString(laps[0]), "2:30.000" }, BoundList(results, "m_playersList", "m_result"));
+            Assert.Equal(new object[] { true, false, false }, BoundList(results, "m_playersList", "m_winer"));
+            Assert.Equal(new object[] { false, false, true }, BoundList(results, "m_playersList", "m_disqualified"));
+            NetworkGameStats.SubroomStat stat = game.stats.GetSubroomStats().Single(s => s.mode == SubroomMode.TimeAttack);
+            Assert.Equal((1, 0), (stat.tryCount, stat.winCount));
+        }
+
+        [Fact]
+        public void Tandem_xds_pair_swaps_the_leader_sums_both_runs_and_compares_the_sectors()
+        {
+            JoinBobsRoom(settings: 1 | 2 | 4 | 8, track: TestGround);
+            NetGameSubroomsSystem rooms = game.systems.Get<NetGameSubroomsSystem>();
+            Rewired.Joystick pad = Rewired.ReInput.controllers.ConnectJoystick("pad", Rewired.JoystickKind.Gamepad);
+            var state = (SyncNetFreerideRaceModeState)States.mainCurrent;
+            RaceCar car = state.userCar;
+
+            // a judged tandem (the first mode with clipping allowed) for two, the creator leads the first run
+            var hud = (UIRaceNetworkModeContext)top;
+            UICreateCompetitionContext create = OpenCreateCompetition(hud);
+            Switcher<SubroomFlags>(create).Next();
+            create.NavSelectBtnA();
+            Engine.RunFrames(2);
+            SubroomInfo room = rooms.myRoom;
+            Assert.Equal((SubroomMode.TandemXDS, 2, "xds", SubroomFlags.LeaderCreator | SubroomFlags.XDSCollide),
+                (room.settings.subroomMode, room.settings.playersCount, room.settings.pointName, room.settings.xdsFlags));
+            JoinCompetition(bob);
+            DriftControllerXDS judge = UIXDSInfoContext.instance.controller;
+            var scores = new List<float>();
+            for (int run = 1; run <= 2; run++)
+            {
+                // each run is judged by sector: along the line to the 55th metre, then sideways round the circle
+                Assert.True(RunUntil(() => room.state == SubroomState.Init && Time.unscaledTime > room.launchTime, 20), "run " + run + " did not start");
+                string leader = run == 1 ? "Player" : "Bob";
+                Assert.Equal(run == 1 ? game.LocalPlayer.PlayerId : bob.id, room.tandemLeadId);
+                Assert.StartsWith(leader, (string)Bound(hud, "m_leftName"));
+                for (int i = 0; i < 600 && state.checkpointManager.GetForwardDistanceFromStart(car) < 55f; i++)
+                    FollowLine(pad, car, 100f);
+                pad.SetAxis("Left Stick X", 0.5f);
+                pad.SetButton("A", true);
+                Engine.RunFrames(15);
+                pad.SetButton("A", false);
+                Assert.True(RunUntil(() => room.roomResults.ContainsKey(game.LocalPlayer.PlayerId), 60), "run " + run + " did not end");
+                Assert.True(rooms.myLastResult.isFinished, "run " + run + " disqualified: " + rooms.myLastResult.disqualifyReason);
+                scores.Add(judge.score);
+                pad.SetAxis("Left Stick X", 0f);
+                pad.SetAxis("Right Trigger", 0f);
+                // Bob chased with 5 points a sector, then led with 6
+                SendResult(bob, room.id, run == 1 ? BobsXdsRuns(20f, null, "5.00") : BobsXdsRuns(44f, "6.00", "5.00"));
+            }
+
+            // the two sums side by side, the winner left, each with the totals and sector points of both runs
+            Assert.True(RunUntil(() => top is UIXDSPostCombatNetworkContext), "no results: " + top);
+            var results = (UIXDSPostCombatNetworkContext)top;
+            Func<float, string> shown = DriftControllerXDS.ConvertScoresToResultString;
+            Assert.Equal((shown(scores[0] + scores[1]), shown(scores[0]), shown(scores[1])), (results.leftTotal.value, results.leftTotalLeader.value, results.leftTotalSecond.value));
+            Assert.StartsWith("Player", results.leftName.value);
+            Assert.Equal(new object[] { "S0", "S1", "S2", "S3" }, BoundList(results, "leftSectors", "sectorName"));
+            Assert.Equal(shown(judge.sectors[1].GetFinalScores()), BoundList(results, "leftSectors", "pointsChaser")[1]);
+            Assert.StartsWith("Bob", results.rightName.value);
+            Assert.Equal(("44.00", "24.00", "20.00", ""), (results.rightTotal.value, results.rightTotalLeader.value, results.rightTotalSecond.value, results.disqStr.value));
+            Assert.Equal(new object[] { "6.00", "5.00" }, new[] { BoundList(results, "rightSectors", "pointsLeader")[3], BoundList(results, "rightSectors", "pointsChaser")[3] });
+        }
+
+        private const int TestGround = 12;
+
+        private static UICreateCompetitionContext OpenCreateCompetition(UIRaceNetworkModeContext hud)
+        {
+            hud.ShowCreateCompetition();
+            Engine.RunFrames(2);
+            return Assert.IsType<UICreateCompetitionContext>(top);
+        }
+
+        // A row of the competition screen (its arrow buttons call Next and Prev).
+        private static Binding.Elements.SwitcherListElementData<T> Switcher<T>(UICreateCompetitionContext screen)
+        {
+            var rows = (Binding.ListProperty)typeof(UICreateCompetitionContext).GetField("m_settings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(screen);
+            return rows.value.OfType<Binding.Elements.SwitcherListElementData<T>>().First();
+        }
+
+        // One step along the track's centre line at about `kmh` with the pad (aims 12 m ahead).
+        private static void FollowLine(Rewired.Joystick pad, RaceCar car, float kmh)
+        {
+            var line = RaceTrack.instance.centerLine;
+            line.ProjectPoint(car.transform.position, out float along, out float _);
+            line.SamplePoint(along + 12f, out Vector3 target, out Vector3 _);
+            float angle = Vector3.SignedAngle(car.transform.forward, target - car.transform.position, Vector3.up);
+            pad.SetAxis("Left Stick X", Mathf.Clamp(angle / 25f, -1f, 1f));
+            pad.SetAxis("Right Trigger", car.carX.speedKMH < kmh ? 1f : 0.1f);
+            Engine.Frame();
+        }
+
+        // Bob's judged runs as his game sends them: the total (of both runs after the second) and per sector (four)
+        // his points as the leader and as the chaser.
+        private static SubroomInfoRaceResult BobsXdsRuns(float total, string lead, string chase)
+        {
+            var details = new SubroomInfoRaceResult.XDSResultDatails();
+            for (int i = 0; i < 4; i++)
+                details.s.Add(new SubroomInfoRaceResult.XDSResultDatails.Sector { l = lead, c = chase, z = new List<int> { 1, 0 } });
+            if (lead != null)
+                details.tl = DriftControllerXDS.ConvertScoresToResultString(4 * float.Parse(lead, System.Globalization.CultureInfo.InvariantCulture));
+            details.tc = DriftControllerXDS.ConvertScoresToResultString(4 * float.Parse(chase, System.Globalization.CultureInfo.InvariantCulture));
+            var result = SimpleJSON.JSON.Parse<SubroomInfoRaceResult>("{\"isFinished\":true,\"m_tag\":" + total.ToString(System.Globalization.CultureInfo.InvariantCulture) + "}");
+            result.asString = DriftControllerXDS.ConvertScoresToResultString(total);
+            result.detailedResult = new Dictionary<string, string> { { "rd", SimpleJSON.JSON.Serialize(details) } };
+            return result;
+        }
+
+        [Fact]
         public void Collisions_ghost_a_new_car_for_a_while_and_cars_of_different_competitions()
         {
             JoinBobsRoom();
