@@ -33,21 +33,6 @@ namespace Game.Tests
             return Top<UIGarageContext>();
         }
 
-        private static void Answer(string button)
-        {
-            UIBaseDialogContext dialog = Assert.IsAssignableFrom<UIBaseDialogContext>(top);
-            dialog.buttons.First(b => b.text.value == button).OnClick();
-            Engine.RunFrames(15);
-        }
-
-        private static void Hold(KeyCode key, float seconds)
-        {
-            Engine.SetKey(key, true);
-            Engine.RunSeconds(seconds);
-            Engine.SetKey(key, false);
-            Engine.RunFrames(3);
-        }
-
         private static float Power(RaceCar car)
         {
             car.carX.CalcMaxPowerMaxTorque(out float power, out float powerRpm, out float torque, out float torqueRpm);

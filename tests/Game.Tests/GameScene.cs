@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Host;
 using Xunit;
 using UnityEngine;
@@ -54,6 +55,23 @@ namespace Game.Tests
         {
             Engine.PressKey(key);
             Engine.RunFrames(frames);
+        }
+
+        // Clicks the button of the dialog on top that carries this text.
+        protected static void Answer(string button)
+        {
+            UIBaseDialogContext dialog = Assert.IsAssignableFrom<UIBaseDialogContext>(top);
+            dialog.buttons.First(b => b.text.value == button).OnClick();
+            Engine.RunFrames(15);
+        }
+
+        // A key held for that long.
+        protected static void Hold(KeyCode key, float seconds)
+        {
+            Engine.SetKey(key, true);
+            Engine.RunSeconds(seconds);
+            Engine.SetKey(key, false);
+            Engine.RunFrames(3);
         }
 
         public virtual void Dispose()
