@@ -85,7 +85,7 @@ namespace Servers
         private readonly List<Session> m_sessions = new List<Session>();
         private readonly Dictionary<string, ChatRoom> m_rooms = new Dictionary<string, ChatRoom>();
         private readonly Dictionary<string, Dictionary<string, List<string>>> m_userData = new Dictionary<string, Dictionary<string, List<string>>>();
-        private HttpListener m_listener;
+        private readonly LocalHttpListener m_http = new LocalHttpListener();
         private long m_nextMessageId;
 
         public int port { get; private set; }
@@ -101,30 +101,7 @@ namespace Servers
         // Listens on ws://127.0.0.1:port/chat (0 = any free port) and returns the port.
         public int Start(int port = 0)
         {
-            for (int attempt = 0; ; attempt++)
-            {
-                int candidate = port != 0 ? port : MasterServerStandIn.FreePort();
-                var listener = new HttpListener();
-                listener.Prefixes.Add("http://" + HOST + ":" + candidate + "/");
-                try
-                {
-                    listener.Start();
-                }
-                catch (HttpListenerException)
-                {
-                    listener.Close();
-                    if (port != 0 || attempt > 10)
-                        throw;
-                    continue;
-                }
-                m_listener = listener;
-                this.port = candidate;
-                break;
-            }
-            var thread = new Thread(AcceptLoop);
-            thread.IsBackground = true;
-            thread.Name = "ChatServerStandIn";
-            thread.Start();
+            this.port = m_http.Start(HOST, port, "ChatServerStandIn", Accept);
             return this.port;
         }
 
@@ -137,33 +114,19 @@ namespace Servers
                 m_sessions.Clear();
                 m_rooms.Clear();
             }
-            if (m_listener != null)
-                m_listener.Close();
-            m_listener = null;
+            m_http.Stop();
         }
 
-        private void AcceptLoop()
+        // On the listener's thread: anything but a WebSocket upgrade is refused.
+        private void Accept(HttpListenerContext ctx)
         {
-            HttpListener listener = m_listener;
-            while (listener != null && listener.IsListening)
+            if (!ctx.Request.IsWebSocketRequest)
             {
-                HttpListenerContext ctx;
-                try
-                {
-                    ctx = listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                if (!ctx.Request.IsWebSocketRequest)
-                {
-                    ctx.Response.StatusCode = 400;
-                    ctx.Response.Close();
-                    continue;
-                }
-                Task.Run(() => Serve(ctx));
+                ctx.Response.StatusCode = 400;
+                ctx.Response.Close();
+                return;
             }
+            Task.Run(() => Serve(ctx));
         }
 
         private async Task Serve(HttpListenerContext ctx)

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
@@ -29,7 +28,7 @@ namespace Servers
         private readonly List<GameServerStandIn> m_nodes = new List<GameServerStandIn>();
         private readonly List<string> m_requestLog = new List<string>();
         private readonly Dictionary<string, Func<Dictionary<string, string>, Reply>> m_routes;
-        private HttpListener m_listener;
+        private readonly LocalHttpListener m_http = new LocalHttpListener();
 
         public int port { get; private set; }
 
@@ -56,47 +55,13 @@ namespace Servers
         // Listens on http://127.0.0.1:port/ (0 = any free port) and returns the port.
         public int Start(int port = 0)
         {
-            for (int attempt = 0; ; attempt++)
-            {
-                int candidate = port != 0 ? port : FreePort();
-                var listener = new HttpListener();
-                listener.Prefixes.Add("http://" + HOST + ":" + candidate + "/");
-                try
-                {
-                    listener.Start();
-                }
-                catch (HttpListenerException)
-                {
-                    listener.Close();
-                    if (port != 0 || attempt > 10)
-                        throw;
-                    continue;
-                }
-                m_listener = listener;
-                this.port = candidate;
-                break;
-            }
-            var thread = new Thread(ServeLoop);
-            thread.IsBackground = true;
-            thread.Name = "MasterServerStandIn";
-            thread.Start();
+            this.port = m_http.Start(HOST, port, "MasterServerStandIn", ctx => ThreadPool.QueueUserWorkItem(_ => Serve(ctx)));
             return this.port;
         }
 
         public void Stop()
         {
-            if (m_listener != null)
-                m_listener.Close();
-            m_listener = null;
-        }
-
-        internal static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int p = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return p;
+            m_http.Stop();
         }
 
         // Game-server nodes listed by the lobby (while running); rooms are created on the first running one.
@@ -120,24 +85,6 @@ namespace Servers
         #endregion
 
         #region HTTP
-
-        private void ServeLoop()
-        {
-            HttpListener listener = m_listener;
-            while (listener != null && listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try
-                {
-                    ctx = listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(_ => Serve(ctx));
-            }
-        }
 
         private void Serve(HttpListenerContext ctx)
         {

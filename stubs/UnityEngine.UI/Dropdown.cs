@@ -1,4 +1,4 @@
-// Stand-in for Unity UI: Dropdown (options, value and change events as in Unity).
+// Stand-in for Unity UI: Dropdown (options, value and change events as in Unity), on a base shared with TMP_Dropdown.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -6,7 +6,18 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Dropdown : DropdownBase<Text>
+    {
+        public bool isExpanded { get { return listShown; } }
+
+        protected override void ShowCaption(string value)
+        {
+            if (captionText != null) captionText.text = value;
+        }
+    }
+
+    // Options, value and the open list of a dropdown; TText is the graphic of the caption (Text, or TMP_Text for TextMeshPro).
+    public abstract class DropdownBase<TText> : Selectable, IPointerClickHandler, ISubmitHandler where TText : Graphic
     {
         [Serializable]
         public class OptionData
@@ -32,13 +43,13 @@ namespace UnityEngine.UI
 
         private List<OptionData> m_Options = new List<OptionData>();
         private int m_Value;
-
-        public Text captionText { get; set; }
-        public Image captionImage { get; set; }
-        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         private GameObject m_List;
 
-        public bool isExpanded { get { return m_List != null; } }
+        public TText captionText { get; set; }
+        public Image captionImage { get; set; }
+        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+
+        protected bool listShown { get { return m_List != null; } }
 
         public List<OptionData> options
         {
@@ -60,17 +71,19 @@ namespace UnityEngine.UI
 
         private void Set(int input, bool sendCallback)
         {
-            int v = Mathf.Clamp(input, 0, Math.Max(0, options.Count - 1));
+            int v = Mathf.Clamp(input, 0, Math.Max(0, m_Options.Count - 1));
             if (m_Value == v) return;
             m_Value = v;
             RefreshShownValue();
             if (sendCallback) onValueChanged.Invoke(m_Value);
         }
 
+        protected abstract void ShowCaption(string value);
+
         public void RefreshShownValue()
         {
             OptionData data = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value] : null;
-            if (captionText != null) captionText.text = data != null && data.text != null ? data.text : "";
+            ShowCaption(data != null && data.text != null ? data.text : "");
             if (captionImage != null) captionImage.sprite = data != null ? data.image : null;
         }
 
@@ -99,7 +112,7 @@ namespace UnityEngine.UI
             RefreshShownValue();
         }
 
-        // Like Unity, the open list is a child named "Dropdown List".
+        // Like Unity and TMP, the open list is a child named "Dropdown List".
         public void Show()
         {
             if (!IsActive() || !IsInteractable() || m_List != null) return;

@@ -1,11 +1,20 @@
-// Stand-in for Unity UI: InputField (text with validation by content type; typed text arrives through Input.inputString while focused).
+// Stand-in for Unity UI: InputField (text with validation by content type; typed text arrives through Input.inputString while focused), on a base shared with TMP_InputField.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, ISubmitHandler, IPointerClickHandler
+    public class InputField : InputFieldBase<Text>
+    {
+        protected override void ShowText(string value)
+        {
+            if (textComponent != null) textComponent.text = value;
+        }
+    }
+
+    // The state and typing of a text field; TText is the graphic that shows the text (Text, or TMP_Text for TextMeshPro).
+    public abstract class InputFieldBase<TText> : Selectable, ISubmitHandler, IPointerClickHandler where TText : Graphic
     {
         public enum ContentType
         {
@@ -43,12 +52,14 @@ namespace UnityEngine.UI
         private string m_Text = "";
         private bool m_Focused;
         private int m_CaretPosition;
+        private bool m_AllSelected;
+        private int m_FocusFrame;
 
         public ContentType contentType { get; set; }
         public LineType lineType { get; set; }
         public int characterLimit { get; set; }
         public bool readOnly { get; set; }
-        public Text textComponent { get; set; }
+        public TText textComponent { get; set; }
         public Graphic placeholder { get; set; }
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
@@ -56,10 +67,13 @@ namespace UnityEngine.UI
 
         public bool isFocused { get { return m_Focused; } }
 
+        // Focusing selects the whole text, so the first typed character replaces it (TMP does this).
+        protected virtual bool selectAllOnFocus { get { return false; } }
+
         public int caretPosition
         {
             get { return m_CaretPosition; }
-            set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); }
+            set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); m_AllSelected = false; }
         }
 
         public string text
@@ -75,16 +89,26 @@ namespace UnityEngine.UI
             string v = value ?? "";
             if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
             if (m_Text == v) return;
+            // TMP focuses on its next update: text set in the frame of the focus call is selected, later text is not
+            if (Time.frameCount != m_FocusFrame) m_AllSelected = false;
             m_Text = v;
             m_CaretPosition = Mathf.Clamp(m_CaretPosition, 0, m_Text.Length);
-            if (textComponent != null) textComponent.text = m_Text;
+            ShowText(m_Text);
             if (sendCallback) onValueChanged.Invoke(m_Text);
         }
+
+        protected abstract void ShowText(string value);
 
         public void ActivateInputField()
         {
             if (!IsActive() || !IsInteractable()) return;
-            m_Focused = true;
+            if (!m_Focused)
+            {
+                m_Focused = true;
+                m_AllSelected = selectAllOnFocus;
+                m_FocusFrame = Time.frameCount;
+                Focused();
+            }
             m_CaretPosition = m_Text.Length;
         }
 
@@ -92,10 +116,17 @@ namespace UnityEngine.UI
         {
             if (!m_Focused) return;
             m_Focused = false;
+            m_AllSelected = false;
             onEndEdit.Invoke(m_Text);
+            Unfocused();
         }
 
-        public void MoveTextEnd(bool shift) { m_CaretPosition = m_Text.Length; }
+        // Further events of a field gaining or losing the focus, and of Enter submitting it.
+        protected virtual void Focused() { }
+        protected virtual void Unfocused() { }
+        protected virtual void Submitted() { }
+
+        public void MoveTextEnd(bool shift) { m_CaretPosition = m_Text.Length; m_AllSelected = false; }
 
         public override void OnSelect(BaseEventData eventData)
         {
@@ -125,7 +156,7 @@ namespace UnityEngine.UI
             base.OnDisable();
         }
 
-        // Consumes the characters typed this frame.
+        // Consumes the characters typed this frame; Enter submits a single-line field.
         private void LateUpdate()
         {
             if (!m_Focused || readOnly) return;
@@ -133,10 +164,19 @@ namespace UnityEngine.UI
             if (string.IsNullOrEmpty(typed)) return;
             string edited = m_Text;
             int caret = m_CaretPosition;
+            if (m_AllSelected && typed[0] != '\n' && typed[0] != '\r' && typed[0] != (char)27)
+            {
+                // the selection goes: replaced by a character, or deleted by backspace
+                edited = "";
+                caret = 0;
+                if (typed[0] == '\b') typed = typed.Substring(1);
+            }
+            m_AllSelected = false;
             TextEditing.Result result = TextEditing.Apply(ref edited, ref caret, typed, characterLimit, lineType == LineType.MultiLineNewline,
                 (t, i, c) => onValidateInput != null ? onValidateInput(t, i, c) : TextEditing.Validate((int)contentType, t, i, c));
             SetText(edited, true);
             m_CaretPosition = Mathf.Clamp(caret, 0, m_Text.Length);
+            if (result == TextEditing.Result.Submit) Submitted();
             if (result != TextEditing.Result.None) DeactivateInputField();
         }
     }

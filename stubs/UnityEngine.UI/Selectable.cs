@@ -164,23 +164,21 @@ namespace UnityEngine.UI
         public float minValue
         {
             get { return m_MinValue; }
-            set
-            {
-                if (m_MinValue == value) return;
-                m_MinValue = value;
-                Set(m_Value, true);
-            }
+            set { SetLimit(ref m_MinValue, value); }
         }
 
         public float maxValue
         {
             get { return m_MaxValue; }
-            set
-            {
-                if (m_MaxValue == value) return;
-                m_MaxValue = value;
-                Set(m_Value, true);
-            }
+            set { SetLimit(ref m_MaxValue, value); }
+        }
+
+        // A changed limit clamps the value again.
+        private void SetLimit(ref float limit, float value)
+        {
+            if (limit == value) return;
+            limit = value;
+            Set(m_Value, true);
         }
 
         public bool wholeNumbers

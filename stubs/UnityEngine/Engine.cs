@@ -295,39 +295,15 @@ namespace UnityEngine
                 EnsureComponent(go, req.m_Type2);
             }
 
-            Component component;
-            GameObject previousOwner = s_pendingOwner;
-            s_pendingOwner = go;
-            try
-            {
-                component = (Component)Activator.CreateInstance(type, true);
-            }
-            catch (TargetInvocationException e)
-            {
-                Debug.LogException(e.InnerException ?? e, go);
-                return null;
-            }
-            finally
-            {
-                s_pendingOwner = previousOwner;
-            }
-            component.m_gameObject = go;
-            go.m_components.Add(component);
+            Component component = CreateBare(go, type);
+            if (component == null) return null;
             MonoBehaviour mb = component as MonoBehaviour;
-            if (mb != null)
-            {
-                if (!go.m_isAsset)
-                {
-                    s_behaviours.Add(mb);
-                    s_orderDirty = true;
-                }
-                PrefabFiller.Fill(mb);
-            }
+            if (mb != null) PrefabFiller.Fill(mb);
             if (go.activeInHierarchy && !component.m_destroyed) AwakeAndEnable(component);
             return component;
         }
 
-        // A component for a clone: constructed and registered, no prefab filling, no Awake yet.
+        // A component constructed and registered, no prefab filling, no Awake yet (for a clone, and the first step of AddComponent).
         internal static Component CreateBare(GameObject go, Type type)
         {
             Component component;
