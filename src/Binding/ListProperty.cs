@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Binding
 {
@@ -214,20 +215,8 @@ namespace Binding
             if (m_items.Count < 2)
                 return;
 
-            // stable, so elements with equal sort keep their order
-            List<BaseListElementData> sorted = new List<BaseListElementData>(m_items);
-            for (int i = 1; i < sorted.Count; i++)
-            {
-                BaseListElementData current = sorted[i];
-                int j = i - 1;
-                while (j >= 0 && sorted[j].CompareTo(current) > 0)
-                {
-                    sorted[j + 1] = sorted[j];
-                    j--;
-                }
-                sorted[j + 1] = current;
-            }
-
+            // OrderBy is stable, so elements with equal sort keep their order
+            List<BaseListElementData> sorted = m_items.OrderBy(x => x).ToList();
             m_items.Clear();
             m_items.AddRange(sorted);
             OnValueChanged?.Invoke();

@@ -62,13 +62,7 @@ namespace Binding.Components
 
         public BaseContext GetParentBaseContext()
         {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                BaseContext context = t.GetComponent<BaseContext>();
-                if (context != null)
-                    return context;
-            }
-            return null;
+            return GetComponentInParent<BaseContext>(true);
         }
 
         // The glyph of a bound key or axis. The game ships no glyph images, so views show the element's name instead.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using TrackLayout.Behaviours;
 using UnityEngine;
 
 namespace TrackLayout.Data
@@ -26,7 +27,7 @@ namespace TrackLayout.Data
             {
                 if (m_data == null)
                 {
-                    string path = string.IsNullOrEmpty(layout) ? "Tracks/" + scene : layout;
+                    string path = string.IsNullOrEmpty(layout) ? TrackLayoutController.LayoutsFolder + scene : layout;
                     TextAsset asset = Resources.Load<TextAsset>(path);
                     if (asset != null)
                         m_data = JsonUtility.FromJson<TrackLayoutData>(asset.text);
