@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace VinylSystem
@@ -33,6 +34,24 @@ namespace VinylSystem
             var copy = (VinylLayer)MemberwiseClone();
             copy.colors = colors != null ? (Color[])colors.Clone() : new Color[0];
             return copy;
+        }
+
+        // Copies of the layers (null entries left out).
+        public static List<VinylLayer> CopyAll(IEnumerable<VinylLayer> layers)
+        {
+            var result = new List<VinylLayer>();
+            if (layers == null)
+            {
+                return result;
+            }
+            foreach (VinylLayer layer in layers)
+            {
+                if (layer != null)
+                {
+                    result.Add(layer.Copy());
+                }
+            }
+            return result;
         }
     }
 }

@@ -20,15 +20,11 @@ namespace VinylSystem
         // The layers shown on the car model (a copy).
         public List<VinylLayer> GetLivery(CarModel model)
         {
-            var result = new List<VinylLayer>();
             if (model != null && m_liveries.TryGetValue(model, out List<VinylLayer> layers))
             {
-                foreach (VinylLayer layer in layers)
-                {
-                    result.Add(layer.Copy());
-                }
+                return VinylLayer.CopyAll(layers);
             }
-            return result;
+            return new List<VinylLayer>();
         }
 
         public void SetLivery(CarModel model, IEnumerable<VinylLayer> layers)
@@ -38,18 +34,7 @@ namespace VinylSystem
                 return;
             }
             PruneDestroyed();
-            var copy = new List<VinylLayer>();
-            if (layers != null)
-            {
-                foreach (VinylLayer layer in layers)
-                {
-                    if (layer != null)
-                    {
-                        copy.Add(layer.Copy());
-                    }
-                }
-            }
-            m_liveries[model] = copy;
+            m_liveries[model] = VinylLayer.CopyAll(layers);
         }
 
         public static Texture2D LoadPreviewTexture(string path)

@@ -67,17 +67,7 @@ namespace VinylSystem
         {
             editingLayer = null;
             m_layers.Clear();
-            if (layers == null)
-            {
-                return;
-            }
-            foreach (VinylLayer layer in layers)
-            {
-                if (layer != null)
-                {
-                    m_layers.Add(layer.Copy());
-                }
-            }
+            m_layers.AddRange(VinylLayer.CopyAll(layers));
         }
 
         public void RemoveAllLayers()
@@ -89,12 +79,7 @@ namespace VinylSystem
         // Copies of the livery's layers.
         public List<VinylLayer> CopyLayers()
         {
-            var result = new List<VinylLayer>();
-            foreach (VinylLayer layer in m_layers)
-            {
-                result.Add(layer.Copy());
-            }
-            return result;
+            return VinylLayer.CopyAll(m_layers);
         }
 
         #endregion
