@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace GameInput
@@ -72,8 +71,8 @@ namespace GameInput
 
             public bool IsBinding(string elementName)
             {
-                return string.Equals(elementName, NameBinding, StringComparison.OrdinalIgnoreCase)
-                    || string.Equals(elementName, AltNameBinding, StringComparison.OrdinalIgnoreCase);
+                return InputManager.CompareControlElementName(elementName, NameBinding)
+                    || InputManager.CompareControlElementName(elementName, AltNameBinding);
             }
         }
     }

@@ -395,10 +395,5 @@ namespace GameOverlay
         {
             return new CSteamID(id.uid);
         }
-
-        internal bool isSteamReady
-        {
-            get { return m_initialized; }
-        }
     }
 }

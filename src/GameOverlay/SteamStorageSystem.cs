@@ -14,7 +14,7 @@ namespace GameOverlay
 
         public bool IsRemoteSupported()
         {
-            return m_overlay.isSteamReady &&
+            return !m_overlay.isShut &&
                    SteamRemoteStorage.IsCloudEnabledForAccount() &&
                    SteamRemoteStorage.IsCloudEnabledForApp();
         }
