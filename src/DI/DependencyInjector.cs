@@ -60,12 +60,6 @@ namespace DI
             m_instances[type] = instance;
         }
 
-        public static bool IsRegistered(Type type)
-        {
-            object instance;
-            return TryGetRegistered(type, out instance);
-        }
-
         public static void Clear()
         {
             m_instances.Clear();

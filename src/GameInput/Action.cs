@@ -98,13 +98,13 @@ namespace GameInput
                 case ActionType.Turn:
                     return new Action(type, ActionValueType.Dual, SteeringCurve);
                 case ActionType.Accelerate:
-                    return new Action(type, ActionValueType.Single, v => PedalCurve(v, InputManager.settings.Params.accLinearity));
+                    return new Action(type, ActionValueType.Single, v => Shape(v, InputManager.settings.Params.accLinearity));
                 case ActionType.Brake:
-                    return new Action(type, ActionValueType.Single, v => PedalCurve(v, InputManager.settings.Params.brakeLinearity));
+                    return new Action(type, ActionValueType.Single, v => Shape(v, InputManager.settings.Params.brakeLinearity));
                 case ActionType.Clutch:
-                    return new Action(type, ActionValueType.Single, v => PedalCurve(v, InputManager.settings.Params.clutchLinearity));
+                    return new Action(type, ActionValueType.Single, v => Shape(v, InputManager.settings.Params.clutchLinearity));
                 case ActionType.HandBrake:
-                    return new Action(type, ActionValueType.Single, v => PedalCurve(v, InputManager.settings.Params.handbrakeLinearity));
+                    return new Action(type, ActionValueType.Single, v => Shape(v, InputManager.settings.Params.handbrakeLinearity));
                 default:
                     return new Action(type);
             }
@@ -115,11 +115,6 @@ namespace GameInput
         {
             float power = 1f + 2f * (1f - Mathf.Clamp01(linearity));
             return Mathf.Pow(Mathf.Clamp01(magnitude), power);
-        }
-
-        private static float PedalCurve(float value, float linearity)
-        {
-            return Shape(value, linearity);
         }
 
         private static float SteeringCurve(float value)

@@ -13,7 +13,6 @@ namespace GameOverlay
     public partial class SteamOverlay : IGameOverlay
     {
         private bool m_initialized;
-        private bool m_servicesCreated;
         private SteamPlayer m_player;
         private readonly List<SteamFriend> m_friends = new List<SteamFriend>();
         private readonly Dictionary<PlayerId, string> m_userNames = new Dictionary<PlayerId, string>();
@@ -52,12 +51,6 @@ namespace GameOverlay
 
         private void CreateServices()
         {
-            if (m_servicesCreated)
-            {
-                return;
-            }
-            m_servicesCreated = true;
-
             m_personaStateChanged = Callback<PersonaStateChange_t>.Create(OnPersonaStateChanged);
             m_overlayActivated = Callback<GameOverlayActivated_t>.Create(OnOverlayActivated);
 
@@ -104,7 +97,6 @@ namespace GameOverlay
 
             m_personaStateChanged.Dispose();
             m_overlayActivated.Dispose();
-            m_servicesCreated = false;
             m_systemOverlayShowed = false;
             m_nameRequests.Clear();
             steamSubscribtionManager = new SteamSubscribtionManager();

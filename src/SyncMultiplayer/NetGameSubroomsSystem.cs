@@ -260,10 +260,11 @@ namespace SyncMultiplayer
             var state = raceState;
             GhostPlayer ghost = state != null ? state.ghostPlayer : null;
             GhostRecorder recorder = state != null ? state.ghostRecorder : null;
-            if (ghost != null && recorder != null && !room.PrepareStartRace(ghost, recorder))
-                room.PrepareStartRace(ghost, recorder);
-            else if (ghost == null || recorder == null)
+            // PrepareStartRace is false when a one-player tandem has no saved ghost: it turns to recording one, asked again
+            if (ghost == null || recorder == null)
                 DrawPositions(room);
+            else if (!room.PrepareStartRace(ghost, recorder))
+                room.PrepareStartRace(ghost, recorder);
             // the leader is the last of the start order (SubroomInfo: "creator leads" puts the creator last, a ghost
             // lead is the invalid id after the player)
             room.tandemLeadId = room.tandemState != TandemState.None && room.positions.Count > 0 ? room.positions[room.positions.Count - 1] : PlayerId.Invalid;
@@ -316,8 +317,7 @@ namespace SyncMultiplayer
             m_released = false;
             m_localFinished = false;
             room.disqualifyReason = DisqualifyReason.Unknown;
-            if (room.state != SubroomState.Init)
-                room.state = SubroomState.Init;
+            room.state = SubroomState.Init;
 
             foreach (var player in m_game.Players)
                 player.isInMyRoom = player.IsLocal || room.positions.Contains(player.PlayerId);
@@ -416,9 +416,7 @@ namespace SyncMultiplayer
             if (!final)
             {
                 // a tandem's second run: the creator launches it, the others wait for that
-                m_placedLaunch = -1f;
-                m_released = false;
-                m_localFinished = false;
+                ResetLocalRun();
                 if (IsMine(room))
                     Launch(room);
                 else
@@ -513,9 +511,7 @@ namespace SyncMultiplayer
             m_collisions.MovePlayerToColliderGroup("", local);
             foreach (var player in m_game.Players)
                 player.isInMyRoom = player.IsLocal;
-            m_placedLaunch = -1f;
-            m_released = false;
-            m_localFinished = false;
+            ResetLocalRun();
             if (!placed)
                 return;
 
@@ -538,6 +534,11 @@ namespace SyncMultiplayer
             foreach (var room in m_rooms.ToArray())
                 RemoveRoom(room);
             m_rooms.Clear();
+            ResetLocalRun();
+        }
+
+        private void ResetLocalRun()
+        {
             m_placedLaunch = -1f;
             m_released = false;
             m_localFinished = false;

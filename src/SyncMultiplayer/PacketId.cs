@@ -1,14 +1,13 @@
 namespace SyncMultiplayer
 {
-    // Key "0" of every room packet. Subroom, DataSync and PlayersList are for the sub-room, data-sync and players-list systems.
+    // Key "0" of every room packet. Subroom and DataSync are for the sub-room and data-sync systems.
     public enum PacketId : byte
     {
         Controls = 1,
         KeepAlive = 2,
         Matchmaking = 3,
         Subroom = 4,
-        DataSync = 5,
-        PlayersList = 6
+        DataSync = 5
     }
 
     public delegate void PacketHandleDelegate(NetworkPlayer sender, SmartfoxDataPackage data);

@@ -16,11 +16,6 @@ namespace Utils
                 Start();
         }
 
-        public bool running
-        {
-            get { return m_running; }
-        }
-
         public bool paused
         {
             get { return m_paused; }

@@ -50,11 +50,6 @@ namespace LocalCaching.Manager
             return new List<CarProfileProxy>(profiles);
         }
 
-        public static void Clear()
-        {
-            s_cache.Clear();
-        }
-
         private static CarProfileProxy Measure(PlayerCarFactory factory, int carId, PlayerCarProfile setup)
         {
             var proxy = new CarProfileProxy
