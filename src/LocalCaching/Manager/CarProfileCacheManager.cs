@@ -107,11 +107,12 @@ namespace LocalCaching.Manager
                 {
                     continue;
                 }
-                var names = new List<string>(prefs.carSettings.GetProfileInfo(setup.id).values.Keys);
+                var values = prefs.carSettings.GetProfileInfo(setup.id).values;
+                var names = new List<string>(values.Keys);
                 names.Sort(System.StringComparer.Ordinal);
                 foreach (string name in names)
                 {
-                    key.Append(name).Append('=').Append(prefs.carSettings.GetProfileInfo(setup.id).values[name].ToString("R", CultureInfo.InvariantCulture)).Append(',');
+                    key.Append(name).Append('=').Append(values[name].ToString("R", CultureInfo.InvariantCulture)).Append(',');
                 }
                 key.Append(';');
             }
