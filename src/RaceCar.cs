@@ -53,7 +53,7 @@ public class RaceCar : BaseCar
         get
         {
             if (m_positionOnSpline == null)
-                m_positionOnSpline = GetOrAddPositionOnSpline();
+                m_positionOnSpline = gameObject.GetOrAddComponent<PositionOnSpline>();
             return m_positionOnSpline;
         }
     }
@@ -111,15 +111,7 @@ public class RaceCar : BaseCar
     {
         m_groundDetector = new GroundDetector(this);
         if (m_positionOnSpline == null)
-            m_positionOnSpline = GetOrAddPositionOnSpline();
-    }
-
-    private PositionOnSpline GetOrAddPositionOnSpline()
-    {
-        var pos = GetComponent<PositionOnSpline>();
-        if (pos == null)
-            pos = gameObject.AddComponent<PositionOnSpline>();
-        return pos;
+            m_positionOnSpline = gameObject.GetOrAddComponent<PositionOnSpline>();
     }
 
     protected virtual void FixedUpdate()

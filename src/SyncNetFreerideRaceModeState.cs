@@ -200,13 +200,9 @@ public class SyncNetFreerideRaceModeState : NetworkRaceState
     private void EnsureGhosts()
     {
         if (ghostPlayer == null)
-            ghostPlayer = gameObject.GetComponent<GhostPlayer>();
-        if (ghostPlayer == null)
-            ghostPlayer = gameObject.AddComponent<GhostPlayer>();
+            ghostPlayer = gameObject.GetOrAddComponent<GhostPlayer>();
         if (ghostRecorder == null)
-            ghostRecorder = gameObject.GetComponent<GhostRecorder>();
-        if (ghostRecorder == null)
-            ghostRecorder = gameObject.AddComponent<GhostRecorder>();
+            ghostRecorder = gameObject.GetOrAddComponent<GhostRecorder>();
     }
 
     // --- the session's end ---

@@ -132,7 +132,7 @@ public class XDSRaceModeState : BaseRaceModeState
             m_info = m_hud != null ? m_hud.GetComponentInChildren<UIXDSInfoContext>(true) : UIXDSInfoContext.instance;
         if (m_judge == null)
         {
-            m_judge = userCar.GetComponent<DriftControllerXDS>() ?? userCar.gameObject.AddComponent<DriftControllerXDS>();
+            m_judge = userCar.gameObject.GetOrAddComponent<DriftControllerXDS>();
             m_info.Init(m_judge);
             m_judge.onRaceDisqualify += OnDisqualified;
         }
