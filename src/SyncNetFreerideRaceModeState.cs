@@ -176,16 +176,7 @@ public class SyncNetFreerideRaceModeState : NetworkRaceState
     {
         float? lap = checkpointManager != null && userCar != null ? checkpointManager.GetCurrentLapTime(userCar) : null;
         m_penaltyGrowing = lap.HasValue && !m_finishedLapTime.HasValue && userCar.offRoad;
-        if (m_penaltyGrowing)
-        {
-            if (m_lastOffRoadTime >= 0f)
-                m_penalty += (lap.Value - m_lastOffRoadTime) * TimeAttackRaceModeState.OffRoadPenaltyPerSecond;
-            m_lastOffRoadTime = lap.Value;
-        }
-        else
-        {
-            m_lastOffRoadTime = -1f;
-        }
+        TimeAttackRaceModeState.GrowOffRoadPenalty(m_penaltyGrowing, lap.GetValueOrDefault(), ref m_penalty, ref m_lastOffRoadTime);
     }
 
     private bool IsDriving()

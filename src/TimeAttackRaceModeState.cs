@@ -73,20 +73,25 @@ public class TimeAttackRaceModeState : BaseRaceModeState
         float? time = RaceTime();
         bool running = time.HasValue && !checkpointManager.IsFinished(userCar);
         isPenaltyGrowing = running && userCar.offRoad;
-        if (isPenaltyGrowing)
-        {
-            if (m_lastOffRoadTime >= 0f)
-                m_penalty += (time.Value - m_lastOffRoadTime) * OffRoadPenaltyPerSecond;
-            m_lastOffRoadTime = time.Value;
-        }
-        else
-        {
-            m_lastOffRoadTime = -1f;
-        }
+        GrowOffRoadPenalty(isPenaltyGrowing, time.GetValueOrDefault(), ref m_penalty, ref m_lastOffRoadTime);
 
         float? left = timeLeft;
         if (running && left.HasValue && left.Value <= 0f)
             EndRace(true, true);
+    }
+
+    // While off the road (offRoad) the penalty grows by the run time passed since the last step off it; time is the
+    // run's clock, lastOffRoadTime its value at that step (-1 while on the road).
+    public static void GrowOffRoadPenalty(bool offRoad, float time, ref float penalty, ref float lastOffRoadTime)
+    {
+        if (!offRoad)
+        {
+            lastOffRoadTime = -1f;
+            return;
+        }
+        if (lastOffRoadTime >= 0f)
+            penalty += (time - lastOffRoadTime) * OffRoadPenaltyPerSecond;
+        lastOffRoadTime = time;
     }
 
     protected override void OnLapCompleted(RaceCar car, int lap, float lapTime, bool personalBest, bool absoluteBest)
