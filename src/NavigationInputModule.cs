@@ -22,12 +22,8 @@ public class NavigationInputModule : MonoBehaviour
     {
         get
         {
-            if (s_instance == null)
-            {
-                s_instance = FindObjectOfType<NavigationInputModule>();
-                if (s_instance == null)
-                    s_instance = new GameObject("NavigationInputModule").AddComponent<NavigationInputModule>();
-            }
+            if (existingInstance == null)
+                s_instance = new GameObject("NavigationInputModule").AddComponent<NavigationInputModule>();
             return s_instance;
         }
     }

@@ -49,25 +49,27 @@ public static class PrefabRecipes
     // Sets a serialized field (private ones too) the way a prefab holds its value.
     public static void SetField(object target, string field, object value)
     {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, InstanceFields);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return;
-            }
-        }
-        Debug.LogError("PrefabRecipes: no field " + field + " in " + target.GetType().Name);
+        FieldInfo f = FindField(target, field);
+        if (f != null)
+            f.SetValue(target, value);
+        else
+            Debug.LogError("PrefabRecipes: no field " + field + " in " + target.GetType().Name);
     }
 
     public static object GetField(object target, string field)
+    {
+        FieldInfo f = FindField(target, field);
+        return f != null ? f.GetValue(target) : null;
+    }
+
+    // The instance field of that name declared by the target's type or its nearest base type that has one.
+    private static FieldInfo FindField(object target, string field)
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {
             FieldInfo f = t.GetField(field, InstanceFields);
             if (f != null)
-                return f.GetValue(target);
+                return f;
         }
         return null;
     }
