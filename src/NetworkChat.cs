@@ -301,7 +301,6 @@ public static class NetworkChat
         ChsEnterRoomInfoDTO info = ChsEnterRoomInfoDTO.Parser.ParseFrom(answer.Content);
         node.token = answer.Token;
         node.roomName = room;
-        node.roomId = info.RoomId;
         node.isConnected = true;
         if (info.Token != null)
             m_client.SetUserData(info.Token);
@@ -326,7 +325,6 @@ public static class NetworkChat
         {
             node.isBusy = false;
             node.roomName = "";
-            node.roomId = "";
         });
     }
 

@@ -9,7 +9,6 @@ public class NetworkChatNode
     // The room the channel should be in ("" = none) and the one it is in.
     public string wantedRoom { get; internal set; }
     public string roomName { get; internal set; }
-    public string roomId { get; internal set; }
     public bool isConnected { get; internal set; }
 
     internal ByteString token;
@@ -21,7 +20,6 @@ public class NetworkChatNode
         this.channel = channel;
         wantedRoom = "";
         roomName = "";
-        roomId = "";
     }
 
     internal void Reset()
@@ -29,7 +27,6 @@ public class NetworkChatNode
         isConnected = false;
         isBusy = false;
         roomName = "";
-        roomId = "";
         token = null;
     }
 }

@@ -54,11 +54,11 @@ public class RaceTrack : MonoBehaviour
         return d;
     }
 
-    public bool IsOnRoad(Vector3 point, float margin = 0f)
+    public bool IsOnRoad(Vector3 point)
     {
         if (centerLine == null)
             return true;
         centerLine.ProjectPoint(point, out float _, out float side);
-        return Mathf.Abs(side) <= width * 0.5f + margin;
+        return Mathf.Abs(side) <= width * 0.5f;
     }
 }

@@ -14,10 +14,4 @@ public class Singleton<T> where T : class
             return m_instance;
         }
     }
-
-    // Drops the instance (the next access creates a new one).
-    public static void Reset()
-    {
-        m_instance = null;
-    }
 }

@@ -151,11 +151,6 @@ public static class States
             onAboutToLoadLevel();
     }
 
-    public static bool IsInStack(BaseState state)
-    {
-        return state != null && m_stack.Contains(state);
-    }
-
     // Per frame (StatesDriver): the current state's OnUpdate.
     public static void Update()
     {

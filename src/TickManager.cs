@@ -43,11 +43,6 @@ public class TickManager : MonoBehaviour
         m_ticks.RemoveAll(t => t.action == action);
     }
 
-    public static bool IsRegistered(string name)
-    {
-        return m_ticks.Exists(t => t.name == name);
-    }
-
     // Runs every registered action once.
     public static void TickAll()
     {

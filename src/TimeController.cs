@@ -79,11 +79,6 @@ public class TimeController : MonoBehaviour
         RemoveCoroutine(routine);
     }
 
-    public static bool IsRunning(IEnumerator routine)
-    {
-        return routine != null && m_instance != null && (m_instance.m_queued.Contains(routine) || m_instance.m_running.ContainsKey(routine));
-    }
-
     private static TimeController EnsureInstance()
     {
         if (m_instance == null)
