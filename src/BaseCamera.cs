@@ -39,7 +39,8 @@ public abstract class BaseCamera : MonoBehaviour
             point = found;
     }
 
-    private static Transform FindTagged(Transform root, string tag)
+    // root or the first of its children (inactive ones too) tagged tag
+    internal static Transform FindTagged(Transform root, string tag)
     {
         if (root.CompareTag(tag))
             return root;

@@ -210,13 +210,7 @@ public class BaseContext : MonoBehaviour
 
     private BaseContext GetParentContext()
     {
-        for (Transform t = transform.parent; t != null; t = t.parent)
-        {
-            BaseContext context = t.GetComponent<BaseContext>();
-            if (context != null)
-                return context;
-        }
-        return null;
+        return transform.parent != null ? transform.parent.GetComponentInParent<BaseContext>(true) : null;
     }
 
     private void InjectContextDependencies()

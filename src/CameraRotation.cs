@@ -122,7 +122,7 @@ public class CameraRotation : MonoBehaviour
     // Player input: turn by degrees (yaw, pitch); stops idling and animations.
     public void Rotate(float deltaDirection, float deltaElevation)
     {
-        MarkInput();
+        Stop();
         position.direction = Mathf.Repeat(position.direction + deltaDirection, 360f);
         position.elevation = Mathf.Clamp(position.elevation + deltaElevation, minElevation, maxElevation);
         ApplyTransform();
@@ -133,7 +133,7 @@ public class CameraRotation : MonoBehaviour
     {
         if (!useZoom)
             return;
-        MarkInput();
+        Stop();
         SetDistanceFromCenter(distanceFromCenter + delta);
     }
 
@@ -211,13 +211,6 @@ public class CameraRotation : MonoBehaviour
         m_animating = true;
         if (m_animDuration <= 0f)
             LateUpdate();
-    }
-
-    private void MarkInput()
-    {
-        m_animating = false;
-        m_idle = false;
-        m_lastInputTime = Time.unscaledTime;
     }
 
     private void ApplyTransform()

@@ -342,13 +342,8 @@ public class CameraSwitch : MonoBehaviour
     // The bumper view's point on the car (cars carry it; one without gets it on its front bumper).
     private static void EnsureBumperPoint(RaceCar car)
     {
-        if (car == null || car.carX == null)
+        if (car == null || car.carX == null || BaseCamera.FindTagged(car.transform, BumperPointTag) != null)
             return;
-        foreach (Transform t in car.GetComponentsInChildren<Transform>(true))
-        {
-            if (t.CompareTag(BumperPointTag))
-                return;
-        }
         Bounds b = car.carX.bodyBounds;
         GameObject point = new GameObject(BumperPointTag);
         point.tag = BumperPointTag;
