@@ -35,9 +35,6 @@ public class CARXFollowCamera : BaseCamera
 
     public IList<Transform> customPoints => m_customPoints;
 
-    // the point the camera stands at now
-    public Vector3 currentPoint { get; private set; }
-
     private void Awake()
     {
         m_mainCamera = Camera.main;
@@ -90,7 +87,6 @@ public class CARXFollowCamera : BaseCamera
                 PlaceAutoPoint(car);
             point = m_autoPoint;
         }
-        currentPoint = point;
 
         Vector3 look = carPos + Vector3.up * 0.5f - point;
         transform.position = point;
