@@ -1,27 +1,12 @@
-using UnityEngine;
-
 // Halloween event: drift the track collecting pumpkins (clipping points) against a timer; each pumpkin adds
 // seconds (more when touched). Pumpkins come back every lap; the race ends when the time runs out.
 public class HalloweenEventState : DriftRaceModeState
 {
-    public const string SettingsName = "HalloweenEventSettings";
-
-    private EventSettings m_eventSettings;
     private float m_bonusTime;
 
     public int pumpkinCount;
 
-    public EventSettings eventSettings
-    {
-        get
-        {
-            if (m_eventSettings == null)
-                m_eventSettings = Resources.Load<EventSettings>(SettingsName);
-            if (m_eventSettings == null)
-                m_eventSettings = ScriptableObject.CreateInstance<EventSettings>();
-            return m_eventSettings;
-        }
-    }
+    public EventSettings eventSettings => Singleton<GameplayEvents>.instance.eventSettings;
 
     public override RaceMode raceMode => RaceMode.HalloweenEvent;
 
