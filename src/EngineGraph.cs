@@ -23,7 +23,6 @@ public class EngineGraph : UnityEngine.UI.MaskableGraphic
         torquePoints.Clear();
         maxPower = 0f;
         maxTorque = 0f;
-        maxRpm = 0f;
         maxRpm = car != null ? car.engineRevLimiter : 0f;
         if (maxRpm <= 0f)
         {

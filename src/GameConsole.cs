@@ -96,11 +96,6 @@ public static class GameConsole
         m_commands[name] = new Command { name = name, action = action, flags = flags };
     }
 
-    public static bool HasCmd(string name)
-    {
-        return !string.IsNullOrEmpty(name) && m_commands.ContainsKey(name);
-    }
-
     // Runs a command line "name [args]": a command of that name runs with cmdArgs set; a value sets the cvar of
     // that name (a new cvar when nothing of that name exists); a cvar name alone prints its value.
     // hidden: keep the line out of the history and the echo.
@@ -134,14 +129,7 @@ public static class GameConsole
         if (command != null)
         {
             cmdArgs = args;
-            try
-            {
-                command.action.SafeCall();
-            }
-            catch (Exception e)
-            {
-                GameLog.Print(AlertLevel.Error, "Console", name + ": " + e.Message);
-            }
+            command.action.SafeCall();
         }
         else if (args.Length == 1)
         {

@@ -60,16 +60,6 @@ public class GameEvent<T> : BaseGameEvent
         get { return m_raised; }
     }
 
-    public T last
-    {
-        get { return m_last; }
-    }
-
-    public int subscribersCount
-    {
-        get { return m_subscriptions.Count; }
-    }
-
     public void Subscribe(GameEventFlag flag, GameEventHandler<T> handler)
     {
         if (handler == null)

@@ -30,11 +30,6 @@ public class GamePrefs
 
     public bool isReady { get; private set; }
 
-    public IEnumerable<BasePrefsModel> models
-    {
-        get { return m_models; }
-    }
-
     // Builds and loads the models in dependency order: each is created, loaded and post-loaded, then every
     // model is started. Models resolve GamePrefs and DB.BaseModel through DI while they are built.
     public IEnumerator InitCoroutine()

@@ -46,11 +46,6 @@ public class GarageCar3dViewContext : MonoBehaviour
         get { return m_shownLook; }
     }
 
-    public bool isVisible
-    {
-        get { return m_visible; }
-    }
-
     public event Action SelectedCarChangedEvent;
     public event Action CarViewLoadedEvent;
 

@@ -9,7 +9,6 @@ public class GhostRecorder : MonoBehaviour
 
     public GhostData data { get; private set; } = new GhostData();
     public bool isRecording { get; private set; }
-    public RaceCar source => m_source;
 
     public void SetRecordSource(RaceCar car)
     {
