@@ -26,11 +26,6 @@ public class GameHotkeyAttribute : Attribute
     // An override carrying its own attribute replaces the base method's; an override without one inherits it.
     public static IEnumerable<GameHotkeyAttribute> GetAttributes(MethodInfo method)
     {
-        foreach (Attribute attribute in Attribute.GetCustomAttributes(method, typeof(GameHotkeyAttribute), true))
-        {
-            GameHotkeyAttribute hotkey = attribute as GameHotkeyAttribute;
-            if (hotkey != null)
-                yield return hotkey;
-        }
+        return method.GetCustomAttributes<GameHotkeyAttribute>(true);
     }
 }

@@ -48,7 +48,6 @@ public class LoadRaceState : BaseGameState
     public TrackLayoutData currentTrackLayout { get; private set; }
     public StartArgs currentArgs => m_args;
     public RaceCar loadedCar { get; private set; }
-    public CheckpointManager loadedCheckpointManager { get; private set; }
 
     public static Type StateTypeFor(RaceMode mode)
     {
@@ -191,7 +190,7 @@ public class LoadRaceState : BaseGameState
     private void BuildRace()
     {
         var layout = TrackLayoutController.instance;
-        loadedCheckpointManager = layout.Build(m_args.configuration, m_args.raceMode);
+        CheckpointManager checkpointManager = layout.Build(m_args.configuration, m_args.raceMode);
         RaceHudFlow.PlaceCameraRig();
         loadedCar = m_keepCar ? null : SpawnPlayerCar();
 
@@ -199,7 +198,7 @@ public class LoadRaceState : BaseGameState
         if (next == null || next.GetType() != m_args.stateType)
             next = AddStateObject(m_args.stateType);
         if (next is BaseRaceState race)
-            race.SetRaceObjects(loadedCar, loadedCheckpointManager);
+            race.SetRaceObjects(loadedCar, checkpointManager);
 
         GameEvents.RaceLoaded();
         States.Change(m_args.stateType);
@@ -216,7 +215,7 @@ public class LoadRaceState : BaseGameState
             return null;
 
         int carId = prefs != null ? prefs.globals.lastCarId : -1;
-        if ((model == null || model.GetById<DB.Meta.PlayerCar>(carId) == null) && model != null)
+        if (model != null && model.GetById<DB.Meta.PlayerCar>(carId) == null)
         {
             var cars = model.QueryAll<DB.Meta.PlayerCar>();
             carId = cars.Count > 0 ? cars[0].id : carId;
