@@ -211,10 +211,17 @@ public abstract class BaseRaceModeState : BaseRaceState
         var award = new DetailedRaceAward();
         award.raceDriftPoints = currentDriftPoints;
         award.isOutOfTime = outOfTime;
-        float? total = checkpointManager != null && userCar != null ? checkpointManager.GetTotalTime(userCar, true) : null;
-        award.raceTimeSpent = total ?? 0f;
+        award.raceTimeSpent = RaceTime() ?? 0f;
         return award;
     }
+
+    // seconds since the car crossed the start line (null before the start)
+    protected float? RaceTime()
+    {
+        return checkpointManager != null && userCar != null ? checkpointManager.GetTotalTime(userCar, true) : null;
+    }
+
+    public virtual float? currentLapTime => checkpointManager != null && userCar != null ? checkpointManager.GetCurrentLapTime(userCar) : null;
 
     // coin factor of the player's car and account, as the result screen divides it back out
     protected int CoinsFactor()

@@ -17,17 +17,10 @@ public class DriftRaceModeState : BaseRaceModeState
         }
     }
 
-    public float? currentLapTime => checkpointManager != null && userCar != null ? checkpointManager.GetCurrentLapTime(userCar) : null;
-
     public override RaceMode raceMode => RaceMode.Drift;
 
     // seconds the race may take; 0 = no limit
     protected virtual float timeLimit => TrackLayout.Behaviours.TrackLayoutController.instance.GetData().driftTime;
-
-    protected float? RaceTime()
-    {
-        return checkpointManager != null && userCar != null ? checkpointManager.GetTotalTime(userCar, true) : null;
-    }
 
     protected override void UpdateRace()
     {

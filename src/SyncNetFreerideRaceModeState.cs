@@ -38,7 +38,7 @@ public class SyncNetFreerideRaceModeState : NetworkRaceState
 
     public ConfigurationManager configuration { get; private set; }
 
-    public float? currentLapTime
+    public override float? currentLapTime
     {
         get
         {

@@ -13,8 +13,6 @@ public class TimeAttackRaceModeState : BaseRaceModeState
 
     protected override bool scoresDrift => false;
 
-    public float? currentLapTime => checkpointManager != null && userCar != null ? checkpointManager.GetCurrentLapTime(userCar) : null;
-
     // penalty seconds so far (null before the start)
     public float? currentPenaltyTime => RaceTime().HasValue ? m_penalty : (float?)null;
 
@@ -55,11 +53,6 @@ public class TimeAttackRaceModeState : BaseRaceModeState
         m_penalty = 0f;
         isPenaltyGrowing = false;
         m_lastOffRoadTime = -1f;
-    }
-
-    private float? RaceTime()
-    {
-        return checkpointManager != null && userCar != null ? checkpointManager.GetTotalTime(userCar, true) : null;
     }
 
     private void OnCheckpointMissed(RaceCar car, Checkpoint checkpoint)
