@@ -127,7 +127,6 @@ namespace Game.Tests
 
         private void Restart()
         {
-            Engine.Reset();
             Host.StartScene.Reset(dataPath);
             BootChat();
         }

@@ -284,7 +284,6 @@ namespace Game.Tests
             // Back at the menu the saves held while in the garage are written; then a new start on the same save.
             Press(KeyCode.Escape);
             Assert.IsType<UIMainMenuContext>(top);
-            Engine.Reset();
             Host.StartScene.Reset(dataPath);
             Boot();
             Assert.Equal(18000, prefs.money.coins);

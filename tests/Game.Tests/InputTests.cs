@@ -119,7 +119,6 @@ namespace Game.Tests
             Assert.Equal("I", input.GetActionBinds(ActionType.Accelerate));
             Hold(KeyCode.I, false);
 
-            Engine.Reset();
             Host.StartScene.Reset(dataPath);
             File.WriteAllText(PlayerCfg(), "{\"devices\":{\"Keyboard#1\":{\"buttons\":[{\"bindType\"");
             Boot();
@@ -211,7 +210,6 @@ namespace Game.Tests
             Assert.IsType<UIMainMenuContext>(top);
 
             // Next launch: the cfg and the globals bring the values back; Reset on the screen restores the defaults.
-            Engine.Reset();
             Host.StartScene.Reset(dataPath);
             Boot();
             p = InputManager.settings.Params;

@@ -18,7 +18,6 @@ namespace Game.Tests
         // The game started again on the same save folder, as a new process would.
         private void Reboot()
         {
-            Engine.Reset();
             Host.StartScene.Reset(dataPath);
             Boot();
         }

@@ -160,7 +160,6 @@ namespace Game.Tests
             Engine.RunFrames(5);
             Top<UIPostCombatContext>().GotoGarage();
             Assert.True(Engine.RunUntil(() => States.current is GarageGUIState, 600));
-            Engine.Reset();
             Host.StartScene.Reset(dataPath);
             Boot();
             Assert.Equal(2, prefs.stats.driftRacesPlayed);
@@ -260,7 +259,6 @@ namespace Game.Tests
             // Time in game goes on from the saved total after the game quits and starts again.
             profile.OnClickClose();
             KeepAliveManager.Quit();
-            Engine.Reset();
             Host.StartScene.Reset(dataPath);
             Boot();
             Assert.InRange(prefs.stats.timeInGame, played + 10, played + 15);

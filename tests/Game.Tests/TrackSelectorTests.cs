@@ -230,7 +230,6 @@ namespace Game.Tests
 
             // Bought and saved: a new start finds it open, and the tile now starts the race.
             Press(KeyCode.Escape);
-            Engine.Reset();
             Host.StartScene.Reset(dataPath);
             Boot();
             Assert.False(prefs.locks.GetTrackLockState(10));
