@@ -38,7 +38,7 @@ namespace Game.Tests
             Assert.True(LookError() < 15f);
             // the dynamic camera: inertia moves the lens, speed twitches the focus
             Assert.NotEqual(Vector3.zero, Camera.main.transform.localPosition);
-            Assert.NotEqual(Vector3.zero, (Vector3)Raw(rig.currentCamera, "m_focusDelta"));
+            Assert.NotEqual(Vector3.zero, (Vector3)PrefabRecipes.GetField(rig.currentCamera, "m_focusDelta"));
 
             m_pad.SetAxis("Right Stick X", 1f);
             Engine.RunSeconds(0.5f);
@@ -92,8 +92,8 @@ namespace Game.Tests
             Press(KeyCode.Escape);
             RaceCar car = race.userCar;
             var map = Widget<UIHUDMiniMapContext>();
-            var root = (RectTransform)Raw(map, "m_root");
-            var items = (System.Collections.Generic.List<UIMinimapItem>)Raw(map, "m_iconsList");
+            var root = (RectTransform)PrefabRecipes.GetField(map, "m_root");
+            var items = (System.Collections.Generic.List<UIMinimapItem>)PrefabRecipes.GetField(map, "m_iconsList");
             Assert.Equal(race.checkpointManager.checkpoints.Count + 1, items.Count);
             Assert.Same(car.GetComponent<MinimapIcon>(), items[items.Count - 1].icon);
 
@@ -123,7 +123,7 @@ namespace Game.Tests
 
             // the mirror: a camera on the car looking back, rendering into a picture of the mirror's size
             var mirror = Widget<HUD.UIRearviewMirrorContext>();
-            var lens = (Camera)Raw(mirror, "m_camera");
+            var lens = (Camera)PrefabRecipes.GetField(mirror, "m_camera");
             Assert.True(lens.enabled);
             Assert.Same(car.transform, lens.transform.parent);
             Assert.True(lens.transform.localPosition.z < -car.lengthRear && lens.transform.localPosition.y > 0.5f);
@@ -262,7 +262,7 @@ namespace Game.Tests
             Engine.SetKey(KeyCode.RightArrow, false);
             Engine.RunFrames(2);
             Assert.Equal(held + 1f, ghost.time, 1);
-            ((Binding.FloatProperty)Raw(viewer, "m_progress")).value = 0.5f;
+            ((Binding.FloatProperty)PrefabRecipes.GetField(viewer, "m_progress")).value = 0.5f;
             Engine.RunFrames(2);
             Assert.Equal(ghost.startTime + ghost.duration * 0.5f, ghost.time, 2);
             run.Sample(ghost.time, out recorded, out Quaternion _, out Vector3 _);
@@ -275,15 +275,15 @@ namespace Game.Tests
             Engine.RunFrames(2);
             var photo = Top<UIPhotoModeContext>();
             var session = (CameraPhotoSession)CameraSwitch.instance.currentCamera;
-            ((Binding.FloatProperty)Raw(photo, "m_fov")).value = 0f;
-            ((Binding.FloatProperty)Raw(photo, "m_height")).value = 1f;
-            ((Binding.FloatProperty)Raw(photo, "m_tilt")).value = 0f;
+            ((Binding.FloatProperty)PrefabRecipes.GetField(photo, "m_fov")).value = 0f;
+            ((Binding.FloatProperty)PrefabRecipes.GetField(photo, "m_height")).value = 1f;
+            ((Binding.FloatProperty)PrefabRecipes.GetField(photo, "m_tilt")).value = 0f;
             Assert.Equal(new[] { 20f, 1f, -30f }, new[] { Camera.main.fieldOfView, session.height, session.tilt });
             photo.NavNextPage();
             Assert.Equal(CameraPhotoSession.PhotoSessionCameraTarget.FrontLeft, session.currentTarget);
             Assert.Equal("FRONT LEFT", Value(photo, "m_targetName"));
             photo.SwitchPositionLogo();
-            var logos = ((Canvas)Raw(photo, "m_logoOverlayCanvasInstance")).GetComponentsInChildren<UnityEngine.UI.Graphic>(false);
+            var logos = ((Canvas)PrefabRecipes.GetField(photo, "m_logoOverlayCanvasInstance")).GetComponentsInChildren<UnityEngine.UI.Graphic>(false);
             Assert.Single(logos);
             Assert.Equal("LogoTopRight", logos[0].name);
             int renders = Camera.main.renderCount;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using chats;
 using DI;
 using GameOverlay;
@@ -133,7 +132,7 @@ namespace Game.Tests
 
         private static T Part<T>(string field)
         {
-            return (T)typeof(UIChatContext).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UICommon.chat);
+            return (T)PrefabRecipes.GetField(UICommon.chat, field);
         }
 
         private static TMPOutput output

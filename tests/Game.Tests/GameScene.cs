@@ -57,6 +57,13 @@ namespace Game.Tests
             Engine.RunFrames(frames);
         }
 
+        // The value of the bound property a field of the target holds (private fields and base classes' too).
+        protected static object Value(object target, string field)
+        {
+            object property = PrefabRecipes.GetField(target, field);
+            return property.GetType().GetProperty("value").GetValue(property);
+        }
+
         // Clicks the button of the dialog on top that carries this text.
         protected static void Answer(string button)
         {

@@ -52,24 +52,6 @@ namespace Game.Tests
         {
             return UnityEngine.Object.FindObjectOfType<T>();
         }
-
-        protected static object Raw(object target, string field)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                if (f != null)
-                    return f.GetValue(target);
-            }
-            throw new ArgumentException(field);
-        }
-
-        // a bound property's value
-        protected static object Value(object target, string field)
-        {
-            object v = Raw(target, field);
-            return v.GetType().GetProperty("value").GetValue(v);
-        }
     }
 
     public class HudTests : HudRaceScene
@@ -330,7 +312,7 @@ namespace Game.Tests
             toasts.Add("Waiting for the host", Color.white, () => waiting);
             for (int i = 0; i < 10; i++)
                 toasts.Add("Toast " + i, Color.white);
-            var list = (Binding.ListProperty)Raw(toasts, "m_list");
+            var list = (Binding.ListProperty)PrefabRecipes.GetField(toasts, "m_list");
             Assert.Equal(10, list.count);
             Engine.RunSeconds(9f);
             Assert.Equal(0, list.count);

@@ -68,16 +68,8 @@ namespace Game.Tests
         // The values of one bound property of each row of a screen's bound list (what the host prints of it).
         protected static List<object> BoundList(object screen, string listField, string itemField)
         {
-            const BindingFlags Fields = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-            var list = (Binding.ListProperty)screen.GetType().GetField(listField, Fields).GetValue(screen);
-            return list.value.Select(item => item.GetType().GetField(itemField, Fields).GetValue(item))
-                .Select(property => property.GetType().GetProperty("value").GetValue(property)).ToList();
-        }
-
-        protected static object Bound(object screen, string field)
-        {
-            object property = screen.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(screen);
-            return property.GetType().GetProperty("value").GetValue(property);
+            var list = (Binding.ListProperty)PrefabRecipes.GetField(screen, listField);
+            return list.value.Select(item => Value(item, itemField)).ToList();
         }
 
         protected static NetworkGame game

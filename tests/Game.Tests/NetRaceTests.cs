@@ -298,7 +298,7 @@ namespace Game.Tests
             Assert.True(RunUntil(() => Time.unscaledTime > room.launchTime + 0.1f));
             Assert.False(PlayerCarControl.instance.isBlocked);
             Engine.RunFrames(2);
-            Assert.Equal((true, "Challenge", 3), (Bound(hud, "m_inSubroom"), Bound(hud, "m_subroomMode"), BoundList(hud, "m_roomPlayers", "m_name").Count));
+            Assert.Equal((true, "Challenge", 3), (Value(hud, "m_inSubroom"), Value(hud, "m_subroomMode"), BoundList(hud, "m_roomPlayers", "m_name").Count));
 
             // Bob's run gives 5000 points, Carol is disqualified; the player's time runs out with none
             SendResult(bob, room.id, new SubroomInfoRaceResult(5000, true));
@@ -390,7 +390,7 @@ namespace Game.Tests
                 Assert.True(RunUntil(() => room.state == SubroomState.Init && Time.unscaledTime > room.launchTime, 20), "run " + run + " did not start");
                 string leader = run == 1 ? "Player" : "Bob";
                 Assert.Equal(run == 1 ? game.LocalPlayer.PlayerId : bob.id, room.tandemLeadId);
-                Assert.StartsWith(leader, (string)Bound(hud, "m_leftName"));
+                Assert.StartsWith(leader, (string)Value(hud, "m_leftName"));
                 for (int i = 0; i < 600 && state.checkpointManager.GetForwardDistanceFromStart(car) < 55f; i++)
                     FollowLine(pad, car, 100f);
                 pad.SetAxis("Left Stick X", 0.5f);
@@ -431,7 +431,7 @@ namespace Game.Tests
         // A row of the competition screen (its arrow buttons call Next and Prev).
         private static Binding.Elements.SwitcherListElementData<T> Switcher<T>(UICreateCompetitionContext screen)
         {
-            var rows = (Binding.ListProperty)typeof(UICreateCompetitionContext).GetField("m_settings", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(screen);
+            var rows = (Binding.ListProperty)PrefabRecipes.GetField(screen, "m_settings");
             return rows.value.OfType<Binding.Elements.SwitcherListElementData<T>>().First();
         }
 
@@ -629,7 +629,7 @@ namespace Game.Tests
             SendCar(carol, here + new Vector3(0f, 0f, 40f), Vector3.zero, clock.GetModelFixedTime() + 0.1f, 1, new[] { 700, 700, 100, 700 });
             Assert.True(RunUntil(() => game.Players.All(p => p.userCar != null)));
             var hud = (UIRaceNetworkModeContext)top;
-            Assert.Equal(3, Bound(hud, "m_playersCount"));
+            Assert.Equal(3, Value(hud, "m_playersCount"));
 
             // Tab: the room's players by points, with their ping
             Press(KeyCode.Tab);
@@ -652,7 +652,7 @@ namespace Game.Tests
             Engine.RunFrames(2);
             Assert.IsType<UIWatchPlayerContext>(top);
             Assert.Same(game.FindPlayer(bob.id).userCar, CameraSwitch.instance.GetCar());
-            var panel = (UIMultiplayerButtonsPanel)typeof(UIRaceNetworkModeContext).GetField("m_buttonsPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hud);
+            var panel = (UIMultiplayerButtonsPanel)PrefabRecipes.GetField(hud, "m_buttonsPanel");
             Assert.False(panel.gameObject.activeSelf);
             Press(KeyCode.RightArrow);
             Assert.Same(game.FindPlayer(carol.id).userCar, CameraSwitch.instance.GetCar());
@@ -667,11 +667,11 @@ namespace Game.Tests
             GamePrefs prefs = DependencyInjector.Resolve<GamePrefs>();
             prefs.globals.showMinimap = true;
             hud.ToggleButtonsPanel();
-            Assert.Equal(0, Bound(panel, "m_mode"));
+            Assert.Equal(0, Value(panel, "m_mode"));
             hud.ToggleButtonsPanel();
-            Assert.Equal(1, Bound(panel, "m_mode"));
+            Assert.Equal(1, Value(panel, "m_mode"));
             prefs.globals.showMinimap = false;
-            Assert.Equal(3, Bound(panel, "m_mode"));
+            Assert.Equal(3, Value(panel, "m_mode"));
 
             // the session's idle time: what passes 10 s without driving counts
             Drive(0.5f);

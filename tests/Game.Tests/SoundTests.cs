@@ -183,7 +183,7 @@ namespace Game.Tests
 
             // tyre smoke in the car's colour, while the rear tyres slide
             var tyres = car.GetComponent<TyreSmoke>();
-            ParticleSystem[] smoke = (ParticleSystem[])Raw(tyres, "m_particles");
+            ParticleSystem[] smoke = (ParticleSystem[])PrefabRecipes.GetField(tyres, "m_particles");
             Assert.Equal(Color.red, smoke[0].main.startColor.color);
             Assert.Equal(0f, tyres.emission);
             m_pad.SetButton("A", true);
@@ -195,7 +195,7 @@ namespace Game.Tests
             Assert.Same(smoke[0], smoke[1]);
             int users = SmokeUsers(smoke[0]);
             RaceCar other = DependencyInjector.Resolve<PlayerCarFactory>().CreateRaceCar(2, 21, null);
-            Assert.Same(smoke[0], ((ParticleSystem[])Raw(other.GetComponent<TyreSmoke>(), "m_particles"))[0]);
+            Assert.Same(smoke[0], ((ParticleSystem[])PrefabRecipes.GetField(other.GetComponent<TyreSmoke>(), "m_particles"))[0]);
             Assert.Equal(users + 2, SmokeUsers(smoke[0]));
             UnityEngine.Object.Destroy(other.gameObject);
             Engine.RunFrames(1);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using DI;
 using GameOverlay;
 using Servers;
@@ -51,13 +50,6 @@ namespace Game.Tests
             Boot();
             Assert.True(RunUntil(() => subscriptions.state.isValid != SteamSubscribtionManager.DataState.Unknown));
             Engine.RunFrames(5);
-        }
-
-        // What a bound property of a view shows.
-        private static object Shown(object view, string field)
-        {
-            object property = view.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(view);
-            return property.GetType().GetProperty("value").GetValue(property);
         }
 
         private static void Click(string button)
@@ -162,7 +154,7 @@ namespace Game.Tests
             var screen = owner.Get<UISubscriptionContext>();
             Assert.True(screen.isActive);
             UISubscriptionCard[] cards = screen.GetComponentsInChildren<UISubscriptionCard>();
-            Assert.Equal(new object[] { "4.99 USD", "12.99 USD", "39.99 USD" }, cards.Select(c => Shown(c, "m_price")));
+            Assert.Equal(new object[] { "4.99 USD", "12.99 USD", "39.99 USD" }, cards.Select(c => Value(c, "m_price")));
             Assert.All(cards, c => Assert.False(c.active));
 
             screen.NavRight();
@@ -194,9 +186,9 @@ namespace Game.Tests
             UISubscriptionCard[] cards = screen.GetComponentsInChildren<UISubscriptionCard>();
             Assert.Equal(new[] { false, true, false }, cards.Select(c => c.active));
             string end = System.DateTime.Today.AddDays(90).ToShortDateString();
-            Assert.Equal(end, Shown(cards[1], "m_nextDebitedData"));
-            Assert.Equal("90 " + LocalizationKeys.time_days.Localized(), Shown(cards[1], "m_timeOut"));
-            Assert.InRange((float)Shown(cards[1], "m_progress"), 0.98f, 1f);
+            Assert.Equal(end, Value(cards[1], "m_nextDebitedData"));
+            Assert.Equal("90 " + LocalizationKeys.time_days.Localized(), Value(cards[1], "m_timeOut"));
+            Assert.InRange((float)Value(cards[1], "m_progress"), 0.98f, 1f);
 
             screen.NavSelectBtnA();
             Engine.RunFrames(5);
@@ -209,7 +201,7 @@ namespace Game.Tests
             // Paid up to the end date: the plan stays, with nothing more to be debited.
             Assert.True(subscriptions.hasSubscription);
             Assert.True(cards[1].active);
-            Assert.Equal("", Shown(cards[1], "m_nextDebitedData"));
+            Assert.Equal("", Value(cards[1], "m_nextDebitedData"));
         }
 
         [Fact]
@@ -220,7 +212,7 @@ namespace Game.Tests
             Assert.Equal("GBP", subscriptions.currency);
             Top<UIMainMenuContext>().OnSwitchToSubscription();
             Engine.RunFrames(15);
-            Assert.Equal("4.99 USD", Shown(owner.Get<UISubscriptionContext>().GetComponentsInChildren<UISubscriptionCard>()[0], "m_price"));
+            Assert.Equal("4.99 USD", Value(owner.Get<UISubscriptionContext>().GetComponentsInChildren<UISubscriptionCard>()[0], "m_price"));
         }
 
         // A package: car.xml naming the parts, and the part files.

@@ -169,7 +169,7 @@ namespace Game.Tests
             Assert.Equal("Red Ring XDS", configs.configName.value);
             Assert.Equal(1, configs.tracksList.GetCount());
             var rewards = configs.rewardList.GetComponentsInChildren<Binding.Base.BaseBindingBehaviourTarget>()
-                .Select(r => ((Binding.StringProperty)r.GetType().GetField("coins").GetValue(r)).value);
+                .Select(r => (string)Value(r, "coins"));
             Assert.Equal(new[] { "1000", "2500", "5000" }, rewards);
 
             Press(KeyCode.Return);

@@ -60,8 +60,7 @@ namespace Game.Tests
 
         private static string Text(object target, string field)
         {
-            var f = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            return (string)((Binding.Base.Property<string>)f.GetValue(target)).value;
+            return (string)Value(target, field);
         }
 
         // Follows the circle with a light right steer, throws the car sideways past `atForward` metres and holds it.
