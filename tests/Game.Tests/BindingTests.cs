@@ -11,11 +11,6 @@ namespace Game.Tests
     // buttons, the modal wait/info/lock screens, the input dialog, list rows and the keyboard navigation of a panel.
     public class BindingTests : GameScene
     {
-        private static ContextOwner owner
-        {
-            get { return ((BaseGameState)States.current).contextOwner; }
-        }
-
         private static PrefsModels.GlobalModel globals
         {
             get { return DependencyInjector.Resolve<GamePrefs>().globals; }

@@ -12,11 +12,6 @@ namespace Game.Tests
     // Issue 19: body kit, paint, design menu, vinyls and workshop upload, on the player's own car 1 (Spark, class 1).
     public class CustomizationTests : GameScene
     {
-        private static GamePrefs prefs
-        {
-            get { return DependencyInjector.Resolve<GamePrefs>(); }
-        }
-
         // The car's look as saved, and as the garage shows it (a preview).
         private static CarVisualManager.VisualSettings saved
         {

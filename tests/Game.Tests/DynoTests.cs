@@ -13,11 +13,6 @@ namespace Game.Tests
         private const int Stock = 11;
         private const int Turbo = 12;
 
-        private static GamePrefs prefs
-        {
-            get { return DependencyInjector.Resolve<GamePrefs>(); }
-        }
-
         // A level 5 player in the garage; with `turbo` the Turbo setup is owned and on the car.
         private UIGarageContext Garage(bool turbo)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using DI;
 using Host;
 using Xunit;
 using UnityEngine;
@@ -11,6 +12,9 @@ namespace Game.Tests
     public abstract class GameScene : IDisposable
     {
         protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "drift-tests", Guid.NewGuid().ToString("N"));
+
+        // A gamepad a test connects to drive with (none until then).
+        protected Rewired.Joystick m_pad;
 
         protected GameScene()
         {
@@ -25,14 +29,31 @@ namespace Game.Tests
             Engine.RunFrames(10);
         }
 
+        // The game started again on the same save folder, as a new process would.
+        protected void Reboot()
+        {
+            StartScene.Reset(dataPath);
+            Boot();
+        }
+
+        protected static GamePrefs prefs
+        {
+            get { return DependencyInjector.Resolve<GamePrefs>(); }
+        }
+
+        protected static ContextOwner owner
+        {
+            get { return ((BaseGameState)States.current).contextOwner; }
+        }
+
         protected static T Top<T>() where T : BaseContext
         {
-            return (T)((BaseGameState)States.current).contextOwner.topContext;
+            return (T)owner.topContext;
         }
 
         protected static BaseContext top
         {
-            get { return ((BaseGameState)States.current).contextOwner.topContext; }
+            get { return owner.topContext; }
         }
 
         // Runs frames until the condition holds; gives up once both the game's time and the wall clock passed the
@@ -70,6 +91,15 @@ namespace Game.Tests
             UIBaseDialogContext dialog = Assert.IsAssignableFrom<UIBaseDialogContext>(top);
             dialog.buttons.First(b => b.text.value == button).OnClick();
             Engine.RunFrames(15);
+        }
+
+        // The gamepad's steering, throttle, handbrake and brake.
+        protected void Pad(float steer, float throttle = 1f, bool handbrake = false, float brake = 0f)
+        {
+            m_pad.SetAxis("Left Stick X", steer);
+            m_pad.SetAxis("Right Trigger", throttle);
+            m_pad.SetAxis("Left Trigger", brake);
+            m_pad.SetButton("A", handbrake);
         }
 
         // A key held for that long.

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using DI;
 using PelvaLix.Gameplay.RatingSystem;
 using Servers;
 using UnityEngine;
@@ -14,7 +13,6 @@ namespace Game.Tests
     // panels, driven by keys from the main menu (a tile or button press = Return on the selected one).
     public class GarageTests : GameScene
     {
-        private static GamePrefs prefs => DependencyInjector.Resolve<GamePrefs>();
         private static GameplayEvents events => Singleton<GameplayEvents>.instance;
 
         public GarageTests()
@@ -284,8 +282,7 @@ namespace Game.Tests
             // Back at the menu the saves held while in the garage are written; then a new start on the same save.
             Press(KeyCode.Escape);
             Assert.IsType<UIMainMenuContext>(top);
-            Host.StartScene.Reset(dataPath);
-            Boot();
+            Reboot();
             Assert.Equal(18000, prefs.money.coins);
             Assert.False(prefs.locks.GetCarLockState(2));
             Assert.Equal(1, prefs.globals.lastCarId);

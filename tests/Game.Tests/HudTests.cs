@@ -24,8 +24,6 @@ namespace Game.Tests
             Engine.RunFrames(5);
         }
 
-        protected Rewired.Joystick m_pad;
-
         // A gamepad driver: steers toward the centre line ahead, keeps the speed.
         protected void Drive(float kmh, Func<bool> until, int maxFrames, float ahead = 20f)
         {

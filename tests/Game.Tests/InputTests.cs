@@ -210,8 +210,7 @@ namespace Game.Tests
             Assert.IsType<UIMainMenuContext>(top);
 
             // Next launch: the cfg and the globals bring the values back; Reset on the screen restores the defaults.
-            Host.StartScene.Reset(dataPath);
-            Boot();
+            Reboot();
             p = InputManager.settings.Params;
             Assert.False(p.automaticGearboxEnabled);
             Assert.Equal(ESteeringWheelAngle.Angle720, p.steeringWheelAngle);

@@ -12,15 +12,7 @@ namespace Game.Tests
     // methods; restarts are the game's restart (GameManager.GameRestart) or a new start on the same save folder.
     public class PrefsTests : GameScene
     {
-        private static GamePrefs prefs => DependencyInjector.Resolve<GamePrefs>();
         private static TransactionManager transactions => DependencyInjector.Resolve<TransactionManager>();
-
-        // The game started again on the same save folder, as a new process would.
-        private void Reboot()
-        {
-            Host.StartScene.Reset(dataPath);
-            Boot();
-        }
 
         private static void Restart()
         {

@@ -15,7 +15,6 @@ namespace Game.Tests
     {
         private const int TestGround = 12;
         private readonly ITestOutputHelper m_out;
-        private Joystick m_pad;
         private int m_fails;
         private readonly List<GameEvents.DriftPointsInfo> m_banked = new List<GameEvents.DriftPointsInfo>();
 
@@ -61,14 +60,6 @@ namespace Game.Tests
             if (mode != RaceMode.XDS)
                 Press(KeyCode.Backspace);   // the loading screen's continue
             return (T)States.mainCurrent;
-        }
-
-        private void Pad(float steer, float throttle = 1f, bool handbrake = false, float brake = 0f)
-        {
-            m_pad.SetAxis("Left Stick X", steer);
-            m_pad.SetAxis("Right Trigger", throttle);
-            m_pad.SetAxis("Left Trigger", brake);
-            m_pad.SetButton("A", handbrake);
         }
 
         // Follows the circle with a light right steer up to `kmh`, then throws the car sideways (handbrake 0.3 s)

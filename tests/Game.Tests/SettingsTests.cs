@@ -14,11 +14,6 @@ namespace Game.Tests
         // Buttons of the settings panel, top down.
         private const int Game = 0, Sounds = 1, Graphics = 2, Input = 3, Dlc = 4, Credits = 6, Exit = 7;
 
-        private static GamePrefs prefs
-        {
-            get { return DependencyInjector.Resolve<GamePrefs>(); }
-        }
-
         private static UIGeneralSettingsContext page
         {
             get { return Top<UIGeneralSettingsContext>(); }
@@ -53,12 +48,6 @@ namespace Game.Tests
         {
             Press(KeyCode.RightArrow);
             Press(KeyCode.Return);
-        }
-
-        private void Relaunch()
-        {
-            Host.StartScene.Reset(dataPath);
-            Boot();
         }
 
         [Fact]
@@ -151,7 +140,7 @@ namespace Game.Tests
             Assert.Equal(3, prefs.graphics.lod);
 
             // the next launch applies the saved settings at the start and keeps the FOV
-            Relaunch();
+            Reboot();
             Assert.Equal(new[] { 1600, 900 }, new[] { Screen.width, Screen.height });
             Assert.Equal(8, QualitySettings.antiAliasing);
             Assert.Equal(0, QualitySettings.vSyncCount);
@@ -186,7 +175,7 @@ namespace Game.Tests
             Assert.Equal(0.79f, prefs.globals.soundFXVolume, 3);
 
             SoundController.SetSoundFXVolume(1f); // a new process starts at full volume
-            Relaunch();
+            Reboot();
             Assert.Equal(0.79f, SoundController.soundFXVolume, 3);
             OpenFromMainMenu(Sounds);
             Assert.Equal(new[] { "61", "79" }, Rows());
@@ -232,7 +221,7 @@ namespace Game.Tests
         {
             Boot();
             Top<UIMainMenuContext>().OnSwitchToSettings();
-            UIConsoleUGUIContext.Toggle(((BaseGameState)States.current).contextOwner);
+            UIConsoleUGUIContext.Toggle(owner);
             Engine.RunFrames(2);
             UIConsoleUGUIContext console = Assert.IsType<UIConsoleUGUIContext>(top);
             TMP_InputField line = console.GetComponentInChildren<TMP_InputField>();

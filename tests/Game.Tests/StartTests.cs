@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DI;
 using Steamworks;
 using UnityEngine;
 using Xunit;
@@ -15,11 +14,6 @@ namespace Game.Tests
         private void RecordStates()
         {
             States.onStateActivate += s => m_entered.Add(s.GetType().Name);
-        }
-
-        private static GamePrefs prefs
-        {
-            get { return DependencyInjector.Resolve<GamePrefs>(); }
         }
 
         [Fact]
@@ -166,7 +160,7 @@ namespace Game.Tests
         public void The_start_countdown_plays_its_sounds_and_raises_the_race_countdown_once_a_second()
         {
             Boot();
-            UIStartContext countdown = ((BaseGameState)States.current).contextOwner.Push<UIStartContext>();
+            UIStartContext countdown = owner.Push<UIStartContext>();
             List<int> raised = new List<int>();
             GameEvents.OnRaceStartCountDown.Subscribe(GameEventFlag.Global, e => raised.Add(e.seconds));
             SoundController.ClearPlayed();
@@ -174,7 +168,7 @@ namespace Game.Tests
             foreach (int seconds in new[] { 3, 3, 2, 1, 1, 0 })
                 countdown.Play(seconds);
             countdown.Hide();
-            ((BaseGameState)States.current).contextOwner.Push<UIStartContext>().Play(0);
+            owner.Push<UIStartContext>().Play(0);
 
             Assert.Equal(new[] { 3, 2, 1, 0, 0 }, raised);
             Assert.Equal(new[] { SoundSample.UI_321, SoundSample.UI_321, SoundSample.UI_321, SoundSample.UI_Ready, SoundSample.UI_Ready },

@@ -17,7 +17,6 @@ namespace Game.Tests
     public class StatsTests : GameScene
     {
         private const int TestGround = 12;
-        private static GamePrefs prefs => DependencyInjector.Resolve<GamePrefs>();
 
         private static double Steam(EStats stat)
         {
@@ -160,8 +159,7 @@ namespace Game.Tests
             Engine.RunFrames(5);
             Top<UIPostCombatContext>().GotoGarage();
             Assert.True(Engine.RunUntil(() => States.current is GarageGUIState, 600));
-            Host.StartScene.Reset(dataPath);
-            Boot();
+            Reboot();
             Assert.Equal(2, prefs.stats.driftRacesPlayed);
             Assert.Equal(points / 2f, prefs.stats.averagePointsPerRace, 2);
             Assert.Equal(miles, prefs.stats.carMileage[1]);
@@ -199,7 +197,7 @@ namespace Game.Tests
         private static void ShowResult(int driftPoints)
         {
             var award = new BaseRaceModeState.DetailedRaceAward { raceDriftPoints = driftPoints, raceTimeSpent = 100f };
-            ((BaseGameState)States.current).contextOwner.Push<UIPostCombatContext>().SetResult(RaceMode.Drift, null, award);
+            owner.Push<UIPostCombatContext>().SetResult(RaceMode.Drift, null, award);
             Engine.RunFrames(3);
         }
 
@@ -259,8 +257,7 @@ namespace Game.Tests
             // Time in game goes on from the saved total after the game quits and starts again.
             profile.OnClickClose();
             KeepAliveManager.Quit();
-            Host.StartScene.Reset(dataPath);
-            Boot();
+            Reboot();
             Assert.InRange(prefs.stats.timeInGame, played + 10, played + 15);
         }
 

@@ -34,11 +34,6 @@ namespace Game.Tests
         }
 
 
-        private static ContextOwner owner
-        {
-            get { return ((BaseGameState)States.current).contextOwner; }
-        }
-
         private static SteamSubscribtionManager subscriptions
         {
             get { return ((SteamOverlay)Overlay.instance).steamSubscribtionManager; }
@@ -50,12 +45,6 @@ namespace Game.Tests
             Boot();
             Assert.True(RunUntil(() => subscriptions.state.isValid != SteamSubscribtionManager.DataState.Unknown));
             Engine.RunFrames(5);
-        }
-
-        private static void Click(string button)
-        {
-            Top<UIBaseDialogContext>().buttons.First(b => b.text.value == button).OnClick();
-            Engine.RunFrames(15);
         }
 
         [Fact]
@@ -123,14 +112,14 @@ namespace Game.Tests
             selector.OnSelect();
             Engine.RunFrames(15);
             Assert.Equal(LocalizationKeys.subscription_required.Localized(), Top<UIBaseDialogContext>().title.value);
-            Click(LocalizationKeys.Cancel.Localized());
+            Answer(LocalizationKeys.Cancel.Localized());
             Assert.IsType<UISelectorTrackContext>(top);
             Assert.IsNotType<LoadRaceState>(States.current);
 
             // The Gold pack's buy page is its store page; the settings' DLC button opens the DLC list as a web page.
             UIMessageBox.ShowDLCDialog(owner, null, DLCCode.Gold);
             Engine.RunFrames(5);
-            Click(LocalizationKeys.buy_dlc.Localized());
+            Answer(LocalizationKeys.buy_dlc.Localized());
             Press(KeyCode.Escape);
             var menu = Top<UIMainMenuContext>();
             menu.OnSwitchToSettings();
@@ -193,7 +182,7 @@ namespace Game.Tests
             screen.NavSelectBtnA();
             Engine.RunFrames(5);
             Assert.Equal(LocalizationKeys.unsubscribe_question.Localized(), Top<UIBaseDialogContext>().title.value);
-            Click(LocalizationKeys.Yes.Localized());
+            Answer(LocalizationKeys.Yes.Localized());
             Assert.True(RunUntil(() => subscriptions.state.status == SteamSubscriptionState.CANCELED));
             Engine.RunFrames(5);
 

@@ -10,8 +10,6 @@ namespace Game.Tests
     // launch, track purchase and its locks.
     public class TrackSelectorTests : GameScene
     {
-        private static GamePrefs prefs => DependencyInjector.Resolve<GamePrefs>();
-
         public TrackSelectorTests()
         {
             GameConsole.TakeAll();
@@ -230,8 +228,7 @@ namespace Game.Tests
 
             // Bought and saved: a new start finds it open, and the tile now starts the race.
             Press(KeyCode.Escape);
-            Host.StartScene.Reset(dataPath);
-            Boot();
+            Reboot();
             Assert.False(prefs.locks.GetTrackLockState(10));
             Assert.Equal(15000, prefs.money.coins);
             OpenSelector(RaceMode.Drift);

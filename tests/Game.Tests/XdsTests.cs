@@ -15,7 +15,6 @@ namespace Game.Tests
     {
         private const int TestGround = 12;
         private readonly ITestOutputHelper m_out;
-        private Joystick m_pad;
 
         public XdsTests(ITestOutputHelper output)
         {
@@ -25,14 +24,6 @@ namespace Game.Tests
         private static XDSRaceModeState xds => (XDSRaceModeState)States.mainCurrent;
         private static RaceCar car => xds.userCar;
         private static DriftControllerXDS judge => xds.judge;
-
-        private void Pad(float steer, float throttle = 1f, bool handbrake = false, float brake = 0f)
-        {
-            m_pad.SetAxis("Left Stick X", steer);
-            m_pad.SetAxis("Right Trigger", throttle);
-            m_pad.SetAxis("Left Trigger", brake);
-            m_pad.SetButton("A", handbrake);
-        }
 
         private void Log(string what)
         {
