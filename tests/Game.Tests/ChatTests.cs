@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using chats;
 using DI;
 using GameOverlay;
@@ -127,14 +126,13 @@ namespace Game.Tests
 
         private void Restart()
         {
-            Engine.Reset();
             Host.StartScene.Reset(dataPath);
             BootChat();
         }
 
         private static T Part<T>(string field)
         {
-            return (T)typeof(UIChatContext).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UICommon.chat);
+            return (T)PrefabRecipes.GetField(UICommon.chat, field);
         }
 
         private static TMPOutput output

@@ -10,8 +10,6 @@ namespace Game.Tests
     // launch, track purchase and its locks.
     public class TrackSelectorTests : GameScene
     {
-        private static GamePrefs prefs => DependencyInjector.Resolve<GamePrefs>();
-
         public TrackSelectorTests()
         {
             GameConsole.TakeAll();
@@ -169,7 +167,7 @@ namespace Game.Tests
             Assert.Equal("Red Ring XDS", configs.configName.value);
             Assert.Equal(1, configs.tracksList.GetCount());
             var rewards = configs.rewardList.GetComponentsInChildren<Binding.Base.BaseBindingBehaviourTarget>()
-                .Select(r => ((Binding.StringProperty)r.GetType().GetField("coins").GetValue(r)).value);
+                .Select(r => (string)Value(r, "coins"));
             Assert.Equal(new[] { "1000", "2500", "5000" }, rewards);
 
             Press(KeyCode.Return);
@@ -230,9 +228,7 @@ namespace Game.Tests
 
             // Bought and saved: a new start finds it open, and the tile now starts the race.
             Press(KeyCode.Escape);
-            Engine.Reset();
-            Host.StartScene.Reset(dataPath);
-            Boot();
+            Reboot();
             Assert.False(prefs.locks.GetTrackLockState(10));
             Assert.Equal(15000, prefs.money.coins);
             OpenSelector(RaceMode.Drift);

@@ -15,7 +15,6 @@ namespace Game.Tests
     {
         private const int TestGround = 12;
         private readonly ITestOutputHelper m_out;
-        private Joystick m_pad;
 
         public XdsTests(ITestOutputHelper output)
         {
@@ -25,14 +24,6 @@ namespace Game.Tests
         private static XDSRaceModeState xds => (XDSRaceModeState)States.mainCurrent;
         private static RaceCar car => xds.userCar;
         private static DriftControllerXDS judge => xds.judge;
-
-        private void Pad(float steer, float throttle = 1f, bool handbrake = false, float brake = 0f)
-        {
-            m_pad.SetAxis("Left Stick X", steer);
-            m_pad.SetAxis("Right Trigger", throttle);
-            m_pad.SetAxis("Left Trigger", brake);
-            m_pad.SetButton("A", handbrake);
-        }
 
         private void Log(string what)
         {
@@ -60,8 +51,7 @@ namespace Game.Tests
 
         private static string Text(object target, string field)
         {
-            var f = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            return (string)((Binding.Base.Property<string>)f.GetValue(target)).value;
+            return (string)Value(target, field);
         }
 
         // Follows the circle with a light right steer, throws the car sideways past `atForward` metres and holds it.
