@@ -38,12 +38,14 @@ namespace TrackLayout.Builders
         public static void MakeEdges(PolylineSpline center, float roadWidth, out ISpline left, out ISpline right)
         {
             IList<Vector3> points = center.points;
-            var leftPoints = new List<Vector3>(points.Count);
-            var rightPoints = new List<Vector3>(points.Count);
-            for (int i = 0; i < points.Count; i++)
+            // a closed line repeats its first point at the end; the edges close themselves the same way
+            int count = center.isClosed ? points.Count - 1 : points.Count;
+            var leftPoints = new List<Vector3>(count);
+            var rightPoints = new List<Vector3>(count);
+            for (int i = 0; i < count; i++)
             {
-                Vector3 prev = i > 0 ? points[i - 1] : center.isClosed ? points[points.Count - 1] : points[i];
-                Vector3 next = i + 1 < points.Count ? points[i + 1] : center.isClosed ? points[0] : points[i];
+                Vector3 prev = i > 0 ? points[i - 1] : center.isClosed ? points[count - 1] : points[i];
+                Vector3 next = i + 1 < count ? points[i + 1] : center.isClosed ? points[0] : points[i];
                 Vector3 dir = next - prev;
                 dir.y = 0f;
                 dir = dir.sqrMagnitude > 1e-6f ? dir.normalized : Vector3.forward;
