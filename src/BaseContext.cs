@@ -215,7 +215,7 @@ public class BaseContext : MonoBehaviour
 
     private void InjectContextDependencies()
     {
-        foreach (FieldInfo field in GetFields(GetType(), s_contextDependencyFields, f => f.IsDefined(typeof(ContextDependencyAttribute), true)))
+        foreach (FieldInfo field in DependencyInjector.GetFields(GetType(), s_contextDependencyFields, f => f.IsDefined(typeof(ContextDependencyAttribute), true)))
             field.SetValue(this, DependencyInjector.Resolve(field.FieldType));
     }
 
@@ -226,32 +226,11 @@ public class BaseContext : MonoBehaviour
             return;
 
         m_propertiesNamed = true;
-        foreach (FieldInfo field in GetFields(GetType(), s_propertyFields, f => typeof(INamedProperty).IsAssignableFrom(f.FieldType)))
+        foreach (FieldInfo field in DependencyInjector.GetFields(GetType(), s_propertyFields, f => typeof(INamedProperty).IsAssignableFrom(f.FieldType)))
         {
             INamedProperty property = field.GetValue(this) as INamedProperty;
             if (property != null && string.IsNullOrEmpty(property.instanceName))
                 property.instanceName = field.Name;
         }
-    }
-
-    private static FieldInfo[] GetFields(Type type, Dictionary<Type, FieldInfo[]> cache, Predicate<FieldInfo> match)
-    {
-        FieldInfo[] fields;
-        if (cache.TryGetValue(type, out fields))
-            return fields;
-
-        List<FieldInfo> list = new List<FieldInfo>();
-        for (Type t = type; t != null && t != typeof(BaseContext); t = t.BaseType)
-        {
-            foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (match(field))
-                    list.Add(field);
-            }
-        }
-
-        fields = list.ToArray();
-        cache[type] = fields;
-        return fields;
     }
 }

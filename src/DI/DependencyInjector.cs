@@ -129,8 +129,14 @@ namespace DI
 
         private static FieldInfo[] GetDependencyFields(Type type)
         {
+            return GetFields(type, m_fieldsCache, f => f.IsDefined(typeof(DependencyAttribute), true));
+        }
+
+        // The instance fields of a type and its base types that match, looked up once per type into the cache.
+        public static FieldInfo[] GetFields(Type type, Dictionary<Type, FieldInfo[]> cache, Predicate<FieldInfo> match)
+        {
             FieldInfo[] fields;
-            if (m_fieldsCache.TryGetValue(type, out fields))
+            if (cache.TryGetValue(type, out fields))
                 return fields;
 
             List<FieldInfo> list = new List<FieldInfo>();
@@ -138,12 +144,12 @@ namespace DI
             {
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsDefined(typeof(DependencyAttribute), true))
+                    if (match(field))
                         list.Add(field);
                 }
             }
             fields = list.ToArray();
-            m_fieldsCache[type] = fields;
+            cache[type] = fields;
             return fields;
         }
     }
