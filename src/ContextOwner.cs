@@ -58,10 +58,15 @@ public class ContextOwner
 
     public T Push<T>() where T : BaseContext
     {
-        BaseContext page = GetOrCreate(typeof(T));
+        return (T)Push(typeof(T));
+    }
+
+    public BaseContext Push(Type type)
+    {
+        BaseContext page = GetOrCreate(type);
         if (m_rootPage == null)
             m_rootPage = page;
-        return (T)Show(page, true);
+        return Show(page, true);
     }
 
     public T Add<T>() where T : BaseContext

@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Reflection;
 using UnityEngine.SceneManagement;
 
 // The garage and menus: opens the main menu on enter. Time keeps running here (the 3D car view, the menu camera and
@@ -24,7 +22,7 @@ public class GarageGUIState : BaseMenuState
         if (States.current == this)
         {
             if (contextType != null)
-                PushContext(contextType);
+                contextOwner.Push(contextType);
             return;
         }
 
@@ -52,7 +50,7 @@ public class GarageGUIState : BaseMenuState
         Type pending = m_pendingContext;
         m_pendingContext = null;
         if (pending != null && pending != typeof(UIMainMenuContext))
-            PushContext(pending);
+            contextOwner.Push(pending);
 
         // an invitation restarted the game: straight on to the lobby, which joins the invited room
         if (SyncMultiplayer.NetworkController.NeedAutoJoin())
@@ -74,20 +72,5 @@ public class GarageGUIState : BaseMenuState
     {
         m_pauseOnShow = false;
         base.OnResume();
-    }
-
-    private void PushContext(Type contextType)
-    {
-        MethodInfo push = typeof(ContextOwner).GetMethods(BindingFlags.Public | BindingFlags.Instance)
-            .FirstOrDefault(m => m.Name == "Push" && m.IsGenericMethodDefinition && m.GetGenericArguments().Length == 1
-                && m.GetParameters().All(p => p.HasDefaultValue));
-        if (push == null)
-        {
-            GameLog.Print(AlertLevel.Error, "States", "GarageGUIState: ContextOwner has no Push<T>()");
-            return;
-        }
-
-        object[] args = push.GetParameters().Select(p => p.DefaultValue).ToArray();
-        push.MakeGenericMethod(contextType).Invoke(contextOwner, args);
     }
 }
