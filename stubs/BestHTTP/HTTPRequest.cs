@@ -1,7 +1,6 @@
 // Stand-in for BestHTTP: HTTPRequest handed on to HttpClient; the callback runs on the main thread.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
@@ -14,11 +13,7 @@ namespace BestHTTP
     public enum HTTPMethods
     {
         Get,
-        Head,
-        Post,
-        Put,
-        Delete,
-        Patch
+        Post
     }
 
     public enum HTTPRequestStates
@@ -28,8 +23,6 @@ namespace BestHTTP
         Processing,
         Finished,
         Error,
-        Aborted,
-        ConnectionTimedOut,
         TimedOut
     }
 
@@ -38,7 +31,6 @@ namespace BestHTTP
     {
         private readonly List<KeyValuePair<string, string>> m_fields = new List<KeyValuePair<string, string>>();
         private readonly Dictionary<string, string> m_headers = new Dictionary<string, string>();
-        private CancellationTokenSource m_abort;
 
         public Uri Uri { get; private set; }
         public HTTPMethods MethodType { get; set; }
@@ -90,24 +82,12 @@ namespace BestHTTP
             m_headers[name] = value;
         }
 
-        public void SetHeader(string name, string value)
-        {
-            m_headers[name] = value;
-        }
-
         public HTTPRequest Send()
         {
             HTTPManager.Setup();
             State = HTTPRequestStates.Queued;
-            m_abort = new CancellationTokenSource();
             Task.Run(Process);
             return this;
-        }
-
-        public void Abort()
-        {
-            if (m_abort != null)
-                m_abort.Cancel();
         }
 
         // Disposing does not cancel a request already sent (callers dispose right after Send).
@@ -140,23 +120,18 @@ namespace BestHTTP
             try
             {
                 using (var client = new HttpClient(handler) { Timeout = System.Threading.Timeout.InfiniteTimeSpan })
-                using (var timeout = CancellationTokenSource.CreateLinkedTokenSource(m_abort.Token))
+                using (var timeout = new CancellationTokenSource(Timeout))
+                using (HttpResponseMessage answer = await client.SendAsync(BuildMessage(), timeout.Token))
                 {
-                    timeout.CancelAfter(Timeout);
-                    using (HttpResponseMessage answer = await client.SendAsync(BuildMessage(), timeout.Token))
-                    {
-                        byte[] data = await answer.Content.ReadAsByteArrayAsync();
-                        var headers = answer.Headers.Concat(answer.Content.Headers)
-                            .ToDictionary(h => h.Key, h => h.Value.ToList());
-                        Response = new HTTPResponse((int)answer.StatusCode, answer.ReasonPhrase, data, headers);
-                        State = HTTPRequestStates.Finished;
-                    }
+                    byte[] data = await answer.Content.ReadAsByteArrayAsync();
+                    Response = new HTTPResponse((int)answer.StatusCode, data);
+                    State = HTTPRequestStates.Finished;
                 }
             }
             catch (OperationCanceledException e)
             {
                 Exception = e;
-                State = m_abort.IsCancellationRequested ? HTTPRequestStates.Aborted : HTTPRequestStates.TimedOut;
+                State = HTTPRequestStates.TimedOut;
             }
             catch (Exception e)
             {

@@ -1,5 +1,4 @@
 // Stand-in for BestHTTP: HTTPResponse (status, body).
-using System.Collections.Generic;
 using System.Text;
 
 namespace BestHTTP
@@ -9,16 +8,12 @@ namespace BestHTTP
         private string m_text;
 
         public int StatusCode { get; private set; }
-        public string Message { get; private set; }
         public byte[] Data { get; private set; }
-        public Dictionary<string, List<string>> Headers { get; private set; }
 
-        public HTTPResponse(int statusCode, string message, byte[] data, Dictionary<string, List<string>> headers)
+        public HTTPResponse(int statusCode, byte[] data)
         {
             StatusCode = statusCode;
-            Message = message;
             Data = data ?? new byte[0];
-            Headers = headers ?? new Dictionary<string, List<string>>();
         }
 
         public bool IsSuccess

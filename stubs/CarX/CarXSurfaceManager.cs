@@ -21,7 +21,6 @@ public static class CarXSurfaceManager
 {
     public const int Asphalt = 0;
     public const int Grass = 1;
-    public const int Sand = 2;
 
     private static readonly List<CARXSurfaceTemplate> s_templates = new List<CARXSurfaceTemplate>
     {

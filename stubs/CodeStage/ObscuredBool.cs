@@ -15,15 +15,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             m_value = value;
         }
 
-        public void ApplyNewCryptoKey()
-        {
-        }
-
-        public bool GetDecrypted()
-        {
-            return m_value;
-        }
-
         public static implicit operator ObscuredBool(bool value)
         {
             return new ObscuredBool(value);

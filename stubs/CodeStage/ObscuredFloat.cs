@@ -16,15 +16,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             m_value = value;
         }
 
-        public void ApplyNewCryptoKey()
-        {
-        }
-
-        public float GetDecrypted()
-        {
-            return m_value;
-        }
-
         // Get/Set/Add change the field they are called on (the game calls them on fields, not copies).
         public float Get()
         {
@@ -41,24 +32,9 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             m_value += value;
         }
 
-        public static implicit operator ObscuredFloat(float value)
-        {
-            return new ObscuredFloat(value);
-        }
-
         public static implicit operator float(ObscuredFloat value)
         {
             return value.m_value;
-        }
-
-        public static ObscuredFloat operator ++(ObscuredFloat value)
-        {
-            return new ObscuredFloat(value.m_value + 1f);
-        }
-
-        public static ObscuredFloat operator --(ObscuredFloat value)
-        {
-            return new ObscuredFloat(value.m_value - 1f);
         }
 
         public bool Equals(ObscuredFloat other)
@@ -84,11 +60,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public override string ToString()
         {
             return m_value.ToString(CultureInfo.CurrentCulture);
-        }
-
-        public string ToString(string format)
-        {
-            return m_value.ToString(format);
         }
     }
 }

@@ -20,11 +20,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         {
         }
 
-        public int GetDecrypted()
-        {
-            return m_value;
-        }
-
         public static implicit operator ObscuredInt(int value)
         {
             return new ObscuredInt(value);
@@ -33,16 +28,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static implicit operator int(ObscuredInt value)
         {
             return value.m_value;
-        }
-
-        public static ObscuredInt operator ++(ObscuredInt value)
-        {
-            return new ObscuredInt(value.m_value + 1);
-        }
-
-        public static ObscuredInt operator --(ObscuredInt value)
-        {
-            return new ObscuredInt(value.m_value - 1);
         }
 
         public bool Equals(ObscuredInt other)
@@ -68,11 +53,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public override string ToString()
         {
             return m_value.ToString();
-        }
-
-        public string ToString(string format)
-        {
-            return m_value.ToString(format);
         }
     }
 }

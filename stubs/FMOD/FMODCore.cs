@@ -4,11 +4,9 @@ namespace FMOD
     public enum RESULT
     {
         OK,
-        ERR_BADCOMMAND,
         ERR_INVALID_HANDLE,
         ERR_INVALID_PARAM,
-        ERR_EVENT_NOTFOUND,
-        ERR_NOTREADY
+        ERR_EVENT_NOTFOUND
     }
 
     public struct VECTOR

@@ -11,11 +11,8 @@ namespace FMODUnity
 {
     public class EventNotFoundException : Exception
     {
-        public string path;
-
         public EventNotFoundException(string path) : base("FMOD Studio event not found '" + path + "'")
         {
-            this.path = path;
         }
     }
 
@@ -40,37 +37,14 @@ namespace FMODUnity
             get { return new FMOD.Studio.System(); }
         }
 
-        public static bool IsInitialized
-        {
-            get { return true; }
-        }
-
         public static EventInstance CreateInstance(string path)
         {
             float length;
             if (path == null || !standInBank.TryGetValue(path, out length))
                 throw new EventNotFoundException(path);
-            var e = new StandInEvent(path, PathToGuid(path), length);
+            var e = new StandInEvent(path, length);
             standInEvents.Add(e);
             return new EventInstance(e);
-        }
-
-        public static EventInstance CreateInstance(Guid id)
-        {
-            foreach (var kv in standInBank)
-            {
-                if (PathToGuid(kv.Key) == id)
-                    return CreateInstance(kv.Key);
-            }
-            throw new EventNotFoundException(id.ToString());
-        }
-
-        public static void PlayOneShot(string path, Vector3 position = default(Vector3))
-        {
-            EventInstance instance = CreateInstance(path);
-            instance.set3DAttributes(new ATTRIBUTES_3D { position = new VECTOR { x = position.x, y = position.y, z = position.z } });
-            instance.start();
-            instance.release();
         }
 
         public static Bus GetBus(string path)
@@ -79,7 +53,7 @@ namespace FMODUnity
             StandInBus bus;
             if (!s_buses.TryGetValue(key, out bus))
             {
-                bus = new StandInBus { path = key };
+                bus = new StandInBus();
                 s_buses.Add(key, bus);
             }
             return new Bus(bus);
@@ -137,12 +111,6 @@ namespace FMODUnity
             bus.paused = paused;
         }
 
-        internal static void StopAll(STOP_MODE mode)
-        {
-            foreach (var e in standInEvents.ToArray())
-                e.Stop(mode);
-        }
-
         private static void FillDefaultBank()
         {
             // loops
@@ -177,21 +145,17 @@ namespace FMODUnity
 
     public class StandInBus
     {
-        public string path;
         public bool paused;
-        public float volume = 1f;
     }
 
     public class StandInParameter
     {
-        public readonly string name;
         public readonly StandInEvent owner;
         public float value;
 
-        internal StandInParameter(StandInEvent owner, string name)
+        internal StandInParameter(StandInEvent owner)
         {
             this.owner = owner;
-            this.name = name;
         }
     }
 
@@ -199,18 +163,13 @@ namespace FMODUnity
     public class StandInEvent
     {
         public readonly string path;
-        public readonly Guid id;
         // seconds; 0 = plays until stopped
         public readonly float length;
 
         public ATTRIBUTES_3D attributes;
-        public float volume = 1f;
-        public bool paused { get; private set; }
         public bool released { get; internal set; }
 
         public int startCount { get; private set; }
-        public int stopCount { get; private set; }
-        public STOP_MODE lastStopMode { get; private set; }
         // seconds played since the last start (does not advance while paused)
         public float position { get; private set; }
 
@@ -218,16 +177,15 @@ namespace FMODUnity
         private bool m_playing;
         private float m_lastClock;
 
-        internal StandInEvent(string path, Guid id, float length)
+        internal StandInEvent(string path, float length)
         {
             this.path = path;
-            this.id = id;
             this.length = length;
         }
 
         public bool isPaused
         {
-            get { return paused || RuntimeManager.anyBusPaused; }
+            get { return RuntimeManager.anyBusPaused; }
         }
 
         public bool isPlaying
@@ -244,16 +202,6 @@ namespace FMODUnity
             }
         }
 
-        public IEnumerable<string> parameterNames
-        {
-            get { return m_parameters.Keys; }
-        }
-
-        public bool HasParameter(string name)
-        {
-            return name != null && m_parameters.ContainsKey(name);
-        }
-
         // The parameter's value (0 for one never set).
         public float GetParameter(string name)
         {
@@ -261,17 +209,12 @@ namespace FMODUnity
             return name != null && m_parameters.TryGetValue(name, out p) ? p.value : 0f;
         }
 
-        public Vector3 position3D
-        {
-            get { return new Vector3(attributes.position.x, attributes.position.y, attributes.position.z); }
-        }
-
         internal StandInParameter Parameter(string name)
         {
             StandInParameter p;
             if (!m_parameters.TryGetValue(name, out p))
             {
-                p = new StandInParameter(this, name);
+                p = new StandInParameter(this);
                 m_parameters.Add(name, p);
             }
             return p;
@@ -286,20 +229,10 @@ namespace FMODUnity
             m_lastClock = Clock();
         }
 
-        internal void Stop(STOP_MODE mode)
+        internal void Stop()
         {
             Advance();
-            if (!m_playing)
-                return;
-            stopCount++;
-            lastStopMode = mode;
             m_playing = false;
-        }
-
-        internal void SetPaused(bool value)
-        {
-            Advance();
-            paused = value;
         }
 
         internal void Advance()

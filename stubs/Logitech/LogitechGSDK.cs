@@ -13,41 +13,20 @@ public static class LogitechGSDK
 
     public struct LogiControllerPropertiesData
     {
-        public bool forceEnable;
-        public int overallGain;
-        public int springGain;
-        public int damperGain;
-        public bool defaultSpringEnabled;
-        public int defaultSpringGain;
-        public bool combinePedals;
         public int wheelRange;
-        public bool gameSettingsEnabled;
-        public bool allowGameSettings;
     }
 
     // Stand-in: one connected wheel and what the game last sent to it.
     public sealed class StandInWheel
     {
-        internal StandInWheel(int index, string name, bool hasForceFeedback)
+        internal StandInWheel(string name, bool hasForceFeedback)
         {
-            this.index = index;
             this.name = name;
             this.hasForceFeedback = hasForceFeedback;
             operatingRange = DEFAULT_OPERATING_RANGE;
-            properties = new LogiControllerPropertiesData
-            {
-                forceEnable = true,
-                overallGain = 100,
-                springGain = 100,
-                damperGain = 100,
-                defaultSpringEnabled = true,
-                defaultSpringGain = 100,
-                wheelRange = DEFAULT_OPERATING_RANGE,
-                allowGameSettings = true
-            };
+            properties = new LogiControllerPropertiesData { wheelRange = DEFAULT_OPERATING_RANGE };
         }
 
-        public int index { get; }
         public string name { get; }
         public bool hasForceFeedback { get; }
         // The same wheel as Rewired sees it.
@@ -55,7 +34,6 @@ public static class LogitechGSDK
         public int operatingRange { get; internal set; }
         public LogiControllerPropertiesData properties { get; internal set; }
         // Magnitudes in percent, -100..100.
-        public bool constantForcePlaying { get; internal set; }
         public int constantForce { get; internal set; }
         public int lastFrontalCollision { get; internal set; }
         public int frontalCollisionCount { get; internal set; }
@@ -65,8 +43,6 @@ public static class LogitechGSDK
         public int bumpyRoadMagnitude { get; internal set; }
     }
 
-    public static bool isInitialized => s_initialized;
-
     // Stand-in test API: plugs in a Logitech wheel. The SDK sees it at once; the same device is then connected to
     // Rewired as a wheel joystick (so the game's controller list changes).
     public static StandInWheel ConnectStandInWheel(string name, bool hasFFB)
@@ -75,28 +51,13 @@ public static class LogitechGSDK
         {
             if (s_wheels[i] == null)
             {
-                var wheel = new StandInWheel(i, name, hasFFB);
+                var wheel = new StandInWheel(name, hasFFB);
                 s_wheels[i] = wheel;
                 wheel.joystick = Rewired.ReInput.controllers.ConnectJoystick(name, Rewired.JoystickKind.Wheel, hasFFB);
                 return wheel;
             }
         }
         throw new InvalidOperationException("LogitechGSDK stand-in: all " + LOGI_MAX_CONTROLLERS + " wheel slots are used");
-    }
-
-    public static void DisconnectStandInWheel(StandInWheel wheel)
-    {
-        if (wheel == null || s_wheels[wheel.index] != wheel)
-        {
-            return;
-        }
-        s_wheels[wheel.index] = null;
-        Rewired.ReInput.controllers.DisconnectJoystick(wheel.joystick);
-    }
-
-    public static StandInWheel GetStandInWheel(int index)
-    {
-        return index >= 0 && index < LOGI_MAX_CONTROLLERS ? s_wheels[index] : null;
     }
 
     public static void ResetStandIn()
@@ -157,17 +118,6 @@ public static class LogitechGSDK
         return true;
     }
 
-    public static bool LogiGetOperatingRange(int index, ref int range)
-    {
-        var w = Wheel(index);
-        if (w == null)
-        {
-            return false;
-        }
-        range = w.operatingRange;
-        return true;
-    }
-
     public static bool LogiGetCurrentControllerProperties(int index, ref LogiControllerPropertiesData properties)
     {
         var w = Wheel(index);
@@ -205,19 +155,6 @@ public static class LogitechGSDK
             return false;
         }
         w.constantForce = Percent(magnitudePercentage);
-        w.constantForcePlaying = true;
-        return true;
-    }
-
-    public static bool LogiStopConstantForce(int index)
-    {
-        var w = ForceWheel(index);
-        if (w == null)
-        {
-            return false;
-        }
-        w.constantForce = 0;
-        w.constantForcePlaying = false;
         return true;
     }
 

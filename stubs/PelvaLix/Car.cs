@@ -91,9 +91,6 @@ namespace PelvaLix
             return m_sim.steerInput;
         }
 
-        // current front wheel angle, degrees
-        public float steerAngle => m_sim.steerAngle;
-
         // --- motion ---
         public Transform getTransform => m_transform != null ? m_transform : transform;
 
@@ -126,8 +123,6 @@ namespace PelvaLix
             }
         }
 
-        public bool isUpset => m_upset;
-
         // --- driveline ---
         public int gear
         {
@@ -138,8 +133,6 @@ namespace PelvaLix
                 m_sim.shiftTimer = m_sim.shiftTime;
             }
         }
-
-        public int gearsCount => m_sim.gearCount;
 
         public float rpm
         {
@@ -425,7 +418,6 @@ namespace PelvaLix
                 Vector3 world = m_transform.TransformPoint(WheelLocalPosition(i));
                 int surface = CarXSurfaceManager.SurfaceAt(world);
                 m_wheels[i].m_surface = surface;
-                m_wheels[i].m_position = world;
                 float grip = CarXSurfaceManager.Get(surface).grip;
                 if (i < 2) front += grip * 0.5f; else rear += grip * 0.5f;
             }
@@ -443,7 +435,6 @@ namespace PelvaLix
             {
                 var wheel = m_wheels[i];
                 wheel.m_contact = contact;
-                wheel.m_position = m_transform.TransformPoint(WheelLocalPosition(i));
                 bool front = i < 2;
                 if (front)
                 {

@@ -10,7 +10,6 @@ namespace PelvaLix
     internal sealed class CarSimulation
     {
         public const float Gravity = 9.81f;
-        public const int MaxGears = 8;
 
         // --- parameters (CarDesc values are copied here by Car.SetDesc) ---
         public float mass = 1300f;
@@ -79,11 +78,10 @@ namespace PelvaLix
         public float boost;
         public bool onGround = true;
         public float groundY;
-        public float steerAngle;           // degrees, current wheel angle
         public float longAccel, sideAccel, yawAccel;
         public float frontSlipAngle, rearSlipAngle, rearSlipRatio;
         public float frontFz, rearFz;
-        public float frontFy, rearFy, rearFx;
+        public float frontFy;
         private float m_reverseHold;
         private float m_loadFilter;
         private float m_prevBeta;
@@ -112,8 +110,6 @@ namespace PelvaLix
             float t = Math.Min(1f, (atRpm - peakEnd) / Math.Max(1f, revLimiter - peakEnd));
             return maxTorque * (1f - 0.28f * t);
         }
-
-        public float PowerAt(float atRpm) => TorqueAt(atRpm) * atRpm * (float)(Math.PI / 30.0);
 
         private float Pacejka(float slip)
         {
@@ -216,7 +212,6 @@ namespace PelvaLix
 
             // --- steering ---
             float delta = SteerAngle(u, v, r, h);
-            steerAngle = delta / Deg2Rad;
             float uf = u, vf = v + r * cgToFront;
 
             // --- front axle (free rolling, brakes) ---
@@ -277,8 +272,6 @@ namespace PelvaLix
             else w1 -= Math.Sign(w1) * brakeDw;
             rearW = w1;
             WheelAccel(rearW, ur, vr, muR, driveTorque, jEff, out float rfx, out float rfy);
-            rearFx = rfx;
-            rearFy = rfy;
             rearSlipAngle = (float)Math.Atan2(vr, Math.Max(Math.Abs(ur), 0.5f));
             rearSlipRatio = (rearW * wheelRadius - ur) / Math.Max(Math.Abs(ur), 1f);
 

@@ -13,8 +13,7 @@ namespace PelvaLix
     public enum GearType
     {
         Rear,
-        Front,
-        AWD
+        Front
     }
 
     public enum GearShiftType

@@ -39,10 +39,6 @@ namespace PelvaLix
             return s_floatParams.TryGetValue(param, out var v) ? v : defaultValue;
         }
 
-        public static bool HasParam(ParamInt param) => s_intParams.ContainsKey(param);
-
-        public static bool HasParam(ParamFloat param) => s_floatParams.ContainsKey(param);
-
         // Forget every parameter and handler (a new game session / test).
         public static void ResetAll()
         {

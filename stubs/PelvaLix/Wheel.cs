@@ -21,7 +21,6 @@ namespace PelvaLix
 
         internal bool m_contact;
         internal int m_surface;
-        internal Vector3 m_position;
 
         public bool HasPatch()
         {
@@ -34,7 +33,5 @@ namespace PelvaLix
             surfaceId = m_contact ? m_surface : -1;
             return m_contact;
         }
-
-        public Vector3 position => m_position;
     }
 }

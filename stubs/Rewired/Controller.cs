@@ -19,22 +19,14 @@ namespace Rewired
         Button = 1
     }
 
-    public enum Pole
-    {
-        Positive = 0,
-        Negative = 1
-    }
-
     public sealed class ControllerElementIdentifier
     {
-        internal ControllerElementIdentifier(int id, string name, ControllerElementType elementType)
+        internal ControllerElementIdentifier(string name, ControllerElementType elementType)
         {
-            this.id = id;
             this.name = name;
             this.elementType = elementType;
         }
 
-        public int id { get; }
         public string name { get; }
         public ControllerElementType elementType { get; }
 
@@ -49,7 +41,6 @@ namespace Rewired
     {
         private readonly List<Button> m_buttons = new List<Button>();
         private readonly List<ControllerElementIdentifier> m_elementIdentifiers = new List<ControllerElementIdentifier>();
-        private readonly List<ControllerElementIdentifier> m_buttonIdentifiers = new List<ControllerElementIdentifier>();
         private object m_extension;
 
         protected Controller(ControllerType type, int id, string name, string hardwareIdentifier)
@@ -61,7 +52,6 @@ namespace Rewired
             this.hardwareIdentifier = hardwareIdentifier;
             Buttons = new ReadOnlyCollection<Button>(m_buttons);
             ElementIdentifiers = new ReadOnlyCollection<ControllerElementIdentifier>(m_elementIdentifiers);
-            ButtonElementIdentifiers = new ReadOnlyCollection<ControllerElementIdentifier>(m_buttonIdentifiers);
         }
 
         public ControllerType type { get; }
@@ -75,64 +65,12 @@ namespace Rewired
 
         public IList<Button> Buttons { get; }
         public IList<ControllerElementIdentifier> ElementIdentifiers { get; }
-        public IList<ControllerElementIdentifier> ButtonElementIdentifiers { get; }
-        public int buttonCount => m_buttons.Count;
-
-        public bool GetButton(int index)
-        {
-            return m_buttons[index].value;
-        }
-
-        public bool GetButtonDown(int index)
-        {
-            return m_buttons[index].justPressed;
-        }
-
-        public bool GetButtonUp(int index)
-        {
-            return m_buttons[index].justReleased;
-        }
-
-        public bool GetButtonPrev(int index)
-        {
-            return m_buttons[index].valuePrev;
-        }
-
-        public bool GetButtonById(int elementIdentifierId)
-        {
-            var button = FindButtonById(elementIdentifierId);
-            return button != null && button.value;
-        }
 
         public bool GetAnyButton()
         {
             foreach (var b in m_buttons)
             {
                 if (b.value)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public bool GetAnyButtonDown()
-        {
-            foreach (var b in m_buttons)
-            {
-                if (b.justPressed)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public bool GetAnyButtonUp()
-        {
-            foreach (var b in m_buttons)
-            {
-                if (b.justReleased)
                 {
                     return true;
                 }
@@ -158,28 +96,15 @@ namespace Rewired
         protected int AddButton(string elementName)
         {
             var identifier = AddIdentifier(elementName, ControllerElementType.Button);
-            m_buttonIdentifiers.Add(identifier);
-            m_buttons.Add(new Button(this, identifier, m_buttons.Count));
+            m_buttons.Add(new Button(identifier, m_buttons.Count));
             return m_buttons.Count - 1;
         }
 
         internal ControllerElementIdentifier AddIdentifier(string elementName, ControllerElementType elementType)
         {
-            var identifier = new ControllerElementIdentifier(m_elementIdentifiers.Count, elementName, elementType);
+            var identifier = new ControllerElementIdentifier(elementName, elementType);
             m_elementIdentifiers.Add(identifier);
             return identifier;
-        }
-
-        internal Button FindButtonById(int elementIdentifierId)
-        {
-            foreach (var b in m_buttons)
-            {
-                if (b.elementIdentifier.id == elementIdentifierId)
-                {
-                    return b;
-                }
-            }
-            return null;
         }
 
         internal int FindButtonIndex(string elementName)
@@ -216,7 +141,7 @@ namespace Rewired
             {
                 if (b.m_value && !b.m_valuePrev)
                 {
-                    result.Add(new ControllerPollingInfo(this, b.elementIdentifier, b.index, Pole.Positive));
+                    result.Add(new ControllerPollingInfo(this, b.elementIdentifier, b.index));
                     if (firstButtonOnly)
                     {
                         return;
@@ -235,17 +160,14 @@ namespace Rewired
 
         public abstract class Element
         {
-            internal Element(Controller controller, ControllerElementIdentifier identifier, int index)
+            internal Element(ControllerElementIdentifier identifier, int index)
             {
-                this.controller = controller;
                 elementIdentifier = identifier;
                 this.index = index;
             }
 
-            public Controller controller { get; }
             public ControllerElementIdentifier elementIdentifier { get; }
             public int index { get; }
-            public ControllerElementType type => elementIdentifier.elementType;
             internal float m_lastTimeValueChanged = -1f;
 
             // The frame time (ReInput.time.unscaledTime) of the frame in which the value last changed.
@@ -264,8 +186,8 @@ namespace Rewired
             internal bool m_value;
             internal bool m_valuePrev;
 
-            internal Button(Controller controller, ControllerElementIdentifier identifier, int index)
-                : base(controller, identifier, index)
+            internal Button(ControllerElementIdentifier identifier, int index)
+                : base(identifier, index)
             {
             }
 
@@ -278,17 +200,7 @@ namespace Rewired
                 }
             }
 
-            public bool valuePrev
-            {
-                get
-                {
-                    ReInput.Sync();
-                    return m_valuePrev;
-                }
-            }
-
             public bool justPressed => value && !m_valuePrev;
-            public bool justReleased => !value && m_valuePrev;
 
             internal void Latch(bool v, float time)
             {
@@ -306,8 +218,8 @@ namespace Rewired
             internal float m_value;
             internal float m_valuePrev;
 
-            internal Axis(Controller controller, ControllerElementIdentifier identifier, int index)
-                : base(controller, identifier, index)
+            internal Axis(ControllerElementIdentifier identifier, int index)
+                : base(identifier, index)
             {
             }
 
@@ -317,17 +229,6 @@ namespace Rewired
                 {
                     ReInput.Sync();
                     return m_value;
-                }
-            }
-
-            public float valueRaw => value;
-
-            public float valuePrev
-            {
-                get
-                {
-                    ReInput.Sync();
-                    return m_valuePrev;
                 }
             }
 
@@ -369,33 +270,11 @@ namespace Rewired
             return m_axes[index].value;
         }
 
-        public float GetAxisRaw(int index)
-        {
-            return m_axes[index].value;
-        }
-
-        public float GetAxisPrev(int index)
-        {
-            return m_axes[index].valuePrev;
-        }
-
-        public float GetAxisById(int elementIdentifierId)
-        {
-            foreach (var a in m_axes)
-            {
-                if (a.elementIdentifier.id == elementIdentifierId)
-                {
-                    return a.value;
-                }
-            }
-            return 0f;
-        }
-
         protected int AddAxis(string elementName)
         {
             var identifier = AddIdentifier(elementName, ControllerElementType.Axis);
             m_axisIdentifiers.Add(identifier);
-            m_axes.Add(new Axis(this, identifier, m_axes.Count));
+            m_axes.Add(new Axis(identifier, m_axes.Count));
             return m_axes.Count - 1;
         }
 
@@ -434,7 +313,7 @@ namespace Rewired
             {
                 if (Math.Abs(a.m_value) >= POLL_THRESHOLD && Math.Abs(a.m_valuePrev) < POLL_THRESHOLD)
                 {
-                    result.Add(new ControllerPollingInfo(this, a.elementIdentifier, a.index, a.m_value < 0 ? Pole.Negative : Pole.Positive));
+                    result.Add(new ControllerPollingInfo(this, a.elementIdentifier, a.index));
                 }
             }
         }

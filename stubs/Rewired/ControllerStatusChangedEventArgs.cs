@@ -7,7 +7,6 @@ namespace Rewired
     {
         public ControllerStatusChangedEventArgs(Controller controller)
         {
-            this.controller = controller;
             name = controller.name;
             controllerId = controller.id;
             controllerType = controller.type;
@@ -16,6 +15,5 @@ namespace Rewired
         public string name { get; }
         public int controllerId { get; }
         public ControllerType controllerType { get; }
-        public Controller controller { get; }
     }
 }

@@ -39,7 +39,6 @@ namespace Rewired
         internal Joystick(int id, string name, JoystickKind kind, bool supportsForceFeedback)
             : base(ControllerType.Joystick, id, name, "StandIn:" + kind + ":" + name + ":" + id)
         {
-            this.kind = kind;
             string[] axes;
             string[] buttons;
             switch (kind)
@@ -72,10 +71,7 @@ namespace Rewired
             this.supportsForceFeedback = supportsForceFeedback;
         }
 
-        public JoystickKind kind { get; }
-
         public bool supportsVibration { get; }
-        public int vibrationMotorCount => supportsVibration ? m_vibration.Length : 0;
 
         public void SetVibration(float leftMotorLevel, float rightMotorLevel)
         {
@@ -117,7 +113,6 @@ namespace Rewired
         // Stand-in for the force-feedback channel of a wheel (DirectInput constant force), in [-1, 1].
         public bool supportsForceFeedback { get; }
         public float forceFeedback { get; private set; }
-        public int forceFeedbackUpdates { get; private set; }
 
         public void SetForceFeedback(float force)
         {
@@ -126,7 +121,6 @@ namespace Rewired
                 return;
             }
             forceFeedback = Mathf.Clamp(force, -1f, 1f);
-            forceFeedbackUpdates++;
         }
 
         // Stand-in test API: the device state; it shows in the element values from the next frame.

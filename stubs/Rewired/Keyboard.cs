@@ -53,29 +53,6 @@ namespace Rewired
             }
         }
 
-        public bool GetKey(KeyCode key)
-        {
-            int index = m_keyCodes.IndexOf(key);
-            return index >= 0 && GetButton(index);
-        }
-
-        public bool GetKeyDown(KeyCode key)
-        {
-            int index = m_keyCodes.IndexOf(key);
-            return index >= 0 && GetButtonDown(index);
-        }
-
-        public bool GetKeyUp(KeyCode key)
-        {
-            int index = m_keyCodes.IndexOf(key);
-            return index >= 0 && GetButtonUp(index);
-        }
-
-        public KeyCode GetKeyCodeByButtonIndex(int index)
-        {
-            return index >= 0 && index < m_keyCodes.Count ? m_keyCodes[index] : KeyCode.None;
-        }
-
         protected override bool ReadButton(int index)
         {
             return Input.GetKey(m_keyCodes[index]);

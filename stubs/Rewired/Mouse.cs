@@ -25,24 +25,6 @@ namespace Rewired
             }
         }
 
-        public Vector2 screenPosition
-        {
-            get
-            {
-                ReInput.Sync();
-                return m_screenPosition;
-            }
-        }
-
-        public Vector2 screenPositionPrev
-        {
-            get
-            {
-                ReInput.Sync();
-                return m_screenPositionPrev;
-            }
-        }
-
         public Vector2 screenPositionDelta
         {
             get

@@ -115,8 +115,6 @@ namespace Rewired
             public Mouse Mouse { get; }
             public IList<Controller> Controllers { get; }
             public IList<Joystick> Joysticks { get; }
-            public int controllerCount => m_controllers.Count;
-            public int joystickCount => m_joysticks.Count;
             public PollingHelper polling { get; }
 
             public Controller GetController(ControllerType controllerType, int controllerId)
@@ -165,11 +163,6 @@ namespace Rewired
             {
                 m_lastActiveChanged -= callback;
                 m_lastActiveChanged += callback;
-            }
-
-            public void RemoveLastActiveControllerChangedDelegate(ActiveControllerChangedDelegate callback)
-            {
-                m_lastActiveChanged -= callback;
             }
 
             // Stand-in test API: plugs in a joystick (ControllerConnectedEvent is raised). A wheel gets a

@@ -38,10 +38,8 @@ namespace Servers
         private const int TYPE_USER_MESSAGE = 1;
         private const int TYPE_USER_ENTERS_ROOM = 2;
         private const int TYPE_USER_LEAVES_ROOM = 3;
-        private const int TYPE_SYSTEM_MESSAGE = 4;
         private const int TYPE_ACK = 5;
         private const int TYPE_ERROR = 6;
-        private const int TYPE_ROOM_CLOSED = 7;
 
         private const int ERROR_NO_MESSAGE_RECEIVERS = 1;
         private const int ERROR_ROOM_NOT_FOUND = 3;
@@ -424,43 +422,6 @@ namespace Servers
             {
                 List<string> values;
                 return UserData(userId).TryGetValue(key, out values) ? new List<string>(values) : new List<string>();
-            }
-        }
-
-        public void SetUserData(string userId, string key, IEnumerable<string> values)
-        {
-            lock (m_lock)
-                UserData(userId)[key] = new List<string>(values);
-        }
-
-        public void SendSystemMessage(string roomName, string text)
-        {
-            lock (m_lock)
-            {
-                ChatRoom room;
-                if (!m_rooms.TryGetValue(roomName, out room))
-                    return;
-                byte[] content = new ProtoWriter().Bytes(4, Encoding.UTF8.GetBytes(text)).Int(5, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()).ToArray();
-                long id = ++m_nextMessageId;
-                room.history.Add(new HistoryItem { id = id, content = content, type = TYPE_SYSTEM_MESSAGE, text = text });
-                foreach (var m in room.members)
-                    Send(m.session, TYPE_SYSTEM_MESSAGE, content, null, m.token, id);
-            }
-        }
-
-        public void CloseRoom(string roomName)
-        {
-            lock (m_lock)
-            {
-                ChatRoom room;
-                if (!m_rooms.TryGetValue(roomName, out room))
-                    return;
-                m_rooms.Remove(roomName);
-                foreach (var m in room.members)
-                {
-                    m.session.tokens.Remove(roomName);
-                    Send(m.session, TYPE_ROOM_CLOSED, null, null, m.token, ++m_nextMessageId);
-                }
             }
         }
 

@@ -64,7 +64,6 @@ namespace Servers
             public int id;
             public string name;
             public int userCount;
-            public int maxUsers;
             public Dictionary<string, string> properties;
         }
 
@@ -351,7 +350,6 @@ namespace Servers
             ok.PutBool("ok", true);
             ok.PutInt("i", c.id);
             ok.PutUtfString("n", c.name);
-            ok.PutUtfString("zn", zone);
             Send(c, "login", ok);
         }
 
@@ -536,12 +534,6 @@ namespace Servers
             }
         }
 
-        public bool HasRoom(string name)
-        {
-            lock (m_lock)
-                return m_rooms.Exists(r => r.name == name);
-        }
-
         public List<RoomInfo> GetRooms()
         {
             lock (m_lock)
@@ -551,7 +543,6 @@ namespace Servers
                     id = r.id,
                     name = r.name,
                     userCount = r.users.Count,
-                    maxUsers = r.maxUsers,
                     properties = r.vars.ToDictionary(kv => kv.Key, kv => VariableText(kv.Value))
                 }).ToList();
             }
@@ -568,12 +559,6 @@ namespace Servers
         #endregion
 
         #region Inspection hooks for tests
-
-        public List<string> GetUserNames()
-        {
-            lock (m_lock)
-                return m_clients.Where(c => c.loggedIn).Select(c => c.name).ToList();
-        }
 
         public List<string> GetRoomUsers(string roomName)
         {
@@ -594,16 +579,6 @@ namespace Servers
             }
         }
 
-        public object GetUserVariable(string userName, string key)
-        {
-            lock (m_lock)
-            {
-                Client c = m_clients.Find(x => x.loggedIn && x.name == userName);
-                ISFSArray v;
-                return c != null && c.vars.TryGetValue(key, out v) ? v.GetWrappedElementAt(2).Data : null;
-            }
-        }
-
         // "user:cmd" for every extension request received.
         public List<string> GetExtensionLog()
         {
@@ -620,19 +595,6 @@ namespace Servers
                 if (c == null)
                     return false;
                 Close(c);
-                return true;
-            }
-        }
-
-        // Pushes an extension response (e.g. "e", "na") to a user.
-        public bool SendExtension(string userName, string cmd, ISFSObject parameters)
-        {
-            lock (m_lock)
-            {
-                Client c = m_clients.Find(x => x.loggedIn && x.name == userName);
-                if (c == null)
-                    return false;
-                SendExtension(c, cmd, parameters, c.room);
                 return true;
             }
         }

@@ -35,7 +35,6 @@ namespace Servers
             public string name;
             public string version;
             public int crossPlayMask;
-            public DateTime since;
             public JObject foundGame;
         }
 
@@ -244,14 +243,12 @@ namespace Servers
             {
                 string text;
                 int mask;
-                form.TryGetValue("crossPlayMask", out text);
                 me = new Seeker
                 {
                     player = player,
                     name = form.TryGetValue("name", out text) ? text : player,
                     version = form.TryGetValue("version", out text) ? text : "",
-                    crossPlayMask = int.TryParse(form.ContainsKey("crossPlayMask") ? form["crossPlayMask"] : "", out mask) ? mask : 1,
-                    since = DateTime.UtcNow
+                    crossPlayMask = int.TryParse(form.ContainsKey("crossPlayMask") ? form["crossPlayMask"] : "", out mask) ? mask : 1
                 };
                 m_queue.Add(me);
             }

@@ -41,11 +41,6 @@ namespace Sfs2X
         public User MySelf { get; private set; }
         public Room LastJoinedRoom { get; private set; }
         public bool UdpInited { get; private set; }
-        public string CurrentZone { get; private set; }
-
-        public SmartFox() : this(false)
-        {
-        }
 
         public SmartFox(bool debug)
         {
@@ -69,11 +64,6 @@ namespace Sfs2X
             get { return new List<Room>(m_rooms); }
         }
 
-        public List<Room> JoinedRooms
-        {
-            get { return m_rooms.Where(r => r.IsJoined).ToList(); }
-        }
-
         public Room GetRoomByName(string name)
         {
             return m_rooms.Find(r => r.Name == name);
@@ -94,13 +84,6 @@ namespace Sfs2X
             list.Add(listener);
         }
 
-        public void RemoveEventListener(string eventType, EventListenerDelegate listener)
-        {
-            List<EventListenerDelegate> list;
-            if (m_listeners.TryGetValue(eventType, out list))
-                list.Remove(listener);
-        }
-
         public void RemoveAllEventListeners()
         {
             m_listeners.Clear();
@@ -115,20 +98,12 @@ namespace Sfs2X
             list.Add(listener);
         }
 
-        public void RemoveLogListener(LogLevel logLevel, EventListenerDelegate listener)
-        {
-            List<EventListenerDelegate> list;
-            if (m_logListeners.TryGetValue(logLevel, out list))
-                list.Remove(listener);
-        }
-
         private void Dispatch(string type, Hashtable args)
         {
             List<EventListenerDelegate> list;
             if (!m_listeners.TryGetValue(type, out list))
                 return;
             var evt = new SFSEvent(type, args);
-            evt.Target = this;
             foreach (var listener in list.ToArray())
                 listener(evt);
         }
@@ -175,20 +150,9 @@ namespace Sfs2X
                 return;
             }
             Config = cfg;
-            CurrentZone = cfg.Zone;
             m_connecting = true;
             int connection = ++m_connection;
             Task.Run(() => ConnectWorker(cfg.Host, cfg.Port, connection));
-        }
-
-        public void Connect(string host, int port)
-        {
-            var cfg = new ConfigData();
-            cfg.Host = host;
-            cfg.Port = port;
-            cfg.UdpHost = host;
-            cfg.UdpPort = port + 1;
-            Connect(cfg);
         }
 
         private void ConnectWorker(string host, int port, int connection)
@@ -416,7 +380,6 @@ namespace Sfs2X
             var me = new SFSUser(p.GetInt("i"), p.GetUtfString("n"), true);
             m_users[me.Id] = me;
             MySelf = me;
-            CurrentZone = p.GetUtfString("zn");
             Dispatch(SFSEvent.LOGIN, new Hashtable { { "user", me }, { "data", p.GetSFSObject("d") ?? new SFSObject() } });
         }
 
@@ -551,7 +514,6 @@ namespace Sfs2X
             if (room == null)
             {
                 room = new SFSRoom(id, obj.GetUtfString("n"), obj.GetUtfString("g"));
-                room.IsGame = true;
                 m_rooms.Add(room);
             }
             room.MaxUsers = obj.GetInt("m");

@@ -21,12 +21,6 @@ namespace SimpleJSON
 
         private static readonly JsonSerializer s_serializer = JsonSerializer.Create(s_settings);
 
-        // A tree of the text; throws on malformed text.
-        public static JSONNode Parse(string aJSON)
-        {
-            return JSONNode.Wrap(ParseToken(aJSON));
-        }
-
         // Fills the fields of `target` from the text. With skipErrors a member that does not fit keeps its value;
         // malformed text always throws (the target is then left untouched).
         public static void Parse(string aJSON, object target, bool skipErrors)
@@ -63,11 +57,6 @@ namespace SimpleJSON
             }
             Parse(aJSON, into, false);
             return into;
-        }
-
-        public static object Parse(string aJSON, Type type)
-        {
-            return ParseToken(aJSON).ToObject(type, s_serializer);
         }
 
         public static string Serialize(object obj)

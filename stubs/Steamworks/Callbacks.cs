@@ -73,8 +73,6 @@ namespace Steamworks
         private event APIDispatchDelegate m_Func;
         private SteamAPICall_t m_hAPICall = SteamAPICall_t.Invalid;
 
-        public SteamAPICall_t Handle { get { return m_hAPICall; } }
-
         public static CallResult<T> Create(APIDispatchDelegate func = null)
         {
             return new CallResult<T>(func);
@@ -105,11 +103,6 @@ namespace Steamworks
             {
                 CallbackDispatcher.Register(hAPICall, this);
             }
-        }
-
-        public bool IsActive()
-        {
-            return m_hAPICall != SteamAPICall_t.Invalid;
         }
 
         public void Cancel()

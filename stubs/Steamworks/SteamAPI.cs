@@ -7,8 +7,6 @@ namespace Steamworks
     {
         private static bool s_initialized;
 
-        internal static bool initialized { get { return s_initialized; } }
-
         public static bool Init()
         {
             if (!SteamStandIn.steamRunning)
@@ -25,16 +23,6 @@ namespace Steamworks
         {
             s_initialized = false;
             CallbackDispatcher.ClearQueue();
-        }
-
-        public static bool IsSteamRunning()
-        {
-            return SteamStandIn.steamRunning;
-        }
-
-        public static bool RestartAppIfNecessary(AppId_t unOwnAppID)
-        {
-            return false;
         }
 
         // Delivers the callbacks and call results that are due; does nothing before Init.

@@ -8,11 +8,5 @@ namespace Steamworks
             SteamAPI.RequireInit();
             return false;
         }
-
-        public static bool BIsSubscribedApp(AppId_t appID)
-        {
-            SteamAPI.RequireInit();
-            return appID.m_AppId == SteamStandIn.appId;
-        }
     }
 }

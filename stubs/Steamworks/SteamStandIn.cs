@@ -25,7 +25,6 @@ namespace Steamworks
             public ulong steamId;
             public string name;
             public EPersonaState state = EPersonaState.k_EPersonaStateOnline;
-            public bool isFriend;
             // null = generated picture; avatarKind tells default/none.
             public byte[] avatarRGBA;
             public int avatarWidth;
@@ -63,30 +62,11 @@ namespace Steamworks
         {
             var user = GetOrAddUser(steamId);
             user.name = name;
-            user.isFriend = true;
             user.state = online ? EPersonaState.k_EPersonaStateOnline : EPersonaState.k_EPersonaStateOffline;
             if (!s_friendOrder.Contains(steamId))
             {
                 s_friendOrder.Add(steamId);
             }
-        }
-
-        public static void RemoveFriend(ulong steamId)
-        {
-            User user;
-            if (s_users.TryGetValue(steamId, out user))
-            {
-                user.isFriend = false;
-            }
-            s_friendOrder.Remove(steamId);
-        }
-
-        // A friend goes on/offline: Steam posts PersonaStateChange_t.
-        public static void SetFriendOnline(ulong steamId, bool online)
-        {
-            var user = GetOrAddUser(steamId);
-            user.state = online ? EPersonaState.k_EPersonaStateOnline : EPersonaState.k_EPersonaStateOffline;
-            CallbackDispatcher.Post(new PersonaStateChange_t { m_ulSteamID = steamId, m_nChangeFlags = EPersonaChange.k_EPersonaChangeStatus });
         }
 
         // Another Steam user the client knows (a room mate, an opponent).
@@ -162,7 +142,6 @@ namespace Steamworks
                 OpenOverlay("microtxn", orderId.ToString());
                 CallbackDispatcher.Post(new MicroTxnAuthorizationResponse_t
                 {
-                    m_unAppID = appId,
                     m_ulOrderID = orderId,
                     m_bAuthorized = 0
                 });
@@ -170,8 +149,6 @@ namespace Steamworks
         }
 
         // ---- workshop (see SteamUGC) ----
-
-        public static string ugcRoot { get { return SteamUGC.store.root; } }
 
         public static ulong PublishItem(ulong ownerSteamId, string title, string[] tags, string contentFolder,
             ERemoteStoragePublishedFileVisibility visibility = ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPublic)
@@ -185,17 +162,10 @@ namespace Steamworks
             SteamUGC.store.Subscribe(publishedFileId, true);
         }
 
-        public static void UnsubscribeItem(ulong publishedFileId)
-        {
-            SteamUGC.store.Subscribe(publishedFileId, false);
-        }
-
         public static SteamWorkshopItem GetItem(ulong publishedFileId)
         {
             return SteamUGC.store.Find(publishedFileId);
         }
-
-        public static IEnumerable<SteamWorkshopItem> items { get { return SteamUGC.store.all; } }
 
         // ---- stats (see SteamUserStats) ----
 

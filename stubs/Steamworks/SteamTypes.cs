@@ -15,7 +15,6 @@ namespace Steamworks
         }
 
         public static explicit operator CSteamID(ulong value) { return new CSteamID(value); }
-        public static explicit operator ulong(CSteamID that) { return that.m_SteamID; }
         public static bool operator ==(CSteamID x, CSteamID y) { return x.m_SteamID == y.m_SteamID; }
         public static bool operator !=(CSteamID x, CSteamID y) { return !(x == y); }
 
@@ -28,8 +27,6 @@ namespace Steamworks
 
     public struct AppId_t : IEquatable<AppId_t>, IComparable<AppId_t>
     {
-        public static readonly AppId_t Invalid = new AppId_t(0x0);
-
         public uint m_AppId;
 
         public AppId_t(uint value)
@@ -37,8 +34,6 @@ namespace Steamworks
             m_AppId = value;
         }
 
-        public static explicit operator AppId_t(uint value) { return new AppId_t(value); }
-        public static explicit operator uint(AppId_t that) { return that.m_AppId; }
         public static bool operator ==(AppId_t x, AppId_t y) { return x.m_AppId == y.m_AppId; }
         public static bool operator !=(AppId_t x, AppId_t y) { return !(x == y); }
 
@@ -51,8 +46,6 @@ namespace Steamworks
 
     public struct PublishedFileId_t : IEquatable<PublishedFileId_t>, IComparable<PublishedFileId_t>
     {
-        public static readonly PublishedFileId_t Invalid = new PublishedFileId_t(0);
-
         public ulong m_PublishedFileId;
 
         public PublishedFileId_t(ulong value)
@@ -60,8 +53,6 @@ namespace Steamworks
             m_PublishedFileId = value;
         }
 
-        public static explicit operator PublishedFileId_t(ulong value) { return new PublishedFileId_t(value); }
-        public static explicit operator ulong(PublishedFileId_t that) { return that.m_PublishedFileId; }
         public static bool operator ==(PublishedFileId_t x, PublishedFileId_t y) { return x.m_PublishedFileId == y.m_PublishedFileId; }
         public static bool operator !=(PublishedFileId_t x, PublishedFileId_t y) { return !(x == y); }
 
@@ -74,8 +65,6 @@ namespace Steamworks
 
     public struct UGCUpdateHandle_t : IEquatable<UGCUpdateHandle_t>
     {
-        public static readonly UGCUpdateHandle_t Invalid = new UGCUpdateHandle_t(0xffffffffffffffff);
-
         public ulong m_UGCUpdateHandle;
 
         public UGCUpdateHandle_t(ulong value)

@@ -11,8 +11,6 @@ namespace Steamworks
         {
             public ulong itemId;
             public string title;
-            public string description;
-            public string language;
             public string contentFolder;
             public string previewFile;
             public List<string> tags;
@@ -55,7 +53,7 @@ namespace Steamworks
                 CallbackDispatcher.Complete(call, new CreateItemResult_t { m_eResult = EResult.k_EResultNotLoggedOn });
                 return call;
             }
-            var item = store.Create(SteamStandIn.localSteamId, nConsumerAppId.m_AppId, eFileType);
+            var item = store.Create(SteamStandIn.localSteamId, nConsumerAppId.m_AppId);
             CallbackDispatcher.Complete(call, new CreateItemResult_t
             {
                 m_eResult = EResult.k_EResultOK,
@@ -86,23 +84,13 @@ namespace Steamworks
         public static bool SetItemDescription(UGCUpdateHandle_t handle, string pchDescription)
         {
             var job = OpenJob(handle);
-            if (job == null || pchDescription == null || pchDescription.Length > 8000)
-            {
-                return false;
-            }
-            job.description = pchDescription;
-            return true;
+            return job != null && pchDescription != null && pchDescription.Length <= 8000;
         }
 
         public static bool SetItemUpdateLanguage(UGCUpdateHandle_t handle, string pchLanguage)
         {
             var job = OpenJob(handle);
-            if (job == null || pchLanguage == null)
-            {
-                return false;
-            }
-            job.language = pchLanguage;
-            return true;
+            return job != null && pchLanguage != null;
         }
 
         public static bool SetItemVisibility(UGCUpdateHandle_t handle, ERemoteStoragePublishedFileVisibility eVisibility)
@@ -238,10 +226,8 @@ namespace Steamworks
             var call = CallbackDispatcher.NewCall();
             CallbackDispatcher.Complete(call, new SteamUGCQueryCompleted_t
             {
-                m_handle = handle,
                 m_eResult = SteamStandIn.loggedOn ? EResult.k_EResultOK : EResult.k_EResultNoConnection,
-                m_unNumResultsReturned = SteamStandIn.loggedOn ? (uint)query.ids.Count : 0u,
-                m_unTotalMatchingResults = SteamStandIn.loggedOn ? (uint)query.ids.Count : 0u
+                m_unNumResultsReturned = SteamStandIn.loggedOn ? (uint)query.ids.Count : 0u
             });
             return call;
         }
@@ -249,7 +235,7 @@ namespace Steamworks
         public static bool GetQueryUGCResult(UGCQueryHandle_t handle, uint index, out SteamUGCDetails_t pDetails)
         {
             SteamAPI.RequireInit();
-            pDetails = new SteamUGCDetails_t { m_rgchTitle = "", m_rgchDescription = "", m_rgchTags = "" };
+            pDetails = new SteamUGCDetails_t { m_rgchTags = "" };
             Query query;
             if (!s_queries.TryGetValue(handle.m_UGCQueryHandle, out query) || !query.sent || index >= query.ids.Count)
             {
@@ -258,28 +244,12 @@ namespace Steamworks
             var id = query.ids[(int)index];
             pDetails.m_nPublishedFileId = new PublishedFileId_t(id);
             var item = store.Find(id);
-            if (item == null)
+            if (item == null || !store.IsVisibleTo(item, SteamStandIn.localSteamId))
             {
-                pDetails.m_eResult = EResult.k_EResultFileNotFound;
                 return true;
             }
-            if (!store.IsVisibleTo(item, SteamStandIn.localSteamId))
-            {
-                pDetails.m_eResult = EResult.k_EResultAccessDenied;
-                return true;
-            }
-            pDetails.m_eResult = EResult.k_EResultOK;
-            pDetails.m_eFileType = item.fileType;
-            pDetails.m_nCreatorAppID = new AppId_t(item.creatorAppId);
-            pDetails.m_nConsumerAppID = new AppId_t(item.consumerAppId);
-            pDetails.m_rgchTitle = item.title;
-            pDetails.m_rgchDescription = item.description;
             pDetails.m_ulSteamIDOwner = item.ownerSteamId;
-            pDetails.m_rtimeCreated = item.timeCreated;
-            pDetails.m_rtimeUpdated = item.timeUpdated;
-            pDetails.m_eVisibility = item.visibility;
             pDetails.m_rgchTags = string.Join(",", item.tags);
-            pDetails.m_nFileSize = (int)SteamWorkshopStore.FolderSize(item.folder);
             return true;
         }
 
@@ -429,8 +399,6 @@ namespace Steamworks
                 return;
             }
             if (job.title != null) item.title = job.title;
-            if (job.description != null) item.description = job.description;
-            if (job.language != null) item.language = job.language;
             if (job.tags != null) item.tags = job.tags;
             if (job.visibility.HasValue) item.visibility = job.visibility.Value;
             if (job.previewFile != null) item.previewFile = Path.GetFullPath(job.previewFile);

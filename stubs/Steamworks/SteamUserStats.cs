@@ -13,18 +13,6 @@ namespace Steamworks
 
         internal static int storeCount { get { return s_storeCount; } }
 
-        public static bool RequestCurrentStats()
-        {
-            SteamAPI.RequireInit();
-            CallbackDispatcher.Post(new UserStatsReceived_t
-            {
-                m_nGameID = SteamStandIn.appId,
-                m_eResult = EResult.k_EResultOK,
-                m_steamIDUser = new CSteamID(SteamStandIn.localSteamId)
-            });
-            return true;
-        }
-
         public static bool GetStat(string pchName, out int pData)
         {
             SteamAPI.RequireInit();
@@ -79,7 +67,6 @@ namespace Steamworks
         {
             SteamAPI.RequireInit();
             s_storeCount++;
-            CallbackDispatcher.Post(new UserStatsStored_t { m_nGameID = SteamStandIn.appId, m_eResult = EResult.k_EResultOK });
             return true;
         }
 
@@ -117,21 +104,6 @@ namespace Steamworks
                 pbAchieved = false;
                 return false;
             }
-            return true;
-        }
-
-        public static bool SetAchievement(string pchName)
-        {
-            SteamAPI.RequireInit();
-            if (string.IsNullOrEmpty(pchName))
-            {
-                return false;
-            }
-            if (!s_achievements.ContainsKey(pchName))
-            {
-                s_achievementOrder.Add(pchName);
-            }
-            s_achievements[pchName] = true;
             return true;
         }
 

@@ -11,16 +11,11 @@ namespace Steamworks
         public ulong publishedFileId { get; internal set; }
         public ulong ownerSteamId { get; internal set; }
         public uint consumerAppId { get; internal set; }
-        public uint creatorAppId { get; internal set; }
-        public EWorkshopFileType fileType { get; internal set; }
         public string title { get; internal set; } = "";
-        public string description { get; internal set; } = "";
-        public string language { get; internal set; } = "";
         public List<string> tags { get; internal set; } = new List<string>();
         public ERemoteStoragePublishedFileVisibility visibility { get; internal set; }
         public string previewFile { get; internal set; } = "";
         public List<string> changeNotes { get; } = new List<string>();
-        public uint timeCreated { get; internal set; }
         public uint timeUpdated { get; internal set; }
         public bool hasContent { get; internal set; }
         // The item's folder: content is copied here when an update is committed.
@@ -40,8 +35,6 @@ namespace Steamworks
             get { return Path.Combine(UnityEngine.Application.persistentDataPath, "steam_ugc"); }
         }
 
-        public IEnumerable<SteamWorkshopItem> all { get { return m_items.Values; } }
-
         public List<ulong> subscribed { get { return m_subscribed; } }
 
         public SteamWorkshopItem Find(ulong id)
@@ -50,24 +43,20 @@ namespace Steamworks
             return m_items.TryGetValue(id, out item) ? item : null;
         }
 
-        public SteamWorkshopItem Create(ulong owner, uint consumerApp, EWorkshopFileType type)
+        public SteamWorkshopItem Create(ulong owner, uint consumerApp)
         {
             // Folders left by an earlier run keep their ids.
             while (m_items.ContainsKey(m_nextId) || Directory.Exists(Path.Combine(root, m_nextId.ToString())))
             {
                 m_nextId++;
             }
-            var now = Now();
             var item = new SteamWorkshopItem
             {
                 publishedFileId = m_nextId++,
                 ownerSteamId = owner,
                 consumerAppId = consumerApp,
-                creatorAppId = SteamStandIn.appId,
-                fileType = type,
                 visibility = ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPrivate,
-                timeCreated = now,
-                timeUpdated = now
+                timeUpdated = Now()
             };
             item.folder = Path.Combine(root, item.publishedFileId.ToString());
             m_items[item.publishedFileId] = item;
@@ -76,7 +65,7 @@ namespace Steamworks
 
         public ulong Publish(ulong owner, string title, string[] tags, string contentFolder, ERemoteStoragePublishedFileVisibility visibility)
         {
-            var item = Create(owner, SteamStandIn.appId, EWorkshopFileType.k_EWorkshopFileTypeCommunity);
+            var item = Create(owner, SteamStandIn.appId);
             item.title = title ?? "";
             item.tags = new List<string>(tags ?? new string[0]);
             item.visibility = visibility;

@@ -2,17 +2,14 @@
 using System;
 using System.Collections.Generic;
 using System.Net.WebSockets;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
 namespace BestHTTP.WebSocket
 {
     public delegate void OnWebSocketOpenDelegate(WebSocket webSocket);
-    public delegate void OnWebSocketMessageDelegate(WebSocket webSocket, string message);
     public delegate void OnWebSocketBinaryDelegate(WebSocket webSocket, byte[] data);
     public delegate void OnWebSocketClosedDelegate(WebSocket webSocket, ushort code, string message);
-    public delegate void OnWebSocketErrorDelegate(WebSocket webSocket, Exception ex);
     public delegate void OnWebSocketErrorDescriptionDelegate(WebSocket webSocket, string reason);
 
     public enum WebSocketStates : byte
@@ -27,6 +24,8 @@ namespace BestHTTP.WebSocket
     // State follows the socket; the events are queued to HTTPManager and delivered on the main thread.
     public sealed class WebSocket
     {
+        private const int PING_FREQUENCY_MS = 1000;
+
         private ClientWebSocket m_socket;
         private CancellationTokenSource m_cancel;
         private Task m_sendChain = Task.CompletedTask;
@@ -36,19 +35,15 @@ namespace BestHTTP.WebSocket
         public Uri Uri { get; private set; }
         public HTTPRequest InternalRequest { get; private set; }
         public bool StartPingThread { get; set; }
-        public int PingFrequency { get; set; }
 
         public OnWebSocketOpenDelegate OnOpen;
-        public OnWebSocketMessageDelegate OnMessage;
         public OnWebSocketBinaryDelegate OnBinary;
         public OnWebSocketClosedDelegate OnClosed;
-        public OnWebSocketErrorDelegate OnError;
         public OnWebSocketErrorDescriptionDelegate OnErrorDesc;
 
         public WebSocket(Uri uri)
         {
             Uri = uri;
-            PingFrequency = 1000;
             InternalRequest = new HTTPRequest(uri);
         }
 
@@ -70,7 +65,7 @@ namespace BestHTTP.WebSocket
             m_state = WebSocketStates.Connecting;
             m_socket = new ClientWebSocket();
             if (StartPingThread)
-                m_socket.Options.KeepAliveInterval = TimeSpan.FromMilliseconds(PingFrequency);
+                m_socket.Options.KeepAliveInterval = TimeSpan.FromMilliseconds(PING_FREQUENCY_MS);
             if (InternalRequest.HasCustomCertificationValidator)
                 m_socket.Options.RemoteCertificateValidationCallback = (sender, cert, chain, errors) => InternalRequest.ValidateCertificate(cert, chain);
             m_cancel = new CancellationTokenSource();
@@ -121,22 +116,13 @@ namespace BestHTTP.WebSocket
                         Closed((ushort)(result.CloseStatus ?? WebSocketCloseStatus.NormalClosure), result.CloseStatusDescription ?? "");
                         return;
                     }
-                    byte[] data = frame.ToArray();
                     if (result.MessageType == WebSocketMessageType.Binary)
                     {
+                        byte[] data = frame.ToArray();
                         HTTPManager.Enqueue(() =>
                         {
                             if (OnBinary != null)
                                 OnBinary(this, data);
-                        });
-                    }
-                    else
-                    {
-                        string text = Encoding.UTF8.GetString(data);
-                        HTTPManager.Enqueue(() =>
-                        {
-                            if (OnMessage != null)
-                                OnMessage(this, text);
                         });
                     }
                 }
@@ -172,24 +158,12 @@ namespace BestHTTP.WebSocket
             Exception cause = e.InnerException ?? e;
             HTTPManager.Enqueue(() =>
             {
-                if (OnError != null)
-                    OnError(this, cause);
                 if (OnErrorDesc != null)
                     OnErrorDesc(this, cause.Message);
             });
         }
 
-        public void Send(string message)
-        {
-            Send(Encoding.UTF8.GetBytes(message ?? ""), WebSocketMessageType.Text);
-        }
-
-        public void Send(byte[] buffer)
-        {
-            Send(buffer, WebSocketMessageType.Binary);
-        }
-
-        private void Send(byte[] data, WebSocketMessageType type)
+        public void Send(byte[] data)
         {
             if (!IsOpen || data == null)
                 return;
@@ -200,7 +174,7 @@ namespace BestHTTP.WebSocket
                 {
                     try
                     {
-                        await socket.SendAsync(new ArraySegment<byte>(data), type, true, CancellationToken.None);
+                        await socket.SendAsync(new ArraySegment<byte>(data), WebSocketMessageType.Binary, true, CancellationToken.None);
                     }
                     catch (Exception)
                     {

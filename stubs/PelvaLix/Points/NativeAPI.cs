@@ -37,7 +37,7 @@ namespace PelvaLix.Points
 
         public static void RaceXDS_SetLeaderParams(IntPtr ptr, float driftang, ref Vector3 vcarFrontPoint)
         {
-            Judge(ptr).SetLeaderParams(driftang, vcarFrontPoint);
+            Judge(ptr).SetLeaderParams(driftang);
         }
 
         public static void RaceXDS_Update(IntPtr ptr, float dt)
@@ -47,12 +47,12 @@ namespace PelvaLix.Points
 
         public static void RaceXDS_WriteDriftSector(IntPtr ptr, int nsec, ref Vector3 p1, ref Vector3 p2, bool isBlank, float sideChangeFactor, float maxScores)
         {
-            Judge(ptr).WriteDriftSector(nsec, p1, p2, isBlank, sideChangeFactor, maxScores);
+            Judge(ptr).WriteDriftSector(nsec, p1, p2, isBlank, maxScores);
         }
 
         public static void RaceXDS_SetCoordSys(IntPtr ptr, ref Vector3 right, ref Vector3 front, ref Vector3 top)
         {
-            Judge(ptr).SetCoordSys(right, front, top);
+            Judge(ptr).SetCoordSys(right, front);
         }
 
         public static void RaceXDS_SetSpawnPoint(IntPtr ptr, ref Vector3 position, ref Vector3 front)

@@ -35,8 +35,6 @@ namespace PelvaLix.Points
             public Vector2 left;
             public Vector2 right;
             public bool isBlank;
-            public float sideChangeFactor;
-            public float maxScores;
             public bool written;
         }
 
@@ -92,7 +90,7 @@ namespace PelvaLix.Points
             output.drift_cur_sector_blank = true;
         }
 
-        public void SetCoordSys(Vector3 right, Vector3 front, Vector3 up)
+        public void SetCoordSys(Vector3 right, Vector3 front)
         {
             m_right = right;
             m_front = front;
@@ -105,7 +103,7 @@ namespace PelvaLix.Points
             m_hasSpawn = true;
         }
 
-        public void WriteDriftSector(int index, Vector3 left, Vector3 right, bool isBlank, float sideChangeFactor, float maxScores)
+        public void WriteDriftSector(int index, Vector3 left, Vector3 right, bool isBlank, float maxScores)
         {
             if (index < 0)
                 return;
@@ -116,8 +114,6 @@ namespace PelvaLix.Points
                 left = Flat(left),
                 right = Flat(right),
                 isBlank = isBlank,
-                sideChangeFactor = sideChangeFactor,
-                maxScores = maxScores,
                 written = true
             };
             if (m_sectors.Length < m_gates.Count)
@@ -139,7 +135,7 @@ namespace PelvaLix.Points
             m_hasFront = true;
         }
 
-        public void SetLeaderParams(float signedAngle, Vector3 frontPoint)
+        public void SetLeaderParams(float signedAngle)
         {
             m_leaderAngle = signedAngle;
             m_hasLeader = true;

@@ -9,7 +9,6 @@ namespace Sfs2X.Core
     {
         public string Type { get; protected set; }
         public IDictionary Params { get; protected set; }
-        public object Target { get; set; }
 
         public BaseEvent(string type, IDictionary args = null)
         {
@@ -29,7 +28,6 @@ namespace Sfs2X.Core
         public const string CONNECTION_LOST = "connectionLost";
         public const string LOGIN = "login";
         public const string LOGIN_ERROR = "loginError";
-        public const string LOGOUT = "logout";
         public const string ROOM_GROUP_SUBSCRIBE = "roomGroupSubscribe";
         public const string ROOM_GROUP_SUBSCRIBE_ERROR = "roomGroupSubscribeError";
         public const string USER_VARIABLES_UPDATE = "userVariablesUpdate";

@@ -9,22 +9,14 @@ namespace Sfs2X.Entities
     {
         int Id { get; }
         string Name { get; }
-        string GroupId { get; }
         bool IsJoined { get; set; }
-        bool IsGame { get; }
-        bool IsPasswordProtected { get; }
         int UserCount { get; }
         int MaxUsers { get; }
-        List<User> UserList { get; }
         List<User> PlayerList { get; }
         User GetUserById(int id);
-        User GetUserByName(string name);
         bool ContainsUser(User user);
         RoomVariable GetVariable(string name);
         bool ContainsVariable(string name);
-        List<RoomVariable> GetVariables();
-        void SetVariable(RoomVariable roomVariable);
-        void SetVariables(ICollection<RoomVariable> roomVariables);
     }
 
     public class SFSRoom : Room
@@ -37,8 +29,6 @@ namespace Sfs2X.Entities
         public string Name { get; set; }
         public string GroupId { get; private set; }
         public bool IsJoined { get; set; }
-        public bool IsGame { get; set; }
-        public bool IsPasswordProtected { get; set; }
         public int MaxUsers { get; set; }
 
         public SFSRoom(int id, string name, string groupId = "default")
@@ -53,11 +43,6 @@ namespace Sfs2X.Entities
         {
             get { return IsJoined ? m_users.Count : m_userCount; }
             set { m_userCount = value; }
-        }
-
-        public List<User> UserList
-        {
-            get { return new List<User>(m_users); }
         }
 
         public List<User> PlayerList
@@ -86,11 +71,6 @@ namespace Sfs2X.Entities
             return m_users.Find(u => u.Id == id);
         }
 
-        public User GetUserByName(string name)
-        {
-            return m_users.Find(u => u.Name == name);
-        }
-
         public bool ContainsUser(User user)
         {
             return user != null && GetUserById(user.Id) != null;
@@ -108,11 +88,6 @@ namespace Sfs2X.Entities
             return m_variables.ContainsKey(name);
         }
 
-        public List<RoomVariable> GetVariables()
-        {
-            return m_variables.Values.ToList();
-        }
-
         public void SetVariable(RoomVariable roomVariable)
         {
             if (roomVariable == null)
@@ -121,12 +96,6 @@ namespace Sfs2X.Entities
                 m_variables.Remove(roomVariable.Name);
             else
                 m_variables[roomVariable.Name] = roomVariable;
-        }
-
-        public void SetVariables(ICollection<RoomVariable> roomVariables)
-        {
-            foreach (var v in roomVariables)
-                SetVariable(v);
         }
 
         public override string ToString()

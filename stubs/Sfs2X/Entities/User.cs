@@ -1,6 +1,5 @@
 // Stand-in for SmartFox 2X client API: User and SFSUser (a logged-in user with its variables).
 using System.Collections.Generic;
-using System.Linq;
 using Sfs2X.Entities.Variables;
 
 namespace Sfs2X.Entities
@@ -8,16 +7,10 @@ namespace Sfs2X.Entities
     public interface User
     {
         int Id { get; }
-        string Name { get; }
-        int PlayerId { get; }
-        bool IsItMe { get; }
         bool IsPlayer { get; }
         UserVariable GetVariable(string name);
         bool ContainsVariable(string name);
-        List<UserVariable> GetVariables();
-        void SetVariable(UserVariable userVariable);
         void SetVariables(ICollection<UserVariable> userVariables);
-        bool IsJoinedInRoom(Room room);
     }
 
     public class SFSUser : User
@@ -54,11 +47,6 @@ namespace Sfs2X.Entities
             return m_variables.ContainsKey(name);
         }
 
-        public List<UserVariable> GetVariables()
-        {
-            return m_variables.Values.ToList();
-        }
-
         // A null variable deletes the stored one (SmartFox semantics).
         public void SetVariable(UserVariable userVariable)
         {
@@ -74,11 +62,6 @@ namespace Sfs2X.Entities
         {
             foreach (var v in userVariables)
                 SetVariable(v);
-        }
-
-        public bool IsJoinedInRoom(Room room)
-        {
-            return room != null && room.ContainsUser(this);
         }
 
         public override string ToString()

@@ -5,11 +5,6 @@ namespace Sfs2X.Util
     {
         private byte[] m_bytes;
 
-        public ByteArray()
-        {
-            m_bytes = new byte[0];
-        }
-
         public ByteArray(byte[] buf)
         {
             m_bytes = buf ?? new byte[0];
@@ -19,11 +14,6 @@ namespace Sfs2X.Util
         {
             get { return m_bytes; }
             set { m_bytes = value ?? new byte[0]; }
-        }
-
-        public int Length
-        {
-            get { return m_bytes.Length; }
         }
     }
 }

@@ -8,6 +8,5 @@ namespace Sfs2X.Util
         public string UdpHost = "127.0.0.1";
         public int UdpPort = 9933;
         public string Zone = "";
-        public bool Debug = false;
     }
 }

@@ -33,17 +33,6 @@ namespace Sfs2X.Entities.Data
             }
         }
 
-        public static byte[] Encode(ISFSArray arr)
-        {
-            using (var ms = new MemoryStream())
-            using (var bw = new BinaryWriter(ms, Encoding.UTF8))
-            {
-                WriteArray(bw, arr);
-                bw.Flush();
-                return ms.ToArray();
-            }
-        }
-
         public static SFSObject DecodeObject(byte[] data)
         {
             using (var br = new BinaryReader(new MemoryStream(data), Encoding.UTF8))

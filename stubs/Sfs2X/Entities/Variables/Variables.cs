@@ -18,27 +18,20 @@ namespace Sfs2X.Entities.Variables
     public interface Variable
     {
         string Name { get; }
-        VariableType Type { get; }
         object Value { get; }
         bool GetBoolValue();
         int GetIntValue();
-        double GetDoubleValue();
         string GetStringValue();
-        ISFSObject GetSFSObjectValue();
-        ISFSArray GetSFSArrayValue();
         bool IsNull();
         ISFSArray ToSFSArray();
     }
 
     public interface UserVariable : Variable
     {
-        bool IsPrivate { get; set; }
     }
 
     public interface RoomVariable : Variable
     {
-        bool IsPrivate { get; set; }
-        bool IsPersistent { get; set; }
     }
 
     public abstract class BaseVariable : Variable
@@ -91,10 +84,7 @@ namespace Sfs2X.Entities.Variables
 
         public bool GetBoolValue() { return Value != null && Convert.ToBoolean(Value); }
         public int GetIntValue() { return Value == null ? 0 : Convert.ToInt32(Value); }
-        public double GetDoubleValue() { return Value == null ? 0.0 : Convert.ToDouble(Value); }
         public string GetStringValue() { return Value == null ? null : Convert.ToString(Value, System.Globalization.CultureInfo.InvariantCulture); }
-        public ISFSObject GetSFSObjectValue() { return Value as ISFSObject; }
-        public ISFSArray GetSFSArrayValue() { return Value as ISFSArray; }
         public bool IsNull() { return Type == VariableType.NULL; }
 
         // Wire form: [name, type, value].
@@ -144,7 +134,6 @@ namespace Sfs2X.Entities.Variables
     public class SFSRoomVariable : BaseVariable, RoomVariable
     {
         public bool IsPrivate { get; set; }
-        public bool IsPersistent { get; set; }
 
         public SFSRoomVariable(string name, object val, int type = -1) : base(name, val, type)
         {
