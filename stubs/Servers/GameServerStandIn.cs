@@ -304,8 +304,9 @@ namespace Servers
             }
         }
 
-        // The login parameter "token" is the master-server token, plain or as JSON {"token": ..., "authority": ...}.
-        private static string ExtractToken(string token)
+        // The login parameter "token" is the master-server token, plain or as JSON {"token": ..., "authority": ...}
+        // (the master server takes it the same way); null when the JSON is malformed.
+        internal static string ExtractToken(string token)
         {
             if (string.IsNullOrEmpty(token) || !token.TrimStart().StartsWith("{"))
                 return token;

@@ -156,19 +156,9 @@ namespace Servers
         internal static string PlayerOf(Dictionary<string, string> form)
         {
             string token;
-            if (!form.TryGetValue("token", out token) || string.IsNullOrEmpty(token))
+            if (!form.TryGetValue("token", out token))
                 return null;
-            if (token.TrimStart().StartsWith("{"))
-            {
-                try
-                {
-                    token = (string)JObject.Parse(token)["token"];
-                }
-                catch (JsonException)
-                {
-                    return null;
-                }
-            }
+            token = GameServerStandIn.ExtractToken(token);
             if (string.IsNullOrEmpty(token))
                 return null;
             int colon = token.IndexOf(':');
