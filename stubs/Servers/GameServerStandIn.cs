@@ -27,7 +27,6 @@ namespace Servers
         private const short ERR_BAD_PASSWORD = 3;
         private const short ERR_JOIN_ALREADY_JOINED = 19;
         private const short ERR_JOIN_ROOM_FULL = 20;
-        private const short ERR_JOIN_BAD_PASSWORD = 21;
         private const short ERR_JOIN_BAD_ROOM = 22;
         private const short ERR_ALREADY_SUBSCRIBED = 24;
 
@@ -51,7 +50,6 @@ namespace Servers
             public string name;
             public string group;
             public int maxUsers;
-            public string password = "";
             public readonly Dictionary<string, ISFSArray> vars = new Dictionary<string, ISFSArray>();
             public readonly List<Client> users = new List<Client>();
             public readonly HashSet<string> banned = new HashSet<string>();
@@ -396,11 +394,6 @@ namespace Servers
                 SendError(c, "join", ERR_JOIN_ROOM_FULL, "Room is full: " + name);
                 return;
             }
-            if (!string.IsNullOrEmpty(room.password) && room.password != p.GetUtfString("pw"))
-            {
-                SendError(c, "join", ERR_JOIN_BAD_PASSWORD, "Wrong password for room: " + name);
-                return;
-            }
             if (c.room != null)
                 LeaveRoom(c, true);
             room.users.Add(c);
@@ -515,21 +508,21 @@ namespace Servers
         #region Rooms (master server and tests)
 
         // Creates the room (or returns the existing one's id) with room variables typed as given.
-        public int CreateRoom(string name, int maxUsers, IDictionary<string, object> variables, string group = DEFAULT_GROUP, string password = "")
+        public int CreateRoom(string name, int maxUsers, IDictionary<string, object> variables)
         {
             lock (m_lock)
             {
                 Room existing = m_rooms.Find(r => r.name == name);
                 if (existing != null)
                     return existing.id;
-                var room = new Room { id = ++m_nextRoomId, name = name, group = group, maxUsers = maxUsers > 0 ? maxUsers : 16, password = password ?? "" };
+                var room = new Room { id = ++m_nextRoomId, name = name, group = DEFAULT_GROUP, maxUsers = maxUsers > 0 ? maxUsers : 16 };
                 if (variables != null)
                     foreach (var kv in variables)
                         room.vars[kv.Key] = new SFSRoomVariable(kv.Key, kv.Value).ToSFSArray();
                 m_rooms.Add(room);
                 var p = new SFSObject();
                 p.PutSFSObject("room", EncodeRoom(room, false));
-                foreach (var s in Subscribers(group))
+                foreach (var s in Subscribers(room.group))
                     Send(s, "roomAdd", p);
                 return room.id;
             }
