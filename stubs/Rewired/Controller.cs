@@ -109,14 +109,7 @@ namespace Rewired
 
         internal int FindButtonIndex(string elementName)
         {
-            for (int i = 0; i < m_buttons.Count; i++)
-            {
-                if (string.Equals(m_buttons[i].elementIdentifier.name, elementName, StringComparison.OrdinalIgnoreCase))
-                {
-                    return i;
-                }
-            }
-            return -1;
+            return m_buttons.FindIndex(b => b.HasName(elementName));
         }
 
         // The device's own state for button `index` right now (keys, mouse buttons, values a test set).
@@ -168,6 +161,12 @@ namespace Rewired
 
             public ControllerElementIdentifier elementIdentifier { get; }
             public int index { get; }
+
+            internal bool HasName(string elementName)
+            {
+                return string.Equals(elementIdentifier.name, elementName, StringComparison.OrdinalIgnoreCase);
+            }
+
             internal float m_lastTimeValueChanged = -1f;
 
             // The frame time (ReInput.time.unscaledTime) of the frame in which the value last changed.
@@ -280,14 +279,7 @@ namespace Rewired
 
         internal int FindAxisIndex(string elementName)
         {
-            for (int i = 0; i < m_axes.Count; i++)
-            {
-                if (string.Equals(m_axes[i].elementIdentifier.name, elementName, StringComparison.OrdinalIgnoreCase))
-                {
-                    return i;
-                }
-            }
-            return -1;
+            return m_axes.FindIndex(a => a.HasName(elementName));
         }
 
         protected abstract float ReadAxis(int index);
