@@ -1,5 +1,6 @@
 // Stand-in for the car physics engine (PelvaLix/CarX): the planar rigid-body car model behind PelvaLix.Car.
 using System;
+using UnityEngine;
 
 namespace PelvaLix
 {
@@ -129,7 +130,7 @@ namespace PelvaLix
 
         private void UpdateSteering(float dt)
         {
-            steerInput = MoveTowards(steerInput, Clamp(steerTarget, -1f, 1f), steerSpeed * dt);
+            steerInput = Mathf.MoveTowards(steerInput, Mathf.Clamp(steerTarget, -1f, 1f), steerSpeed * dt);
         }
 
         private void UpdateGearbox(float dt)
@@ -207,7 +208,7 @@ namespace PelvaLix
             // --- loads with longitudinal transfer ---
             float weight = mass * Gravity;
             float transfer = mass * longAccel * cgHeight / wheelBase;
-            frontFz = onGround ? Clamp(weight * cgToRear / wheelBase - transfer, 0.15f * weight, 0.85f * weight) : 0f;
+            frontFz = onGround ? Mathf.Clamp(weight * cgToRear / wheelBase - transfer, 0.15f * weight, 0.85f * weight) : 0f;
             rearFz = onGround ? weight - frontFz : 0f;
 
             // --- steering ---
@@ -240,7 +241,7 @@ namespace PelvaLix
             // clutch slip at launch keeps the engine above 2500 rpm under throttle
             float launchRpm = idleRpm + engineThrottle * 1600f;
             if (clutchOpen)
-                rpm = MoveTowards(rpm, Math.Max(idleRpm, idleRpm + engineThrottle * (revLimiter - idleRpm)), 9000f * h);
+                rpm = Mathf.MoveTowards(rpm, Math.Max(idleRpm, idleRpm + engineThrottle * (revLimiter - idleRpm)), 9000f * h);
             else
                 rpm = Math.Max(wheelRpm, launchRpm);
             if (rpm >= revLimiter) revCut = true;
@@ -248,8 +249,8 @@ namespace PelvaLix
             float tq = revCut ? 0f : engineThrottle * TorqueAt(rpm) * (1f + 0.25f * boost);
             if (tractionControl && rearSlipRatio > 0.15f) tq *= 0.3f;
             engineTorqueNow = clutchOpen ? 0f : tq;
-            boost = MoveTowards(boost, turboBoost * engineThrottle * Math.Min(1f, rpm / rpmAtMaxTorque), 1.5f * h);
-            m_loadFilter = MoveTowards(m_loadFilter, engineThrottle, 8f * h);
+            boost = Mathf.MoveTowards(boost, turboBoost * engineThrottle * Math.Min(1f, rpm / rpmAtMaxTorque), 1.5f * h);
+            m_loadFilter = Mathf.MoveTowards(m_loadFilter, engineThrottle, 8f * h);
             float driveTorque = clutchOpen ? 0f : tq * ratio;
             float jEff = wheelInertia + (clutchOpen ? 0f : engineInertia * ratio * ratio);
 
@@ -310,22 +311,22 @@ namespace PelvaLix
         // slip angle follows the input (full input = driftAngleAtFullInput); lifting the input straightens the car.
         private float SteerAngle(float u, float v, float r, float h)
         {
-            float lockRad = maxSteerAngle * Deg2Rad;
+            float lockRad = maxSteerAngle * Mathf.Deg2Rad;
             float plain = steerInput * lockRad;
             if (steerAssist <= 0f || u < 1f)
             {
                 m_prevBeta = 0f;
-                return Clamp(plain, -lockRad, lockRad);
+                return Mathf.Clamp(plain, -lockRad, lockRad);
             }
             float beta = (float)Math.Atan2(v, u);
             float betaRate = (beta - m_prevBeta) / h;
             m_prevBeta = beta;
-            float slide = Clamp((Math.Abs(beta) / Deg2Rad - 8f) / 10f, 0f, 1f);
-            float grip = beta + steerInput * assistAngle * Deg2Rad;
-            float target = -steerInput * driftAngleAtFullInput * Deg2Rad;
+            float slide = Mathf.Clamp((Math.Abs(beta) / Mathf.Deg2Rad - 8f) / 10f, 0f, 1f);
+            float grip = beta + steerInput * assistAngle * Mathf.Deg2Rad;
+            float target = -steerInput * driftAngleAtFullInput * Mathf.Deg2Rad;
             float hold = beta + assistGain * (beta - target) + assistDamping * betaRate;
             float assisted = grip + (hold - grip) * slide;
-            return Clamp(plain + (assisted - plain) * steerAssist, -lockRad, lockRad);
+            return Mathf.Clamp(plain + (assisted - plain) * steerAssist, -lockRad, lockRad);
         }
 
         // angular acceleration of the rear axle at wheel speed w, and the tyre force it makes (body frame)
@@ -380,16 +381,6 @@ namespace PelvaLix
                 t += h;
             }
             return t;
-        }
-
-        public const float Deg2Rad = (float)(Math.PI / 180.0);
-
-        private static float Clamp(float x, float a, float b) => x < a ? a : (x > b ? b : x);
-
-        private static float MoveTowards(float cur, float target, float maxDelta)
-        {
-            if (Math.Abs(target - cur) <= maxDelta) return target;
-            return cur + Math.Sign(target - cur) * maxDelta;
         }
     }
 }
