@@ -7,8 +7,6 @@ namespace Steamworks
     {
         // One numeric value per stat name; int and float reads see the same value.
         private static readonly Dictionary<string, double> s_stats = new Dictionary<string, double>();
-        private static readonly List<string> s_achievementOrder = new List<string>();
-        private static readonly Dictionary<string, bool> s_achievements = new Dictionary<string, bool>();
         private static int s_storeCount;
 
         internal static int storeCount { get { return s_storeCount; } }
@@ -74,37 +72,27 @@ namespace Steamworks
         {
             SteamAPI.RequireInit();
             s_stats.Clear();
-            if (bAchievementsToo)
-            {
-                foreach (var name in s_achievementOrder)
-                {
-                    s_achievements[name] = false;
-                }
-            }
             return true;
         }
 
+        // Nothing sets an achievement, so the user has none.
         public static uint GetNumAchievements()
         {
             SteamAPI.RequireInit();
-            return (uint)s_achievementOrder.Count;
+            return 0;
         }
 
         public static string GetAchievementName(uint iAchievement)
         {
             SteamAPI.RequireInit();
-            return iAchievement < s_achievementOrder.Count ? s_achievementOrder[(int)iAchievement] : "";
+            return "";
         }
 
         public static bool GetAchievement(string pchName, out bool pbAchieved)
         {
             SteamAPI.RequireInit();
-            if (pchName == null || !s_achievements.TryGetValue(pchName, out pbAchieved))
-            {
-                pbAchieved = false;
-                return false;
-            }
-            return true;
+            pbAchieved = false;
+            return false;
         }
 
         internal static bool TryPeek(string name, out double value)
@@ -115,8 +103,6 @@ namespace Steamworks
         internal static void ResetStore()
         {
             s_stats.Clear();
-            s_achievements.Clear();
-            s_achievementOrder.Clear();
             s_storeCount = 0;
         }
     }
