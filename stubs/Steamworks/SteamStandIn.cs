@@ -159,7 +159,7 @@ namespace Steamworks
         // Subscribing makes the Steam client install the item (its folder under ugcRoot).
         public static void SubscribeItem(ulong publishedFileId)
         {
-            SteamUGC.store.Subscribe(publishedFileId, true);
+            SteamUGC.store.Subscribe(publishedFileId);
         }
 
         public static SteamWorkshopItem GetItem(ulong publishedFileId)

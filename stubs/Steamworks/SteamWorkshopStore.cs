@@ -76,27 +76,19 @@ namespace Steamworks
             return item.publishedFileId;
         }
 
-        public void Subscribe(ulong id, bool subscribe)
+        public void Subscribe(ulong id)
         {
             var item = Find(id);
             if (item == null)
             {
                 throw new ArgumentException("no workshop item " + id);
             }
-            item.subscribed = subscribe;
-            if (subscribe)
+            item.subscribed = true;
+            if (!m_subscribed.Contains(id))
             {
-                if (!m_subscribed.Contains(id))
-                {
-                    m_subscribed.Add(id);
-                }
-                item.installed = item.hasContent;
+                m_subscribed.Add(id);
             }
-            else
-            {
-                m_subscribed.Remove(id);
-                item.installed = false;
-            }
+            item.installed = item.hasContent;
         }
 
         public bool IsVisibleTo(SteamWorkshopItem item, ulong steamId)
