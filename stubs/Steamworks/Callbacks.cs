@@ -63,7 +63,7 @@ namespace Steamworks
 
     public abstract class CallResult
     {
-        internal abstract void Deliver(object payload, bool ioFailure);
+        internal abstract void Deliver(object payload);
     }
 
     public sealed class CallResult<T> : CallResult, IDisposable where T : struct
@@ -119,10 +119,11 @@ namespace Steamworks
             Cancel();
         }
 
-        internal override void Deliver(object payload, bool ioFailure)
+        // The stand-in's calls never fail on the way (bIOFailure is always false).
+        internal override void Deliver(object payload)
         {
             m_hAPICall = SteamAPICall_t.Invalid;
-            m_Func?.Invoke((T)payload, ioFailure);
+            m_Func?.Invoke((T)payload, false);
         }
     }
 
@@ -134,7 +135,6 @@ namespace Steamworks
             public long dueRun;
             public object payload;
             public SteamAPICall_t call;
-            public bool ioFailure;
             public Action action;
         }
 
@@ -195,15 +195,15 @@ namespace Steamworks
             }
         }
 
-        // delayRuns = 1: delivered by the next RunCallbacks.
-        internal static void Post<T>(T payload, int delayRuns = 1) where T : struct
+        // Delivered by the next RunCallbacks.
+        internal static void Post<T>(T payload) where T : struct
         {
-            Add(new Pending { payload = payload }, delayRuns);
+            Add(new Pending { payload = payload }, 1);
         }
 
-        internal static void Complete<T>(SteamAPICall_t call, T payload, int delayRuns = 1, bool ioFailure = false) where T : struct
+        internal static void Complete<T>(SteamAPICall_t call, T payload) where T : struct
         {
-            Add(new Pending { payload = payload, call = call, ioFailure = ioFailure }, delayRuns);
+            Add(new Pending { payload = payload, call = call }, 1);
         }
 
         // Client-side work that happens at a later RunCallbacks (before that run's deliveries).
@@ -236,7 +236,7 @@ namespace Steamworks
                     if (s_callResults.TryGetValue(p.call.m_SteamAPICall, out result))
                     {
                         s_callResults.Remove(p.call.m_SteamAPICall);
-                        result.Deliver(p.payload, p.ioFailure);
+                        result.Deliver(p.payload);
                     }
                     continue;
                 }
