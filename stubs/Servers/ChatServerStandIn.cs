@@ -96,10 +96,10 @@ namespace Servers
 
         #region Start / stop
 
-        // Listens on ws://127.0.0.1:port/chat (0 = any free port) and returns the port.
-        public int Start(int port = 0)
+        // Listens on ws://127.0.0.1:port/chat with a free port and returns the port.
+        public int Start()
         {
-            this.port = m_http.Start(HOST, port, "ChatServerStandIn", Accept);
+            this.port = m_http.Start(HOST, "ChatServerStandIn", Accept);
             return this.port;
         }
 

@@ -94,10 +94,10 @@ namespace Servers
 
         #region Start / stop
 
-        // Binds 127.0.0.1:port (0 = any free port) and returns the bound port.
-        public int Start(int port = 0)
+        // Binds 127.0.0.1 on a free port and returns the port.
+        public int Start()
         {
-            m_listener = new TcpListener(IPAddress.Loopback, port);
+            m_listener = new TcpListener(IPAddress.Loopback, 0);
             m_listener.Start();
             this.port = ((IPEndPoint)m_listener.LocalEndpoint).Port;
             var accept = new Thread(AcceptLoop);

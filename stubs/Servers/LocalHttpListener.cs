@@ -10,14 +10,14 @@ namespace Servers
     {
         private HttpListener m_listener;
 
-        // Listens on http://host:port/ (0 = any free port), passes every request to accept on a background thread
+        // Listens on http://host:port/ with a free port, passes every request to accept on a background thread
         // named threadName, and returns the port.
-        public int Start(string host, int port, string threadName, Action<HttpListenerContext> accept)
+        public int Start(string host, string threadName, Action<HttpListenerContext> accept)
         {
             int bound;
             for (int attempt = 0; ; attempt++)
             {
-                int candidate = port != 0 ? port : FreePort();
+                int candidate = FreePort();
                 var listener = new HttpListener();
                 listener.Prefixes.Add("http://" + host + ":" + candidate + "/");
                 try
@@ -27,7 +27,7 @@ namespace Servers
                 catch (HttpListenerException)
                 {
                     listener.Close();
-                    if (port != 0 || attempt > 10)
+                    if (attempt > 10)
                         throw;
                     continue;
                 }

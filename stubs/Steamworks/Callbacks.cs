@@ -22,7 +22,7 @@ namespace Steamworks
             return new Callback<T>(func);
         }
 
-        public Callback(DispatchDelegate func, bool bGameServer = false)
+        public Callback(DispatchDelegate func)
         {
             Register(func);
         }
@@ -73,14 +73,9 @@ namespace Steamworks
         private event APIDispatchDelegate m_Func;
         private SteamAPICall_t m_hAPICall = SteamAPICall_t.Invalid;
 
-        public static CallResult<T> Create(APIDispatchDelegate func = null)
+        public static CallResult<T> Create()
         {
-            return new CallResult<T>(func);
-        }
-
-        public CallResult(APIDispatchDelegate func = null)
-        {
-            m_Func = func;
+            return new CallResult<T>();
         }
 
         // One outstanding call per CallResult: a new Set drops the previous call (as in Steamworks.NET).

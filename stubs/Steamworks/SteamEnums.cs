@@ -54,9 +54,4 @@ namespace Steamworks
     {
         k_EOverlayToStoreFlag_None = 0,
     }
-
-    public enum EActivateGameOverlayToWebPageMode
-    {
-        k_EActivateGameOverlayToWebPageMode_Default = 0,
-    }
 }

@@ -113,7 +113,7 @@ namespace Steamworks
             SteamStandIn.OpenOverlay("user", pchDialog + ":" + steamID.m_SteamID);
         }
 
-        public static void ActivateGameOverlayToWebPage(string pchURL, EActivateGameOverlayToWebPageMode eMode = EActivateGameOverlayToWebPageMode.k_EActivateGameOverlayToWebPageMode_Default)
+        public static void ActivateGameOverlayToWebPage(string pchURL)
         {
             SteamAPI.RequireInit();
             SteamStandIn.OpenOverlay("webpage", pchURL);

@@ -58,11 +58,11 @@ namespace Steamworks
 
         // ---- people ----
 
-        public static void AddFriend(ulong steamId, string name, bool online = true)
+        public static void AddFriend(ulong steamId, string name)
         {
             var user = GetOrAddUser(steamId);
             user.name = name;
-            user.state = online ? EPersonaState.k_EPersonaStateOnline : EPersonaState.k_EPersonaStateOffline;
+            user.state = EPersonaState.k_EPersonaStateOnline;
             if (!s_friendOrder.Contains(steamId))
             {
                 s_friendOrder.Add(steamId);
@@ -150,10 +150,9 @@ namespace Steamworks
 
         // ---- workshop (see SteamUGC) ----
 
-        public static ulong PublishItem(ulong ownerSteamId, string title, string[] tags, string contentFolder,
-            ERemoteStoragePublishedFileVisibility visibility = ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPublic)
+        public static ulong PublishItem(ulong ownerSteamId, string title, string[] tags, string contentFolder)
         {
-            return SteamUGC.store.Publish(ownerSteamId, title, tags, contentFolder, visibility);
+            return SteamUGC.store.Publish(ownerSteamId, title, tags, contentFolder);
         }
 
         // Subscribing makes the Steam client install the item (its folder under ugcRoot).

@@ -63,12 +63,12 @@ namespace Steamworks
             return item;
         }
 
-        public ulong Publish(ulong owner, string title, string[] tags, string contentFolder, ERemoteStoragePublishedFileVisibility visibility)
+        public ulong Publish(ulong owner, string title, string[] tags, string contentFolder)
         {
             var item = Create(owner, SteamStandIn.appId);
             item.title = title ?? "";
             item.tags = new List<string>(tags ?? new string[0]);
-            item.visibility = visibility;
+            item.visibility = ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPublic;
             if (!string.IsNullOrEmpty(contentFolder))
             {
                 CopyContent(item, contentFolder);

@@ -147,19 +147,17 @@ namespace Sfs2X.Requests
     public class SetRoomVariablesRequest : BaseRequest
     {
         private readonly List<RoomVariable> m_vars;
-        private readonly Room m_room;
 
-        public SetRoomVariablesRequest(ICollection<RoomVariable> roomVariables, Room room = null)
+        public SetRoomVariablesRequest(ICollection<RoomVariable> roomVariables)
         {
             m_vars = new List<RoomVariable>(roomVariables ?? new List<RoomVariable>());
-            m_room = room;
         }
 
         internal override string Command { get { return "setRoomVars"; } }
 
         internal override ISFSObject Build(SmartFox sfs, out string error)
         {
-            Room room = m_room ?? sfs.LastJoinedRoom;
+            Room room = sfs.LastJoinedRoom;
             error = room == null ? "You are not joined in any rooms" : m_vars.Count == 0 ? "No variables were specified" : null;
             if (error != null)
                 return null;
