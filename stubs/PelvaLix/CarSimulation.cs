@@ -212,7 +212,7 @@ namespace PelvaLix
             rearFz = onGround ? weight - frontFz : 0f;
 
             // --- steering ---
-            float delta = SteerAngle(u, v, r, h);
+            float delta = SteerAngle(u, v, h);
             float uf = u, vf = v + r * cgToFront;
 
             // --- front axle (free rolling, brakes) ---
@@ -309,7 +309,7 @@ namespace PelvaLix
         // Plain steering turns the wheels by input*lock. The assist (the engine's steering help for pads and keys)
         // steers relative to the travel direction in grip, and once the body slides it counter-steers so that the body
         // slip angle follows the input (full input = driftAngleAtFullInput); lifting the input straightens the car.
-        private float SteerAngle(float u, float v, float r, float h)
+        private float SteerAngle(float u, float v, float h)
         {
             float lockRad = maxSteerAngle * Mathf.Deg2Rad;
             float plain = steerInput * lockRad;

@@ -53,7 +53,7 @@ namespace Servers
         }
 
         // Called after a user left the room (disconnect, leave, kick).
-        private void OnUserLeftRoom(Room room, Client c)
+        private void OnUserLeftRoom(Room room)
         {
             if (room.vote != null)
                 TallyVote(room);

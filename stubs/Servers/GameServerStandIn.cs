@@ -420,7 +420,7 @@ namespace Servers
                     Send(u, "userExit", exit);
             room.users.Remove(c);
             c.room = null;
-            OnUserLeftRoom(room, c);
+            OnUserLeftRoom(room);
             if (room.users.Count == 0 && removeEmptyRooms)
                 RemoveRoom(room);
         }
