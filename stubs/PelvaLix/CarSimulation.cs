@@ -1,5 +1,6 @@
 // Stand-in for the car physics engine (PelvaLix/CarX): the planar rigid-body car model behind PelvaLix.Car.
 using System;
+using UnityEngine;
 
 namespace PelvaLix
 {
@@ -10,7 +11,6 @@ namespace PelvaLix
     internal sealed class CarSimulation
     {
         public const float Gravity = 9.81f;
-        public const int MaxGears = 8;
 
         // --- parameters (CarDesc values are copied here by Car.SetDesc) ---
         public float mass = 1300f;
@@ -79,11 +79,10 @@ namespace PelvaLix
         public float boost;
         public bool onGround = true;
         public float groundY;
-        public float steerAngle;           // degrees, current wheel angle
         public float longAccel, sideAccel, yawAccel;
         public float frontSlipAngle, rearSlipAngle, rearSlipRatio;
         public float frontFz, rearFz;
-        public float frontFy, rearFy, rearFx;
+        public float frontFy;
         private float m_reverseHold;
         private float m_loadFilter;
         private float m_prevBeta;
@@ -113,8 +112,6 @@ namespace PelvaLix
             return maxTorque * (1f - 0.28f * t);
         }
 
-        public float PowerAt(float atRpm) => TorqueAt(atRpm) * atRpm * (float)(Math.PI / 30.0);
-
         private float Pacejka(float slip)
         {
             return (float)Math.Sin(slipShape * Math.Atan(slipStiffness * slip));
@@ -133,7 +130,7 @@ namespace PelvaLix
 
         private void UpdateSteering(float dt)
         {
-            steerInput = MoveTowards(steerInput, Clamp(steerTarget, -1f, 1f), steerSpeed * dt);
+            steerInput = Mathf.MoveTowards(steerInput, Mathf.Clamp(steerTarget, -1f, 1f), steerSpeed * dt);
         }
 
         private void UpdateGearbox(float dt)
@@ -211,12 +208,11 @@ namespace PelvaLix
             // --- loads with longitudinal transfer ---
             float weight = mass * Gravity;
             float transfer = mass * longAccel * cgHeight / wheelBase;
-            frontFz = onGround ? Clamp(weight * cgToRear / wheelBase - transfer, 0.15f * weight, 0.85f * weight) : 0f;
+            frontFz = onGround ? Mathf.Clamp(weight * cgToRear / wheelBase - transfer, 0.15f * weight, 0.85f * weight) : 0f;
             rearFz = onGround ? weight - frontFz : 0f;
 
             // --- steering ---
-            float delta = SteerAngle(u, v, r, h);
-            steerAngle = delta / Deg2Rad;
+            float delta = SteerAngle(u, v, h);
             float uf = u, vf = v + r * cgToFront;
 
             // --- front axle (free rolling, brakes) ---
@@ -245,7 +241,7 @@ namespace PelvaLix
             // clutch slip at launch keeps the engine above 2500 rpm under throttle
             float launchRpm = idleRpm + engineThrottle * 1600f;
             if (clutchOpen)
-                rpm = MoveTowards(rpm, Math.Max(idleRpm, idleRpm + engineThrottle * (revLimiter - idleRpm)), 9000f * h);
+                rpm = Mathf.MoveTowards(rpm, Math.Max(idleRpm, idleRpm + engineThrottle * (revLimiter - idleRpm)), 9000f * h);
             else
                 rpm = Math.Max(wheelRpm, launchRpm);
             if (rpm >= revLimiter) revCut = true;
@@ -253,8 +249,8 @@ namespace PelvaLix
             float tq = revCut ? 0f : engineThrottle * TorqueAt(rpm) * (1f + 0.25f * boost);
             if (tractionControl && rearSlipRatio > 0.15f) tq *= 0.3f;
             engineTorqueNow = clutchOpen ? 0f : tq;
-            boost = MoveTowards(boost, turboBoost * engineThrottle * Math.Min(1f, rpm / rpmAtMaxTorque), 1.5f * h);
-            m_loadFilter = MoveTowards(m_loadFilter, engineThrottle, 8f * h);
+            boost = Mathf.MoveTowards(boost, turboBoost * engineThrottle * Math.Min(1f, rpm / rpmAtMaxTorque), 1.5f * h);
+            m_loadFilter = Mathf.MoveTowards(m_loadFilter, engineThrottle, 8f * h);
             float driveTorque = clutchOpen ? 0f : tq * ratio;
             float jEff = wheelInertia + (clutchOpen ? 0f : engineInertia * ratio * ratio);
 
@@ -277,8 +273,6 @@ namespace PelvaLix
             else w1 -= Math.Sign(w1) * brakeDw;
             rearW = w1;
             WheelAccel(rearW, ur, vr, muR, driveTorque, jEff, out float rfx, out float rfy);
-            rearFx = rfx;
-            rearFy = rfy;
             rearSlipAngle = (float)Math.Atan2(vr, Math.Max(Math.Abs(ur), 0.5f));
             rearSlipRatio = (rearW * wheelRadius - ur) / Math.Max(Math.Abs(ur), 1f);
 
@@ -315,24 +309,24 @@ namespace PelvaLix
         // Plain steering turns the wheels by input*lock. The assist (the engine's steering help for pads and keys)
         // steers relative to the travel direction in grip, and once the body slides it counter-steers so that the body
         // slip angle follows the input (full input = driftAngleAtFullInput); lifting the input straightens the car.
-        private float SteerAngle(float u, float v, float r, float h)
+        private float SteerAngle(float u, float v, float h)
         {
-            float lockRad = maxSteerAngle * Deg2Rad;
+            float lockRad = maxSteerAngle * Mathf.Deg2Rad;
             float plain = steerInput * lockRad;
             if (steerAssist <= 0f || u < 1f)
             {
                 m_prevBeta = 0f;
-                return Clamp(plain, -lockRad, lockRad);
+                return Mathf.Clamp(plain, -lockRad, lockRad);
             }
             float beta = (float)Math.Atan2(v, u);
             float betaRate = (beta - m_prevBeta) / h;
             m_prevBeta = beta;
-            float slide = Clamp((Math.Abs(beta) / Deg2Rad - 8f) / 10f, 0f, 1f);
-            float grip = beta + steerInput * assistAngle * Deg2Rad;
-            float target = -steerInput * driftAngleAtFullInput * Deg2Rad;
+            float slide = Mathf.Clamp((Math.Abs(beta) / Mathf.Deg2Rad - 8f) / 10f, 0f, 1f);
+            float grip = beta + steerInput * assistAngle * Mathf.Deg2Rad;
+            float target = -steerInput * driftAngleAtFullInput * Mathf.Deg2Rad;
             float hold = beta + assistGain * (beta - target) + assistDamping * betaRate;
             float assisted = grip + (hold - grip) * slide;
-            return Clamp(plain + (assisted - plain) * steerAssist, -lockRad, lockRad);
+            return Mathf.Clamp(plain + (assisted - plain) * steerAssist, -lockRad, lockRad);
         }
 
         // angular acceleration of the rear axle at wheel speed w, and the tyre force it makes (body frame)
@@ -387,16 +381,6 @@ namespace PelvaLix
                 t += h;
             }
             return t;
-        }
-
-        public const float Deg2Rad = (float)(Math.PI / 180.0);
-
-        private static float Clamp(float x, float a, float b) => x < a ? a : (x > b ? b : x);
-
-        private static float MoveTowards(float cur, float target, float maxDelta)
-        {
-            if (Math.Abs(target - cur) <= maxDelta) return target;
-            return cur + Math.Sign(target - cur) * maxDelta;
         }
     }
 }

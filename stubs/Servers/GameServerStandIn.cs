@@ -27,7 +27,6 @@ namespace Servers
         private const short ERR_BAD_PASSWORD = 3;
         private const short ERR_JOIN_ALREADY_JOINED = 19;
         private const short ERR_JOIN_ROOM_FULL = 20;
-        private const short ERR_JOIN_BAD_PASSWORD = 21;
         private const short ERR_JOIN_BAD_ROOM = 22;
         private const short ERR_ALREADY_SUBSCRIBED = 24;
 
@@ -51,7 +50,6 @@ namespace Servers
             public string name;
             public string group;
             public int maxUsers;
-            public string password = "";
             public readonly Dictionary<string, ISFSArray> vars = new Dictionary<string, ISFSArray>();
             public readonly List<Client> users = new List<Client>();
             public readonly HashSet<string> banned = new HashSet<string>();
@@ -64,7 +62,6 @@ namespace Servers
             public int id;
             public string name;
             public int userCount;
-            public int maxUsers;
             public Dictionary<string, string> properties;
         }
 
@@ -97,10 +94,10 @@ namespace Servers
 
         #region Start / stop
 
-        // Binds 127.0.0.1:port (0 = any free port) and returns the bound port.
-        public int Start(int port = 0)
+        // Binds 127.0.0.1 on a free port and returns the port.
+        public int Start()
         {
-            m_listener = new TcpListener(IPAddress.Loopback, port);
+            m_listener = new TcpListener(IPAddress.Loopback, 0);
             m_listener.Start();
             this.port = ((IPEndPoint)m_listener.LocalEndpoint).Port;
             var accept = new Thread(AcceptLoop);
@@ -305,8 +302,9 @@ namespace Servers
             }
         }
 
-        // The login parameter "token" is the master-server token, plain or as JSON {"token": ..., "authority": ...}.
-        private static string ExtractToken(string token)
+        // The login parameter "token" is the master-server token, plain or as JSON {"token": ..., "authority": ...}
+        // (the master server takes it the same way); null when the JSON is malformed.
+        internal static string ExtractToken(string token)
         {
             if (string.IsNullOrEmpty(token) || !token.TrimStart().StartsWith("{"))
                 return token;
@@ -351,7 +349,6 @@ namespace Servers
             ok.PutBool("ok", true);
             ok.PutInt("i", c.id);
             ok.PutUtfString("n", c.name);
-            ok.PutUtfString("zn", zone);
             Send(c, "login", ok);
         }
 
@@ -397,11 +394,6 @@ namespace Servers
                 SendError(c, "join", ERR_JOIN_ROOM_FULL, "Room is full: " + name);
                 return;
             }
-            if (!string.IsNullOrEmpty(room.password) && room.password != p.GetUtfString("pw"))
-            {
-                SendError(c, "join", ERR_JOIN_BAD_PASSWORD, "Wrong password for room: " + name);
-                return;
-            }
             if (c.room != null)
                 LeaveRoom(c, true);
             room.users.Add(c);
@@ -428,7 +420,7 @@ namespace Servers
                     Send(u, "userExit", exit);
             room.users.Remove(c);
             c.room = null;
-            OnUserLeftRoom(room, c);
+            OnUserLeftRoom(room);
             if (room.users.Count == 0 && removeEmptyRooms)
                 RemoveRoom(room);
         }
@@ -516,30 +508,24 @@ namespace Servers
         #region Rooms (master server and tests)
 
         // Creates the room (or returns the existing one's id) with room variables typed as given.
-        public int CreateRoom(string name, int maxUsers, IDictionary<string, object> variables, string group = DEFAULT_GROUP, string password = "")
+        public int CreateRoom(string name, int maxUsers, IDictionary<string, object> variables)
         {
             lock (m_lock)
             {
                 Room existing = m_rooms.Find(r => r.name == name);
                 if (existing != null)
                     return existing.id;
-                var room = new Room { id = ++m_nextRoomId, name = name, group = group, maxUsers = maxUsers > 0 ? maxUsers : 16, password = password ?? "" };
+                var room = new Room { id = ++m_nextRoomId, name = name, group = DEFAULT_GROUP, maxUsers = maxUsers > 0 ? maxUsers : 16 };
                 if (variables != null)
                     foreach (var kv in variables)
                         room.vars[kv.Key] = new SFSRoomVariable(kv.Key, kv.Value).ToSFSArray();
                 m_rooms.Add(room);
                 var p = new SFSObject();
                 p.PutSFSObject("room", EncodeRoom(room, false));
-                foreach (var s in Subscribers(group))
+                foreach (var s in Subscribers(room.group))
                     Send(s, "roomAdd", p);
                 return room.id;
             }
-        }
-
-        public bool HasRoom(string name)
-        {
-            lock (m_lock)
-                return m_rooms.Exists(r => r.name == name);
         }
 
         public List<RoomInfo> GetRooms()
@@ -551,7 +537,6 @@ namespace Servers
                     id = r.id,
                     name = r.name,
                     userCount = r.users.Count,
-                    maxUsers = r.maxUsers,
                     properties = r.vars.ToDictionary(kv => kv.Key, kv => VariableText(kv.Value))
                 }).ToList();
             }
@@ -568,12 +553,6 @@ namespace Servers
         #endregion
 
         #region Inspection hooks for tests
-
-        public List<string> GetUserNames()
-        {
-            lock (m_lock)
-                return m_clients.Where(c => c.loggedIn).Select(c => c.name).ToList();
-        }
 
         public List<string> GetRoomUsers(string roomName)
         {
@@ -594,16 +573,6 @@ namespace Servers
             }
         }
 
-        public object GetUserVariable(string userName, string key)
-        {
-            lock (m_lock)
-            {
-                Client c = m_clients.Find(x => x.loggedIn && x.name == userName);
-                ISFSArray v;
-                return c != null && c.vars.TryGetValue(key, out v) ? v.GetWrappedElementAt(2).Data : null;
-            }
-        }
-
         // "user:cmd" for every extension request received.
         public List<string> GetExtensionLog()
         {
@@ -620,19 +589,6 @@ namespace Servers
                 if (c == null)
                     return false;
                 Close(c);
-                return true;
-            }
-        }
-
-        // Pushes an extension response (e.g. "e", "na") to a user.
-        public bool SendExtension(string userName, string cmd, ISFSObject parameters)
-        {
-            lock (m_lock)
-            {
-                Client c = m_clients.Find(x => x.loggedIn && x.name == userName);
-                if (c == null)
-                    return false;
-                SendExtension(c, cmd, parameters, c.room);
                 return true;
             }
         }

@@ -22,7 +22,7 @@ namespace Steamworks
             return new Callback<T>(func);
         }
 
-        public Callback(DispatchDelegate func, bool bGameServer = false)
+        public Callback(DispatchDelegate func)
         {
             Register(func);
         }
@@ -63,7 +63,7 @@ namespace Steamworks
 
     public abstract class CallResult
     {
-        internal abstract void Deliver(object payload, bool ioFailure);
+        internal abstract void Deliver(object payload);
     }
 
     public sealed class CallResult<T> : CallResult, IDisposable where T : struct
@@ -73,16 +73,9 @@ namespace Steamworks
         private event APIDispatchDelegate m_Func;
         private SteamAPICall_t m_hAPICall = SteamAPICall_t.Invalid;
 
-        public SteamAPICall_t Handle { get { return m_hAPICall; } }
-
-        public static CallResult<T> Create(APIDispatchDelegate func = null)
+        public static CallResult<T> Create()
         {
-            return new CallResult<T>(func);
-        }
-
-        public CallResult(APIDispatchDelegate func = null)
-        {
-            m_Func = func;
+            return new CallResult<T>();
         }
 
         // One outstanding call per CallResult: a new Set drops the previous call (as in Steamworks.NET).
@@ -107,11 +100,6 @@ namespace Steamworks
             }
         }
 
-        public bool IsActive()
-        {
-            return m_hAPICall != SteamAPICall_t.Invalid;
-        }
-
         public void Cancel()
         {
             if (m_hAPICall != SteamAPICall_t.Invalid)
@@ -126,10 +114,11 @@ namespace Steamworks
             Cancel();
         }
 
-        internal override void Deliver(object payload, bool ioFailure)
+        // The stand-in's calls never fail on the way (bIOFailure is always false).
+        internal override void Deliver(object payload)
         {
             m_hAPICall = SteamAPICall_t.Invalid;
-            m_Func?.Invoke((T)payload, ioFailure);
+            m_Func?.Invoke((T)payload, false);
         }
     }
 
@@ -141,7 +130,6 @@ namespace Steamworks
             public long dueRun;
             public object payload;
             public SteamAPICall_t call;
-            public bool ioFailure;
             public Action action;
         }
 
@@ -202,15 +190,15 @@ namespace Steamworks
             }
         }
 
-        // delayRuns = 1: delivered by the next RunCallbacks.
-        internal static void Post<T>(T payload, int delayRuns = 1) where T : struct
+        // Delivered by the next RunCallbacks.
+        internal static void Post<T>(T payload) where T : struct
         {
-            Add(new Pending { payload = payload }, delayRuns);
+            Add(new Pending { payload = payload }, 1);
         }
 
-        internal static void Complete<T>(SteamAPICall_t call, T payload, int delayRuns = 1, bool ioFailure = false) where T : struct
+        internal static void Complete<T>(SteamAPICall_t call, T payload) where T : struct
         {
-            Add(new Pending { payload = payload, call = call, ioFailure = ioFailure }, delayRuns);
+            Add(new Pending { payload = payload, call = call }, 1);
         }
 
         // Client-side work that happens at a later RunCallbacks (before that run's deliveries).
@@ -243,7 +231,7 @@ namespace Steamworks
                     if (s_callResults.TryGetValue(p.call.m_SteamAPICall, out result))
                     {
                         s_callResults.Remove(p.call.m_SteamAPICall);
-                        result.Deliver(p.payload, p.ioFailure);
+                        result.Deliver(p.payload);
                     }
                     continue;
                 }
