@@ -64,26 +64,9 @@ namespace DG.Tweening
             return Create(getter, setter, endValue, duration, Mathf.LerpUnclamped);
         }
 
-        public static Tweener To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration)
-        {
-            return Create(getter, setter, endValue, duration, Vector2.LerpUnclamped);
-        }
-
         public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
         {
             return Create(getter, setter, endValue, duration, Vector3.LerpUnclamped);
-        }
-
-        public static Tweener To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
-        {
-            return Create(getter, setter, endValue, duration, Color.LerpUnclamped);
-        }
-
-        public static Sequence Sequence()
-        {
-            Sequence s = new Sequence();
-            TweenRunner.Add(s);
-            return s;
         }
 
         private static bool Matches(Tween t, object targetOrId)
@@ -103,29 +86,6 @@ namespace DG.Tweening
             return count;
         }
 
-        public static int KillAll(bool complete = false)
-        {
-            int count = 0;
-            foreach (Tween t in TweenRunner.All)
-            {
-                t.Kill(complete);
-                count++;
-            }
-            return count;
-        }
-
-        public static int Complete(object targetOrId)
-        {
-            int count = 0;
-            foreach (Tween t in TweenRunner.All)
-            {
-                if (!Matches(t, targetOrId)) continue;
-                t.Finish();
-                count++;
-            }
-            return count;
-        }
-
         public static void Clear(bool destroy = false) { TweenRunner.Clear(); }
     }
 
@@ -134,37 +94,6 @@ namespace DG.Tweening
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
         {
             t.m_independentUpdate = isIndependentUpdate;
-            return t;
-        }
-
-        public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween
-        {
-            t.m_updateType = updateType;
-            t.m_independentUpdate = isIndependentUpdate;
-            return t;
-        }
-
-        public static T SetEase<T>(this T t, Ease ease) where T : Tween
-        {
-            t.m_ease = ease == Ease.Unset ? DOTween.defaultEaseType : ease;
-            return t;
-        }
-
-        public static T SetDelay<T>(this T t, float delay) where T : Tween
-        {
-            t.m_delay = Math.Max(0f, delay);
-            return t;
-        }
-
-        public static T SetId<T>(this T t, object id) where T : Tween
-        {
-            t.id = id;
-            return t;
-        }
-
-        public static T SetTarget<T>(this T t, object target) where T : Tween
-        {
-            t.m_target = target;
             return t;
         }
 
@@ -191,26 +120,11 @@ namespace DG.Tweening
             t.DoKill();
         }
 
-        public static void Complete(this Tween t)
-        {
-            if (t != null) t.Finish();
-        }
-
         public static T Pause<T>(this T t) where T : Tween
         {
             t.m_playing = false;
             return t;
         }
-
-        public static T Play<T>(this T t) where T : Tween
-        {
-            t.m_playing = true;
-            return t;
-        }
-
-        public static bool IsActive(this Tween t) { return t != null && !t.m_killed; }
-        public static bool IsPlaying(this Tween t) { return t != null && !t.m_killed && t.m_playing && !t.m_complete; }
-        public static bool IsComplete(this Tween t) { return t != null && t.m_complete; }
 
     }
 

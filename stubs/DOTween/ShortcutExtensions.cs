@@ -17,16 +17,6 @@ namespace DG.Tweening
             return Targeted(DOTween.To(() => target.color.a, a => { Color c = target.color; c.a = a; target.color = c; }, endValue, duration), target);
         }
 
-        public static Tweener DOFade(this CanvasGroup target, float endValue, float duration)
-        {
-            return Targeted(DOTween.To(() => target.alpha, a => target.alpha = a, endValue, duration), target);
-        }
-
-        public static Tweener DOColor(this Graphic target, Color endValue, float duration)
-        {
-            return Targeted(DOTween.To(() => target.color, c => target.color = c, endValue, duration), target);
-        }
-
         public static Tweener DOValue(this Slider target, float endValue, float duration, bool snapping = false)
         {
             return Targeted(DOTween.To(() => target.value, v => target.value = snapping ? Mathf.Round(v) : v, endValue, duration), target);

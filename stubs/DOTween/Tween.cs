@@ -15,14 +15,6 @@ namespace DG.Tweening
 
     public delegate void TweenCallback();
 
-    public enum UpdateType
-    {
-        Normal = 0,
-        Late = 1,
-        Fixed = 2,
-        Manual = 3
-    }
-
     public abstract class Tween
     {
         internal object m_target;
@@ -32,7 +24,6 @@ namespace DG.Tweening
         internal float m_elapsed;
         internal Ease m_ease = DOTween.defaultEaseType;
         internal bool m_independentUpdate = DOTween.defaultTimeScaleIndependent;
-        internal UpdateType m_updateType = UpdateType.Normal;
         internal bool m_playing = true;
         internal bool m_started;
         internal bool m_complete;
@@ -167,13 +158,6 @@ namespace DG.Tweening
             m_duration = Math.Max(m_duration, position + t.m_delay + t.m_duration);
         }
 
-        public Sequence Append(Tween t)
-        {
-            m_lastAppendPosition = m_duration;
-            Add(m_duration, t);
-            return this;
-        }
-
         public Sequence Join(Tween t)
         {
             Add(m_lastAppendPosition, t);
@@ -183,26 +167,6 @@ namespace DG.Tweening
         public Sequence Insert(float atPosition, Tween t)
         {
             Add(atPosition, t);
-            return this;
-        }
-
-        public Sequence AppendInterval(float interval)
-        {
-            m_lastAppendPosition = m_duration;
-            m_duration += interval;
-            return this;
-        }
-
-        public Sequence AppendCallback(TweenCallback callback)
-        {
-            m_items.Add(new Item { position = m_duration, callback = callback });
-            return this;
-        }
-
-        public Sequence InsertCallback(float atPosition, TweenCallback callback)
-        {
-            m_items.Add(new Item { position = atPosition, callback = callback });
-            m_duration = Math.Max(m_duration, atPosition);
             return this;
         }
 

@@ -37,8 +37,6 @@ namespace TMPro
     // Options, value and list come from the base shared with UnityEngine.UI.Dropdown.
     public class TMP_Dropdown : DropdownBase<TMP_Text>
     {
-        public bool IsExpanded { get { return listShown; } }
-
         protected override void ShowCaption(string value)
         {
             if (captionText != null) captionText.text = value;

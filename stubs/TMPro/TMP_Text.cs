@@ -7,22 +7,6 @@ using UnityEngine.UI;
 namespace TMPro
 {
     [Flags]
-    public enum FontStyles
-    {
-        Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        Underline = 4,
-        LowerCase = 8,
-        UpperCase = 16,
-        SmallCaps = 32,
-        Strikethrough = 64,
-        Superscript = 128,
-        Subscript = 256,
-        Highlight = 512
-    }
-
-    [Flags]
     public enum TMP_VertexDataUpdateFlags
     {
         None = 0,
@@ -32,10 +16,6 @@ namespace TMPro
         Uv4 = 8,
         Colors32 = 16,
         All = 255
-    }
-
-    public class TMP_FontAsset : ScriptableObject
-    {
     }
 
     public struct TMP_CharacterInfo
@@ -62,10 +42,8 @@ namespace TMPro
     {
         public TMP_Text textComponent;
         public int characterCount;
-        public int spriteCount;
         public int spaceCount;
         public int wordCount;
-        public int linkCount;
         public int lineCount;
         public int pageCount;
         public int materialCount;
@@ -94,11 +72,7 @@ namespace TMPro
             }
         }
 
-        public void SetText(string sourceText) { text = sourceText; }
-
-        public TMP_FontAsset font { get; set; }
         public float fontSize { get; set; } = 36f;
-        public FontStyles fontStyle { get; set; }
         public bool richText { get; set; } = true;
         public bool havePropertiesChanged { get; set; }
 
@@ -145,8 +119,6 @@ namespace TMPro
 
         // Mesh data pushed back by the caller (stand-in record of the last update).
         public TMP_VertexDataUpdateFlags lastVertexDataUpdate { get; private set; }
-
-        public void UpdateVertexData() { UpdateVertexData(TMP_VertexDataUpdateFlags.All); }
         public void UpdateVertexData(TMP_VertexDataUpdateFlags flags) { lastVertexDataUpdate = flags; }
 
         private void Generate()
@@ -199,10 +171,6 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text
-    {
-    }
-
-    public class TextMeshPro : TMP_Text
     {
     }
 }

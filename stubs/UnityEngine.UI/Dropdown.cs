@@ -8,8 +8,6 @@ namespace UnityEngine.UI
 {
     public class Dropdown : DropdownBase<Text>
     {
-        public bool isExpanded { get { return listShown; } }
-
         protected override void ShowCaption(string value)
         {
             if (captionText != null) captionText.text = value;
@@ -17,20 +15,13 @@ namespace UnityEngine.UI
     }
 
     // Options, value and the open list of a dropdown; TText is the graphic of the caption (Text, or TMP_Text for TextMeshPro).
-    public abstract class DropdownBase<TText> : Selectable, IPointerClickHandler, ISubmitHandler where TText : Graphic
+    public abstract class DropdownBase<TText> : Selectable where TText : Graphic
     {
         [Serializable]
         public class OptionData
         {
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-
-            public OptionData(string text, Sprite image)
-            {
-                this.text = text;
-                this.image = image;
-            }
 
             public string text { get; set; }
             public Sprite image { get; set; }
@@ -49,8 +40,6 @@ namespace UnityEngine.UI
         public Image captionImage { get; set; }
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
-        protected bool listShown { get { return m_List != null; } }
-
         public List<OptionData> options
         {
             get { return m_Options; }
@@ -66,8 +55,6 @@ namespace UnityEngine.UI
             get { return m_Value; }
             set { Set(value, true); }
         }
-
-        public void SetValueWithoutNotify(int input) { Set(input, false); }
 
         private void Set(int input, bool sendCallback)
         {
@@ -99,12 +86,6 @@ namespace UnityEngine.UI
             RefreshShownValue();
         }
 
-        public void AddOptions(List<Sprite> options)
-        {
-            foreach (Sprite s in options) m_Options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
         public void ClearOptions()
         {
             m_Options.Clear();
@@ -126,8 +107,5 @@ namespace UnityEngine.UI
             Destroy(m_List);
             m_List = null;
         }
-
-        public virtual void OnPointerClick(PointerEventData eventData) { Show(); }
-        public virtual void OnSubmit(BaseEventData eventData) { Show(); }
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine.UI
         protected Material m_Material;
         private Color m_Color = Color.white;
         private Material m_materialForRendering;
-        private bool m_RaycastTarget = true;
 
         public static Material defaultGraphicMaterial
         {
@@ -40,12 +39,6 @@ namespace UnityEngine.UI
                 m_Color = value;
                 SetVerticesDirty();
             }
-        }
-
-        public virtual bool raycastTarget
-        {
-            get { return m_RaycastTarget; }
-            set { m_RaycastTarget = value; }
         }
 
         public virtual Material material
@@ -86,8 +79,6 @@ namespace UnityEngine.UI
 
         public RectTransform rectTransform { get { return transform as RectTransform; } }
 
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-
         public virtual void SetAllDirty()
         {
             SetLayoutDirty();
@@ -119,7 +110,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
@@ -132,18 +122,8 @@ namespace UnityEngine.UI
             Filled = 3
         }
 
-        public enum FillMethod
-        {
-            Horizontal = 0,
-            Vertical = 1,
-            Radial90 = 2,
-            Radial180 = 3,
-            Radial360 = 4
-        }
-
         private Sprite m_Sprite;
         private Sprite m_OverrideSprite;
-        private float m_FillAmount = 1f;
 
         public Sprite sprite
         {
@@ -167,20 +147,6 @@ namespace UnityEngine.UI
         }
 
         public Type type { get; set; }
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
-        public bool preserveAspect { get; set; }
-
-        public float fillAmount
-        {
-            get { return m_FillAmount; }
-            set
-            {
-                float v = Mathf.Clamp01(value);
-                if (m_FillAmount == v) return;
-                m_FillAmount = v;
-                SetVerticesDirty();
-            }
-        }
 
         public override Texture mainTexture { get { return overrideSprite != null ? overrideSprite.texture : null; } }
 
@@ -189,7 +155,6 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         private Texture m_Texture;
-        private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
         public Texture texture
         {
@@ -199,16 +164,6 @@ namespace UnityEngine.UI
                 if (m_Texture == value) return;
                 m_Texture = value;
                 SetMaterialDirty();
-            }
-        }
-
-        public Rect uvRect
-        {
-            get { return m_UVRect; }
-            set
-            {
-                m_UVRect = value;
-                SetVerticesDirty();
             }
         }
 
@@ -232,8 +187,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public int fontSize { get; set; } = 14;
         public FontStyle fontStyle { get; set; }
-        public bool supportRichText { get; set; } = true;
     }
 }

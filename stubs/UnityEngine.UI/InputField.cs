@@ -14,7 +14,7 @@ namespace UnityEngine.UI
     }
 
     // The state and typing of a text field; TText is the graphic that shows the text (Text, or TMP_Text for TextMeshPro).
-    public abstract class InputFieldBase<TText> : Selectable, ISubmitHandler, IPointerClickHandler where TText : Graphic
+    public abstract class InputFieldBase<TText> : Selectable, IPointerClickHandler where TText : Graphic
     {
         public enum ContentType
         {
@@ -60,7 +60,6 @@ namespace UnityEngine.UI
         public int characterLimit { get; set; }
         public bool readOnly { get; set; }
         public TText textComponent { get; set; }
-        public Graphic placeholder { get; set; }
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public OnValidateInput onValidateInput { get; set; }
@@ -70,19 +69,11 @@ namespace UnityEngine.UI
         // Focusing selects the whole text, so the first typed character replaces it (TMP does this).
         protected virtual bool selectAllOnFocus { get { return false; } }
 
-        public int caretPosition
-        {
-            get { return m_CaretPosition; }
-            set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); m_AllSelected = false; }
-        }
-
         public string text
         {
             get { return m_Text; }
             set { SetText(value, true); }
         }
-
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         private void SetText(string value, bool sendCallback)
         {
@@ -143,11 +134,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (IsActive() && IsInteractable() && !isFocused) ActivateInputField();
         }
 
         protected override void OnDisable()

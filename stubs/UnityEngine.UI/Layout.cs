@@ -1,63 +1,23 @@
-// Stand-in for Unity UI: layout components as plain settings (no layout pass), LayoutRebuilder, CanvasScaler, Mask.
+// Stand-in for Unity UI: layout components as plain settings (no layout pass), LayoutRebuilder, CanvasScaler.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public interface ILayoutElement
+    public interface ILayoutSelfController
     {
-        void CalculateLayoutInputHorizontal();
-        void CalculateLayoutInputVertical();
-    }
-
-    public interface ILayoutController
-    {
-        void SetLayoutHorizontal();
-        void SetLayoutVertical();
-    }
-
-    public interface ILayoutGroup : ILayoutController
-    {
-    }
-
-    public interface ILayoutSelfController : ILayoutController
-    {
-    }
-
-    public interface ILayoutIgnorer
-    {
-        bool ignoreLayout { get; }
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
+    public abstract class LayoutGroup : UIBehaviour
     {
         public RectOffset padding { get; set; } = new RectOffset();
-        public TextAnchor childAlignment { get; set; }
-
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
-
-        protected RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
-        public bool childControlWidth { get; set; } = true;
-        public bool childControlHeight { get; set; } = true;
-        public bool childScaleWidth { get; set; }
-        public bool childScaleHeight { get; set; }
-        public bool reverseArrangement { get; set; }
-    }
-
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
@@ -74,26 +34,10 @@ namespace UnityEngine.UI
             LowerRight = 3
         }
 
-        public enum Axis
-        {
-            Horizontal = 0,
-            Vertical = 1
-        }
-
-        public enum Constraint
-        {
-            Flexible = 0,
-            FixedColumnCount = 1,
-            FixedRowCount = 2
-        }
-
         private int m_ConstraintCount = 2;
 
-        public Corner startCorner { get; set; }
-        public Axis startAxis { get; set; }
         public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
         public Vector2 spacing { get; set; } = Vector2.zero;
-        public Constraint constraint { get; set; }
 
         public int constraintCount
         {
@@ -102,48 +46,11 @@ namespace UnityEngine.UI
         }
     }
 
-    public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
-    {
-        public bool ignoreLayout { get; set; }
-        public float minWidth { get; set; } = -1f;
-        public float minHeight { get; set; } = -1f;
-        public float preferredWidth { get; set; } = -1f;
-        public float preferredHeight { get; set; } = -1f;
-        public float flexibleWidth { get; set; } = -1f;
-        public float flexibleHeight { get; set; } = -1f;
-        public int layoutPriority { get; set; } = 1;
-
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
-    }
-
-    public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
-    {
-        public enum FitMode
-        {
-            Unconstrained = 0,
-            MinSize = 1,
-            PreferredSize = 2
-        }
-
-        public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
-
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
-    }
-
-    public class Mask : UIBehaviour
-    {
-        public bool showMaskGraphic { get; set; } = true;
-    }
-
     public static class LayoutRebuilder
     {
         // Rebuild requests are recorded; the stand-in has no layout pass.
         public static int rebuildRequests { get; private set; }
 
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { rebuildRequests++; }
         public static void MarkLayoutForRebuild(RectTransform rect) { rebuildRequests++; }
     }
 
@@ -166,7 +73,6 @@ namespace UnityEngine.UI
 
         public ScaleMode uiScaleMode { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
         public ScreenMatchMode screenMatchMode { get; set; }
         public float matchWidthOrHeight { get; set; }

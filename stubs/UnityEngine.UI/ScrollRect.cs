@@ -5,22 +5,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class ScrollRect : UIBehaviour, IScrollHandler
+    public class ScrollRect : UIBehaviour
     {
-        public enum MovementType
-        {
-            Unrestricted = 0,
-            Elastic = 1,
-            Clamped = 2
-        }
-
-        public enum ScrollbarVisibility
-        {
-            Permanent = 0,
-            AutoHide = 1,
-            AutoHideAndExpandViewport = 2
-        }
-
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2>
         {
@@ -38,16 +24,6 @@ namespace UnityEngine.UI
                 return m_Content;
             }
             set { m_Content = value; }
-        }
-
-        public RectTransform viewport
-        {
-            get
-            {
-                if (m_Content == null && m_Viewport == null) BuildDefaultChildren();
-                return m_Viewport;
-            }
-            set { m_Viewport = value; }
         }
 
         private void BuildDefaultChildren()
@@ -72,15 +48,8 @@ namespace UnityEngine.UI
         }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
-        public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = 0.1f;
-        public bool inertia { get; set; } = true;
-        public float decelerationRate { get; set; } = 0.135f;
         public float scrollSensitivity { get; set; } = 1f;
-        public Scrollbar horizontalScrollbar { get; set; }
         public Scrollbar verticalScrollbar { get; set; }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
         public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
@@ -88,8 +57,6 @@ namespace UnityEngine.UI
         {
             get { return m_Viewport != null ? m_Viewport : transform as RectTransform; }
         }
-
-        public void StopMovement() { velocity = Vector2.zero; }
 
         // Content bounds in the view's local space.
         private bool GetBounds(out Bounds view, out Bounds contentBounds)

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler, IMoveHandler
+    public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
     {
         private bool m_Interactable = true;
 
@@ -47,26 +47,11 @@ namespace UnityEngine.UI
             EventSystem.current.SetSelectedGameObject(gameObject);
         }
 
-        protected bool IsSelected()
-        {
-            return EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject;
-        }
-
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            if (IsInteractable()) Select();
-        }
-
-        public virtual void OnPointerUp(PointerEventData eventData) { }
-        public virtual void OnPointerEnter(PointerEventData eventData) { }
-        public virtual void OnPointerExit(PointerEventData eventData) { }
         public virtual void OnSelect(BaseEventData eventData) { }
         public virtual void OnDeselect(BaseEventData eventData) { }
-        public virtual void OnMove(AxisEventData eventData) { }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent
@@ -80,23 +65,9 @@ namespace UnityEngine.UI
             get { return m_OnClick; }
             set { m_OnClick = value; }
         }
-
-        private void Press()
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            m_OnClick.Invoke();
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData) { Press(); }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable
     {
         [Serializable]
         public class ToggleEvent : UnityEvent<bool>
@@ -105,16 +76,7 @@ namespace UnityEngine.UI
 
         private bool m_IsOn;
 
-        public Graphic graphic { get; set; }
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-
-        public bool isOn
-        {
-            get { return m_IsOn; }
-            set { Set(value, true); }
-        }
-
-        public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
 
         private void Set(bool value, bool sendCallback)
         {
@@ -122,32 +84,10 @@ namespace UnityEngine.UI
             m_IsOn = value;
             if (sendCallback) onValueChanged.Invoke(m_IsOn);
         }
-
-        private void InternalToggle()
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            isOn = !isOn;
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            InternalToggle();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData) { InternalToggle(); }
     }
 
     public class Slider : Selectable
     {
-        public enum Direction
-        {
-            LeftToRight = 0,
-            RightToLeft = 1,
-            BottomToTop = 2,
-            TopToBottom = 3
-        }
-
         [Serializable]
         public class SliderEvent : UnityEvent<float>
         {
@@ -158,7 +98,6 @@ namespace UnityEngine.UI
         private bool m_WholeNumbers;
         private float m_Value;
 
-        public Direction direction { get; set; }
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
         public float minValue
@@ -228,14 +167,6 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable
     {
-        public enum Direction
-        {
-            LeftToRight = 0,
-            RightToLeft = 1,
-            BottomToTop = 2,
-            TopToBottom = 3
-        }
-
         [Serializable]
         public class ScrollEvent : UnityEvent<float>
         {
@@ -244,20 +175,12 @@ namespace UnityEngine.UI
         private float m_Value;
         private float m_Size = 0.2f;
         private int m_NumberOfSteps;
-
-        public Direction direction { get; set; }
         public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
 
         public float size
         {
             get { return m_Size; }
             set { m_Size = Mathf.Clamp01(value); }
-        }
-
-        public int numberOfSteps
-        {
-            get { return m_NumberOfSteps; }
-            set { m_NumberOfSteps = value; }
         }
 
         public float value
@@ -270,8 +193,6 @@ namespace UnityEngine.UI
             }
             set { Set(value, true); }
         }
-
-        public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
 
         private void Set(float input, bool sendCallback)
         {

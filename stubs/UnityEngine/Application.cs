@@ -30,13 +30,6 @@ namespace UnityEngine
         Turkish = 37, Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42
     }
 
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2
-    }
-
     public enum LogType
     {
         Error = 0,
@@ -55,7 +48,6 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
         public static event Action quitting;
-        public static event Action<bool> focusChanged;
 
         // The last URL passed to OpenURL (stand-in record for checks).
         public static string lastOpenedURL;
@@ -71,22 +63,10 @@ namespace UnityEngine
             set { s_persistentDataPath = value; }
         }
 
-        public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
-        public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-        public static string temporaryCachePath { get { return Path.Combine(Path.GetTempPath(), "UnityStandIn", "cache"); } }
-
         public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return false; } }
-        public static bool isFocused { get { return s_isFocused; } }
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsPlayer;
         public static string version { get; set; } = "1.0";
-        public static string unityVersion { get { return "2019.4.0f1"; } }
-        public static string productName { get; set; } = "Game";
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static void Quit() { Quit(0); }
 
@@ -113,11 +93,6 @@ namespace UnityEngine
             {
                 Console.Error.WriteLine("[Exception] in logMessageReceived: " + e);
             }
-        }
-
-        internal static void RaiseFocus(bool focus)
-        {
-            if (focusChanged != null) focusChanged(focus);
         }
 
         internal static void ResetState()
@@ -162,17 +137,6 @@ namespace UnityEngine
             set { s_mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
         }
 
-        public static FullScreenMode fullScreenMode
-        {
-            get { return s_mode; }
-            set { s_mode = value; }
-        }
-
-        public static Resolution currentResolution
-        {
-            get { return new Resolution { width = s_width, height = s_height, refreshRate = 60 }; }
-        }
-
         public static Resolution[] resolutions
         {
             get
@@ -189,21 +153,11 @@ namespace UnityEngine
             SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         }
 
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreen);
-        }
-
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {
             s_width = width;
             s_height = height;
             s_mode = fullscreenMode;
-        }
-
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreenMode);
         }
 
         internal static void ResetState()
@@ -219,15 +173,10 @@ namespace UnityEngine
         private static readonly Display s_main = new Display();
 
         public static Display main { get { return s_main; } }
-        public static Display[] displays { get { return new[] { s_main }; } }
 
         public int systemWidth { get { return 1920; } }
         public int systemHeight { get { return 1080; } }
-        public int renderingWidth { get { return Screen.width; } }
-        public int renderingHeight { get { return Screen.height; } }
         public bool active { get { return true; } }
-
-        public void Activate() { }
     }
 
     public enum CursorLockMode
@@ -237,17 +186,9 @@ namespace UnityEngine
         Confined = 2
     }
 
-    public enum CursorMode
-    {
-        Auto = 0,
-        ForceSoftware = 1
-    }
-
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
         public static CursorLockMode lockState { get; set; }
-
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 }

@@ -4,24 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        Color = 2,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
-    }
-
-    [Flags]
-    public enum DepthTextureMode
-    {
-        None = 0,
-        Depth = 1,
-        DepthNormals = 2,
-        MotionVectors = 4
-    }
-
     public class Camera : Behaviour
     {
         private static readonly List<Camera> s_cameras = new List<Camera>();
@@ -33,21 +15,11 @@ namespace UnityEngine
 
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public bool orthographic;
         public float orthographicSize = 5f;
-        public float depth;
-        public int cullingMask = -1;
-        public int eventMask = -1;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture;
-        public int targetDisplay;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
-        public bool allowHDR = true;
-        public bool allowMSAA = true;
-        public bool useOcclusionCulling = true;
-        public DepthTextureMode depthTextureMode;
         private float? m_aspect;
 
         // Times Render() was called (stand-in record).
@@ -103,8 +75,6 @@ namespace UnityEngine
             set { m_aspect = value; }
         }
 
-        public void ResetAspect() { m_aspect = null; }
-
         // Point in camera space: x right, y up, z forward distance.
         private Vector3 ToLocal(Vector3 world) { return Quaternion.Inverse(transform.rotation) * (world - transform.position); }
         private Vector3 ToWorld(Vector3 local) { return transform.position + transform.rotation * local; }
@@ -146,7 +116,6 @@ namespace UnityEngine
         }
 
         public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 
         public Ray ViewportPointToRay(Vector3 position)
         {

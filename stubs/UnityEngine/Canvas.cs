@@ -15,14 +15,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera;
-        public float planeDistance = 100f;
-        public bool pixelPerfect;
-        public bool overrideSorting;
-        public int sortingOrder;
-        public string sortingLayerName = "Default";
-        public int sortingLayerID;
-        public int targetDisplay;
-        public float referencePixelsPerUnit = 100f;
         private float m_scaleFactor = 1f;
 
         public float scaleFactor
@@ -60,8 +52,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector2 renderingDisplaySize { get { return new Vector2(Screen.width, Screen.height); } }
-
         public static event Action willRenderCanvases;
 
         // A root screen-space canvas covers the screen: its rect is the screen size over the scale factor.
@@ -95,7 +85,6 @@ namespace UnityEngine
         }
 
         public bool interactable = true;
-        public bool blocksRaycasts = true;
         public bool ignoreParentGroups;
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         }
 
         public bool isTrigger;
-        public float contactOffset = 0.01f;
 
         public bool enabled
         {
@@ -48,10 +47,6 @@ namespace UnityEngine
                 return GetShape().Bounds();
             }
         }
-
-        public Vector3 ClosestPoint(Vector3 position) { return GetShape().ClosestPoint(position); }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
@@ -123,12 +118,6 @@ namespace UnityEngine
         }
     }
 
-    // No meshes are loaded: a mesh collider is the unit box of its transform (the base Collider shape).
-    public class MeshCollider : Collider
-    {
-        public bool convex;
-    }
-
     public struct RaycastHit
     {
         private Collider m_Collider;
@@ -136,9 +125,6 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Vector2 textureCoord { get { return Vector2.zero; } }
-        public int triangleIndex { get { return -1; } }
-        public Collider collider { get { return m_Collider; } }
         public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
 
         public Transform transform
@@ -169,12 +155,7 @@ namespace UnityEngine
         internal float m_Separation;
         internal Collider m_ThisCollider;
         internal Collider m_OtherCollider;
-
-        public Vector3 point { get { return m_Point; } }
         public Vector3 normal { get { return m_Normal; } }
-        public float separation { get { return m_Separation; } }
-        public Collider thisCollider { get { return m_ThisCollider; } }
-        public Collider otherCollider { get { return m_OtherCollider; } }
     }
 
     // What one side of a contact receives: everything describes the other side.
@@ -201,23 +182,8 @@ namespace UnityEngine
         public Transform transform { get { GameObject go = gameObject; return go != null ? go.transform : null; } }
         public Vector3 relativeVelocity { get { return m_relativeVelocity; } }
         public Vector3 impulse { get { return m_impulse; } }
-        public ContactPoint[] contacts { get { return m_contacts; } }
         public int contactCount { get { return m_contacts.Length; } }
 
         public ContactPoint GetContact(int index) { return m_contacts[index]; }
-
-        public int GetContacts(ContactPoint[] contacts)
-        {
-            int n = Math.Min(contacts.Length, m_contacts.Length);
-            Array.Copy(m_contacts, contacts, n);
-            return n;
-        }
-
-        public int GetContacts(List<ContactPoint> contacts)
-        {
-            contacts.Clear();
-            contacts.AddRange(m_contacts);
-            return m_contacts.Length;
-        }
     }
 }

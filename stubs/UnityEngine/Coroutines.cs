@@ -257,22 +257,6 @@ namespace UnityEngine
             if (!co.m_done) Finish(co);
         }
 
-        public static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in s_running.ToArray())
-            {
-                if (co.m_owner == owner && co.m_root == routine) Finish(co);
-            }
-        }
-
-        public static void Stop(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine co in s_running.ToArray())
-            {
-                if (co.m_owner == owner && co.m_methodName == methodName) Finish(co);
-            }
-        }
-
         public static void StopAll(MonoBehaviour owner)
         {
             if (s_running.Count == 0) return;
@@ -320,15 +304,6 @@ namespace UnityEngine
                 if (ReferenceEquals(e.target, target) && (method == null || e.method == method)) e.cancelled = true;
             }
             s_entries.RemoveAll(e => e.cancelled);
-        }
-
-        public static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            foreach (Entry e in s_entries)
-            {
-                if (!e.cancelled && ReferenceEquals(e.target, target) && (method == null || e.method == method)) return true;
-            }
-            return false;
         }
 
         public static void Run()

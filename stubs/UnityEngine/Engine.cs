@@ -173,19 +173,9 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) { Input.QueuePress(key); }
         public static void SetKey(KeyCode key, bool down) { Input.QueueSet(key, down); }
         public static void SetMouseButton(int button, bool down) { Input.QueueSet(KeyCode.Mouse0 + button, down); }
-        public static void PressMouseButton(int button) { Input.QueuePress(KeyCode.Mouse0 + button); }
         public static Vector3 mousePosition { get { return Input.s_mousePosition; } set { Input.s_mousePosition = value; } }
         // Characters typed during the next frame (Input.inputString).
         public static void TypeText(string text) { Input.QueueText(text); }
-
-        public static void SendApplicationFocus(bool focus)
-        {
-            Application.s_isFocused = focus;
-            Application.RaiseFocus(focus);
-            Broadcast("OnApplicationFocus", focus);
-        }
-
-        public static void SendApplicationPause(bool pause) { Broadcast("OnApplicationPause", pause); }
 
         // The player clicks the immediate-mode (OnGUI) button with that label: one GUI pass over the active
         // behaviours, in which that button (if drawn and enabled) returns true.

@@ -54,7 +54,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return m_transform; } }
-        public GameObject gameObject { get { return this; } }
 
         public string tag
         {
@@ -116,28 +115,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            for (int i = 0; i < m_components.Count; i++)
-            {
-                Component c = m_components[i];
-                if (!c.m_destroyed && c.GetType().Name == type) return c;
-            }
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null && !(component is Object o && o == null);
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> result = new List<T>();
@@ -151,13 +128,6 @@ namespace UnityEngine
             CollectComponents(typeof(T), results);
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> result = new List<Component>();
-            CollectComponents(type, result);
-            return result.ToArray();
-        }
-
         internal void CollectComponents<T>(Type type, List<T> results)
         {
             for (int i = 0; i < m_components.Count; i++)
@@ -167,14 +137,10 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
         }
-
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
@@ -201,21 +167,10 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
             CollectInChildren(typeof(T), includeInactive, results);
-        }
-
-        public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-        {
-            List<Component> result = new List<Component>();
-            CollectInChildren(type, includeInactive, result);
-            return result.ToArray();
         }
 
         private void CollectInChildren<T>(Type type, bool includeInactive, List<T> results)
@@ -238,8 +193,6 @@ namespace UnityEngine
             return (T)(object)GetComponentInParent(typeof(T), includeInactive);
         }
 
-        public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
-
         public Component GetComponentInParent(Type type, bool includeInactive)
         {
             for (Transform t = m_transform; t != null; t = t.m_parent)
@@ -250,26 +203,6 @@ namespace UnityEngine
                 if (c != null) return c;
             }
             return null;
-        }
-
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            List<T> result = new List<T>();
-            GetComponentsInParent(includeInactive, result);
-            return result.ToArray();
-        }
-
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            for (Transform t = m_transform; t != null; t = t.m_parent)
-            {
-                GameObject go = t.m_gameObject;
-                if (!includeInactive && !go.activeInHierarchy) continue;
-                go.CollectComponents(typeof(T), results);
-            }
         }
 
         // ---- messages ----
@@ -307,15 +240,6 @@ namespace UnityEngine
             foreach (GameObject go in Engine.AllGameObjects())
             {
                 if (go.name == name && go.activeInHierarchy) return go;
-            }
-            return null;
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (GameObject go in Engine.AllGameObjects())
-            {
-                if (go.m_tag == tag && go.activeInHierarchy) return go;
             }
             return null;
         }

@@ -50,8 +50,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static bool Has(object target, string name) { return FindParameterless(target.GetType(), name) != null; }
-
         // Calls a lifecycle message; exceptions are logged and swallowed like Unity does.
         public static void Invoke(object target, string name)
         {
@@ -110,22 +108,6 @@ namespace UnityEngine
         {
             SendToGameObject(go, name, null);
             foreach (Transform child in go.m_transform.m_children.ToArray()) SendToHierarchy(child.m_gameObject, name);
-        }
-
-        public static IEnumerator InvokeForEnumerator(MonoBehaviour target, string name, object arg)
-        {
-            MethodInfo m = Find(target.GetType(), name);
-            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType)) return null;
-            object[] args = m.GetParameters().Length == 1 ? new object[] { arg } : null;
-            try
-            {
-                return (IEnumerator)m.Invoke(target, args);
-            }
-            catch (TargetInvocationException e)
-            {
-                Debug.LogException(e.InnerException ?? e, target);
-                return null;
-            }
         }
 
         // Finds a loaded type by simple or full name deriving from baseType.

@@ -9,8 +9,6 @@ namespace UnityEngine
         internal bool m_started;
         internal bool m_startQueued;
 
-        public bool useGUILayout { get; set; }
-
         // ---- coroutines ----
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -19,30 +17,10 @@ namespace UnityEngine
             return Coroutines.Start(this, routine, null);
         }
 
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            IEnumerator routine = Messages.InvokeForEnumerator(this, methodName, value);
-            if (routine == null)
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            return Coroutines.Start(this, routine, methodName);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            if (routine != null) Coroutines.Stop(this, routine);
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null) Coroutines.Stop(routine);
         }
-
-        public void StopCoroutine(string methodName) { Coroutines.Stop(this, methodName); }
 
         public void StopAllCoroutines() { Coroutines.StopAll(this); }
 
@@ -50,18 +28,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) { Invokes.Add(this, methodName, time, -1f); }
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            if (repeatRate <= 0.00001f && repeatRate != 0f) throw new UnityException("Invoke repeat rate has to be larger than 0.00001F");
-            Invokes.Add(this, methodName, time, repeatRate);
-        }
-
         public void CancelInvoke() { Invokes.Cancel(this, null); }
-        public void CancelInvoke(string methodName) { Invokes.Cancel(this, methodName); }
-        public bool IsInvoking() { return Invokes.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return Invokes.IsInvoking(this, methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object
@@ -83,12 +50,6 @@ namespace UnityEngine
             Messages.Invoke(so, "Awake");
             Messages.Invoke(so, "OnEnable");
             return so;
-        }
-
-        public static ScriptableObject CreateInstance(string className)
-        {
-            Type t = Messages.FindTypeByName(className, typeof(ScriptableObject));
-            return t != null ? CreateInstance(t) : null;
         }
     }
 }

@@ -137,26 +137,6 @@ namespace UnityEngine
 
         // ---- instantiation ----
 
-        public static Object Instantiate(Object original)
-        {
-            return ObjectCloner.Clone(original, null, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return ObjectCloner.Clone(original, parent, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return ObjectCloner.Clone(original, parent, instantiateInWorldSpace, null, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return ObjectCloner.Clone(original, null, true, position, rotation);
-        }
-
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
         {
             return ObjectCloner.Clone(original, parent, true, position, rotation);
@@ -177,11 +157,6 @@ namespace UnityEngine
             return (T)ObjectCloner.Clone(original, parent, worldPositionStays, null, null);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)ObjectCloner.Clone(original, null, true, position, rotation);
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
             return (T)ObjectCloner.Clone(original, parent, true, position, rotation);
@@ -192,11 +167,6 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object
         {
             return (T)FindObjectOfType(typeof(T), false);
-        }
-
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T), includeInactive);
         }
 
         public static Object FindObjectOfType(Type type) { return FindObjectOfType(type, false); }
@@ -216,15 +186,6 @@ namespace UnityEngine
         {
             List<T> result = new List<T>();
             foreach (Object obj in Engine.EnumerateObjects(typeof(T), includeInactive)) result.Add((T)obj);
-            return result.ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type) { return FindObjectsOfType(type, false); }
-
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
-        {
-            List<Object> result = new List<Object>();
-            foreach (Object obj in Engine.EnumerateObjects(type, includeInactive)) result.Add(obj);
             return result.ToArray();
         }
     }

@@ -53,18 +53,14 @@ namespace UnityEngine
         internal sealed class MainData
         {
             public float duration = 5f;
-            public bool loop = true;
             public bool playOnAwake = true;
-            public MinMaxCurve startLifetime = 5f;
             public MinMaxCurve startSpeed = 5f;
-            public MinMaxCurve startSize = 1f;
             public MinMaxGradient startColor = Color.white;
             public int maxParticles = 1000;
         }
 
         internal sealed class EmissionData
         {
-            public bool enabled = true;
             public MinMaxCurve rateOverTime = 10f;
         }
 
@@ -85,22 +81,13 @@ namespace UnityEngine
             private MainData D { get { return m_ParticleSystem.m_main; } }
 
             public float duration { get { return D.duration; } set { D.duration = value; } }
-            public bool loop { get { return D.loop; } set { D.loop = value; } }
-            public bool playOnAwake { get { return D.playOnAwake; } set { D.playOnAwake = value; } }
-            public MinMaxCurve startLifetime { get { return D.startLifetime; } set { D.startLifetime = value; } }
-            public MinMaxCurve startSpeed { get { return D.startSpeed; } set { D.startSpeed = value; } }
-            public MinMaxCurve startSize { get { return D.startSize; } set { D.startSize = value; } }
             public MinMaxGradient startColor { get { return D.startColor; } set { D.startColor = value; } }
-            public int maxParticles { get { return D.maxParticles; } set { D.maxParticles = value; } }
         }
 
         public struct EmissionModule
         {
             internal ParticleSystem m_ParticleSystem;
             private EmissionData D { get { return m_ParticleSystem.m_emission; } }
-
-            public bool enabled { get { return D.enabled; } set { D.enabled = value; } }
-            public MinMaxCurve rateOverTime { get { return D.rateOverTime; } set { D.rateOverTime = value; } }
         }
 
         public struct CollisionModule
@@ -125,19 +112,12 @@ namespace UnityEngine
         private int m_particleCount;
 
         public MainModule main { get { return new MainModule { m_ParticleSystem = this }; } }
-        public EmissionModule emission { get { return new EmissionModule { m_ParticleSystem = this }; } }
         public CollisionModule collision { get { return new CollisionModule { m_ParticleSystem = this }; } }
 
         // Legacy (pre-5.5) accessors the game still uses.
         public Color startColor { get { return m_main.startColor.color; } set { m_main.startColor = value; } }
         public float startSpeed { get { return m_main.startSpeed.constant; } set { m_main.startSpeed = value; } }
-        public float startSize { get { return m_main.startSize.constant; } set { m_main.startSize = value; } }
-        public float startLifetime { get { return m_main.startLifetime.constant; } set { m_main.startLifetime = value; } }
         public float emissionRate { get { return m_emission.rateOverTime.constant; } set { m_emission.rateOverTime = value; } }
-
-        public bool isPlaying { get { return m_playing; } }
-        public bool isStopped { get { return !m_playing && m_particleCount == 0; } }
-        public bool isEmitting { get { return m_playing && m_emission.enabled; } }
         public int particleCount { get { return m_particleCount; } }
 
         public void Play() { Play(true); }
@@ -149,7 +129,6 @@ namespace UnityEngine
         }
 
         public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
-        public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
 
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {

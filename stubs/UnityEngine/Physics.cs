@@ -35,11 +35,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int intVal) { LayerMask m = new LayerMask(); m.m_Mask = intVal; return m; }
 
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
-        }
-
         // The project's layer table is not known: an unknown name gets the next free user layer (8..31).
         public static int NameToLayer(string layerName)
         {
@@ -56,32 +51,14 @@ namespace UnityEngine
             }
             return -1;
         }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer != -1) mask |= 1 << layer;
-            }
-            return mask;
-        }
     }
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool autoSimulation { get; set; } = true;
-        public static bool autoSyncTransforms { get; set; }
-        public static float defaultContactOffset { get; set; } = 0.01f;
-        public static float bounceThreshold { get; set; } = 2f;
-        public static int defaultSolverIterations { get; set; } = 6;
 
         private static readonly HashSet<long> s_ignoredPairs = new HashSet<long>();
         private static readonly bool[,] s_ignoredLayers = new bool[32, 32];
@@ -109,8 +86,6 @@ namespace UnityEngine
 
         // ---- collision filtering ----
 
-        public static void IgnoreCollision(Collider collider1, Collider collider2) { IgnoreCollision(collider1, collider2, true); }
-
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore)
         {
             if (collider1 == null || collider2 == null) return;
@@ -123,19 +98,6 @@ namespace UnityEngine
         {
             if (collider1 == null || collider2 == null) return false;
             return s_ignoredPairs.Contains(PairKey(collider1, collider2));
-        }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2) { IgnoreLayerCollision(layer1, layer2, true); }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
-        {
-            if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31)
-            {
-                Debug.LogError("layer numbers must be between 0 and 31");
-                return;
-            }
-            s_ignoredLayers[layer1, layer2] = ignore;
-            s_ignoredLayers[layer2, layer1] = ignore;
         }
 
         public static bool GetIgnoreLayerCollision(int layer1, int layer2)
@@ -202,8 +164,6 @@ namespace UnityEngine
         {
             return Raycast(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
         }
-
-        public static void SyncTransforms() { }
 
         // ---- simulation ----
 

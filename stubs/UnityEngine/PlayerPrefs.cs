@@ -6,11 +6,6 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-    public class PlayerPrefsException : Exception
-    {
-        public PlayerPrefsException(string error) : base(error) { }
-    }
-
     public static class PlayerPrefs
     {
         private sealed class Store
@@ -58,12 +53,6 @@ namespace UnityEngine
             d.strings.Remove(key);
         }
 
-        public static void SetInt(string key, int value)
-        {
-            Remove(key);
-            Data.ints[key] = value;
-        }
-
         public static void SetFloat(string key, float value)
         {
             Remove(key);
@@ -75,16 +64,6 @@ namespace UnityEngine
             Remove(key);
             Data.strings[key] = value ?? "";
         }
-
-        public static int GetInt(string key) { return GetInt(key, 0); }
-
-        public static int GetInt(string key, int defaultValue)
-        {
-            int v;
-            return Data.ints.TryGetValue(key, out v) ? v : defaultValue;
-        }
-
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
 
         public static float GetFloat(string key, float defaultValue)
         {

@@ -33,11 +33,6 @@ namespace UnityEngine
         // In [0, 1] inclusive, like Unity.
         public static float value { get { return (Next() & 0x7FFFFF) / 8388607f; } }
 
-        public static float Range(float minInclusive, float maxInclusive)
-        {
-            return minInclusive + (maxInclusive - minInclusive) * value;
-        }
-
         public static int Range(int minInclusive, int maxExclusive)
         {
             if (minInclusive == maxExclusive) return minInclusive;

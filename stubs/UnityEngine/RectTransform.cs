@@ -5,12 +5,6 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-        public enum Axis
-        {
-            Horizontal = 0,
-            Vertical = 1
-        }
-
         private Vector2 m_anchorMin = new Vector2(0.5f, 0.5f);
         private Vector2 m_anchorMax = new Vector2(0.5f, 0.5f);
         private Vector2 m_anchoredPosition = Vector2.zero;
@@ -92,17 +86,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get { return new Vector3(m_anchoredPosition.x, m_anchoredPosition.y, m_localZ); }
-            set
-            {
-                m_anchoredPosition = new Vector2(value.x, value.y);
-                m_localZ = value.z;
-                hasChanged = true;
-            }
-        }
-
         public Vector2 offsetMin
         {
             get { return m_anchoredPosition - Vector2.Scale(m_sizeDelta, m_pivot); }
@@ -123,14 +106,6 @@ namespace UnityEngine
                 sizeDelta += offset;
                 anchoredPosition += Vector2.Scale(offset, m_pivot);
             }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            Vector2 delta = m_sizeDelta;
-            delta[i] = size - ParentRect.size[i] * (m_anchorMax[i] - m_anchorMin[i]);
-            sizeDelta = delta;
         }
 
         public void GetLocalCorners(Vector3[] fourCornersArray)
@@ -158,8 +133,6 @@ namespace UnityEngine
             Matrix4x4 m = localToWorldMatrix;
             for (int i = 0; i < 4; i++) fourCornersArray[i] = m.MultiplyPoint(fourCornersArray[i]);
         }
-
-        public void ForceUpdateRectTransforms() { }
 
         private void SetLayoutValue(ref Vector2 field, Vector2 value)
         {
@@ -224,22 +197,6 @@ namespace UnityEngine
             Vector3 local = rect.InverseTransformPoint(world);
             localPoint = new Vector2(local.x, local.y);
             return true;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
-        {
-            return RectangleContainsScreenPoint(rect, screenPoint, null);
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            Vector2 local;
-            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local) && rect.rect.Contains(local);
-        }
-
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas)
-        {
-            return new Vector2(Mathf.Round(point.x), Mathf.Round(point.y));
         }
     }
 }

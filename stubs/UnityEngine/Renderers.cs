@@ -4,32 +4,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum LightType
-    {
-        Spot = 0,
-        Directional = 1,
-        Point = 2,
-        Area = 3
-    }
-
-    public enum LightShadows
-    {
-        None = 0,
-        Hard = 1,
-        Soft = 2
-    }
-
     public class Renderer : Component
     {
         private Material[] m_sharedMaterials = new Material[0];
         private bool m_instanced;
-
-        public bool enabled { get; set; } = true;
-        public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 
         public Material sharedMaterial
         {
@@ -38,16 +16,6 @@ namespace UnityEngine
             {
                 if (m_sharedMaterials.Length == 0) m_sharedMaterials = new Material[1];
                 m_sharedMaterials[0] = value;
-                m_instanced = false;
-            }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])m_sharedMaterials.Clone(); }
-            set
-            {
-                m_sharedMaterials = value != null ? (Material[])value.Clone() : new Material[0];
                 m_instanced = false;
             }
         }
@@ -61,16 +29,6 @@ namespace UnityEngine
                 return sharedMaterial;
             }
             set { sharedMaterial = value; }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                Instance();
-                return sharedMaterials;
-            }
-            set { sharedMaterials = value; }
         }
 
         private void Instance()
@@ -92,15 +50,5 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer
     {
-    }
-
-    public class Light : Behaviour
-    {
-        public LightType type = LightType.Point;
-        public Color color = Color.white;
-        public float intensity = 1f;
-        public float range = 10f;
-        public float spotAngle = 30f;
-        public LightShadows shadows;
     }
 }

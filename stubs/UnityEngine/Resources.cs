@@ -149,41 +149,6 @@ namespace UnityEngine
             }
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            List<T> result = new List<T>();
-            foreach (Object o in LoadAll(path, typeof(T)))
-            {
-                T t = o as T;
-                if (t != null) result.Add(t);
-            }
-            return result.ToArray();
-        }
-
-        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-
-        // Every file in the folder (or the single asset at that path).
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            List<Object> result = new List<Object>();
-            string dir = Path.Combine(root, path ?? "");
-            if (Directory.Exists(dir))
-            {
-                foreach (string file in Directory.GetFiles(dir))
-                {
-                    string rel = Path.Combine(path ?? "", Path.GetFileNameWithoutExtension(file)).Replace('\\', '/');
-                    Object o = Load(rel, systemTypeInstance);
-                    if (o != null && !result.Contains(o)) result.Add(o);
-                }
-            }
-            else
-            {
-                Object o = Load(path, systemTypeInstance);
-                if (o != null) result.Add(o);
-            }
-            return result.ToArray();
-        }
-
         public static void UnloadAsset(Object assetToUnload)
         {
             if (assetToUnload == null) return;

@@ -27,21 +27,6 @@ namespace UnityEngine
         FreezeAll = 126
     }
 
-    public enum RigidbodyInterpolation
-    {
-        None = 0,
-        Interpolate = 1,
-        Extrapolate = 2
-    }
-
-    public enum CollisionDetectionMode
-    {
-        Discrete = 0,
-        Continuous = 1,
-        ContinuousDynamic = 2,
-        ContinuousSpeculative = 3
-    }
-
     public class Rigidbody : Component
     {
         internal static readonly List<Rigidbody> s_all = new List<Rigidbody>();
@@ -55,7 +40,6 @@ namespace UnityEngine
         private Vector3 m_pendingAngularVelocityChange;
         private Vector3? m_moveTarget;
         private Quaternion? m_rotateTarget;
-        private Vector3? m_centerOfMass;
         private bool m_sleeping;
         // velocity a kinematic body had through MovePosition (for contact reports)
         internal Vector3 m_kinematicVelocity;
@@ -72,10 +56,7 @@ namespace UnityEngine
         public bool detectCollisions = true;
         public bool freezeRotation;
         public RigidbodyConstraints constraints;
-        public RigidbodyInterpolation interpolation;
-        public CollisionDetectionMode collisionDetectionMode;
         public float maxAngularVelocity = 7f;
-        public float sleepThreshold = 0.005f;
 
         public float mass
         {
@@ -115,23 +96,9 @@ namespace UnityEngine
             set { transform.rotation = value; }
         }
 
-        public Vector3 centerOfMass
-        {
-            get { return m_centerOfMass ?? Vector3.zero; }
-            set { m_centerOfMass = value; }
-        }
-
-        public Vector3 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
-
-        public void ResetCenterOfMass() { m_centerOfMass = null; }
-
         // A kinematic body moves there in the next step; a dynamic one is put there now (as setting rigidbody.position).
         public void MovePosition(Vector3 position) { if (isKinematic) m_moveTarget = position; else transform.position = position; }
         public void MoveRotation(Quaternion rot) { if (isKinematic) m_rotateTarget = rot; else transform.rotation = rot; }
-
-        public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
-        public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z), ForceMode.Force); }
-        public void AddForce(float x, float y, float z, ForceMode mode) { AddForce(new Vector3(x, y, z), mode); }
 
         public void AddForce(Vector3 force, ForceMode mode)
         {
@@ -146,45 +113,7 @@ namespace UnityEngine
             }
         }
 
-        public void AddRelativeForce(Vector3 force) { AddForce(transform.TransformDirection(force), ForceMode.Force); }
-        public void AddRelativeForce(Vector3 force, ForceMode mode) { AddForce(transform.TransformDirection(force), mode); }
-
-        public void AddTorque(Vector3 torque) { AddTorque(torque, ForceMode.Force); }
-
-        public void AddTorque(Vector3 torque, ForceMode mode)
-        {
-            if (isKinematic) return;
-            m_sleeping = false;
-            switch (mode)
-            {
-                case ForceMode.Force: m_pendingAngularAcceleration += torque / m_mass; break;
-                case ForceMode.Acceleration: m_pendingAngularAcceleration += torque; break;
-                case ForceMode.Impulse: m_pendingAngularVelocityChange += torque / m_mass; break;
-                case ForceMode.VelocityChange: m_pendingAngularVelocityChange += torque; break;
-            }
-        }
-
-        public void AddRelativeTorque(Vector3 torque) { AddTorque(transform.TransformDirection(torque), ForceMode.Force); }
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode) { AddTorque(transform.TransformDirection(torque), mode); }
-
-        public void AddForceAtPosition(Vector3 force, Vector3 position) { AddForceAtPosition(force, position, ForceMode.Force); }
-
-        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode)
-        {
-            AddForce(force, mode);
-            AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
-        }
-
-        public Vector3 GetPointVelocity(Vector3 worldPoint)
-        {
-            return m_velocity + Vector3.Cross(m_angularVelocity, worldPoint - worldCenterOfMass);
-        }
-
-        public Vector3 GetRelativePointVelocity(Vector3 relativePoint) { return GetPointVelocity(transform.TransformPoint(relativePoint)); }
-
         public void Sleep() { m_sleeping = true; }
-        public void WakeUp() { m_sleeping = false; }
-        public bool IsSleeping() { return m_sleeping; }
 
         internal Vector3 currentVelocity { get { return isKinematic ? m_kinematicVelocity : m_velocity; } }
 

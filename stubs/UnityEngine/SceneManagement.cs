@@ -21,16 +21,6 @@ namespace UnityEngine
             set { m_allowSceneActivation = value; }
         }
 
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_isDone) value(this);
-                else m_completed += value;
-            }
-            remove { m_completed -= value; }
-        }
-
         internal void SetProgress(float progress) { m_progress = progress; }
 
         internal void Complete()
@@ -60,21 +50,6 @@ namespace UnityEngine.SceneManagement
         internal int m_buildIndex;
 
         public string name { get { return m_name; } }
-        public int buildIndex { get { return m_buildIndex; } }
-        public int handle { get { return m_handle; } }
-        public bool isLoaded { get { return m_handle != 0 && SceneManager.IsLoaded(m_handle); } }
-
-        public bool IsValid() { return m_handle != 0; }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            List<GameObject> roots = new List<GameObject>();
-            foreach (GameObject go in Engine.AllGameObjects())
-            {
-                if (go.transform.parent == null && SceneManager.SceneOf(go).m_handle == m_handle) roots.Add(go);
-            }
-            return roots.ToArray();
-        }
 
         public static bool operator ==(Scene lhs, Scene rhs) { return lhs.m_handle == rhs.m_handle; }
         public static bool operator !=(Scene lhs, Scene rhs) { return lhs.m_handle != rhs.m_handle; }
@@ -103,8 +78,6 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() { return s_active; }
 
-        internal static bool IsLoaded(int handle) { return handle == s_active.m_handle || handle == -1; }
-
         internal static Scene SceneOf(GameObject go)
         {
             Transform root = go.transform.root;
@@ -113,30 +86,10 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(NameOf(sceneBuildIndex), mode); }
-
         // Like Unity, the load happens at the end of the current frame (or at the start of the next one when called between frames).
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             s_pending.Add(new Pending { name = sceneName, mode = mode, requestedFrame = -1 });
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            AsyncOperation op = new AsyncOperation();
-            s_pending.Add(new Pending { name = sceneName, mode = mode, operation = op, requestedFrame = Time.frameCount });
-            return op;
-        }
-
-        private static string NameOf(int buildIndex)
-        {
-            return buildIndex >= 0 && buildIndex < s_buildScenes.Count ? s_buildScenes[buildIndex] : "Scene" + buildIndex;
         }
 
         private static int IndexOf(string name)

@@ -54,13 +54,6 @@ namespace UnityEngine
         }
 
         public Texture2D texture { get { return m_texture; } }
-        public Rect rect { get { return m_rect; } }
-        public Rect textureRect { get { return m_rect; } }
-        // In pixels, like Unity.
-        public Vector2 pivot { get { return m_pivot; } }
-        public float pixelsPerUnit { get { return m_pixelsPerUnit; } }
-        public Vector4 border { get { return m_border; } }
-        public bool packed { get { return false; } }
 
         public Bounds bounds
         {
@@ -80,8 +73,6 @@ namespace UnityEngine.U2D
     {
         private readonly Dictionary<string, Sprite> m_sprites = new Dictionary<string, Sprite>();
 
-        public int spriteCount { get { return m_sprites.Count; } }
-
         // The atlas art is not shipped: every name gives a blank sprite of that name (the same one each time).
         public Sprite GetSprite(string name)
         {
@@ -93,7 +84,5 @@ namespace UnityEngine.U2D
             }
             return sprite;
         }
-
-        public bool CanBindTo(Sprite sprite) { return sprite != null && m_sprites.ContainsValue(sprite); }
     }
 }

@@ -28,21 +28,6 @@ namespace UnityEngine
         R8 = 63
     }
 
-    public enum FilterMode
-    {
-        Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
-    }
-
-    public enum TextureWrapMode
-    {
-        Repeat = 0,
-        Clamp = 1,
-        Mirror = 2,
-        MirrorOnce = 3
-    }
-
     public enum RenderTextureFormat
     {
         ARGB32 = 0,
@@ -79,20 +64,12 @@ namespace UnityEngine
 
         public virtual int width { get { return m_width; } set { m_width = value; } }
         public virtual int height { get { return m_height; } set { m_height = value; } }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-
-        public IntPtr GetNativeTexturePtr() { return IntPtr.Zero; }
     }
 
     public class Texture2D : Texture
     {
         private Color32[] m_pixels;
         private TextureFormat m_format;
-        // Encoded bytes given to LoadImage (kept; decoding is not done).
-        private byte[] m_imageBytes;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
 
@@ -102,42 +79,6 @@ namespace UnityEngine
         {
             m_format = textureFormat;
             Allocate(Math.Max(1, width), Math.Max(1, height));
-        }
-
-        private static Texture2D s_white;
-        private static Texture2D s_black;
-
-        public static Texture2D whiteTexture
-        {
-            get
-            {
-                if (s_white == null)
-                {
-                    s_white = new Texture2D(4, 4);
-                    s_white.SetPixels32(Fill(16, new Color32(255, 255, 255, 255)));
-                }
-                return s_white;
-            }
-        }
-
-        public static Texture2D blackTexture
-        {
-            get
-            {
-                if (s_black == null)
-                {
-                    s_black = new Texture2D(4, 4);
-                    s_black.SetPixels32(Fill(16, new Color32(0, 0, 0, 255)));
-                }
-                return s_black;
-            }
-        }
-
-        private static Color32[] Fill(int n, Color32 c)
-        {
-            Color32[] a = new Color32[n];
-            for (int i = 0; i < n; i++) a[i] = c;
-            return a;
         }
 
         private void Allocate(int w, int h)
@@ -150,7 +91,6 @@ namespace UnityEngine
         public override int width { get { return m_width; } set { throw new NotSupportedException("Texture2D width is read-only; use Resize."); } }
         public override int height { get { return m_height; } set { throw new NotSupportedException("Texture2D height is read-only; use Resize."); } }
         public TextureFormat format { get { return m_format; } }
-        public bool isReadable { get { return true; } }
 
         internal void CopyPixelsFrom(Texture2D other)
         {
@@ -168,35 +108,6 @@ namespace UnityEngine
         {
             if (x < 0 || y < 0 || x >= m_width || y >= m_height) return;
             m_pixels[y * m_width + x] = color;
-        }
-
-        public Color[] GetPixels() { return GetPixels(0, 0, m_width, m_height); }
-
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            Color[] result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    result[j * blockWidth + i] = GetPixel(x + i, y + j);
-            return result;
-        }
-
-        public void SetPixels(Color[] colors) { SetPixels(0, 0, m_width, m_height, colors); }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            if (colors == null || colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-        }
-
-        public Color32[] GetPixels32() { return (Color32[])m_pixels.Clone(); }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors == null || colors.Length < m_pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-            Array.Copy(colors, m_pixels, m_pixels.Length);
         }
 
         public void LoadRawTextureData(byte[] data)
@@ -218,33 +129,7 @@ namespace UnityEngine
             }
         }
 
-        // Keeps the encoded bytes; the size is read from a PNG header (1x1 otherwise), pixels stay blank.
-        public bool LoadImage(byte[] data) { return LoadImage(data, false); }
-
-        public bool LoadImage(byte[] data, bool markNonReadable)
-        {
-            if (data == null || data.Length == 0) return false;
-            m_imageBytes = (byte[])data.Clone();
-            int w = 1, h = 1;
-            bool png = data.Length >= 24 && data[0] == 0x89 && data[1] == 0x50 && data[2] == 0x4E && data[3] == 0x47;
-            if (png)
-            {
-                w = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
-                h = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
-            }
-            else if (data.Length < 4 || data[0] != 0xFF || data[1] != 0xD8)
-            {
-                return false;
-            }
-            if (w <= 0 || h <= 0 || (long)w * h > 64L * 1024 * 1024) return false;
-            m_format = TextureFormat.RGBA32;
-            Allocate(w, h);
-            return true;
-        }
-
-        public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         public bool Resize(int width, int height)
         {
@@ -288,8 +173,6 @@ namespace UnityEngine
             this.format = format;
         }
 
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
-
         public static RenderTexture active
         {
             get { return s_active; }
@@ -299,8 +182,6 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; } = true;
 
         public override int width
         {
@@ -320,15 +201,11 @@ namespace UnityEngine
             return true;
         }
 
-        public bool IsCreated() { return m_created; }
-
         public void Release()
         {
             m_created = false;
             m_pixels = null;
         }
-
-        public void DiscardContents() { m_pixels = null; }
 
         internal Color GetPixel(int x, int y)
         {
@@ -336,17 +213,9 @@ namespace UnityEngine
             return m_pixels[y * m_width + x];
         }
 
-        internal void SetPixels(Color[] pixels)
-        {
-            m_pixels = pixels;
-        }
-
         private static readonly List<RenderTexture> s_temporaries = new List<RenderTexture>();
 
-        public static RenderTexture GetTemporary(int width, int height) { return GetTemporary(width, height, 0, RenderTextureFormat.Default); }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default); }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) { return GetTemporary(width, height, depthBuffer, format, RenderTextureReadWrite.Default, 1); }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite) { return GetTemporary(width, height, depthBuffer, format, readWrite, 1); }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)
         {

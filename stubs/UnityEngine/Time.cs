@@ -18,20 +18,13 @@ namespace UnityEngine
         private static float s_fixedDeltaTime = 0.02f;
 
         public static float time { get { return s_inFixedStep ? (float)s_fixedTime : (float)s_time; } }
-        public static double timeAsDouble { get { return s_inFixedStep ? s_fixedTime : s_time; } }
         public static float deltaTime { get { return s_inFixedStep ? s_fixedDeltaTime : s_deltaTime; } }
         public static float unscaledTime { get { return s_inFixedStep ? (float)s_fixedUnscaledTime : (float)s_unscaledTime; } }
         public static float unscaledDeltaTime { get { return s_inFixedStep ? s_fixedDeltaTime : s_unscaledDeltaTime; } }
-        public static float smoothDeltaTime { get { return s_deltaTime; } }
         public static float fixedTime { get { return (float)s_fixedTime; } }
-        public static float fixedUnscaledTime { get { return (float)s_fixedUnscaledTime; } }
-        public static float fixedUnscaledDeltaTime { get { return s_fixedDeltaTime; } }
         public static float realtimeSinceStartup { get { return (float)s_unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return (float)(s_time - s_levelLoadTime); } }
         public static int frameCount { get { return s_frameCount; } }
-        public static bool inFixedTimeStep { get { return s_inFixedStep; } }
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static int captureFramerate { get; set; }
 
         public static float timeScale
         {
