@@ -69,24 +69,17 @@ namespace DG.Tweening
             return Create(getter, setter, endValue, duration, Vector3.LerpUnclamped);
         }
 
-        private static bool Matches(Tween t, object targetOrId)
-        {
-            return Equals(t.m_target, targetOrId) || Equals(t.id, targetOrId);
-        }
-
         public static int Kill(object targetOrId, bool complete = false)
         {
             int count = 0;
             foreach (Tween t in TweenRunner.All)
             {
-                if (!Matches(t, targetOrId)) continue;
+                if (!Equals(t.m_target, targetOrId)) continue;
                 t.Kill(complete);
                 count++;
             }
             return count;
         }
-
-        public static void Clear(bool destroy = false) { TweenRunner.Clear(); }
     }
 
     public static class TweenSettingsExtensions
@@ -103,12 +96,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onUpdate = action;
-            return t;
-        }
-
     }
 
     public static class TweenExtensions
@@ -118,12 +105,6 @@ namespace DG.Tweening
             if (t == null || t.m_killed) return;
             if (complete) t.Finish();
             t.DoKill();
-        }
-
-        public static T Pause<T>(this T t) where T : Tween
-        {
-            t.m_playing = false;
-            return t;
         }
 
     }

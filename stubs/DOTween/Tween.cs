@@ -1,4 +1,4 @@
-// Stand-in for DOTween: tweens, sequences and their runner (advanced by UnityEngine.Engine each frame).
+// Stand-in for DOTween: tweens and their runner (advanced by UnityEngine.Engine each frame).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -19,25 +19,17 @@ namespace DG.Tweening
     {
         internal object m_target;
         internal float m_duration;
-        internal float m_delay;
-        internal float m_delayElapsed;
         internal float m_elapsed;
         internal Ease m_ease = DOTween.defaultEaseType;
         internal bool m_independentUpdate = DOTween.defaultTimeScaleIndependent;
-        internal bool m_playing = true;
         internal bool m_started;
         internal bool m_complete;
         internal bool m_killed;
 
-        public object id;
         public float timeScale = 1f;
-        public TweenCallback onUpdate;
         public TweenCallback onComplete;
 
-        public object target { get { return m_target; } set { m_target = value; } }
-        public bool active { get { return !m_killed; } }
-
-        // Captures start values (at startup, after the delay).
+        // Captures start values (at startup).
         internal virtual void Startup() { }
 
         // Sets the tweened value for a normalized, already-eased position.
@@ -56,16 +48,10 @@ namespace DG.Tweening
             Apply(EaseFunctions.Evaluate(m_ease, t));
         }
 
-        // Advances by dt seconds (the delay first); finishes at the end of the duration.
+        // Advances by dt seconds; finishes at the end of the duration.
         internal void Advance(float dt)
         {
-            if (m_killed || m_complete || !m_playing) return;
-            if (m_delayElapsed < m_delay)
-            {
-                m_delayElapsed += dt;
-                if (m_delayElapsed < m_delay) return;
-                dt = m_delayElapsed - m_delay;
-            }
+            if (m_killed || m_complete) return;
             EnsureStarted();
             m_elapsed += dt;
             if (m_elapsed >= m_duration)
@@ -74,7 +60,6 @@ namespace DG.Tweening
                 return;
             }
             ApplyAt(m_elapsed);
-            if (onUpdate != null) onUpdate();
         }
 
         // Jumps to the end: end value set, OnComplete called, then killed (DOTween's autoKill default).
@@ -85,7 +70,6 @@ namespace DG.Tweening
             m_elapsed = m_duration;
             ApplyAt(m_duration);
             m_complete = true;
-            if (onUpdate != null) onUpdate();
             if (onComplete != null) onComplete();
             DoKill();
         }
@@ -95,14 +79,6 @@ namespace DG.Tweening
             if (m_killed) return;
             m_killed = true;
             TweenRunner.Remove(this);
-        }
-
-        // Goes to an absolute time (used by sequences).
-        internal void GotoTime(float time)
-        {
-            if (m_killed) return;
-            EnsureStarted();
-            ApplyAt(time);
         }
     }
 
@@ -130,72 +106,6 @@ namespace DG.Tweening
         internal override void Startup() { m_start = m_getter(); }
 
         internal override void Apply(float easedT) { m_setter(m_lerp(m_start, m_end, easedT)); }
-    }
-
-    public sealed class Sequence : Tween
-    {
-        private sealed class Item
-        {
-            public float position;
-            public Tween tween;
-            public TweenCallback callback;
-            public bool fired;
-        }
-
-        private readonly List<Item> m_items = new List<Item>();
-        private float m_lastAppendPosition;
-
-        internal Sequence()
-        {
-            m_ease = Ease.Linear;
-        }
-
-        private void Add(float position, Tween t)
-        {
-            if (t == null) return;
-            TweenRunner.Remove(t);
-            m_items.Add(new Item { position = position, tween = t });
-            m_duration = Math.Max(m_duration, position + t.m_delay + t.m_duration);
-        }
-
-        public Sequence Join(Tween t)
-        {
-            Add(m_lastAppendPosition, t);
-            return this;
-        }
-
-        public Sequence Insert(float atPosition, Tween t)
-        {
-            Add(atPosition, t);
-            return this;
-        }
-
-        // Like DOTween, nested tweens take their start values when the sequence starts.
-        internal override void Startup()
-        {
-            foreach (Item item in m_items)
-            {
-                if (item.tween != null) item.tween.EnsureStarted();
-            }
-        }
-
-        internal override void Apply(float easedT)
-        {
-            float time = easedT * m_duration;
-            foreach (Item item in m_items)
-            {
-                if (item.tween != null)
-                {
-                    float local = time - item.position - item.tween.m_delay;
-                    if (local >= 0f) item.tween.GotoTime(local);
-                }
-                else if (!item.fired && time >= item.position)
-                {
-                    item.fired = true;
-                    if (item.callback != null) item.callback();
-                }
-            }
-        }
     }
 
     // Owns the live tweens; UnityEngine.Engine calls Update every frame after the coroutines.

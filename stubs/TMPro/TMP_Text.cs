@@ -20,38 +20,19 @@ namespace TMPro
 
     public struct TMP_CharacterInfo
     {
-        public char character;
-        public int index;
-        public bool isVisible;
-        public int lineNumber;
         public int materialReferenceIndex;
         public int vertexIndex;
-        public Color32 color;
-        public float pointSize;
     }
 
     public struct TMP_MeshInfo
     {
-        public Vector3[] vertices;
         public Color32[] colors32;
-        public Vector2[] uvs0;
-        public int vertexCount;
     }
 
     public class TMP_TextInfo
     {
-        public TMP_Text textComponent;
-        public int characterCount;
-        public int spaceCount;
-        public int wordCount;
-        public int lineCount;
-        public int pageCount;
-        public int materialCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
         public TMP_MeshInfo[] meshInfo = new TMP_MeshInfo[0];
-
-        public TMP_TextInfo() { }
-        public TMP_TextInfo(TMP_Text textComponent) { this.textComponent = textComponent; }
     }
 
     public abstract class TMP_Text : MaskableGraphic
@@ -67,14 +48,12 @@ namespace TMPro
                 string v = value ?? "";
                 if (m_text == v) return;
                 m_text = v;
-                havePropertiesChanged = true;
                 SetVerticesDirty();
             }
         }
 
         public float fontSize { get; set; } = 36f;
         public bool richText { get; set; } = true;
-        public bool havePropertiesChanged { get; set; }
 
         public TMP_TextInfo textInfo
         {
@@ -114,58 +93,25 @@ namespace TMPro
         public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing)
         {
             Generate();
-            havePropertiesChanged = false;
         }
 
-        // Mesh data pushed back by the caller (stand-in record of the last update).
-        public TMP_VertexDataUpdateFlags lastVertexDataUpdate { get; private set; }
-        public void UpdateVertexData(TMP_VertexDataUpdateFlags flags) { lastVertexDataUpdate = flags; }
+        // Mesh data pushed back by the caller: the stand-in draws nothing.
+        public void UpdateVertexData(TMP_VertexDataUpdateFlags flags) { }
 
         private void Generate()
         {
-            string shown = GetParsedText();
-            TMP_TextInfo info = m_textInfo ?? new TMP_TextInfo(this);
-            int n = shown.Length;
+            int n = GetParsedText().Length;
+            TMP_TextInfo info = m_textInfo ?? new TMP_TextInfo();
             Color32 c = color;
-            info.characterCount = n;
             info.characterInfo = new TMP_CharacterInfo[Math.Max(n, 8)];
-            int line = 0, spaces = 0, words = 0;
-            bool inWord = false;
             for (int i = 0; i < n; i++)
             {
-                char ch = shown[i];
-                info.characterInfo[i] = new TMP_CharacterInfo
-                {
-                    character = ch,
-                    index = i,
-                    isVisible = !char.IsWhiteSpace(ch),
-                    lineNumber = line,
-                    materialReferenceIndex = 0,
-                    vertexIndex = i * 4,
-                    color = c,
-                    pointSize = fontSize
-                };
-                if (ch == '\n') line++;
-                if (char.IsWhiteSpace(ch))
-                {
-                    spaces++;
-                    inWord = false;
-                }
-                else if (!inWord)
-                {
-                    words++;
-                    inWord = true;
-                }
+                info.characterInfo[i] = new TMP_CharacterInfo { materialReferenceIndex = 0, vertexIndex = i * 4 };
             }
-            info.spaceCount = spaces;
-            info.wordCount = words;
-            info.lineCount = n > 0 ? line + 1 : 0;
-            info.pageCount = 1;
-            info.materialCount = 1;
             int vertices = Math.Max(n, 8) * 4;
             Color32[] colors = new Color32[vertices];
             for (int i = 0; i < vertices; i++) colors[i] = c;
-            info.meshInfo = new[] { new TMP_MeshInfo { vertices = new Vector3[vertices], colors32 = colors, uvs0 = new Vector2[vertices], vertexCount = n * 4 } };
+            info.meshInfo = new[] { new TMP_MeshInfo { colors32 = colors } };
             m_textInfo = info;
         }
     }

@@ -23,17 +23,11 @@ namespace UnityEngine.EventSystems
 
     public abstract class AbstractEventData
     {
-        protected bool m_Used;
-
-        public virtual bool used { get { return m_Used; } }
-        public virtual void Reset() { m_Used = false; }
     }
 
     public class BaseEventData : AbstractEventData
     {
-        private readonly EventSystem m_EventSystem;
-
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
@@ -66,7 +60,6 @@ namespace UnityEngine.EventSystems
             set { s_current = value; }
         }
 
-        public bool alreadySelecting { get { return m_SelectionGuard; } }
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected != null ? m_CurrentSelected : null; } }
         // The stand-in has no pointer raycasting: the host may say what the pointer is over.
         public bool pointerOverGameObject { get; set; }

@@ -146,8 +146,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public Type type { get; set; }
-
         public override Texture mainTexture { get { return overrideSprite != null ? overrideSprite.texture : null; } }
 
     }

@@ -26,14 +26,6 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner
-        {
-            UpperLeft = 0,
-            UpperRight = 1,
-            LowerLeft = 2,
-            LowerRight = 3
-        }
-
         private int m_ConstraintCount = 2;
 
         public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);

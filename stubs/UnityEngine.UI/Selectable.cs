@@ -41,12 +41,6 @@ namespace UnityEngine.UI
             if (targetGraphic == null) targetGraphic = GetComponent<Graphic>();
         }
 
-        public virtual void Select()
-        {
-            if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
-            EventSystem.current.SetSelectedGameObject(gameObject);
-        }
-
         public virtual void OnSelect(BaseEventData eventData) { }
         public virtual void OnDeselect(BaseEventData eventData) { }
     }
@@ -69,21 +63,6 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable
     {
-        [Serializable]
-        public class ToggleEvent : UnityEvent<bool>
-        {
-        }
-
-        private bool m_IsOn;
-
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-
-        private void Set(bool value, bool sendCallback)
-        {
-            if (m_IsOn == value) return;
-            m_IsOn = value;
-            if (sendCallback) onValueChanged.Invoke(m_IsOn);
-        }
     }
 
     public class Slider : Selectable
@@ -173,24 +152,12 @@ namespace UnityEngine.UI
         }
 
         private float m_Value;
-        private float m_Size = 0.2f;
-        private int m_NumberOfSteps;
-        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
 
-        public float size
-        {
-            get { return m_Size; }
-            set { m_Size = Mathf.Clamp01(value); }
-        }
+        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
 
         public float value
         {
-            get
-            {
-                float v = m_Value;
-                if (m_NumberOfSteps > 1) v = Mathf.Round(v * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
-                return v;
-            }
+            get { return m_Value; }
             set { Set(value, true); }
         }
 
@@ -199,7 +166,7 @@ namespace UnityEngine.UI
             float v = Mathf.Clamp01(input);
             if (m_Value == v) return;
             m_Value = v;
-            if (sendCallback) onValueChanged.Invoke(value);
+            if (sendCallback) onValueChanged.Invoke(m_Value);
         }
     }
 }

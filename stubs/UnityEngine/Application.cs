@@ -5,21 +5,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
-        PS4 = 25,
-        XboxOne = 27,
-        Switch = 32
-    }
-
     public enum SystemLanguage
     {
         Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7,
@@ -44,7 +29,6 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         private static string s_persistentDataPath;
-        internal static bool s_isFocused = true;
 
         public static event LogCallback logMessageReceived;
         public static event Action quitting;
@@ -64,8 +48,6 @@ namespace UnityEngine
         }
 
         public static bool isEditor { get { return false; } }
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsPlayer;
-        public static string version { get; set; } = "1.0";
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 
         public static void Quit() { Quit(0); }
@@ -97,7 +79,6 @@ namespace UnityEngine
 
         internal static void ResetState()
         {
-            s_isFocused = true;
             lastOpenedURL = null;
             Screen.ResetState();
             Cursor.visible = true;
@@ -176,7 +157,6 @@ namespace UnityEngine
 
         public int systemWidth { get { return 1920; } }
         public int systemHeight { get { return 1080; } }
-        public bool active { get { return true; } }
     }
 
     public enum CursorLockMode

@@ -37,8 +37,6 @@ namespace UnityEngine
             }
         }
 
-        public static Camera current { get { return null; } }
-
         public static Camera[] allCameras { get { return new List<Camera>(Live()).ToArray(); } }
 
         private static IEnumerable<Camera> Live()

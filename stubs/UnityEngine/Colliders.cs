@@ -47,16 +47,6 @@ namespace UnityEngine
                 return GetShape().Bounds();
             }
         }
-
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = new RaycastHit();
-            float distance;
-            Vector3 normal;
-            if (!IsLive || !GetShape().Raycast(ray.origin, ray.direction, out distance, out normal) || distance > maxDistance) return false;
-            hitInfo = RaycastHit.Make(this, ray.GetPoint(distance), normal, distance);
-            return true;
-        }
     }
 
     public class BoxCollider : Collider
@@ -120,27 +110,13 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        private Collider m_Collider;
-
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
 
-        public Transform transform
-        {
-            get
-            {
-                Rigidbody body = rigidbody;
-                if (body != null) return body.transform;
-                return m_Collider != null ? m_Collider.transform : null;
-            }
-        }
-
-        internal static RaycastHit Make(Collider collider, Vector3 point, Vector3 normal, float distance)
+        internal static RaycastHit Make(Vector3 point, Vector3 normal, float distance)
         {
             RaycastHit hit = new RaycastHit();
-            hit.m_Collider = collider;
             hit.point = point;
             hit.normal = normal;
             hit.distance = distance;
@@ -150,11 +126,7 @@ namespace UnityEngine
 
     public struct ContactPoint
     {
-        internal Vector3 m_Point;
         internal Vector3 m_Normal;
-        internal float m_Separation;
-        internal Collider m_ThisCollider;
-        internal Collider m_OtherCollider;
         public Vector3 normal { get { return m_Normal; } }
     }
 
@@ -179,7 +151,6 @@ namespace UnityEngine
             }
         }
 
-        public Transform transform { get { GameObject go = gameObject; return go != null ? go.transform : null; } }
         public Vector3 relativeVelocity { get { return m_relativeVelocity; } }
         public Vector3 impulse { get { return m_impulse; } }
         public int contactCount { get { return m_contacts.Length; } }

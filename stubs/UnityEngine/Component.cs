@@ -30,11 +30,6 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(false); }
 
-        public void SendMessage(string methodName) { m_gameObject.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { m_gameObject.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { m_gameObject.SendMessage(methodName, value, options); }
-        public void SendMessage(string methodName, SendMessageOptions options) { m_gameObject.SendMessage(methodName, options); }
-
         // Stand-in hooks (not Unity API) for built-in components that need to react to their lifecycle.
         internal virtual void OnStandInActivationChanged() { }
         internal virtual void OnStandInDestroyed() { }

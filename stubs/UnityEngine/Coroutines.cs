@@ -78,8 +78,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_owner;
-        internal IEnumerator m_root;
-        internal string m_methodName;
         internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal bool m_done;
         internal Coroutines.Wait m_wait;
@@ -105,7 +103,7 @@ namespace UnityEngine
 
         private static readonly List<Coroutine> s_running = new List<Coroutine>();
 
-        public static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+        public static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
             if (owner.m_gameObject == null || !owner.m_gameObject.activeInHierarchy || owner.m_destroyed)
             {
@@ -114,8 +112,6 @@ namespace UnityEngine
             }
             Coroutine co = new Coroutine();
             co.m_owner = owner;
-            co.m_root = routine;
-            co.m_methodName = methodName;
             co.m_stack.Push(routine);
             s_running.Add(co);
             Step(co);

@@ -15,7 +15,6 @@ namespace UnityEngine
         public static void PushMatrix() { s_depth++; }
         public static void PopMatrix() { if (s_depth > 0) s_depth--; }
         public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
     }
 
     public static class Gizmos
@@ -46,10 +45,6 @@ namespace UnityEngine
         internal static string s_click;
 
         public static bool enabled { get; set; } = true;
-        public static Color color { get; set; } = Color.white;
-
-        public static void Label(Rect position, string text) { }
-        public static bool Button(Rect position, string text) { return Clicked(text); }
 
         internal static bool Clicked(string text)
         {

@@ -63,8 +63,6 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) { return m_tag == tag; }
 
-        public Scene scene { get { return SceneManager.SceneOf(this); } }
-
         public bool activeSelf { get { return m_activeSelf; } }
 
         public bool activeInHierarchy
@@ -76,9 +74,6 @@ namespace UnityEngine
                 return parent == null || parent.m_gameObject.activeInHierarchy;
             }
         }
-
-        [Obsolete("use activeSelf")]
-        public bool active { get { return activeSelf; } set { SetActive(value); } }
 
         public void SetActive(bool value)
         {

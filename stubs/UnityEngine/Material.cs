@@ -64,12 +64,6 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
 
-        public Color color
-        {
-            get { return GetColor(s_color); }
-            set { SetColor(s_color, value); }
-        }
-
         public Texture mainTexture
         {
             get { return GetTexture(s_mainTex); }
@@ -89,7 +83,6 @@ namespace UnityEngine
         }
 
         public void SetColor(string name, Color value) { m_values[Shader.PropertyToID(name)] = value; }
-        public void SetColor(int nameID, Color value) { m_values[nameID] = value; }
         public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
 
         public Color GetColor(int nameID)

@@ -3,12 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemStopBehavior
-    {
-        StopEmittingAndClear = 0,
-        StopEmitting = 1
-    }
-
     public enum ParticleSystemCollisionType
     {
         Planes = 0,
@@ -53,7 +47,6 @@ namespace UnityEngine
         internal sealed class MainData
         {
             public float duration = 5f;
-            public bool playOnAwake = true;
             public MinMaxCurve startSpeed = 5f;
             public MinMaxGradient startColor = Color.white;
             public int maxParticles = 1000;
@@ -79,15 +72,7 @@ namespace UnityEngine
         {
             internal ParticleSystem m_ParticleSystem;
             private MainData D { get { return m_ParticleSystem.m_main; } }
-
-            public float duration { get { return D.duration; } set { D.duration = value; } }
             public MinMaxGradient startColor { get { return D.startColor; } set { D.startColor = value; } }
-        }
-
-        public struct EmissionModule
-        {
-            internal ParticleSystem m_ParticleSystem;
-            private EmissionData D { get { return m_ParticleSystem.m_emission; } }
         }
 
         public struct CollisionModule
@@ -107,8 +92,6 @@ namespace UnityEngine
         internal MainData m_main = new MainData();
         internal EmissionData m_emission = new EmissionData();
         internal CollisionData m_collision = new CollisionData();
-        private bool m_playing;
-        private bool m_autoPlayed;
         private int m_particleCount;
 
         public MainModule main { get { return new MainModule { m_ParticleSystem = this }; } }
@@ -120,22 +103,10 @@ namespace UnityEngine
         public float emissionRate { get { return m_emission.rateOverTime.constant; } set { m_emission.rateOverTime = value; } }
         public int particleCount { get { return m_particleCount; } }
 
-        public void Play() { Play(true); }
+        // No particles are simulated: playing and stopping (which keeps the emitted particles) change nothing the callers read.
+        public void Play() { }
 
-        public void Play(bool withChildren)
-        {
-            m_playing = true;
-            if (withChildren) foreach (ParticleSystem child in Children()) child.Play(false);
-        }
-
-        public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
-
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
-        {
-            m_playing = false;
-            if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) m_particleCount = 0;
-            if (withChildren) foreach (ParticleSystem child in Children()) child.Stop(false, stopBehavior);
-        }
+        public void Stop() { }
 
         public void Clear() { Clear(true); }
 
@@ -155,20 +126,6 @@ namespace UnityEngine
                 if (ps != this) result.Add(ps);
             }
             return result.ToArray();
-        }
-
-        internal override void OnStandInActivationChanged()
-        {
-            if (!gameObject.activeInHierarchy)
-            {
-                m_playing = false;
-                    return;
-            }
-            if (m_main.playOnAwake && !m_autoPlayed)
-            {
-                m_autoPlayed = true;
-                m_playing = true;
-            }
         }
     }
 }

@@ -69,9 +69,7 @@ namespace UnityEngine
             public Collider a;
             public Collider b;
             public bool trigger;
-            public Vector3 point;
             public Vector3 normal;
-            public float depth;
         }
 
         private static long PairKey(Collider a, Collider b)
@@ -136,7 +134,7 @@ namespace UnityEngine
                 Vector3 normal;
                 if (c.GetShape().Raycast(origin, dir, out distance, out normal) && distance <= maxDistance)
                 {
-                    hits.Add(RaycastHit.Make(c, origin + dir * distance, normal, distance));
+                    hits.Add(RaycastHit.Make(origin + dir * distance, normal, distance));
                 }
             }
             hits.Sort((x, y) => x.distance.CompareTo(y.distance));
@@ -153,16 +151,6 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return Cast(origin, direction, maxDistance, layerMask, queryTriggerInteraction).Count > 0;
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Raycast(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         // ---- simulation ----
@@ -210,10 +198,9 @@ namespace UnityEngine
                     if (!bounds[i].Intersects(bounds[j])) continue;
                     long key = PairKey(a, b);
                     if (s_ignoredPairs.Contains(key)) continue;
-                    Vector3 point, normal;
-                    float depth;
-                    if (!Shape.Overlap(shapes[i], shapes[j], out point, out normal, out depth)) continue;
-                    current[key] = new Contact { a = a, b = b, trigger = trigger, point = point, normal = normal, depth = depth };
+                    Vector3 normal;
+                    if (!Shape.Overlap(shapes[i], shapes[j], out _, out normal, out _)) continue;
+                    current[key] = new Contact { a = a, b = b, trigger = trigger, normal = normal };
                 }
             }
 
@@ -243,11 +230,11 @@ namespace UnityEngine
                 SendToOwners(c.b, "OnTrigger" + phase, c.a);
                 return;
             }
-            SendToOwners(c.a, "OnCollision" + phase, MakeCollision(c.a, c.b, c.point, c.normal, c.depth));
-            SendToOwners(c.b, "OnCollision" + phase, MakeCollision(c.b, c.a, c.point, -c.normal, c.depth));
+            SendToOwners(c.a, "OnCollision" + phase, MakeCollision(c.a, c.b, c.normal));
+            SendToOwners(c.b, "OnCollision" + phase, MakeCollision(c.b, c.a, -c.normal));
         }
 
-        private static Collision MakeCollision(Collider self, Collider other, Vector3 point, Vector3 normal, float depth)
+        private static Collision MakeCollision(Collider self, Collider other, Vector3 normal)
         {
             Rigidbody selfBody = self.attachedRigidbody, otherBody = other.attachedRigidbody;
             Vector3 vSelf = selfBody != null ? selfBody.currentVelocity : Vector3.zero;
@@ -258,11 +245,7 @@ namespace UnityEngine
             float mass = selfBody != null ? selfBody.mass : otherBody != null ? otherBody.mass : 1f;
             collision.m_impulse = collision.m_relativeVelocity * mass;
             ContactPoint cp = new ContactPoint();
-            cp.m_Point = point;
             cp.m_Normal = normal;
-            cp.m_Separation = -depth;
-            cp.m_ThisCollider = self;
-            cp.m_OtherCollider = other;
             collision.m_contacts = new[] { cp };
             return collision;
         }

@@ -79,11 +79,7 @@ namespace UnityEngine
         public Vector2 anchoredPosition
         {
             get { return m_anchoredPosition; }
-            set
-            {
-                m_anchoredPosition = value;
-                hasChanged = true;
-            }
+            set { m_anchoredPosition = value; }
         }
 
         public Vector2 offsetMin
@@ -138,7 +134,6 @@ namespace UnityEngine
         {
             if (field.Equals(value)) return;
             field = value;
-            hasChanged = true;
             if (m_sendingDimensions || m_gameObject == null) return;
             m_sendingDimensions = true;
             try

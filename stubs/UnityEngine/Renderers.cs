@@ -40,12 +40,6 @@ namespace UnityEngine
                 if (m_sharedMaterials[i] != null) m_sharedMaterials[i] = new Material(m_sharedMaterials[i]) { name = m_sharedMaterials[i].name + " (Instance)" };
             }
         }
-
-        // No meshes are loaded: a renderer covers the unit cube of its transform.
-        public Bounds bounds
-        {
-            get { return Shape.Box(transform.localToWorldMatrix, Vector3.zero, Vector3.one).Bounds(); }
-        }
     }
 
     public class MeshRenderer : Renderer

@@ -90,7 +90,6 @@ namespace UnityEngine
 
         public override int width { get { return m_width; } set { throw new NotSupportedException("Texture2D width is read-only; use Resize."); } }
         public override int height { get { return m_height; } set { throw new NotSupportedException("Texture2D height is read-only; use Resize."); } }
-        public TextureFormat format { get { return m_format; } }
 
         internal void CopyPixelsFrom(Texture2D other)
         {
@@ -131,12 +130,6 @@ namespace UnityEngine
 
         public void Apply(bool updateMipmaps) { }
 
-        public bool Resize(int width, int height)
-        {
-            Allocate(Math.Max(1, width), Math.Max(1, height));
-            return true;
-        }
-
         // Copies from RenderTexture.active (its pixels are blank unless something wrote them).
         public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
 
@@ -161,7 +154,6 @@ namespace UnityEngine
     {
         private static RenderTexture s_active;
         private Color[] m_pixels;
-        private bool m_created;
 
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 
@@ -195,15 +187,10 @@ namespace UnityEngine
             set { m_height = value; m_pixels = null; }
         }
 
-        public bool Create()
-        {
-            m_created = true;
-            return true;
-        }
+        public bool Create() { return true; }
 
         public void Release()
         {
-            m_created = false;
             m_pixels = null;
         }
 

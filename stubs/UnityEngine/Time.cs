@@ -9,7 +9,6 @@ namespace UnityEngine
         internal static double s_unscaledTime;
         internal static double s_fixedTime;
         internal static double s_fixedUnscaledTime;
-        internal static double s_levelLoadTime;
         internal static float s_deltaTime;
         internal static float s_unscaledDeltaTime;
         internal static int s_frameCount;
@@ -64,11 +63,9 @@ namespace UnityEngine
             return true;
         }
 
-        internal static void OnLevelLoaded() { s_levelLoadTime = s_time; }
-
         internal static void ResetState()
         {
-            s_time = s_unscaledTime = s_fixedTime = s_fixedUnscaledTime = s_levelLoadTime = 0.0;
+            s_time = s_unscaledTime = s_fixedTime = s_fixedUnscaledTime = 0.0;
             s_deltaTime = s_unscaledDeltaTime = 0f;
             s_frameCount = 0;
             s_inFixedStep = false;

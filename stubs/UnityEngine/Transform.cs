@@ -5,12 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space
-    {
-        World = 0,
-        Self = 1
-    }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform m_parent;
@@ -25,8 +19,6 @@ namespace UnityEngine
         }
 
         protected Transform() { }
-
-        public bool hasChanged { get; set; }
 
         // ---- hierarchy ----
 
@@ -81,7 +73,6 @@ namespace UnityEngine
                 Vector3 parentScale = p != null ? p.lossyScale : Vector3.one;
                 m_localScale = new Vector3(SafeDiv(worldScale.x, parentScale.x), SafeDiv(worldScale.y, parentScale.y), SafeDiv(worldScale.z, parentScale.z));
             }
-            hasChanged = true;
             Messages.SendToHierarchy(m_gameObject, "OnTransformParentChanged");
             if (m_gameObject.activeInHierarchy != wasActive) Engine.OnHierarchyActivationChanged(m_gameObject);
         }
@@ -146,11 +137,7 @@ namespace UnityEngine
         public Vector3 localPosition
         {
             get { return GetLocalPosition(); }
-            set
-            {
-                SetLocalPosition(value);
-                hasChanged = true;
-            }
+            set { SetLocalPosition(value); }
         }
 
         // RectTransform derives its local position from anchors and the parent rect.
@@ -160,21 +147,13 @@ namespace UnityEngine
         public Quaternion localRotation
         {
             get { return m_localRotation; }
-            set
-            {
-                m_localRotation = Quaternion.Normalize(value);
-                hasChanged = true;
-            }
+            set { m_localRotation = Quaternion.Normalize(value); }
         }
 
         public Vector3 localScale
         {
             get { return m_localScale; }
-            set
-            {
-                m_localScale = value;
-                hasChanged = true;
-            }
+            set { m_localScale = value; }
         }
 
         public Vector3 localEulerAngles
