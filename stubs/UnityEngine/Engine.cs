@@ -91,16 +91,7 @@ namespace UnityEngine
             {
                 string n = asm.GetName().Name ?? "";
                 if (asm.IsDynamic || n.StartsWith("System") || n.StartsWith("Microsoft") || n == "mscorlib" || n == "netstandard" || n.StartsWith("xunit") || n == "Newtonsoft.Json") continue;
-                Type[] types;
-                try
-                {
-                    types = asm.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types;
-                }
-                foreach (Type t in types)
+                foreach (Type t in Messages.TypesOf(asm))
                 {
                     if (t == null) continue;
                     foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

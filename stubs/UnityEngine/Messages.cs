@@ -110,6 +110,19 @@ namespace UnityEngine
             foreach (Transform child in go.m_transform.m_children.ToArray()) SendToHierarchy(child.m_gameObject, name);
         }
 
+        // The types of a loaded assembly that could be loaded (null entries where one could not).
+        public static Type[] TypesOf(Assembly asm)
+        {
+            try
+            {
+                return asm.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types;
+            }
+        }
+
         // Finds a loaded type by simple or full name deriving from baseType.
         public static Type FindTypeByName(string name, Type baseType)
         {
@@ -118,16 +131,7 @@ namespace UnityEngine
             if (s_typesByName.TryGetValue(key, out found)) return found;
             foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
             {
-                Type[] types;
-                try
-                {
-                    types = asm.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types;
-                }
-                foreach (Type t in types)
+                foreach (Type t in TypesOf(asm))
                 {
                     if (t == null || t.IsAbstract || t.IsGenericTypeDefinition || !baseType.IsAssignableFrom(t)) continue;
                     if (t.Name == name || t.FullName == name)
