@@ -20,13 +20,11 @@ namespace DG.Tweening
         internal object m_target;
         internal float m_duration;
         internal float m_elapsed;
-        internal Ease m_ease = DOTween.defaultEaseType;
-        internal bool m_independentUpdate = DOTween.defaultTimeScaleIndependent;
+        internal bool m_independentUpdate;
         internal bool m_started;
         internal bool m_complete;
         internal bool m_killed;
 
-        public float timeScale = 1f;
         public TweenCallback onComplete;
 
         // Captures start values (at startup).
@@ -42,10 +40,11 @@ namespace DG.Tweening
             Startup();
         }
 
+        // With DOTween's default ease, OutQuad.
         internal void ApplyAt(float elapsed)
         {
             float t = m_duration > 0f ? Mathf.Clamp01(elapsed / m_duration) : 1f;
-            Apply(EaseFunctions.Evaluate(m_ease, t));
+            Apply(-t * (t - 2f));
         }
 
         // Advances by dt seconds; finishes at the end of the duration.
@@ -124,7 +123,7 @@ namespace DG.Tweening
             foreach (Tween t in s_tweens.ToArray())
             {
                 if (t.m_killed) continue;
-                float dt = (t.m_independentUpdate ? unscaledDeltaTime : deltaTime) * t.timeScale * DOTween.timeScale;
+                float dt = t.m_independentUpdate ? unscaledDeltaTime : deltaTime;
                 try
                 {
                     t.Advance(dt);

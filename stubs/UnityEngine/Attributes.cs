@@ -83,19 +83,11 @@ namespace UnityEngine
         public int order { get; private set; }
     }
 
-    public enum RuntimeInitializeLoadType
-    {
-        AfterSceneLoad = 0,
-        BeforeSceneLoad = 1
-    }
-
     // Static methods marked with it are called once, at the first Engine.Frame().
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
     public class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
         public RuntimeInitializeOnLoadMethodAttribute() { }
-
-        public RuntimeInitializeLoadType loadType { get; private set; }
     }
 }
 

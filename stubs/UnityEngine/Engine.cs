@@ -86,7 +86,7 @@ namespace UnityEngine
         private static void RunRuntimeInitializers()
         {
             s_runtimeInitialized = true;
-            List<MethodInfo> before = new List<MethodInfo>(), after = new List<MethodInfo>();
+            List<MethodInfo> methods = new List<MethodInfo>();
             foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 string n = asm.GetName().Name ?? "";
@@ -96,14 +96,11 @@ namespace UnityEngine
                     if (t == null) continue;
                     foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        RuntimeInitializeOnLoadMethodAttribute a = (RuntimeInitializeOnLoadMethodAttribute)Attribute.GetCustomAttribute(m, typeof(RuntimeInitializeOnLoadMethodAttribute));
-                        if (a == null || m.GetParameters().Length != 0) continue;
-                        (a.loadType == RuntimeInitializeLoadType.BeforeSceneLoad ? before : after).Add(m);
+                        if (m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false) && m.GetParameters().Length == 0) methods.Add(m);
                     }
                 }
             }
-            foreach (MethodInfo m in before) Messages.Call(null, m, null);
-            foreach (MethodInfo m in after) Messages.Call(null, m, null);
+            foreach (MethodInfo m in methods) Messages.Call(null, m, null);
         }
 
         public static void RunFrames(int count)
