@@ -18,9 +18,7 @@ namespace TMPro
         public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
 
         // As in TMP: focusing selects the whole text, so the first typed character replaces it.
-        public bool onFocusSelectAll { get; set; } = true;
-
-        protected override bool selectAllOnFocus { get { return onFocusSelectAll; } }
+        protected override bool selectAllOnFocus { get { return true; } }
 
         public void DeactivateInputField(bool clearSelection) { DeactivateInputField(); }
 

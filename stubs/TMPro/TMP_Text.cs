@@ -1,4 +1,4 @@
-// Stand-in for TextMeshPro: TMP_Text, TextMeshProUGUI, TextMeshPro (text state and a text info sized from the text).
+// Stand-in for TextMeshPro: TMP_Text, TextMeshProUGUI (text state and a text info sized from the text).
 using System;
 using System.Text;
 using UnityEngine;

@@ -30,15 +30,6 @@ namespace UnityEngine.UI
             Custom = 9
         }
 
-        public enum LineType
-        {
-            SingleLine = 0,
-            MultiLineSubmit = 1,
-            MultiLineNewline = 2
-        }
-
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
-
         [Serializable]
         public class SubmitEvent : UnityEvent<string>
         {
@@ -56,13 +47,9 @@ namespace UnityEngine.UI
         private int m_FocusFrame;
 
         public ContentType contentType { get; set; }
-        public LineType lineType { get; set; }
-        public int characterLimit { get; set; }
-        public bool readOnly { get; set; }
         public TText textComponent { get; set; }
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public OnValidateInput onValidateInput { get; set; }
 
         public bool isFocused { get { return m_Focused; } }
 
@@ -78,7 +65,6 @@ namespace UnityEngine.UI
         private void SetText(string value, bool sendCallback)
         {
             string v = value ?? "";
-            if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
             if (m_Text == v) return;
             // TMP focuses on its next update: text set in the frame of the focus call is selected, later text is not
             if (Time.frameCount != m_FocusFrame) m_AllSelected = false;
@@ -142,10 +128,10 @@ namespace UnityEngine.UI
             base.OnDisable();
         }
 
-        // Consumes the characters typed this frame; Enter submits a single-line field.
+        // Consumes the characters typed this frame; Enter submits the field.
         private void LateUpdate()
         {
-            if (!m_Focused || readOnly) return;
+            if (!m_Focused) return;
             string typed = Input.inputString;
             if (string.IsNullOrEmpty(typed)) return;
             string edited = m_Text;
@@ -158,8 +144,7 @@ namespace UnityEngine.UI
                 if (typed[0] == '\b') typed = typed.Substring(1);
             }
             m_AllSelected = false;
-            TextEditing.Result result = TextEditing.Apply(ref edited, ref caret, typed, characterLimit, lineType == LineType.MultiLineNewline,
-                (t, i, c) => onValidateInput != null ? onValidateInput(t, i, c) : TextEditing.Validate((int)contentType, t, i, c));
+            TextEditing.Result result = TextEditing.Apply(ref edited, ref caret, typed, (int)contentType);
             SetText(edited, true);
             m_CaretPosition = Mathf.Clamp(caret, 0, m_Text.Length);
             if (result == TextEditing.Result.Submit) Submitted();

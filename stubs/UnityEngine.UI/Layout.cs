@@ -49,55 +49,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode
-        {
-            ConstantPixelSize = 0,
-            ScaleWithScreenSize = 1,
-            ConstantPhysicalSize = 2
-        }
-
-        public enum ScreenMatchMode
-        {
-            MatchWidthOrHeight = 0,
-            Expand = 1,
-            Shrink = 2
-        }
-
-        public ScaleMode uiScaleMode { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
-        public ScreenMatchMode screenMatchMode { get; set; }
-        public float matchWidthOrHeight { get; set; }
-
-        protected override void OnEnable()
-        {
-            base.OnEnable();
-            Apply();
-        }
-
-        // Like Unity's CanvasScaler.Update: the scale follows the settings and the screen every frame.
-        protected virtual void Update() { Apply(); }
-
-        private void Apply()
-        {
-            Canvas canvas = GetComponent<Canvas>();
-            if (canvas == null) return;
-            float scale = scaleFactor;
-            if (uiScaleMode == ScaleMode.ScaleWithScreenSize && referenceResolution.x > 0f && referenceResolution.y > 0f)
-            {
-                float w = Screen.width / referenceResolution.x;
-                float h = Screen.height / referenceResolution.y;
-                switch (screenMatchMode)
-                {
-                    case ScreenMatchMode.Expand: scale = Math.Min(w, h); break;
-                    case ScreenMatchMode.Shrink: scale = Math.Max(w, h); break;
-                    default:
-                        scale = Mathf.Pow(2f, Mathf.Lerp(Mathf.Log(w, 2f), Mathf.Log(h, 2f), matchWidthOrHeight));
-                        break;
-                }
-            }
-            canvas.scaleFactor = scale;
-        }
     }
 }
 

@@ -31,7 +31,6 @@ namespace UnityEngine.UI
                 CanvasGroup group = t.GetComponent<CanvasGroup>();
                 if (group == null || !group.enabled) continue;
                 if (!group.interactable) return false;
-                if (group.ignoreParentGroups) break;
             }
             return true;
         }

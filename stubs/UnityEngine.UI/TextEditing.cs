@@ -1,5 +1,4 @@
 // Stand-in for Unity UI: shared typing logic of InputField and TMP_InputField (characters from Input.inputString).
-using System;
 using System.Text;
 
 namespace UnityEngine.UI
@@ -13,8 +12,8 @@ namespace UnityEngine.UI
             Cancel
         }
 
-        // Applies typed characters ('\b' deletes, '\n' submits unless multiline-newline, ESC cancels).
-        public static Result Apply(ref string text, ref int caret, string typed, int characterLimit, bool newlineInserts, Func<string, int, char, char> validate)
+        // Applies typed characters ('\b' deletes, '\n' submits, ESC cancels), validated by the content type.
+        public static Result Apply(ref string text, ref int caret, string typed, int contentType)
         {
             StringBuilder sb = new StringBuilder(text);
             caret = Mathf.Clamp(caret, 0, sb.Length);
@@ -32,11 +31,6 @@ namespace UnityEngine.UI
                 }
                 if (ch == '\n' || ch == '\r')
                 {
-                    if (newlineInserts)
-                    {
-                        sb.Insert(caret++, '\n');
-                        continue;
-                    }
                     result = Result.Submit;
                     break;
                 }
@@ -45,8 +39,7 @@ namespace UnityEngine.UI
                     result = Result.Cancel;
                     break;
                 }
-                if (characterLimit > 0 && sb.Length >= characterLimit) continue;
-                char accepted = validate(sb.ToString(), caret, ch);
+                char accepted = Validate(contentType, sb.ToString(), caret, ch);
                 if (accepted == 0) continue;
                 sb.Insert(caret++, accepted);
             }
@@ -55,7 +48,7 @@ namespace UnityEngine.UI
         }
 
         // Validation by Unity's content types (the numbering is shared by InputField and TMP_InputField).
-        public static char Validate(int contentType, string current, int pos, char ch)
+        private static char Validate(int contentType, string current, int pos, char ch)
         {
             switch (contentType)
             {

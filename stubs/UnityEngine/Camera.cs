@@ -15,8 +15,6 @@ namespace UnityEngine
 
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public bool orthographic;
-        public float orthographicSize = 5f;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
@@ -80,10 +78,6 @@ namespace UnityEngine
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 local = ToLocal(position);
-            if (orthographic)
-            {
-                return new Vector3(0.5f + local.x / (2f * orthographicSize * aspect), 0.5f + local.y / (2f * orthographicSize), local.z);
-            }
             float tan = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
             float z = local.z;
             if (Math.Abs(z) < 1e-7f) z = 1e-7f;
@@ -92,10 +86,6 @@ namespace UnityEngine
 
         public Vector3 ViewportToWorldPoint(Vector3 position)
         {
-            if (orthographic)
-            {
-                return ToWorld(new Vector3((position.x - 0.5f) * 2f * orthographicSize * aspect, (position.y - 0.5f) * 2f * orthographicSize, position.z));
-            }
             float tan = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
             float z = position.z;
             return ToWorld(new Vector3((position.x - 0.5f) * 2f * z * tan * aspect, (position.y - 0.5f) * 2f * z * tan, z));

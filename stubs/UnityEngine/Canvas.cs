@@ -15,19 +15,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera;
-        private float m_scaleFactor = 1f;
-
-        public float scaleFactor
-        {
-            get { return m_scaleFactor; }
-            set
-            {
-                float v = value > 0f ? value : 1f;
-                if (v == m_scaleFactor) return;
-                m_scaleFactor = v;
-                OnStandInActivationChanged();
-            }
-        }
 
         public bool isRootCanvas
         {
@@ -54,7 +41,7 @@ namespace UnityEngine
 
         public static event Action willRenderCanvases;
 
-        // A root screen-space canvas covers the screen: its rect is the screen size over the scale factor.
+        // A root screen-space canvas covers the screen: its rect is the screen size.
         internal override void OnStandInActivationChanged()
         {
             if (!isActiveAndEnabled || renderMode == RenderMode.WorldSpace || !isRootCanvas) return;
@@ -63,8 +50,8 @@ namespace UnityEngine
             rt.anchorMin = Vector2.zero;
             rt.anchorMax = Vector2.zero;
             rt.pivot = new Vector2(0.5f, 0.5f);
-            rt.sizeDelta = new Vector2(Screen.width, Screen.height) / m_scaleFactor;
-            rt.localScale = new Vector3(m_scaleFactor, m_scaleFactor, m_scaleFactor);
+            rt.sizeDelta = new Vector2(Screen.width, Screen.height);
+            rt.localScale = Vector3.one;
             rt.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
         }
 
@@ -85,6 +72,5 @@ namespace UnityEngine
         }
 
         public bool interactable = true;
-        public bool ignoreParentGroups;
     }
 }

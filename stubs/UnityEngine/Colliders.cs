@@ -1,4 +1,4 @@
-// Stand-in for Unity engine: colliders (boxes, spheres, capsules; a mesh collider is the unit box of its transform).
+// Stand-in for Unity engine: colliders (boxes).
 using System;
 using System.Collections.Generic;
 
@@ -55,57 +55,6 @@ namespace UnityEngine
         public Vector3 size = Vector3.one;
 
         internal override Shape GetShape() { return Shape.Box(transform.localToWorldMatrix, center, size); }
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center = Vector3.zero;
-        public float radius = 0.5f;
-
-        internal override Shape GetShape()
-        {
-            Transform t = transform;
-            Vector3 s = t.lossyScale;
-            float scale = Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-            return Shape.Sphere(t.TransformPoint(center), radius * scale);
-        }
-    }
-
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center = Vector3.zero;
-        public float radius = 0.5f;
-        public float height = 2f;
-        // 0 = X, 1 = Y, 2 = Z
-        public int direction = 1;
-
-        internal override Shape GetShape()
-        {
-            Transform t = transform;
-            Vector3 s = t.lossyScale;
-            float radial, axial;
-            if (direction == 0)
-            {
-                axial = Math.Abs(s.x);
-                radial = Math.Max(Math.Abs(s.y), Math.Abs(s.z));
-            }
-            else if (direction == 2)
-            {
-                axial = Math.Abs(s.z);
-                radial = Math.Max(Math.Abs(s.x), Math.Abs(s.y));
-            }
-            else
-            {
-                axial = Math.Abs(s.y);
-                radial = Math.Max(Math.Abs(s.x), Math.Abs(s.z));
-            }
-            float r = radius * radial;
-            float half = Math.Max(0f, height * axial * 0.5f - r);
-            Vector3 axis = direction == 0 ? Vector3.right : direction == 2 ? Vector3.forward : Vector3.up;
-            Vector3 c = t.TransformPoint(center);
-            Vector3 dir = t.rotation * axis;
-            return Shape.Capsule(c - dir * half, c + dir * half, r);
-        }
     }
 
     public struct RaycastHit

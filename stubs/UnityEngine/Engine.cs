@@ -270,7 +270,6 @@ namespace UnityEngine
             {
                 EnsureComponent(go, req.m_Type0);
                 EnsureComponent(go, req.m_Type1);
-                EnsureComponent(go, req.m_Type2);
             }
 
             Component component = CreateBare(go, type);

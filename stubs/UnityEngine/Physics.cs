@@ -199,7 +199,7 @@ namespace UnityEngine
                     long key = PairKey(a, b);
                     if (s_ignoredPairs.Contains(key)) continue;
                     Vector3 normal;
-                    if (!Shape.Overlap(shapes[i], shapes[j], out _, out normal, out _)) continue;
+                    if (!Shape.Overlap(shapes[i], shapes[j], out normal)) continue;
                     current[key] = new Contact { a = a, b = b, trigger = trigger, normal = normal };
                 }
             }

@@ -1,4 +1,4 @@
-// Stand-in for Unity engine: Renderer, MeshRenderer, Light (plain state).
+// Stand-in for Unity engine: Renderer, MeshRenderer (plain state).
 using System;
 using System.Collections.Generic;
 

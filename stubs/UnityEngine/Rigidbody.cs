@@ -12,21 +12,6 @@ namespace UnityEngine
         VelocityChange = 2
     }
 
-    [Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0,
-        FreezePositionX = 2,
-        FreezePositionY = 4,
-        FreezePositionZ = 8,
-        FreezeRotationX = 16,
-        FreezeRotationY = 32,
-        FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
-        FreezeAll = 126
-    }
-
     public class Rigidbody : Component
     {
         internal static readonly List<Rigidbody> s_all = new List<Rigidbody>();
@@ -54,8 +39,6 @@ namespace UnityEngine
         public bool useGravity = true;
         public bool isKinematic;
         public bool detectCollisions = true;
-        public bool freezeRotation;
-        public RigidbodyConstraints constraints;
         public float maxAngularVelocity = 7f;
 
         public float mass
@@ -153,13 +136,6 @@ namespace UnityEngine
             if (w.magnitude > maxAngularVelocity) w = w.normalized * maxAngularVelocity;
             ClearPending();
 
-            if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) v.x = 0f;
-            if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) v.y = 0f;
-            if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) v.z = 0f;
-            if (freezeRotation) w = Vector3.zero;
-            if ((constraints & RigidbodyConstraints.FreezeRotationX) != 0) w.x = 0f;
-            if ((constraints & RigidbodyConstraints.FreezeRotationY) != 0) w.y = 0f;
-            if ((constraints & RigidbodyConstraints.FreezeRotationZ) != 0) w.z = 0f;
             m_velocity = v;
             m_angularVelocity = w;
 
