@@ -10,10 +10,8 @@ namespace UnityEngine
 
     public static class GL
     {
-        private static int s_depth;
-
-        public static void PushMatrix() { s_depth++; }
-        public static void PopMatrix() { if (s_depth > 0) s_depth--; }
+        public static void PushMatrix() { }
+        public static void PopMatrix() { }
         public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
     }
 

@@ -13,7 +13,6 @@ namespace UnityEngine
     {
         private static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
         private static readonly List<KeyValuePair<KeyCode, bool>> s_queue = new List<KeyValuePair<KeyCode, bool>>();
         private static readonly List<KeyCode> s_releaseNext = new List<KeyCode>();
         private static string s_pendingText = "";
@@ -49,11 +48,7 @@ namespace UnityEngine
         internal static void BeginFrame()
         {
             s_down.Clear();
-            s_up.Clear();
-            foreach (KeyCode key in s_releasing)
-            {
-                if (s_held.Remove(key)) s_up.Add(key);
-            }
+            foreach (KeyCode key in s_releasing) s_held.Remove(key);
             s_releasing.Clear();
             foreach (KeyValuePair<KeyCode, bool> change in s_queue)
             {
@@ -61,9 +56,9 @@ namespace UnityEngine
                 {
                     if (s_held.Add(change.Key)) s_down.Add(change.Key);
                 }
-                else if (s_held.Remove(change.Key))
+                else
                 {
-                    s_up.Add(change.Key);
+                    s_held.Remove(change.Key);
                 }
             }
             s_queue.Clear();
@@ -85,7 +80,6 @@ namespace UnityEngine
         {
             s_held.Clear();
             s_down.Clear();
-            s_up.Clear();
             s_queue.Clear();
             s_releaseNext.Clear();
             s_releasing.Clear();

@@ -40,10 +40,8 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<int, object> m_values = new Dictionary<int, object>();
-        private readonly Dictionary<int, Vector2> m_offsets = new Dictionary<int, Vector2>();
         private readonly Dictionary<int, Vector2> m_scales = new Dictionary<int, Vector2>();
         private readonly HashSet<string> m_keywords = new HashSet<string>();
-        private int m_renderQueue = -1;
 
         private static readonly int s_color = Shader.PropertyToID("_Color");
         private static readonly int s_mainTex = Shader.PropertyToID("_MainTex");
@@ -58,7 +56,6 @@ namespace UnityEngine
         {
             CopyPropertiesFromMaterial(source);
             shader = source.shader;
-            m_renderQueue = source.m_renderQueue;
             name = source.name;
         }
 
@@ -124,8 +121,6 @@ namespace UnityEngine
             if (mat == null) return;
             m_values.Clear();
             foreach (KeyValuePair<int, object> p in mat.m_values) m_values[p.Key] = p.Value;
-            m_offsets.Clear();
-            foreach (KeyValuePair<int, Vector2> p in mat.m_offsets) m_offsets[p.Key] = p.Value;
             m_scales.Clear();
             foreach (KeyValuePair<int, Vector2> p in mat.m_scales) m_scales[p.Key] = p.Value;
             m_keywords.Clear();

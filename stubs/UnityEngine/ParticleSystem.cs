@@ -46,7 +46,6 @@ namespace UnityEngine
 
         internal sealed class MainData
         {
-            public float duration = 5f;
             public MinMaxCurve startSpeed = 5f;
             public MinMaxGradient startColor = Color.white;
             public int maxParticles = 1000;

@@ -1,5 +1,4 @@
 // Stand-in for Unity engine: Physics queries and the fixed-step simulation (integration, trigger and collision messages).
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -61,7 +60,6 @@ namespace UnityEngine
         public static bool queriesHitTriggers { get; set; } = true;
 
         private static readonly HashSet<long> s_ignoredPairs = new HashSet<long>();
-        private static readonly bool[,] s_ignoredLayers = new bool[32, 32];
         private static Dictionary<long, Contact> s_previous = new Dictionary<long, Contact>();
 
         private sealed class Contact
@@ -98,11 +96,8 @@ namespace UnityEngine
             return s_ignoredPairs.Contains(PairKey(collider1, collider2));
         }
 
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-        {
-            if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31) return false;
-            return s_ignoredLayers[layer1, layer2];
-        }
+        // Nothing ignores a layer pair (the game never calls IgnoreLayerCollision).
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return false; }
 
         // ---- queries ----
 
@@ -194,7 +189,6 @@ namespace UnityEngine
                     if ((ra != null && !ra.detectCollisions) || (rb != null && !rb.detectCollisions)) continue;
                     bool trigger = a.isTrigger || b.isTrigger;
                     if (!trigger && !((ra != null && !ra.isKinematic) || (rb != null && !rb.isKinematic))) continue;
-                    if (s_ignoredLayers[a.gameObject.layer & 31, b.gameObject.layer & 31]) continue;
                     if (!bounds[i].Intersects(bounds[j])) continue;
                     long key = PairKey(a, b);
                     if (s_ignoredPairs.Contains(key)) continue;
@@ -263,7 +257,6 @@ namespace UnityEngine
         internal static void ResetState()
         {
             s_ignoredPairs.Clear();
-            Array.Clear(s_ignoredLayers, 0, s_ignoredLayers.Length);
             s_previous = new Dictionary<long, Contact>();
             Rigidbody.s_all.Clear();
             Collider.s_all.Clear();

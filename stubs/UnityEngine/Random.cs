@@ -39,6 +39,5 @@ namespace UnityEngine
             if (minInclusive < maxExclusive) return minInclusive + (int)(Next() % (uint)(maxExclusive - minInclusive));
             return minInclusive - (int)(Next() % (uint)(minInclusive - maxExclusive));
         }
-
     }
 }

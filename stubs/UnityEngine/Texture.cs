@@ -1,6 +1,5 @@
 // Stand-in for Unity engine: Texture, Texture2D (pixels kept in memory, real PNG encoding), RenderTexture.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 
@@ -130,30 +129,23 @@ namespace UnityEngine
 
         public void Apply(bool updateMipmaps) { }
 
-        // Copies from RenderTexture.active (its pixels are blank unless something wrote them).
+        // Copies from RenderTexture.active, whose pixels are blank (nothing is rendered): the area turns black.
         public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
 
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
         {
-            RenderTexture rt = RenderTexture.active;
             for (int j = 0; j < (int)source.height; j++)
             {
-                for (int i = 0; i < (int)source.width; i++)
-                {
-                    Color c = rt != null ? rt.GetPixel((int)source.x + i, (int)source.y + j) : Color.black;
-                    SetPixel(destX + i, destY + j, c);
-                }
+                for (int i = 0; i < (int)source.width; i++) SetPixel(destX + i, destY + j, Color.black);
             }
         }
 
         public byte[] EncodeToPNG() { return Png.Encode(m_width, m_height, m_pixels); }
-
     }
 
     public class RenderTexture : Texture
     {
         private static RenderTexture s_active;
-        private Color[] m_pixels;
 
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 
@@ -175,32 +167,9 @@ namespace UnityEngine
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
 
-        public override int width
-        {
-            get { return m_width; }
-            set { m_width = value; m_pixels = null; }
-        }
-
-        public override int height
-        {
-            get { return m_height; }
-            set { m_height = value; m_pixels = null; }
-        }
-
         public bool Create() { return true; }
 
-        public void Release()
-        {
-            m_pixels = null;
-        }
-
-        internal Color GetPixel(int x, int y)
-        {
-            if (m_pixels == null || x < 0 || y < 0 || x >= m_width || y >= m_height) return Color.black;
-            return m_pixels[y * m_width + x];
-        }
-
-        private static readonly List<RenderTexture> s_temporaries = new List<RenderTexture>();
+        public void Release() { }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) { return GetTemporary(width, height, depthBuffer, format, RenderTextureReadWrite.Default, 1); }
 
@@ -209,14 +178,12 @@ namespace UnityEngine
             RenderTexture rt = new RenderTexture(width, height, depthBuffer, format);
             rt.antiAliasing = antiAliasing;
             rt.Create();
-            s_temporaries.Add(rt);
             return rt;
         }
 
         public static void ReleaseTemporary(RenderTexture temp)
         {
             if (temp == null) return;
-            s_temporaries.Remove(temp);
             temp.Release();
         }
     }
