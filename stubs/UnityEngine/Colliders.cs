@@ -1,5 +1,4 @@
 // Stand-in for Unity engine: colliders (boxes).
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -1,5 +1,4 @@
 // Stand-in for Unity engine: Component and Behaviour.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -1,7 +1,6 @@
 // Stand-in for Unity engine: GameObject (components, activation, lookups).
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
