@@ -18,9 +18,7 @@ namespace TMPro
         public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
 
         // As in TMP: focusing selects the whole text, so the first typed character replaces it.
-        public bool onFocusSelectAll { get; set; } = true;
-
-        protected override bool selectAllOnFocus { get { return onFocusSelectAll; } }
+        protected override bool selectAllOnFocus { get { return true; } }
 
         public void DeactivateInputField(bool clearSelection) { DeactivateInputField(); }
 
@@ -37,8 +35,6 @@ namespace TMPro
     // Options, value and list come from the base shared with UnityEngine.UI.Dropdown.
     public class TMP_Dropdown : DropdownBase<TMP_Text>
     {
-        public bool IsExpanded { get { return listShown; } }
-
         protected override void ShowCaption(string value)
         {
             if (captionText != null) captionText.text = value;

@@ -5,21 +5,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
-        PS4 = 25,
-        XboxOne = 27,
-        Switch = 32
-    }
-
     public enum SystemLanguage
     {
         Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7,
@@ -28,13 +13,6 @@ namespace UnityEngine
         Korean = 23, Latvian = 24, Lithuanian = 25, Norwegian = 26, Polish = 27, Portuguese = 28, Romanian = 29,
         Russian = 30, SerboCroatian = 31, Slovak = 32, Slovenian = 33, Spanish = 34, Swedish = 35, Thai = 36,
         Turkish = 37, Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42
-    }
-
-    public enum NetworkReachability
-    {
-        NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
-        ReachableViaLocalAreaNetwork = 2
     }
 
     public enum LogType
@@ -51,11 +29,9 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
         private static string s_persistentDataPath;
-        internal static bool s_isFocused = true;
 
         public static event LogCallback logMessageReceived;
         public static event Action quitting;
-        public static event Action<bool> focusChanged;
 
         // The last URL passed to OpenURL (stand-in record for checks).
         public static string lastOpenedURL;
@@ -71,22 +47,8 @@ namespace UnityEngine
             set { s_persistentDataPath = value; }
         }
 
-        public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
-        public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-        public static string temporaryCachePath { get { return Path.Combine(Path.GetTempPath(), "UnityStandIn", "cache"); } }
-
         public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return false; } }
-        public static bool isFocused { get { return s_isFocused; } }
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsPlayer;
-        public static string version { get; set; } = "1.0";
-        public static string unityVersion { get { return "2019.4.0f1"; } }
-        public static string productName { get; set; } = "Game";
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static void Quit() { Quit(0); }
 
@@ -115,14 +77,8 @@ namespace UnityEngine
             }
         }
 
-        internal static void RaiseFocus(bool focus)
-        {
-            if (focusChanged != null) focusChanged(focus);
-        }
-
         internal static void ResetState()
         {
-            s_isFocused = true;
             lastOpenedURL = null;
             Screen.ResetState();
             Cursor.visible = true;
@@ -162,17 +118,6 @@ namespace UnityEngine
             set { s_mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
         }
 
-        public static FullScreenMode fullScreenMode
-        {
-            get { return s_mode; }
-            set { s_mode = value; }
-        }
-
-        public static Resolution currentResolution
-        {
-            get { return new Resolution { width = s_width, height = s_height, refreshRate = 60 }; }
-        }
-
         public static Resolution[] resolutions
         {
             get
@@ -189,21 +134,11 @@ namespace UnityEngine
             SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         }
 
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreen);
-        }
-
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {
             s_width = width;
             s_height = height;
             s_mode = fullscreenMode;
-        }
-
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreenMode);
         }
 
         internal static void ResetState()
@@ -219,15 +154,9 @@ namespace UnityEngine
         private static readonly Display s_main = new Display();
 
         public static Display main { get { return s_main; } }
-        public static Display[] displays { get { return new[] { s_main }; } }
 
         public int systemWidth { get { return 1920; } }
         public int systemHeight { get { return 1080; } }
-        public int renderingWidth { get { return Screen.width; } }
-        public int renderingHeight { get { return Screen.height; } }
-        public bool active { get { return true; } }
-
-        public void Activate() { }
     }
 
     public enum CursorLockMode
@@ -237,17 +166,9 @@ namespace UnityEngine
         Confined = 2
     }
 
-    public enum CursorMode
-    {
-        Auto = 0,
-        ForceSoftware = 1
-    }
-
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
         public static CursorLockMode lockState { get; set; }
-
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 }

@@ -78,8 +78,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_owner;
-        internal IEnumerator m_root;
-        internal string m_methodName;
         internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal bool m_done;
         internal Coroutines.Wait m_wait;
@@ -105,7 +103,7 @@ namespace UnityEngine
 
         private static readonly List<Coroutine> s_running = new List<Coroutine>();
 
-        public static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+        public static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
             if (owner.m_gameObject == null || !owner.m_gameObject.activeInHierarchy || owner.m_destroyed)
             {
@@ -114,8 +112,6 @@ namespace UnityEngine
             }
             Coroutine co = new Coroutine();
             co.m_owner = owner;
-            co.m_root = routine;
-            co.m_methodName = methodName;
             co.m_stack.Push(routine);
             s_running.Add(co);
             Step(co);
@@ -257,22 +253,6 @@ namespace UnityEngine
             if (!co.m_done) Finish(co);
         }
 
-        public static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in s_running.ToArray())
-            {
-                if (co.m_owner == owner && co.m_root == routine) Finish(co);
-            }
-        }
-
-        public static void Stop(MonoBehaviour owner, string methodName)
-        {
-            foreach (Coroutine co in s_running.ToArray())
-            {
-                if (co.m_owner == owner && co.m_methodName == methodName) Finish(co);
-            }
-        }
-
         public static void StopAll(MonoBehaviour owner)
         {
             if (s_running.Count == 0) return;
@@ -320,15 +300,6 @@ namespace UnityEngine
                 if (ReferenceEquals(e.target, target) && (method == null || e.method == method)) e.cancelled = true;
             }
             s_entries.RemoveAll(e => e.cancelled);
-        }
-
-        public static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            foreach (Entry e in s_entries)
-            {
-                if (!e.cancelled && ReferenceEquals(e.target, target) && (method == null || e.method == method)) return true;
-            }
-            return false;
         }
 
         public static void Run()

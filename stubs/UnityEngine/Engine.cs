@@ -86,33 +86,21 @@ namespace UnityEngine
         private static void RunRuntimeInitializers()
         {
             s_runtimeInitialized = true;
-            List<MethodInfo> before = new List<MethodInfo>(), after = new List<MethodInfo>();
+            List<MethodInfo> methods = new List<MethodInfo>();
             foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 string n = asm.GetName().Name ?? "";
                 if (asm.IsDynamic || n.StartsWith("System") || n.StartsWith("Microsoft") || n == "mscorlib" || n == "netstandard" || n.StartsWith("xunit") || n == "Newtonsoft.Json") continue;
-                Type[] types;
-                try
-                {
-                    types = asm.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types;
-                }
-                foreach (Type t in types)
+                foreach (Type t in Messages.TypesOf(asm))
                 {
                     if (t == null) continue;
                     foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        RuntimeInitializeOnLoadMethodAttribute a = (RuntimeInitializeOnLoadMethodAttribute)Attribute.GetCustomAttribute(m, typeof(RuntimeInitializeOnLoadMethodAttribute));
-                        if (a == null || m.GetParameters().Length != 0) continue;
-                        (a.loadType == RuntimeInitializeLoadType.BeforeSceneLoad ? before : after).Add(m);
+                        if (m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false) && m.GetParameters().Length == 0) methods.Add(m);
                     }
                 }
             }
-            foreach (MethodInfo m in before) Messages.Call(null, m, null);
-            foreach (MethodInfo m in after) Messages.Call(null, m, null);
+            foreach (MethodInfo m in methods) Messages.Call(null, m, null);
         }
 
         public static void RunFrames(int count)
@@ -173,19 +161,9 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) { Input.QueuePress(key); }
         public static void SetKey(KeyCode key, bool down) { Input.QueueSet(key, down); }
         public static void SetMouseButton(int button, bool down) { Input.QueueSet(KeyCode.Mouse0 + button, down); }
-        public static void PressMouseButton(int button) { Input.QueuePress(KeyCode.Mouse0 + button); }
         public static Vector3 mousePosition { get { return Input.s_mousePosition; } set { Input.s_mousePosition = value; } }
         // Characters typed during the next frame (Input.inputString).
         public static void TypeText(string text) { Input.QueueText(text); }
-
-        public static void SendApplicationFocus(bool focus)
-        {
-            Application.s_isFocused = focus;
-            Application.RaiseFocus(focus);
-            Broadcast("OnApplicationFocus", focus);
-        }
-
-        public static void SendApplicationPause(bool pause) { Broadcast("OnApplicationPause", pause); }
 
         // The player clicks the immediate-mode (OnGUI) button with that label: one GUI pass over the active
         // behaviours, in which that button (if drawn and enabled) returns true.
@@ -292,7 +270,6 @@ namespace UnityEngine
             {
                 EnsureComponent(go, req.m_Type0);
                 EnsureComponent(go, req.m_Type1);
-                EnsureComponent(go, req.m_Type2);
             }
 
             Component component = CreateBare(go, type);

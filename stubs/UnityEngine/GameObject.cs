@@ -1,7 +1,6 @@
 // Stand-in for Unity engine: GameObject (components, activation, lookups).
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -54,7 +53,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return m_transform; } }
-        public GameObject gameObject { get { return this; } }
 
         public string tag
         {
@@ -63,8 +61,6 @@ namespace UnityEngine
         }
 
         public bool CompareTag(string tag) { return m_tag == tag; }
-
-        public Scene scene { get { return SceneManager.SceneOf(this); } }
 
         public bool activeSelf { get { return m_activeSelf; } }
 
@@ -77,9 +73,6 @@ namespace UnityEngine
                 return parent == null || parent.m_gameObject.activeInHierarchy;
             }
         }
-
-        [Obsolete("use activeSelf")]
-        public bool active { get { return activeSelf; } set { SetActive(value); } }
 
         public void SetActive(bool value)
         {
@@ -116,28 +109,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            for (int i = 0; i < m_components.Count; i++)
-            {
-                Component c = m_components[i];
-                if (!c.m_destroyed && c.GetType().Name == type) return c;
-            }
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null && !(component is Object o && o == null);
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> result = new List<T>();
@@ -151,13 +122,6 @@ namespace UnityEngine
             CollectComponents(typeof(T), results);
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> result = new List<Component>();
-            CollectComponents(type, result);
-            return result.ToArray();
-        }
-
         internal void CollectComponents<T>(Type type, List<T> results)
         {
             for (int i = 0; i < m_components.Count; i++)
@@ -167,14 +131,10 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
         }
-
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
@@ -201,21 +161,10 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
             CollectInChildren(typeof(T), includeInactive, results);
-        }
-
-        public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-        {
-            List<Component> result = new List<Component>();
-            CollectInChildren(type, includeInactive, result);
-            return result.ToArray();
         }
 
         private void CollectInChildren<T>(Type type, bool includeInactive, List<T> results)
@@ -238,8 +187,6 @@ namespace UnityEngine
             return (T)(object)GetComponentInParent(typeof(T), includeInactive);
         }
 
-        public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
-
         public Component GetComponentInParent(Type type, bool includeInactive)
         {
             for (Transform t = m_transform; t != null; t = t.m_parent)
@@ -250,26 +197,6 @@ namespace UnityEngine
                 if (c != null) return c;
             }
             return null;
-        }
-
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            List<T> result = new List<T>();
-            GetComponentsInParent(includeInactive, result);
-            return result.ToArray();
-        }
-
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            for (Transform t = m_transform; t != null; t = t.m_parent)
-            {
-                GameObject go = t.m_gameObject;
-                if (!includeInactive && !go.activeInHierarchy) continue;
-                go.CollectComponents(typeof(T), results);
-            }
         }
 
         // ---- messages ----
@@ -307,15 +234,6 @@ namespace UnityEngine
             foreach (GameObject go in Engine.AllGameObjects())
             {
                 if (go.name == name && go.activeInHierarchy) return go;
-            }
-            return null;
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (GameObject go in Engine.AllGameObjects())
-            {
-                if (go.m_tag == tag && go.activeInHierarchy) return go;
             }
             return null;
         }

@@ -50,8 +50,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static bool Has(object target, string name) { return FindParameterless(target.GetType(), name) != null; }
-
         // Calls a lifecycle message; exceptions are logged and swallowed like Unity does.
         public static void Invoke(object target, string name)
         {
@@ -112,19 +110,16 @@ namespace UnityEngine
             foreach (Transform child in go.m_transform.m_children.ToArray()) SendToHierarchy(child.m_gameObject, name);
         }
 
-        public static IEnumerator InvokeForEnumerator(MonoBehaviour target, string name, object arg)
+        // The types of a loaded assembly that could be loaded (null entries where one could not).
+        public static Type[] TypesOf(Assembly asm)
         {
-            MethodInfo m = Find(target.GetType(), name);
-            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType)) return null;
-            object[] args = m.GetParameters().Length == 1 ? new object[] { arg } : null;
             try
             {
-                return (IEnumerator)m.Invoke(target, args);
+                return asm.GetTypes();
             }
-            catch (TargetInvocationException e)
+            catch (ReflectionTypeLoadException e)
             {
-                Debug.LogException(e.InnerException ?? e, target);
-                return null;
+                return e.Types;
             }
         }
 
@@ -136,16 +131,7 @@ namespace UnityEngine
             if (s_typesByName.TryGetValue(key, out found)) return found;
             foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
             {
-                Type[] types;
-                try
-                {
-                    types = asm.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    types = e.Types;
-                }
-                foreach (Type t in types)
+                foreach (Type t in TypesOf(asm))
                 {
                     if (t == null || t.IsAbstract || t.IsGenericTypeDefinition || !baseType.IsAssignableFrom(t)) continue;
                     if (t.Name == name || t.FullName == name)

@@ -1,5 +1,4 @@
 // Stand-in for Unity engine: Physics queries and the fixed-step simulation (integration, trigger and collision messages).
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -35,11 +34,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int intVal) { LayerMask m = new LayerMask(); m.m_Mask = intVal; return m; }
 
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
-        }
-
         // The project's layer table is not known: an unknown name gets the next free user layer (8..31).
         public static int NameToLayer(string layerName)
         {
@@ -56,35 +50,16 @@ namespace UnityEngine
             }
             return -1;
         }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer != -1) mask |= 1 << layer;
-            }
-            return mask;
-        }
     }
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool autoSimulation { get; set; } = true;
-        public static bool autoSyncTransforms { get; set; }
-        public static float defaultContactOffset { get; set; } = 0.01f;
-        public static float bounceThreshold { get; set; } = 2f;
-        public static int defaultSolverIterations { get; set; } = 6;
 
         private static readonly HashSet<long> s_ignoredPairs = new HashSet<long>();
-        private static readonly bool[,] s_ignoredLayers = new bool[32, 32];
         private static Dictionary<long, Contact> s_previous = new Dictionary<long, Contact>();
 
         private sealed class Contact
@@ -92,9 +67,7 @@ namespace UnityEngine
             public Collider a;
             public Collider b;
             public bool trigger;
-            public Vector3 point;
             public Vector3 normal;
-            public float depth;
         }
 
         private static long PairKey(Collider a, Collider b)
@@ -108,8 +81,6 @@ namespace UnityEngine
         }
 
         // ---- collision filtering ----
-
-        public static void IgnoreCollision(Collider collider1, Collider collider2) { IgnoreCollision(collider1, collider2, true); }
 
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore)
         {
@@ -125,24 +96,8 @@ namespace UnityEngine
             return s_ignoredPairs.Contains(PairKey(collider1, collider2));
         }
 
-        public static void IgnoreLayerCollision(int layer1, int layer2) { IgnoreLayerCollision(layer1, layer2, true); }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
-        {
-            if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31)
-            {
-                Debug.LogError("layer numbers must be between 0 and 31");
-                return;
-            }
-            s_ignoredLayers[layer1, layer2] = ignore;
-            s_ignoredLayers[layer2, layer1] = ignore;
-        }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-        {
-            if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31) return false;
-            return s_ignoredLayers[layer1, layer2];
-        }
+        // Nothing ignores a layer pair (the game never calls IgnoreLayerCollision).
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return false; }
 
         // ---- queries ----
 
@@ -174,7 +129,7 @@ namespace UnityEngine
                 Vector3 normal;
                 if (c.GetShape().Raycast(origin, dir, out distance, out normal) && distance <= maxDistance)
                 {
-                    hits.Add(RaycastHit.Make(c, origin + dir * distance, normal, distance));
+                    hits.Add(RaycastHit.Make(origin + dir * distance, normal, distance));
                 }
             }
             hits.Sort((x, y) => x.distance.CompareTo(y.distance));
@@ -192,18 +147,6 @@ namespace UnityEngine
         {
             return Cast(origin, direction, maxDistance, layerMask, queryTriggerInteraction).Count > 0;
         }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Raycast(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static void SyncTransforms() { }
 
         // ---- simulation ----
 
@@ -246,14 +189,12 @@ namespace UnityEngine
                     if ((ra != null && !ra.detectCollisions) || (rb != null && !rb.detectCollisions)) continue;
                     bool trigger = a.isTrigger || b.isTrigger;
                     if (!trigger && !((ra != null && !ra.isKinematic) || (rb != null && !rb.isKinematic))) continue;
-                    if (s_ignoredLayers[a.gameObject.layer & 31, b.gameObject.layer & 31]) continue;
                     if (!bounds[i].Intersects(bounds[j])) continue;
                     long key = PairKey(a, b);
                     if (s_ignoredPairs.Contains(key)) continue;
-                    Vector3 point, normal;
-                    float depth;
-                    if (!Shape.Overlap(shapes[i], shapes[j], out point, out normal, out depth)) continue;
-                    current[key] = new Contact { a = a, b = b, trigger = trigger, point = point, normal = normal, depth = depth };
+                    Vector3 normal;
+                    if (!Shape.Overlap(shapes[i], shapes[j], out normal)) continue;
+                    current[key] = new Contact { a = a, b = b, trigger = trigger, normal = normal };
                 }
             }
 
@@ -283,11 +224,11 @@ namespace UnityEngine
                 SendToOwners(c.b, "OnTrigger" + phase, c.a);
                 return;
             }
-            SendToOwners(c.a, "OnCollision" + phase, MakeCollision(c.a, c.b, c.point, c.normal, c.depth));
-            SendToOwners(c.b, "OnCollision" + phase, MakeCollision(c.b, c.a, c.point, -c.normal, c.depth));
+            SendToOwners(c.a, "OnCollision" + phase, MakeCollision(c.a, c.b, c.normal));
+            SendToOwners(c.b, "OnCollision" + phase, MakeCollision(c.b, c.a, -c.normal));
         }
 
-        private static Collision MakeCollision(Collider self, Collider other, Vector3 point, Vector3 normal, float depth)
+        private static Collision MakeCollision(Collider self, Collider other, Vector3 normal)
         {
             Rigidbody selfBody = self.attachedRigidbody, otherBody = other.attachedRigidbody;
             Vector3 vSelf = selfBody != null ? selfBody.currentVelocity : Vector3.zero;
@@ -298,11 +239,7 @@ namespace UnityEngine
             float mass = selfBody != null ? selfBody.mass : otherBody != null ? otherBody.mass : 1f;
             collision.m_impulse = collision.m_relativeVelocity * mass;
             ContactPoint cp = new ContactPoint();
-            cp.m_Point = point;
             cp.m_Normal = normal;
-            cp.m_Separation = -depth;
-            cp.m_ThisCollider = self;
-            cp.m_OtherCollider = other;
             collision.m_contacts = new[] { cp };
             return collision;
         }
@@ -320,7 +257,6 @@ namespace UnityEngine
         internal static void ResetState()
         {
             s_ignoredPairs.Clear();
-            Array.Clear(s_ignoredLayers, 0, s_ignoredLayers.Length);
             s_previous = new Dictionary<long, Contact>();
             Rigidbody.s_all.Clear();
             Collider.s_all.Clear();

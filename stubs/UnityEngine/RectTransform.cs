@@ -5,12 +5,6 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-        public enum Axis
-        {
-            Horizontal = 0,
-            Vertical = 1
-        }
-
         private Vector2 m_anchorMin = new Vector2(0.5f, 0.5f);
         private Vector2 m_anchorMax = new Vector2(0.5f, 0.5f);
         private Vector2 m_anchoredPosition = Vector2.zero;
@@ -85,22 +79,7 @@ namespace UnityEngine
         public Vector2 anchoredPosition
         {
             get { return m_anchoredPosition; }
-            set
-            {
-                m_anchoredPosition = value;
-                hasChanged = true;
-            }
-        }
-
-        public Vector3 anchoredPosition3D
-        {
-            get { return new Vector3(m_anchoredPosition.x, m_anchoredPosition.y, m_localZ); }
-            set
-            {
-                m_anchoredPosition = new Vector2(value.x, value.y);
-                m_localZ = value.z;
-                hasChanged = true;
-            }
+            set { m_anchoredPosition = value; }
         }
 
         public Vector2 offsetMin
@@ -123,14 +102,6 @@ namespace UnityEngine
                 sizeDelta += offset;
                 anchoredPosition += Vector2.Scale(offset, m_pivot);
             }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            Vector2 delta = m_sizeDelta;
-            delta[i] = size - ParentRect.size[i] * (m_anchorMax[i] - m_anchorMin[i]);
-            sizeDelta = delta;
         }
 
         public void GetLocalCorners(Vector3[] fourCornersArray)
@@ -159,13 +130,10 @@ namespace UnityEngine
             for (int i = 0; i < 4; i++) fourCornersArray[i] = m.MultiplyPoint(fourCornersArray[i]);
         }
 
-        public void ForceUpdateRectTransforms() { }
-
         private void SetLayoutValue(ref Vector2 field, Vector2 value)
         {
             if (field.Equals(value)) return;
             field = value;
-            hasChanged = true;
             if (m_sendingDimensions || m_gameObject == null) return;
             m_sendingDimensions = true;
             try
@@ -224,22 +192,6 @@ namespace UnityEngine
             Vector3 local = rect.InverseTransformPoint(world);
             localPoint = new Vector2(local.x, local.y);
             return true;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
-        {
-            return RectangleContainsScreenPoint(rect, screenPoint, null);
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            Vector2 local;
-            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local) && rect.rect.Contains(local);
-        }
-
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas)
-        {
-            return new Vector2(Mathf.Round(point.x), Mathf.Round(point.y));
         }
     }
 }
