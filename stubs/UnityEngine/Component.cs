@@ -28,6 +28,7 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { m_gameObject.GetComponentsInChildren(includeInactive, result); }
 
         public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(false); }
+        public T GetComponentInParent<T>(bool includeInactive) { return m_gameObject.GetComponentInParent<T>(includeInactive); }
 
         // Stand-in hooks (not Unity API) for built-in components that need to react to their lifecycle.
         internal virtual void OnStandInActivationChanged() { }
