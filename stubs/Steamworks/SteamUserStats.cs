@@ -1,13 +1,31 @@
-// Stand-in for Steamworks.NET: SteamUserStats (stats and achievements of the local user, kept in memory for the run).
+// Stand-in for Steamworks.NET: SteamUserStats (stats and achievements of the local user; StoreStats keeps the stats, as Steam
+// does, in persistentDataPath/steam_stats/<steamid>.json).
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
 
 namespace Steamworks
 {
     public static class SteamUserStats
     {
         // One numeric value per stat name; int and float reads see the same value.
-        private static readonly Dictionary<string, double> s_stats = new Dictionary<string, double>();
+        private static Dictionary<string, double> s_stats;
+        private static string s_file;
         private static int s_storeCount;
+
+        // The local user's stats, read from their file at the first use after a (re)start.
+        private static Dictionary<string, double> stats
+        {
+            get
+            {
+                if (s_stats == null)
+                {
+                    s_file = Path.Combine(UnityEngine.Application.persistentDataPath, "steam_stats", SteamStandIn.localSteamId + ".json");
+                    s_stats = File.Exists(s_file) ? JsonConvert.DeserializeObject<Dictionary<string, double>>(File.ReadAllText(s_file)) : new Dictionary<string, double>();
+                }
+                return s_stats;
+            }
+        }
 
         internal static int storeCount { get { return s_storeCount; } }
 
@@ -20,7 +38,7 @@ namespace Steamworks
                 pData = 0;
                 return false;
             }
-            s_stats.TryGetValue(pchName, out value);
+            stats.TryGetValue(pchName, out value);
             pData = (int)value;
             return true;
         }
@@ -34,7 +52,7 @@ namespace Steamworks
                 pData = 0f;
                 return false;
             }
-            s_stats.TryGetValue(pchName, out value);
+            stats.TryGetValue(pchName, out value);
             pData = (float)value;
             return true;
         }
@@ -46,7 +64,7 @@ namespace Steamworks
             {
                 return false;
             }
-            s_stats[pchName] = nData;
+            stats[pchName] = nData;
             return true;
         }
 
@@ -57,13 +75,16 @@ namespace Steamworks
             {
                 return false;
             }
-            s_stats[pchName] = fData;
+            stats[pchName] = fData;
             return true;
         }
 
         public static bool StoreStats()
         {
             SteamAPI.RequireInit();
+            string json = JsonConvert.SerializeObject(stats);
+            Directory.CreateDirectory(Path.GetDirectoryName(s_file));
+            File.WriteAllText(s_file, json);
             s_storeCount++;
             return true;
         }
@@ -71,7 +92,7 @@ namespace Steamworks
         public static bool ResetAllStats(bool bAchievementsToo)
         {
             SteamAPI.RequireInit();
-            s_stats.Clear();
+            stats.Clear();
             return true;
         }
 
@@ -97,12 +118,12 @@ namespace Steamworks
 
         internal static bool TryPeek(string name, out double value)
         {
-            return s_stats.TryGetValue(name, out value);
+            return stats.TryGetValue(name, out value);
         }
 
         internal static void ResetStore()
         {
-            s_stats.Clear();
+            s_stats = null;
             s_storeCount = 0;
         }
     }
