@@ -200,16 +200,12 @@ public static class GameConsole
         Bool["cl_collisions"] = enabled;
     }
 
-    // Takes back every cvar value set (saved '#' cvars included): all return to their defaults.
+    // Takes back everything (the profile's "Reset progress"): every cvar returns to its default and the saved game data goes.
     public static void TakeAll()
     {
-        foreach (string name in m_cvars.Keys.ToList())
-        {
-            if (IsPersistent(name))
-                PlayerPrefs.DeleteKey(name);
-        }
         m_cvars.Clear();
-        PlayerPrefs.Save();
+        GamePrefs.Forget();
+        GameManager.ClearAllGameData();
     }
 
     public static void AddDisplayLine(string line)

@@ -89,6 +89,14 @@ public class GamePrefs
         return model;
     }
 
+    // The saved data was cleared (GameConsole.TakeAll): the models of this run and their queued saves belong to no one now,
+    // the next start writes none of them.
+    public static void Forget()
+    {
+        s_active = null;
+        BasePrefsModel.ForgetQueuedSaves();
+    }
+
     private static void FlushSaves(GameEvents.EventInfo e)
     {
         if (s_active != null && s_active.stats != null)

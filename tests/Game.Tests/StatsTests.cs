@@ -262,15 +262,30 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Reset_progress_asks_then_clears_the_stats_and_ghosts_and_restarts()
+        public void Steam_keeps_the_players_stats_for_the_next_start()
+        {
+            Boot();
+            StatsManager.AddToStat(EStats.Travel, 3.5f);
+            StatsManager.SetStat(EStats.DriftScore, 4200);
+            Reboot();
+            UIPlayerProfileContext profile = OpenProfile();
+            Assert.Equal("3.50 km", profile.traveledKm.value);
+            Assert.Equal("4200", profile.driftScoreAggregate.value);
+        }
+
+        [Fact]
+        public void Reset_progress_asks_then_clears_the_stats_progress_and_ghosts_and_restarts_a_new_player()
         {
             Boot();
             StatsManager.SetStat(EStats.DriftScore, 12000);
+            prefs.stats.driftRacesPlayed = 2;
+            prefs.stats.Save();
+            DependencyInjector.Resolve<TransactionManager>().TryToPerformUnlockTransaction(TransactionManager.UnlockType.Car, 2, 12000, ECurrencyType.Coins);
             var ghost = new GhostData();
             ghost.Add(0f, Vector3.zero, Quaternion.identity, Vector3.zero);
             ghost.Save(TestGround, SubroomMode.Challenge, null);
-            string ghosts = Path.GetDirectoryName(Directory.GetFiles(dataPath, "*.json", SearchOption.AllDirectories)
-                .First(f => !f.EndsWith("PlayerPrefs.json")));
+            string ghosts = Path.Combine(dataPath, "Ghosts");
+            Assert.True(Directory.Exists(ghosts));
 
             UIPlayerProfileContext profile = OpenProfile();
             profile.OnClickResetStats();
@@ -289,6 +304,13 @@ namespace Game.Tests
             Assert.Equal(0, Steam(EStats.DriftScore));
             Assert.False(Directory.Exists(ghosts));
             Assert.IsType<UIMainMenuContext>(top);
+            // Nothing of the old player is written back, at the restart or later.
+            Reboot();
+            profile = OpenProfile();
+            Assert.Equal(0, profile.driftRacesCount.value);
+            Assert.Equal(30000, profile.playerMoney.value);
+            Assert.Equal("1/10", profile.carCount.value);
+            Assert.Equal("0", profile.driftScoreAggregate.value);
         }
     }
 }
