@@ -46,15 +46,19 @@ public static class WebConfigManager
 
     public static event Action OnInitCompleteEvent;
 
-    // Called once the game starts (StartState): the configuration is ready.
+    // Called once the game starts (StartState): the configuration is ready once the master server answers (any answer);
+    // without an answer the game has no server connection.
     public static void Init()
     {
-        status = EStatus.Ready;
         GameLog.Print(AlertLevel.Notify, "System", "web config: master " + MultiplayerMasterServerUrl + ", cdn " + CdnRootUrl
             + ", chat " + (string.IsNullOrEmpty(ChatServerUrl) ? "none" : ChatServerUrl));
 
-        if (OnInitCompleteEvent != null)
-            OnInitCompleteEvent();
+        new BestHTTP.HTTPRequest(new Uri(MultiplayerMasterServerUrl), (request, response) =>
+        {
+            status = response != null ? EStatus.Ready : EStatus.HaveNoInternet;
+            if (response != null && OnInitCompleteEvent != null)
+                OnInitCompleteEvent();
+        }).Send();
     }
 
     private static string FirstSet(params string[] values)

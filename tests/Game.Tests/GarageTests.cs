@@ -104,26 +104,29 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Page_keys_switch_the_tabs_and_the_subscription_tab_needs_the_internet()
+        public void Page_keys_switch_the_tabs_and_the_subscription_tab_needs_the_server()
         {
             Boot();
             var menu = Top<UIMainMenuContext>();
+            // No master server answered the start.
+            Assert.True(RunUntil(() => WebConfigManager.status == WebConfigManager.EStatus.HaveNoInternet));
             Press(KeyCode.PageDown);
             Assert.Equal(1, menu.indexCategory.value);
             Press(KeyCode.PageDown);
             Assert.Equal(2, menu.indexCategory.value);
+            Press(KeyCode.PageDown);
+            Assert.Equal(2, menu.indexCategory.value);
+            Assert.Null(Shown<UISubscriptionContext>());
+            Assert.Equal("No connection to the server.", GUICommonGodVoice.lastText);
+
+            WebConfigManager.status = WebConfigManager.EStatus.Ready;
+            Press(KeyCode.PageUp);
             Press(KeyCode.PageDown);
             Assert.Equal(3, menu.indexCategory.value);
             Assert.NotNull(Shown<UISubscriptionContext>());
             Press(KeyCode.PageUp);
             Assert.Equal(2, menu.indexCategory.value);
             Assert.Null(Shown<UISubscriptionContext>());
-
-            WebConfigManager.status = WebConfigManager.EStatus.HaveNoInternet;
-            Press(KeyCode.PageDown);
-            Assert.Equal(2, menu.indexCategory.value);
-            Assert.Null(Shown<UISubscriptionContext>());
-            Assert.Equal("No connection to the server.", GUICommonGodVoice.lastText);
         }
 
         [Fact]
@@ -136,15 +139,14 @@ namespace Game.Tests
             Assert.Equal("Challenge not active", menu.matchmakingState.value);
             Assert.False(menu.visibleMatchmakingStatus.value);
 
-            // The server comes up: the next visit of the menu asks it again.
+            // The server comes up: the next start finds it and the menu asks it.
             var master = new MasterServerStandIn { qualificationRaces = 3 };
             master.Start();
             try
             {
                 WebConfigManager.MultiplayerMasterServerUrl = master.url;
-                Press(KeyCode.Return);
-                Press(KeyCode.Escape);
-                Assert.Same(menu, top);
+                Reboot();
+                menu = Top<UIMainMenuContext>();
                 Assert.True(RunUntil(() => menu.ratingPosition.value != "N/A"), "no answer from the master server");
                 Engine.RunFrames(2);
                 Assert.Equal("1 Position / Division 3/ League 2", menu.ratingPosition.value);
