@@ -1,5 +1,6 @@
 // Stand-in for Unity engine: Graphics, GL, Gizmos and the immediate-mode GUI as no-op state holders.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -37,10 +38,11 @@ namespace UnityEngine
     {
     }
 
-    // OnGUI is called by the stand-in loop only for a click (Engine.ClickGUIButton): the clicked button returns true.
+    // OnGUI is called by the stand-in loop once a frame and for a click (Engine.ClickGUIButton): the clicked button returns true.
     public static class GUI
     {
         internal static string s_click;
+        internal static readonly List<string> s_drawn = new List<string>();
 
         public static bool enabled { get; set; } = true;
 
@@ -55,7 +57,11 @@ namespace UnityEngine
     public static class GUILayout
     {
         public static void Label(string text, params GUILayoutOption[] options) { }
-        public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Clicked(text); }
+        public static bool Button(string text, params GUILayoutOption[] options)
+        {
+            GUI.s_drawn.Add(GUI.enabled ? text : text + " (disabled)");
+            return GUI.Clicked(text);
+        }
         public static void BeginArea(Rect screenRect) { }
         public static void EndArea() { }
     }

@@ -71,6 +71,7 @@ namespace UnityEngine
                 Coroutines.Resume(Coroutines.Wait.NextFrame);
                 DG.Tweening.TweenRunner.Update(Time.deltaTime, Time.unscaledDeltaTime);
                 RunMessage(2);
+                ClickGUIButton(null);   // the frame's GUI pass: OnGUI every frame, as in Unity
                 Coroutines.Resume(Coroutines.Wait.EndOfFrame);
                 ProcessDestroys();
                 SceneManager.ProcessPending();
@@ -165,11 +166,15 @@ namespace UnityEngine
         // Characters typed during the next frame (Input.inputString).
         public static void TypeText(string text) { Input.QueueText(text); }
 
-        // The player clicks the immediate-mode (OnGUI) button with that label: one GUI pass over the active
-        // behaviours, in which that button (if drawn and enabled) returns true.
-        public static void ClickGUIButton(string label)
+        // The immediate-mode (OnGUI) buttons the last GUI pass drew, a disabled one with "(disabled)" after its label.
+        public static IReadOnlyList<string> guiButtons { get { return GUI.s_drawn; } }
+
+        // The player clicks the immediate-mode (OnGUI) button with that label: one more GUI pass over the active
+        // behaviours (each frame runs one with no click), in which that button, if drawn and enabled, returns true.
+        public static bool ClickGUIButton(string label)
         {
             GUI.s_click = label;
+            GUI.s_drawn.Clear();
             try
             {
                 foreach (MonoBehaviour mb in s_behaviours.ToArray())
@@ -178,6 +183,7 @@ namespace UnityEngine
                     GUI.enabled = true;
                     Messages.SendTo(mb, "OnGUI", null);
                 }
+                return label != null && GUI.s_click == null;
             }
             finally
             {
