@@ -286,6 +286,8 @@ public class GarageCar3dViewContext : MonoBehaviour
             GameLog.Print(AlertLevel.Error, "Garage", "the car " + carId + " with setup " + profileId + " was not made");
             return;
         }
+        // a car on show: its pedals (the body kit's blinking brake lights) do not drive it off its place
+        m_raceCar.carX.enabled = false;
 
         m_raceCarId = carId;
         m_raceCarProfileId = profileId;
