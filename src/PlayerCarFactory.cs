@@ -116,6 +116,9 @@ public class PlayerCarFactory
         car.isNetworkCar = network;
         car.SetDesc(car.GetDesc(desc));
         CarEffects.Equip(car, visual);
+        // the look's livery goes on the car model (the vinyl editor starts from it)
+        if (visual != null)
+            VinylSystem.VinylSystemKernel.instance.SetLivery(model, visual.vinylLayers);
         return car;
     }
 
