@@ -34,10 +34,16 @@ namespace Steamworks
         // Runs spent uploading the content (the upload advances once per RunCallbacks).
         private const int UploadRuns = 8;
 
-        internal static SteamWorkshopStore store = new SteamWorkshopStore();
+        private static SteamWorkshopStore s_store;
         private static readonly Dictionary<ulong, UpdateJob> s_updates = new Dictionary<ulong, UpdateJob>();
         private static readonly Dictionary<ulong, Query> s_queries = new Dictionary<ulong, Query>();
         private static ulong s_nextHandle = 1;
+
+        // Read from its folder at first use (the folder is known once the client runs).
+        internal static SteamWorkshopStore store
+        {
+            get { return s_store ?? (s_store = new SteamWorkshopStore()); }
+        }
 
         static SteamUGC()
         {
@@ -271,6 +277,7 @@ namespace Steamworks
             CallbackDispatcher.Schedule(() =>
             {
                 item.installed = item.hasContent;
+                store.Save(item);
                 CallbackDispatcher.Post(new DownloadItemResult_t
                 {
                     m_unAppID = new AppId_t(item.consumerAppId),
@@ -321,7 +328,7 @@ namespace Steamworks
 
         internal static void ResetStore()
         {
-            store = new SteamWorkshopStore();
+            s_store = null;
             s_updates.Clear();
             s_queries.Clear();
         }
@@ -404,6 +411,7 @@ namespace Steamworks
             if (job.previewFile != null) item.previewFile = Path.GetFullPath(job.previewFile);
             item.changeNotes.Add(job.changeNote);
             item.timeUpdated = SteamWorkshopStore.Now();
+            store.Save(item);
             CallbackDispatcher.Complete(job.call, result);
         }
     }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Newtonsoft.Json;
 
 namespace Steamworks
 {
@@ -15,10 +16,12 @@ namespace Steamworks
         public List<string> tags { get; internal set; } = new List<string>();
         public ERemoteStoragePublishedFileVisibility visibility { get; internal set; }
         public string previewFile { get; internal set; } = "";
-        public List<string> changeNotes { get; } = new List<string>();
+        public List<string> changeNotes { get; internal set; } = new List<string>();
         public uint timeUpdated { get; internal set; }
+        [SimpleJSON.JsonIgnore]
         public bool hasContent { get; internal set; }
         // The item's folder: content is copied here when an update is committed.
+        [SimpleJSON.JsonIgnore]
         public string folder { get; internal set; }
         public bool subscribed { get; internal set; }
         public bool installed { get; internal set; }
@@ -29,24 +32,65 @@ namespace Steamworks
         private readonly Dictionary<ulong, SteamWorkshopItem> m_items = new Dictionary<ulong, SteamWorkshopItem>();
         private readonly List<ulong> m_subscribed = new List<ulong>();
         private ulong m_nextId = 2000000001ul;
+        private static readonly JsonSerializerSettings s_records = new JsonSerializerSettings { ContractResolver = SimpleJSON.FieldContractResolver.instance };
+
+        // The service keeps its items in the folder: <id>/ holds an item's content, <id>.json its record (owner, title,
+        // tags, visibility, subscribed, installed). A folder placed there without a record is a public item of nobody known.
+        public SteamWorkshopStore()
+        {
+            string[] entries = Directory.Exists(root) ? Directory.GetFileSystemEntries(root) : new string[0];
+            Array.Sort(entries, StringComparer.Ordinal);
+            foreach (string entry in entries)
+            {
+                ulong id;
+                SteamWorkshopItem item = ulong.TryParse(Path.GetFileNameWithoutExtension(entry), out id) ? Find(id) : null;
+                if (item != null && item.subscribed && !m_subscribed.Contains(id))
+                {
+                    m_subscribed.Add(id);
+                }
+            }
+        }
 
         public string root
         {
             get { return Path.Combine(UnityEngine.Application.persistentDataPath, "steam_ugc"); }
         }
 
+        // Writes the item's record.
+        public void Save(SteamWorkshopItem item)
+        {
+            Directory.CreateDirectory(root);
+            File.WriteAllText(item.folder + ".json", JsonConvert.SerializeObject(item, Formatting.Indented, s_records));
+        }
+
         public List<ulong> subscribed { get { return m_subscribed; } }
 
+        // An item placed in the folder is one from then on.
         public SteamWorkshopItem Find(ulong id)
         {
             SteamWorkshopItem item;
-            return m_items.TryGetValue(id, out item) ? item : null;
+            string folder = Path.Combine(root, id.ToString());
+            if (m_items.TryGetValue(id, out item) || (!Directory.Exists(folder) && !File.Exists(folder + ".json")))
+            {
+                return item;
+            }
+            item = new SteamWorkshopItem { title = id.ToString(), folder = folder,
+                visibility = ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPublic };
+            if (File.Exists(folder + ".json"))
+            {
+                JsonConvert.PopulateObject(File.ReadAllText(folder + ".json"), item, s_records);
+            }
+            item.publishedFileId = id;
+            item.hasContent = Directory.Exists(folder);
+            item.installed = item.hasContent && (item.installed || item.subscribed);
+            m_items[id] = item;
+            return item;
         }
 
         public SteamWorkshopItem Create(ulong owner, uint consumerApp)
         {
-            // Folders left by an earlier run keep their ids.
-            while (m_items.ContainsKey(m_nextId) || Directory.Exists(Path.Combine(root, m_nextId.ToString())))
+            // Items in the folder keep their ids.
+            while (Find(m_nextId) != null)
             {
                 m_nextId++;
             }
@@ -60,6 +104,7 @@ namespace Steamworks
             };
             item.folder = Path.Combine(root, item.publishedFileId.ToString());
             m_items[item.publishedFileId] = item;
+            Save(item);
             return item;
         }
 
@@ -73,6 +118,7 @@ namespace Steamworks
             {
                 CopyContent(item, contentFolder);
             }
+            Save(item);
             return item.publishedFileId;
         }
 
@@ -89,6 +135,7 @@ namespace Steamworks
                 m_subscribed.Add(id);
             }
             item.installed = item.hasContent;
+            Save(item);
         }
 
         public bool IsVisibleTo(SteamWorkshopItem item, ulong steamId)
