@@ -1,11 +1,15 @@
 using System.Collections.Generic;
+using System.IO;
 
 namespace Customization
 {
-    // Workshop packages: imported parts get ids after the database's.
+    // Workshop packages: imported parts get ids after the database's, the same at every start (a car's saved look
+    // and bought parts name them): the package id picks a block of ids, the part's place in its package the id in it.
     public static partial class CarPartDatabase
     {
         private const int FirstExternalId = 1000000;
+        private const int PartsPerPackage = 100;
+        private const int PackageBlocks = (int.MaxValue - FirstExternalId) / PartsPerPackage;
 
         // Adds a package's parts (the manifest in the package folder); a package imported again replaces its parts.
         public static void ImportExternalData(string path, ulong id)
@@ -23,14 +27,22 @@ namespace Customization
             }
             RemovePackage(id);
             var package = new ExternalDatabase { id = id, path = path, isLocal = isLocal };
-            int nextId = FirstExternalId;
-            foreach (int known in s_database.Keys)
+            ulong block = id % PackageBlocks;
+            if (isLocal)
             {
-                if (known >= nextId)
+                // a local package keeps its ids when an upload gives it its workshop id: its folder name picks the block
+                block = 0;
+                foreach (char c in Path.GetFileName(path))
                 {
-                    nextId = known + 1;
+                    block = (block * 31 + c) % PackageBlocks;
                 }
             }
+            // a block another package holds already passes to the next
+            while (s_database.TryGetValue(FirstExternalId + (int)block * PartsPerPackage, out CarPart holder) && holder.packetid != id)
+            {
+                block = (block + 1) % PackageBlocks;
+            }
+            int nextId = FirstExternalId + (int)block * PartsPerPackage;
             foreach (CarPart part in parts)
             {
                 part.id = nextId++;

@@ -40,7 +40,7 @@ namespace Customization
             get { return s_database != null; }
         }
 
-        // Reads the parts from the game database and the local packages; downloaded workshop packages stay.
+        // Reads the parts from the game database, the local packages and the workshop packages waiting; downloaded ones stay.
         public static void Load()
         {
             var downloaded = new List<KeyValuePair<ExternalDatabase, List<CarPart>>>();
@@ -85,6 +85,8 @@ namespace Customization
                 externalDatabases[package.Key.id] = package.Key;
             }
             CarPartExternalLoader.LoadLocalPackages();
+            // the workshop packages waiting for the base parts come in now (a saved look may name their parts)
+            Overlay.instance?.UGC?.Flush();
         }
 
         private static void EnsureLoaded()
