@@ -39,6 +39,13 @@ namespace Host
             if (navigated != null && navigated.selectedItem != null)
                 text.AppendLine("  selected: " + navigated.selectedItem.name);
             AppendNestedViews(text, top, "  ");
+            // the cars in view, where they are and the decals they wear
+            foreach (RaceCar car in UnityEngine.Object.FindObjectsOfType<RaceCar>())
+                text.AppendLine("  car " + car.name + " at " + car.transform.position + ", " + VinylSystem.VinylSystemKernel.instance.GetLivery(car.carModel).Count + " decal(s)");
+            // the vinyl editor's decal, where it sits on the car and on the screen
+            VinylSystem.VinylWrapEditor vinyls = VinylSystem.VinylSystemKernel.instance.editor;
+            if (top is UIVinylsEditingContext && vinyls.editingLayer != null)
+                text.AppendLine("  decal: at " + vinyls.editingLayer.position + " on the car, " + vinyls.GetScreenSpacePositionOfEditingLayer(Camera.main) + " on the screen");
             UIBaseDialogContext dialog = top as UIBaseDialogContext;
             if (dialog != null)
                 text.AppendLine("  dialog buttons: " + string.Join(" | ", dialog.buttons.Select(b => (b.selected.value ? "*" : "") + b.text.value)));
@@ -61,6 +68,8 @@ namespace Host
             if (hints.Count > 0)
                 text.AppendLine("  keys: " + string.Join(" | ", hints));
             text.Append("  buttons: " + string.Join(", ", Buttons(top).Select(m => m.Name).Distinct()));
+            if (Engine.guiButtons.Count > 0)
+                text.AppendLine().Append("  gui buttons: " + string.Join(" | ", Engine.guiButtons));
             return text.ToString();
         }
 
@@ -91,6 +100,9 @@ namespace Host
                 }
                 return null;
             }
+            // else the immediate-mode (OnGUI) button of that label
+            if (Engine.ClickGUIButton(arg == null ? method : method + " " + arg))
+                return null;
             return "no button " + method + " on " + (top != null ? top.GetType().Name : "the screen");
         }
 
@@ -211,8 +223,10 @@ namespace Host
             if (category != null)
                 return string.IsNullOrEmpty(category.target) ? "(back)" : category.title;
             BodyPartItem part = item as BodyPartItem;
+            GarageCar3dViewContext garage = UnityEngine.Object.FindObjectOfType<GarageCar3dViewContext>();
             if (part != null)
-                return part.part.id + " " + System.IO.Path.GetFileName(part.part.prefab) + " " + part.price + (part.locked ? " locked" : "");
+                return part.part.id + " " + System.IO.Path.GetFileName(part.part.prefab) + " " + part.price + (part.locked ? " locked" : "")
+                    + (garage != null && garage.shownLook != null && garage.shownLook.parts.Contains(part.part.id) ? " on the car" : "");
             DynoParamsItemViewModel parameter = item as DynoParamsItemViewModel;
             if (parameter != null)
                 return parameter.controller == null ? "-" : parameter.title + " = " + parameter.outputValue + " " + parameter.units;

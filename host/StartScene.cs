@@ -24,6 +24,7 @@ namespace Host
             Steamworks.SteamStandIn.Reset();
             FMODUnity.RuntimeManager.StandInReset();
             PelvaLix.Simulator.ResetAll();
+            Customization.CarPartDatabase.externalDatabases.Clear();   // a new process has no workshop packages yet
             LocalizationService.ClearData();
             GameConsole.display.Clear();
             GameConsole.displayLineCounter.Clear();

@@ -114,17 +114,24 @@ namespace Game.Tests
             Assert.Equal(28500, prefs.money.coins);
         }
 
-        [Fact]
-        public void A_DLC_part_stays_locked_opens_the_store_page_and_is_never_paid_or_saved()
+        // The body kit's wing groups (the first one selected after the way back), and the group that many steps to the right opened.
+        private UIBodyCustomizationContext WingGroup(int steps)
         {
             Garage().GoToCustomize();
             Engine.RunFrames(10);
-            UIBodyCustomizationContext body = Top<UIBodyCustomizationContext>();
             for (int i = 0; i < 5; i++)
                 Press(KeyCode.RightArrow);
             Press(KeyCode.Return);
-            Press(KeyCode.RightArrow);
+            for (int i = 0; i < steps; i++)
+                Press(KeyCode.RightArrow);
             Press(KeyCode.Return);
+            return Top<UIBodyCustomizationContext>();
+        }
+
+        [Fact]
+        public void A_DLC_part_stays_locked_opens_the_store_page_and_is_never_paid_or_saved()
+        {
+            UIBodyCustomizationContext body = WingGroup(1);
             Assert.Equal(new[] { "143:True", "144:True", "145:True" }, Parts(body, p => p.part.id + ":" + p.locked));
 
             Press(KeyCode.DownArrow);
@@ -346,6 +353,15 @@ namespace Game.Tests
             Assert.IsType<UIGarageContext>(top);
         }
 
+        // The vinyl presets, from the garage's design menu.
+        private static void Vinyls(UIGarageContext garage)
+        {
+            garage.GoToDesign();
+            Engine.RunFrames(10);
+            Top<UIDesignMenuContext>().GoVinyls();
+            Engine.RunFrames(10);
+        }
+
         // From the presets: "+" (or a layer's X) opens the decal picker; A puts the selected decal on a new layer.
         private static void AddDecal(int column)
         {
@@ -366,10 +382,7 @@ namespace Game.Tests
         [Fact]
         public void Vinyl_presets_are_added_selecting_one_applies_and_saves_it_and_removing_asks()
         {
-            Garage().GoToDesign();
-            Engine.RunFrames(10);
-            Top<UIDesignMenuContext>().GoVinyls();
-            Engine.RunFrames(10);
+            Vinyls(Garage());
 
             // two presets, each made from "+" with one decal
             foreach (int decal in new[] { 0, 1 })
@@ -412,10 +425,7 @@ namespace Game.Tests
         [Fact]
         public void The_decal_pickers_DLC_category_stays_locked()
         {
-            Garage().GoToDesign();
-            Engine.RunFrames(10);
-            Top<UIDesignMenuContext>().GoVinyls();
-            Engine.RunFrames(10);
+            Vinyls(Garage());
             Press(KeyCode.Return);
             Press(KeyCode.X);
             for (int i = 0; i < 4; i++)
@@ -430,10 +440,14 @@ namespace Game.Tests
         [Fact]
         public void A_layer_is_moved_rotated_scaled_flipped_mirrored_and_coloured_from_the_palette_and_recent_colours()
         {
-            Garage().GoToDesign();
-            Engine.RunFrames(10);
-            Top<UIDesignMenuContext>().GoVinyls();
-            Engine.RunFrames(10);
+            // after a while in the body kit (its brake lights blink) the garage car is still where the view put it
+            Garage().GoToCustomize();
+            Engine.RunSeconds(3f);
+            Press(KeyCode.Escape);
+            GarageCar3dViewContext view = UnityEngine.Object.FindObjectOfType<GarageCar3dViewContext>();
+            Assert.True(Vector3.Distance(view.transform.position, view.GetRaceCar().transform.position) < 0.01f);
+
+            Vinyls(Top<UIGarageContext>());
             Press(KeyCode.Return);
             AddDecal(0);
             UIVinylsEditingContext editing = Top<UIVinylsEditingContext>();
@@ -497,21 +511,13 @@ namespace Game.Tests
             File.WriteAllText(Path.Combine(package, "wing_home.prefab"), "wing");
             File.WriteAllText(Path.Combine(package, CarPartExternalLoader.PidFileName), "0");
 
-            Garage().GoToCustomize();
-            Engine.RunFrames(10);
-            UIBodyCustomizationContext body = Top<UIBodyCustomizationContext>();
-            for (int i = 0; i < 5; i++)
-                Press(KeyCode.RightArrow);
-            Press(KeyCode.Return);
+            UIBodyCustomizationContext body = WingGroup(2);
             Assert.Equal(new[] { "", "street", "gt", "workshop" }, Categories(body, c => c.target));
-            for (int i = 0; i < 2; i++)
-                Press(KeyCode.RightArrow);
-            Press(KeyCode.Return);
             Press(KeyCode.DownArrow);
             Press(KeyCode.Return);
             Assert.True(body.selectedPart.part.external);
 
-            Engine.ClickGUIButton("Upload");
+            Assert.True(Engine.ClickGUIButton("Upload"));
             Assert.True(Engine.RunUntil(() => File.ReadAllText(Path.Combine(package, CarPartExternalLoader.PidFileName)) != "0", 500));
             ulong id = ulong.Parse(File.ReadAllText(Path.Combine(package, CarPartExternalLoader.PidFileName)));
             SteamWorkshopItem item = SteamStandIn.GetItem(id);
@@ -519,6 +525,68 @@ namespace Game.Tests
             Assert.Contains("Spark", item.tags);
             Assert.Equal(id, body.selectedPart.part.packetid);
             Assert.True(Customization.CarPartDatabase.externalDatabases[id].isLocal);
+
+            // "Update <id>" waits out the cooldown after the upload, then sends the package again
+            Assert.Equal("Update " + id + " (disabled)", Engine.guiButtons.Single());
+            Assert.False(Engine.ClickGUIButton("Update " + id));
+            Engine.RunSeconds(3f);
+            Assert.True(Engine.ClickGUIButton("Update " + id));
+            Assert.True(Engine.RunUntil(() => item.changeNotes.Contains("Update"), 500));
+        }
+
+        // The wing of a workshop item placed in the workshop's folder: its content and its record.
+        private void PlaceWorkshopWing(ulong id, string prefab)
+        {
+            string folder = Path.Combine(dataPath, "steam_ugc", id.ToString());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, CarPartExternalLoader.ManifestName),
+                "<car><part carId=\"1\" type=\"wing\" group=\"placed\" prefab=\"" + prefab + "\" price=\"300\"/></car>");
+            File.WriteAllText(Path.Combine(folder, prefab), "wing");
+            File.WriteAllText(folder + ".json", "{ \"title\": \"" + prefab + "\", \"tags\": [\"Car\", \"Skin\", \"Spark\"] }");
+            SteamStandIn.SubscribeItem(id);
+        }
+
+        [Fact]
+        public void A_placed_workshop_item_is_listed_bought_and_mounted_and_is_the_same_part_after_a_restart()
+        {
+            PlaceWorkshopWing(3000000007ul, "blue.prefab");
+            UIBodyCustomizationContext body = WingGroup(2);
+            Assert.Equal(new[] { "blue.prefab:True" }, Parts(body, p => Path.GetFileName(p.part.prefab) + ":" + p.locked));
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.X);
+            Answer("Buy");
+            Press(KeyCode.Escape);
+            int blue = saved.parts.Single();
+            Assert.Equal(29700, prefs.money.coins);
+
+            // another item subscribed since (imported before it at the next start): the car keeps the blue wing, paid for
+            PlaceWorkshopWing(3000000009ul, "red.prefab");
+            Press(KeyCode.Escape);
+            Reboot();
+            Assert.Equal(new[] { blue }, saved.parts);
+            Assert.Equal("blue.prefab", Path.GetFileName(Customization.CarPartDatabase.GetPartById(blue).prefab));
+            Assert.False(prefs.locks.GetCarPartLockState(1, blue));
+        }
+
+        [Fact]
+        public void A_livery_of_two_layers_is_worn_by_the_garage_car_after_a_restart_and_by_the_race_car()
+        {
+            Vinyls(Garage());
+            Press(KeyCode.Return);
+            AddDecal(0);
+            AddDecal(3);
+            for (int i = 0; i < 5; i++)
+                Press(KeyCode.Escape);
+            Assert.IsType<UIMainMenuContext>(top);
+            int[] livery = saved.vinylLayers.Select(l => l.rawId).ToArray();
+            Assert.Equal(2, livery.Length);
+
+            Reboot();
+            RaceCar garageCar = UnityEngine.Object.FindObjectOfType<GarageCar3dViewContext>().GetRaceCar();
+            Assert.Equal(livery, VinylSystemKernel.instance.GetLivery(garageCar.carModel).Select(l => l.rawId));
+            States.State<LoadRaceState>().LoadLocalRace();
+            Assert.True(Engine.RunUntil(() => States.mainCurrent is BaseRaceModeState, 300), "the race did not load");
+            Assert.Equal(livery, VinylSystemKernel.instance.GetLivery(((BaseRaceModeState)States.mainCurrent).userCar.carModel).Select(l => l.rawId));
         }
 
         [Fact]
