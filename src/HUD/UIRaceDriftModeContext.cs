@@ -29,11 +29,13 @@ namespace HUD
 			base.Update();
 			UpdateWrongWay();
 			SetTimer(m_raceModeState.timeLeft);
-			SetDriftPoints(m_raceModeState.currentDriftPoints);
-			RefreshDriftPointAction(m_raceModeState.currentDriftPoints);
+			// the banked drifts and the one being driven
+			int driftPoints = m_raceModeState.currentDriftPoints + (m_driftController ? m_driftController.pointsAndExtraPoints : 0);
+			SetDriftPoints(driftPoints);
+			RefreshDriftPointAction(driftPoints);
 			if (m_capsResult && m_norms != null)
 			{
-				var index = m_norms.GetCupIndex((float)m_raceModeState.currentDriftPoints);
+				var index = m_norms.GetCupIndex((float)driftPoints);
 				m_capsResult.cupsLevel.value = index;
 			}
 		}

@@ -107,10 +107,17 @@ namespace Game.Tests
             Assert.Equal(Mathf.FloorToInt(car.carX.speedKMH).ToString("000"), speedometer.speedUnit.text);
             Assert.Equal(car.carX.gear.ToString(), Value(speedometer, "m_gearStr"));
             Assert.Equal(car.carX.rpm >= 7000f, Value(speedometer, "m_gearLimitIndication"));
+            // the drift being driven counts up on the HUD and the combo widget before it is banked; the spin that
+            // ends it banks it and clears the combo widget
+            Assert.True(Engine.RunUntil(() => dc.pointsAndExtraPoints > 0, 300));
+            int driving = (int)Value(hud, "m_driftPoints");
+            Assert.True(Engine.RunUntil(() => (int)Value(hud, "m_driftPoints") > driving, 20));
+            Assert.Equal(0, race.currentDriftPoints);
+            Assert.Equal(Value(hud, "m_driftPoints"), Value(combo, "m_driftProgress"));
             Assert.True(Engine.RunUntil(() => race.currentDriftPoints > 0, 300));
             Engine.RunFrames(30);
             Assert.Equal(race.currentDriftPoints, Value(hud, "m_driftPoints"));
-            Assert.Equal(race.currentDriftPoints, Value(combo, "m_driftProgress"));
+            Assert.Equal(0, Value(combo, "m_driftProgress"));
             Assert.Equal(1f, (float)Value(combo, "m_dpProgressVisibility"), 2);
             var popups = Widget<UIDriftEventsContext>().GetComponentsInChildren<HUD.UIDriftEvent>(false);
             Assert.Single(popups);
