@@ -196,7 +196,7 @@ public abstract class BaseRaceModeState : BaseRaceState
         lastAward = award;
         if (completed)
             StoreResult(award);
-        // the cup's experience is counted before the result screen applies the run's experience
+        // the cup's experience is counted once, here, before the result screen applies the run's experience
         if (completed && award.cupIndex > 0)
             GameEvents.RaceCupEarned(new GameEvents.CupInfo(award.cupIndex));
         GameEvents.RaceEnd(completed, award);

@@ -392,8 +392,6 @@ public class UIPostCombatContext : BaseBindingBehaviourTarget
 	{
         int cupIndex = this.cupIndex.value;
 
-		GameEvents.RaceCupEarned(new GameEvents.CupInfo(cupIndex));
-
 		switch (cupIndex)
         {
             case 1:

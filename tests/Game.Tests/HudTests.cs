@@ -192,6 +192,17 @@ namespace Game.Tests
             Assert.Equal(1, golds);
             Assert.Equal(1, prefs.stats.cups1);
             Assert.Equal(result.raceTime.value, UIUtils.TimeToMSMString(UIUtils.GetRaceResult(1, RaceMode.TimeAttack).GetBestLapTime()));
+
+            // a second run, ended without a cup, shows only its own experience
+            exp = prefs.playerProfile.exp;
+            result.OnRetryClick();
+            Engine.RunFrames(10);
+            race.ForceFinishRace();
+            Engine.RunFrames(5);
+            result = Top<UIPostCombatContext>();
+            Assert.Equal(0, result.expByCups.value);
+            Assert.Equal(result.expReward.value, result.expByRace.value);
+            Assert.Equal(exp + result.expReward.value, prefs.playerProfile.exp);
         }
 
         [Fact]

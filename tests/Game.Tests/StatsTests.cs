@@ -176,11 +176,8 @@ namespace Game.Tests
             foreach (DB.Meta.Track track in model.QueryAll<DB.Meta.Track>().Where(t => t.enabled && !t.hidden && t.id != 38))
                 prefs.stats.SetRaceResult(new DB.Meta.RaceResult { trackId = track.id, carId = 1, profileId = 11, raceMode = RaceMode.Drift, recordDriftPoints = 200000 });
 
-            var cups = new List<int>();
-            GameEvents.OnRaceCupEarned.Subscribe(GameEventFlag.OneCall, e => cups.Add(e.cupIndex));
             ShowResult(45000); // Red Ring with the Spark on Stock: gold from 40000
             Assert.Equal(1, Top<UIPostCombatContext>().cupIndex.value);
-            Assert.Equal(new[] { 1 }, cups);
             Assert.Equal(1, Steam(EStats.CupsGold));
             Assert.Equal(0, Steam(EStats.CupsAllGold));
 
