@@ -104,11 +104,42 @@ public class UIXDSPreCombatContext : BaseBindingBehaviourTarget
 		bool flag = this.m_selectedId == -1;
 		if (!flag)
 		{
+			List<CarInRaceItem> owned = this.GetItemList();
+			owned.ForEach((CarInRaceItem item) => item.UnloadResources());
+			if (!owned.Exists((CarInRaceItem item) => item.meta.id == this.m_selectedId))
+			{
+				this.ShowLockReason(DependencyInjector.Resolve<BaseModel>().GetById<PlayerCar>(this.m_selectedId));
+				return;
+			}
 			this.Hide();
 			this.m_carsCatalog.Hide();
 			this.HideBottomPanel();
 			this.HideTopPanel();
 			this.onCarSelected.SafeCall(this.m_selectedId);
+		}
+	}
+
+	// A car the player does not own is refused with the reason the garage gives (event, DLC or subscription, level, price).
+	private void ShowLockReason(PlayerCar car)
+	{
+		if (car.eventCode != GameEventCode.Unknown)
+		{
+			Singleton<GameplayEvents>.instance.ShowEventDialog(this.owner);
+		}
+		else if (car.dlcCode == GameOverlay.DLCCode.Subscription)
+		{
+			UIMessageBox.ShowSubscriptionDialog(this.owner);
+		}
+		else if (car.dlcCode != GameOverlay.DLCCode.NONE)
+		{
+			UIMessageBox.ShowDLCDialog(this.owner, null, car.dlcCode);
+		}
+		else
+		{
+			int level = this.m_prefs.globals.gameFeaturesRequiredLevels[car.AsGameFeature()];
+			UIMessageBox.ShowHint(this.m_prefs.playerProfile.level < level
+				? LocalizationKeys.locked_level_message_track.LocalizedFormat(level)
+				: LocalizationKeys.buy_track_info.LocalizedFormat(UIUtils.MoneyToString(car.cost)), "", null, this.owner);
 		}
 	}
 

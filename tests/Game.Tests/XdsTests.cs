@@ -83,6 +83,16 @@ namespace Game.Tests
             var pick = Assert.IsType<UIXDSPreCombatContext>(top);
             var catalog = UnityEngine.Object.FindObjectOfType<UICarsCatalogContext>();
             Assert.True(catalog.isActive);
+            // a car the player does not own is refused with its reason, and the pick stays
+            foreach (var (id, reason) in new[] { (2, "Buy for 12 000"), (4, "Reach level 3 to unlock this."), (8, "This content needs a subscription.") })
+            {
+                System.Linq.Enumerable.First(System.Linq.Enumerable.SelectMany(catalog.lines, l => l), i => i.id == id).OnDoubleClick();
+                Engine.RunFrames(2);
+                Assert.Equal(reason, Assert.IsAssignableFrom<UIBaseDialogContext>(top).title.value);
+                Press(KeyCode.Escape);
+                Assert.Same(pick, top);
+                Assert.Equal(1, prefs.globals.lastCarId);
+            }
             var spark = catalog.lines[0][0];
             Assert.Equal(1, spark.id);
             spark.OnDoubleClick();
