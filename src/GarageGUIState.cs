@@ -57,6 +57,15 @@ public class GarageGUIState : BaseMenuState
             SyncMultiplayer.NetworkController.TryEnterToMultiplayer(contextOwner);
     }
 
+    // Out of the garage (a race, the dyno, the lobby) its car is neither seen nor heard.
+    public override void OnExit()
+    {
+        GarageCar3dViewContext garageCar = DI.DependencyInjector.Resolve<GarageCar3dViewContext>();
+        if (garageCar != null)
+            garageCar.Set3DModelVisible(false);
+        base.OnExit();
+    }
+
     // Back from a track: the garage scene is loaded again, which takes the track scene's objects away with it (the
     // track, its checkpoints and clip zones, the cars, the camera rig) as the engine unloads a scene; the garage's
     // own objects (start scene) are persistent.

@@ -33,6 +33,9 @@ namespace Game.Tests
             RaceCar car = race.userCar;
             var c = car.carX;
             Assert.True(Sound(Cars + "Engine").isPlaying);
+            // at the start line only the player's engine is heard: the garage's car is put away
+            Assert.False(DependencyInjector.Resolve<GarageCar3dViewContext>().GetRaceCar().gameObject.activeInHierarchy);
+            Assert.Single(RuntimeManager.FindEvents(Cars + "Engine"), e => e.isPlaying);
             Assert.Equal(c.rpm, P(Cars + "Engine", "RPM"));
             Assert.Equal(0.1f, P(Cars + "Engine", "Load"), 2);
 
