@@ -1,9 +1,8 @@
 using UnityEngine;
 
-// What a car prefab carries beside its physics: the engine, turbo, gearbox, back-fire, tyre and crash sounds, exhaust
-// smoke from a pipe at the rear and tyre smoke in the car's smoke colour. (The custom rev limiter is not on the
-// cars: over the engine's own limiter it stalls a launch at full throttle.) The shared particle prefabs come from
-// the scene's CarResourceProvider (made once, kept for every scene).
+// What a car prefab carries beside its physics: the engine, turbo, gearbox, back-fire, tyre and crash sounds, the
+// custom rev limiter (with its pops), exhaust smoke from a pipe at the rear and tyre smoke in the car's smoke colour.
+// The shared particle prefabs come from the scene's CarResourceProvider (made once, kept for every scene).
 public static class CarEffects
 {
     public static void Equip(RaceCar car, CarVisualManager.VisualSettings visual)
@@ -14,6 +13,7 @@ public static class CarEffects
         go.AddComponent<FMODCarTurbo>();
         go.AddComponent<FMODGearShifting>();
         go.AddComponent<FMODPopExhaust>();
+        go.AddComponent<CarCustomRevLimiter>();
         go.AddComponent<FMODTyreSound>();
         go.AddComponent<FMODCarCollideSound>();
         // the car's own layers make no crash

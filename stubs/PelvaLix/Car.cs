@@ -137,7 +137,7 @@ namespace PelvaLix
         public float rpm
         {
             get { return m_sim.rpm; }
-            set { m_sim.rpm = value; }
+            set { m_sim.SetRpm(value); }
         }
 
         public GearType gearType => m_desc.transmission.gearType;

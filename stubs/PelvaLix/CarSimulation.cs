@@ -112,6 +112,18 @@ namespace PelvaLix
             return maxTorque * (1f - 0.28f * t);
         }
 
+        // rpm set from outside (a rev limiter): through a closed clutch the driven wheels turn with the engine
+        public void SetRpm(float value)
+        {
+            rpm = value;
+            float w = value * (float)(Math.PI / 30.0) / Math.Abs(CurrentRatio());
+            if (!clutchOpen && Math.Abs(rearW) > w)
+                rearW = Math.Sign(rearW) * w;
+        }
+
+        // the engine runs free of the wheels: a shift, neutral, the clutch pedal, the auto clutch under handbrake
+        private bool clutchOpen => shiftTimer > 0f || gear == 0 || clutchInput > 0.5f || (autoClutch && handbrake > 0.1f);
+
         private float Pacejka(float slip)
         {
             return (float)Math.Sin(slipShape * Math.Atan(slipStiffness * slip));
@@ -234,7 +246,6 @@ namespace PelvaLix
 
             // --- drive line ---
             float ratio = CurrentRatio();
-            bool clutchOpen = shiftTimer > 0f || gear == 0 || clutchInput > 0.5f || (autoClutch && handbrake > 0.1f);
             float engineThrottle = gear < 0 && automatic ? brake : throttle;
             if (!engineOn) engineThrottle = 0f;
             float wheelRpm = Math.Abs(rearW * ratio) * (float)(30.0 / Math.PI);
@@ -292,9 +303,9 @@ namespace PelvaLix
             vz += az * h;
             yawAccel = mz / yawInertia;
             yawRate += yawAccel * h;
-            if (onGround && spd < 0.3f && engineThrottle < 0.01f)
+            if (onGround && spd < 0.3f && engineThrottle < 0.01f && Math.Abs(rearW * wheelRadius) < 0.3f)
             {
-                // parked: kill creeping from the tyre model's low speed limit
+                // parked, the driven wheels still too: kill creeping from the tyre model's low speed limit
                 vx *= 0.9f; vz *= 0.9f; yawRate *= 0.9f;
             }
             heading += yawRate * h;

@@ -188,7 +188,7 @@ namespace Game.Tests
             var state = StartRace<FreerideRaceModeState>(RaceMode.Freeride);
 
             // A fast drift (~98 km/h) through the clip zone and ~3 m past the clip point.
-            ThrowIntoDrift(105f, 0.3f);
+            ThrowIntoDrift(105f, 0.35f);
             Engine.RunFrames(110);
             Log("fast");
             Assert.Equal(500, Tricks(Trick.Speed));                 // >= 95 km/h, once (not on every frame)

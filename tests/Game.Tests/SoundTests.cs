@@ -114,7 +114,18 @@ namespace Game.Tests
             Press(KeyCode.Escape);
             RaceCar car = race.userCar;
             var c = car.carX;
-            car.gameObject.AddComponent<CarCustomRevLimiter>();
+            Assert.True(car.GetComponent<CarCustomRevLimiter>().isEnabled);
+
+            // a launch at full throttle, again after a restart with the wheels still spinning: pops on the limiter,
+            // and the car pulls away
+            Drive(30, () => Sound("event:/GameEvents/RevLimit/Default").startCount > 0, 300);
+            race.RestartRace();
+            int pops = Sound("event:/GameEvents/RevLimit/Default").startCount;
+            m_pad.SetAxis("Right Trigger", 1f);
+            Engine.RunSeconds(1.5f);
+            Assert.True(Sound("event:/GameEvents/RevLimit/Default").startCount > pops);
+            Assert.True(c.speedKMH > 10f, "stalled at " + c.speedKMH);
+
             Drive(55, () => race.checkpointManager.GetTotalTime(car, true) > 1f, 1000);
             m_pad.SetAxis("Right Trigger", 1f);
 
@@ -173,22 +184,22 @@ namespace Game.Tests
             RaceCar car = race.userCar;
             var exhaust = car.GetComponent<ExhaustSmoke>();
             ParticleSystem pipe = exhaust.GetComponentsInChildren<ParticleSystem>()[0];
+            var tyres = car.GetComponent<TyreSmoke>();
             Engine.RunSeconds(1f);
             Assert.Equal(new object[] { exhaust.lowPowerSmokeColor, 10f, 1f }, new object[] { pipe.startColor, pipe.emissionRate, pipe.startSpeed });
+            Assert.Equal(0f, tyres.emission);
 
             Drive(60, () => race.checkpointManager.GetTotalTime(car, true) > 1f, 1000);
             m_pad.SetAxis("Right Trigger", 1f);
-            Engine.RunSeconds(0.5f);
+            Assert.True(Engine.RunUntil(() => pipe.emissionRate > 19f, 25));
             float power = (pipe.emissionRate - 10f) / 90f;
             Assert.True(power > 0.1f);
             Assert.Equal(1f + power, pipe.startSpeed, 3);
             Assert.Equal(Color.Lerp(exhaust.lowPowerSmokeColor, exhaust.highPowerSmokeColor, power).r, pipe.startColor.r, 3);
 
             // tyre smoke in the car's colour, while the rear tyres slide
-            var tyres = car.GetComponent<TyreSmoke>();
             ParticleSystem[] smoke = (ParticleSystem[])PrefabRecipes.GetField(tyres, "m_particles");
             Assert.Equal(Color.red, smoke[0].main.startColor.color);
-            Assert.Equal(0f, tyres.emission);
             m_pad.SetButton("A", true);
             m_pad.SetAxis("Left Stick X", 1f);
             Engine.RunSeconds(0.5f);

@@ -117,7 +117,8 @@ namespace Game.Tests
             var race = (DriftRaceModeState)States.mainCurrent;
             RaceCar car = race.userCar;
 
-            // Round the test ground's circle, throw the car sideways and hold the drift, then straighten up.
+            // Round the test ground's circle, throw the car sideways and hold the drift, then straighten up and stop on
+            // the handbrake.
             pad.SetAxis("Right Trigger", 1f);
             pad.SetAxis("Left Stick X", 0.15f);
             Assert.True(Engine.RunUntil(() => car.carX.speedKMH > 80f, 1500));
@@ -128,7 +129,7 @@ namespace Game.Tests
             Engine.RunSeconds(4f);
             pad.SetAxis("Left Stick X", 0f);
             pad.SetAxis("Right Trigger", 0f);
-            pad.SetAxis("Left Trigger", 1f);
+            pad.SetButton("A", true);
             Assert.True(Engine.RunUntil(() => race.currentDriftPoints > 0 && car.carX.speedKMH < 0.5f, 800), "no drift was banked");
             int points = race.currentDriftPoints;
             race.ForceFinishRace();
