@@ -18,6 +18,7 @@ public class SoundController : MonoBehaviour
 
     private static readonly List<PlayedSound> m_played = new List<PlayedSound>();
     private static float m_fxVolume = 1f;
+    private static float m_musicVolume = 1f;
 
     private bool m_fxAudioPause;
 
@@ -27,6 +28,12 @@ public class SoundController : MonoBehaviour
     public static bool isPadSoundSupported { get; set; }
 
     public static JukeBox.MusicSignal currentMusic { get; private set; } = JukeBox.MusicSignal.Silence;
+
+    // the volume the music plays at, 0..1
+    public static float musicVolume
+    {
+        get { return m_musicVolume; }
+    }
 
     public static float soundFXVolume
     {
@@ -73,7 +80,19 @@ public class SoundController : MonoBehaviour
         if (currentMusic == signal)
             return;
         currentMusic = signal;
-        GameLog.Print(AlertLevel.Notify, "Sound", "music: " + signal);
+        LogMusic();
+    }
+
+    // 0..1; the music playing takes it at once
+    public static void SetMusicVolume(float volume)
+    {
+        m_musicVolume = Mathf.Clamp01(volume);
+        LogMusic();
+    }
+
+    private static void LogMusic()
+    {
+        GameLog.Print(AlertLevel.Notify, "Sound", "music: " + currentMusic + " at volume " + m_musicVolume.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
     }
 
     // 0..1

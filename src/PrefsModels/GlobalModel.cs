@@ -267,6 +267,7 @@ namespace PrefsModels
 				if (m_musicVolume != value)
 				{
 					m_musicVolume = value;
+					ApplyMusicVolume();
 				}
 			}
 		}
@@ -399,6 +400,7 @@ namespace PrefsModels
 		{
 			ApplyCamEffects();
 			ApplySoundFXVolume();
+			ApplyMusicVolume();
 		}
 
 		private void ApplyCamEffects()
@@ -436,6 +438,11 @@ namespace PrefsModels
 		private void ApplySoundFXVolume()
 		{
 			SoundController.SetSoundFXVolume(soundFXVolume);
+		}
+
+		private void ApplyMusicVolume()
+		{
+			SoundController.SetMusicVolume(musicVolume);
 		}
 	}
 }

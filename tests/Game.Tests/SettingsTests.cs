@@ -163,20 +163,23 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Sound_volumes_are_saved_and_the_effects_volume_applied_now_and_at_the_next_launch()
+        public void Sound_volumes_are_saved_and_applied_now_and_at_the_next_launch()
         {
             Boot();
             OpenFromMainMenu(Sounds);
             Assert.Equal(new[] { "60", "80" }, Rows());
             ChangeRows(KeyCode.RightArrow, KeyCode.LeftArrow);
             Assert.Equal(0.79f, SoundController.soundFXVolume, 3);
+            Assert.Equal(0.61f, SoundController.musicVolume, 3);
             Press(KeyCode.Escape);
             Assert.Equal(0.61f, prefs.globals.musicVolume, 3);
             Assert.Equal(0.79f, prefs.globals.soundFXVolume, 3);
 
             SoundController.SetSoundFXVolume(1f); // a new process starts at full volume
+            SoundController.SetMusicVolume(1f);
             Reboot();
             Assert.Equal(0.79f, SoundController.soundFXVolume, 3);
+            Assert.Equal(0.61f, SoundController.musicVolume, 3);
             OpenFromMainMenu(Sounds);
             Assert.Equal(new[] { "61", "79" }, Rows());
         }
