@@ -103,19 +103,19 @@ public static class GarageMenuPrefabs
         return sprites;
     }
 
-    private struct TileData
+    internal struct TileData
     {
         public string name;
         public UnityAction action;
     }
 
-    private static TileData Tile(string name, UnityAction action)
+    internal static TileData Tile(string name, UnityAction action)
     {
         return new TileData { name = name, action = action };
     }
 
     // Navigable buttons under `container`, linked left-right (or up-down), each submitting its handler.
-    private static ElementNavigate[] Row(Transform container, bool horizontal, params TileData[] tiles)
+    internal static ElementNavigate[] Row(Transform container, bool horizontal, params TileData[] tiles)
     {
         ElementNavigate[] row = new ElementNavigate[tiles.Length];
         for (int i = 0; i < tiles.Length; i++)

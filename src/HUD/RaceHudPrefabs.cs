@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -6,7 +7,7 @@ namespace HUD
     // The prefabs of the race HUD screens (see PrefabRecipes): a mode context is a full-screen panel holding the
     // speedometer, drift-angle gauge, rear-view mirror and toasts; drift modes also the points/combo counter and the
     // trick pop-ups, the cup modes the cup panel, XDS the judging panel. The widgets carry their editor values and
-    // the prefabs they spawn.
+    // the prefabs they spawn. The pause menu holds its buttons.
     public static class RaceHudPrefabs
     {
         [PrefabRecipe(typeof(UIRaceModeContext))]
@@ -122,6 +123,30 @@ namespace HUD
                 rt.anchoredPosition = new Vector2(corners[i].x > 0f ? -32f : 32f, corners[i].y > 0f ? -32f : 32f);
                 image.gameObject.SetActive(false);
             }
+        }
+
+        // The pause menu's buttons, top to bottom; Restart and Vote show where the race allows them. Vote leaves the
+        // menu for the room's vote screen.
+        [PrefabRecipe(typeof(UIInGameMenuContext))]
+        private static void InGameMenu(UIInGameMenuContext menu)
+        {
+            UnityEngine.Events.UnityAction vote = () =>
+            {
+                menu.OnVoteClick();
+                UnityEngine.Object.FindObjectOfType<UIRaceNetworkModeContext>()?.ShowVote();
+            };
+            ElementNavigate[] buttons = GarageMenuPrefabs.Row(menu.transform, false,
+                GarageMenuPrefabs.Tile("Resume", menu.OnResumeClick), GarageMenuPrefabs.Tile("Restart", menu.OnRestartClick),
+                GarageMenuPrefabs.Tile("Photo", menu.OnPhotoSessionClick), GarageMenuPrefabs.Tile("Vote", vote),
+                GarageMenuPrefabs.Tile("EndRace", menu.OnEndRaceClick));
+            Action bind = () =>
+            {
+                buttons[1].gameObject.SetActive(menu.isRestartVisible.value);
+                buttons[3].gameObject.SetActive(menu.isVoteRace.value);
+            };
+            menu.isRestartVisible.OnValueChanged += bind;
+            menu.isVoteRace.OnValueChanged += bind;
+            bind();
         }
 
         private static void CapsPanel(Component context)

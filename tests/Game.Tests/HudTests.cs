@@ -209,8 +209,9 @@ namespace Game.Tests
             Assert.Equal(held, car.transform.position);
             Assert.Equal(time, cm.GetTotalTime(car, true));
 
-            ((UIInGameMenuContext)top).OnResumeClick();
-            Engine.RunFrames(10);
+            // the menu's buttons by the arrows and Return
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
             Assert.IsType<FreerideRaceModeState>(States.current);
             Assert.Equal(1f, Time.timeScale);
             Assert.False(FMODUnity.RuntimeManager.anyBusPaused);
@@ -239,8 +240,11 @@ namespace Game.Tests
             Engine.RunSeconds(1.5f);
 
             Press(KeyCode.Escape);
-            ((UIInGameMenuContext)top).OnEndRaceClick();
-            Engine.RunFrames(5);
+            for (int i = 0; i < 4; i++)
+                Press(KeyCode.DownArrow);
+            // Resume, Restart, Photo, then past the vote button (hidden out of a vote room)
+            Assert.Equal("EndRace", Top<UIInGameMenuContext>().selectedItem.name);
+            Press(KeyCode.Return);
             var result = Top<UIPostCombatContext>();
             Assert.Equal("Training", result.caption.value);
             Assert.False(result.hasReward.value);
