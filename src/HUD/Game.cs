@@ -393,6 +393,8 @@ namespace HUD
         {
             return true;
         }
+
+        public override bool IsTopOrBottomContext(BaseContext context) => context is UIRaceHintsContext;
         
         public override void SelectionMove(NavigateDirection direction)
         {

@@ -5,7 +5,7 @@ namespace HUD
 {
     // The prefabs of the multiplayer race screens (see PrefabRecipes): the room HUD holds, beside what every mode
     // context holds, the XDS judging panel of XDS sub-races and the multiplayer buttons panel; the competition and
-    // result screens carry their own hint bar.
+    // result screens carry their own hint bar; the vote screen holds its category buttons.
     public static class NetworkHudPrefabs
     {
         [PrefabRecipe(typeof(UIRaceNetworkModeContext))]
@@ -15,6 +15,14 @@ namespace HUD
                 PrefabRecipes.AddChild<UIXDSInfoContext>(context, "XDSInfo");
             if (PrefabRecipes.GetField(context, "m_buttonsPanel") as UIMultiplayerButtonsPanel == null)
                 PrefabRecipes.SetField(context, "m_buttonsPanel", PrefabRecipes.AddChild<UIMultiplayerButtonsPanel>(context, "MultiplayerButtons"));
+        }
+
+        // The vote screen's categories, top to bottom: Return on one lists its players or tracks.
+        [PrefabRecipe(typeof(UIVoteContext))]
+        private static void Vote(UIVoteContext vote)
+        {
+            GarageMenuPrefabs.Row(vote.transform, false, GarageMenuPrefabs.Tile("Kick", vote.FillPlayersKick),
+                GarageMenuPrefabs.Tile("Ban", vote.FillPlayersBan), GarageMenuPrefabs.Tile("Map", vote.FillMapList));
         }
 
         [PrefabRecipe(typeof(UIPlayersWaitingContext))]

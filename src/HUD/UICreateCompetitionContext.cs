@@ -242,6 +242,12 @@ namespace HUD
         public void NavDown() => m_settings.Selection(m_settings.GetSelectedIndex() + 1, true);
         [GameHotkey(GameInput.ActionType.NavUp)]
         public void NavUp() => m_settings.Selection(m_settings.GetSelectedIndex() - 1, true);
+        [GameHotkey(GameInput.ActionType.NavRight)]
+        public void NavRight() => (m_settings.GetSelected() as Binding.Elements.SwitcherListElementData)?.Next();
+        [GameHotkey(GameInput.ActionType.NavLeft)]
+        public void NavLeft() => (m_settings.GetSelected() as Binding.Elements.SwitcherListElementData)?.Prev();
+
+        public override bool IsTopOrBottomContext(BaseContext context) => context is UIRaceHintsContext;
 
         private void InitiateTrackPoints()
         {

@@ -66,6 +66,8 @@ namespace HUD
             return true;
         }
 
+        public override bool IsTopOrBottomContext(BaseContext context) => context is UIRaceHintsContext;
+
         private void FillRoomList()
         {
             m_roomsList.Clear();

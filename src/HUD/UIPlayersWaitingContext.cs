@@ -53,6 +53,8 @@ namespace HUD
             return true;
         }
 
+        public override bool IsTopOrBottomContext(BaseContext context) => context == m_hintsPanel;
+
         private void NavCancelBtnB()
         {
             Hide();

@@ -69,14 +69,6 @@ namespace Game.Tests
             player.sfs.Send(new SetUserVariablesRequest(new List<Sfs2X.Entities.Variables.UserVariable> { new Sfs2X.Entities.Variables.SFSUserVariable("v", yes) }));
         }
 
-        // A click on the race hint bar's button of that action (the screens over the race show their actions there).
-        private static void ClickHint(GameInput.ActionType action)
-        {
-            UnityEngine.Object.FindObjectsOfType<Binding.Components.ActionElementBinding>()
-                .First(h => h.isActiveAndEnabled && h.actionType == action && !string.IsNullOrEmpty(h.hint.value)).OnClick();
-            Engine.RunFrames(2);
-        }
-
         private static UIVoteContext OpenVotes()
         {
             ((HUD.UIRaceNetworkModeContext)top).ShowVote();
@@ -202,9 +194,11 @@ namespace Game.Tests
             string room = game.CurrentRoom.Name;
 
             // the player starts a kick vote against Bob from the HUD: the player's own vote is yes
-            UIVoteContext screen = OpenVotes();
-            screen.FillPlayersKick();
-            ClickHint(GameInput.ActionType.NavSelectBtnA);
+            // (by the keys: Kick, Return; Bob, Return)
+            OpenVotes();
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
+            Press(KeyCode.Return);
             Assert.True(RunUntil(() => votes.currentVote != null && votes.currentVote.voteType == VoteType.Kick));
             Assert.Equal("Bob", votes.currentVote.GetTarget());
             Vote(bob, false);
@@ -248,9 +242,15 @@ namespace Game.Tests
             string room = game.CurrentRoom.Name;
             Assert.Same(game.LocalPlayer, game.MasterPlayer);
 
-            UIVoteContext screen = OpenVotes();
-            screen.FillMapList();
-            ClickHint(GameInput.ActionType.NavSelectBtnA);
+            // Escape leaves the vote screen; then Map, Return; the first track, Return
+            OpenVotes();
+            Press(KeyCode.Escape);
+            Assert.IsType<UIRaceNetworkModeContext>(top);
+            OpenVotes();
+            for (int i = 0; i < 3; i++)
+                Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
+            Press(KeyCode.Return);
             Assert.True(RunUntil(() => votes.currentVote != null && votes.currentVote.voteType == VoteType.Map));
             Assert.Equal("Harbor Docks", votes.currentVote.GetTarget());
             Vote(carol, false);
@@ -275,11 +275,8 @@ namespace Game.Tests
 
             // the HUD's competition button: a challenge for up to four at the track's first drift start point
             var hud = (UIRaceNetworkModeContext)top;
-            hud.ShowCreateCompetition();
-            Engine.RunFrames(2);
-            var create = Assert.IsType<UICreateCompetitionContext>(top);
-            create.NavSelectBtnA();
-            Engine.RunFrames(2);
+            OpenCreateCompetition(hud);
+            Press(KeyCode.Return);
             SubroomInfo room = rooms.myRoom;
             Assert.Equal((SubroomMode.Challenge, 4, SubroomState.Wait), (room.settings.subroomMode, room.settings.playersCount, room.state));
             Assert.StartsWith("drift", room.settings.pointName);
@@ -329,11 +326,11 @@ namespace Game.Tests
             // a time attack (the mode after the challenge) for three (one less than offered) at the "time" start point:
             // full, it starts at once
             var hud = (UIRaceNetworkModeContext)top;
-            UICreateCompetitionContext create = OpenCreateCompetition(hud);
-            Switcher<SubroomMode>(create).Next();
-            Switcher<int>(create).Prev();
-            create.NavSelectBtnA();
-            Engine.RunFrames(2);
+            OpenCreateCompetition(hud);
+            Press(KeyCode.RightArrow);
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.LeftArrow);
+            Press(KeyCode.Return);
             SubroomInfo room = rooms.myRoom;
             Assert.Equal((SubroomMode.TimeAttack, 3, "time"), (room.settings.subroomMode, room.settings.playersCount, room.settings.pointName));
             JoinCompetition(bob);
@@ -374,10 +371,11 @@ namespace Game.Tests
 
             // a judged tandem (the first mode with clipping allowed) for two, the creator leads the first run
             var hud = (UIRaceNetworkModeContext)top;
-            UICreateCompetitionContext create = OpenCreateCompetition(hud);
-            Switcher<SubroomFlags>(create).Next();
-            create.NavSelectBtnA();
-            Engine.RunFrames(2);
+            OpenCreateCompetition(hud);
+            for (int i = 0; i < 3; i++)
+                Press(KeyCode.DownArrow);
+            Press(KeyCode.RightArrow);
+            Press(KeyCode.Return);
             SubroomInfo room = rooms.myRoom;
             Assert.Equal((SubroomMode.TandemXDS, 2, "xds", SubroomFlags.LeaderCreator | SubroomFlags.XDSCollide),
                 (room.settings.subroomMode, room.settings.playersCount, room.settings.pointName, room.settings.xdsFlags));
@@ -421,18 +419,11 @@ namespace Game.Tests
 
         private const int TestGround = 12;
 
-        private static UICreateCompetitionContext OpenCreateCompetition(UIRaceNetworkModeContext hud)
+        private static void OpenCreateCompetition(UIRaceNetworkModeContext hud)
         {
             hud.ShowCreateCompetition();
             Engine.RunFrames(2);
-            return Assert.IsType<UICreateCompetitionContext>(top);
-        }
-
-        // A row of the competition screen (its arrow buttons call Next and Prev).
-        private static Binding.Elements.SwitcherListElementData<T> Switcher<T>(UICreateCompetitionContext screen)
-        {
-            var rows = (Binding.ListProperty)PrefabRecipes.GetField(screen, "m_settings");
-            return rows.value.OfType<Binding.Elements.SwitcherListElementData<T>>().First();
+            Assert.IsType<UICreateCompetitionContext>(top);
         }
 
         // One step along the track's centre line at about `kmh` with the pad (aims 12 m ahead).

@@ -3,8 +3,16 @@ using System.Collections.Generic;
 
 namespace Binding.Elements
 {
-    // A list row that switches between values of T (previous / next); text shows the current one through the formatter.
-    public class SwitcherListElementData<T> : BaseListElementData
+    // A list row that switches to the previous / next of its values (the arrows of the row, or Left / Right on it).
+    public abstract class SwitcherListElementData : BaseListElementData
+    {
+        public abstract void Next();
+
+        public abstract void Prev();
+    }
+
+    // A switcher row over values of T; text shows the current one through the formatter.
+    public class SwitcherListElementData<T> : SwitcherListElementData
     {
         private readonly List<T> m_values = new List<T>();
         private readonly Func<T, string> m_formatter;
@@ -89,12 +97,12 @@ namespace Binding.Elements
             }
         }
 
-        public void Next()
+        public override void Next()
         {
             index = m_index + 1;
         }
 
-        public void Prev()
+        public override void Prev()
         {
             index = m_index - 1;
         }
