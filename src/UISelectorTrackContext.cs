@@ -116,7 +116,7 @@ public class UISelectorTrackContext : BaseBindingBehaviourTarget
     IEnumerator UpdateSelection()
     {
         yield return new WaitForSeconds(0.5f);
-        SetSelection(m_prefs.globals.lastTrackId);
+        SetSelection(GetSelection()?.track.id ?? m_prefs.globals.lastTrackId); // a track the player moved to stays chosen
         SetTrackInfo(GetSelection());
     }
 

@@ -107,8 +107,10 @@ namespace Game.Tests
         public void Launch_loads_the_race_of_the_mode_on_the_chosen_track_and_keeps_it_as_the_last_track()
         {
             Boot();
-            OpenSelector(RaceMode.TimeAttack);
+            // a move in the selector's first half second holds: the locked track refuses
+            Top<UIMainMenuContext>().GoToTimeAttack();
             Press(KeyCode.DownArrow);
+            Engine.RunSeconds(0.5f);
             Press(KeyCode.Return);
             Assert.Equal("Reach level 5 to unlock this.", GUICommonGodVoice.lastText);
             Assert.IsType<UISelectorTrackContext>(top);
