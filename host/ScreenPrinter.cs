@@ -42,6 +42,10 @@ namespace Host
             UIBaseDialogContext dialog = top as UIBaseDialogContext;
             if (dialog != null)
                 text.AppendLine("  dialog buttons: " + string.Join(" | ", dialog.buttons.Select(b => (b.selected.value ? "*" : "") + b.text.value)));
+            // the console: its command line and the last lines of its log
+            if (top is UIConsoleUGUIContext)
+                text.AppendLine("  command line: \"" + ((TMPro.TMP_InputField)top.GetType().GetField("m_commandLine", Fields).GetValue(top)).text + "\"")
+                    .AppendLine("  log: " + string.Join(" | ", GameConsole.display.Skip(Math.Max(0, GameConsole.display.Count - 4))));
             foreach (BaseContext overlay in shown.Where(c => c is UITopPanelContext))
                 AppendValues(text.AppendLine("  [top panel]"), overlay, "    ");
             // a page shown beside the stack and drawn over the top one (the garage's car catalog): its values and views

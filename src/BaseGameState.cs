@@ -105,6 +105,8 @@ public abstract class BaseGameState : BaseState
     public override void OnUpdate()
     {
         base.OnUpdate();
+        if (Input.GetKeyDown(KeyCode.BackQuote)) // the console key (~)
+            UIConsoleUGUIContext.Toggle(contextOwner);
         if (Input.GetKeyDown(KeyCode.Escape))
         {
             if(escapeHandlers != null)

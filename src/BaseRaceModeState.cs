@@ -290,6 +290,7 @@ public abstract class BaseRaceModeState : BaseRaceState
         m_hud = UIRaceModeContext.GetContext(contextOwner, this);
         if (m_hud != null)
             contextOwner.Add(m_hud.GetType());
+        contextOwner.Add<UIInputOverlayContext>(); // registers the console's r_input and hides unless it is on
     }
 
     protected virtual void ShowResult(DetailedRaceAward award)

@@ -81,6 +81,10 @@ namespace UnityEngine.UI
             if (!IsActive() || !IsInteractable()) return;
             if (!m_Focused)
             {
+                // one field has the keyboard at a time (Unity's selected object): the one that had it loses it
+                Action previous = TextEditing.unfocusFocused;
+                TextEditing.unfocusFocused = DeactivateInputField;
+                previous?.Invoke();
                 m_Focused = true;
                 m_AllSelected = selectAllOnFocus;
                 m_FocusFrame = Time.frameCount;
@@ -131,7 +135,8 @@ namespace UnityEngine.UI
         // Consumes the characters typed this frame; Enter submits the field.
         private void LateUpdate()
         {
-            if (!m_Focused) return;
+            // as in Unity, a field focused in this frame takes the characters typed from the next one
+            if (!m_Focused || m_FocusFrame == Time.frameCount) return;
             string typed = Input.inputString;
             if (string.IsNullOrEmpty(typed)) return;
             string edited = m_Text;

@@ -5,6 +5,9 @@ namespace UnityEngine.UI
 {
     internal static class TextEditing
     {
+        // Takes the keyboard from the field that has it.
+        internal static System.Action unfocusFocused;
+
         public enum Result
         {
             None,

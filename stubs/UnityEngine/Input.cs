@@ -65,12 +65,13 @@ namespace UnityEngine
             // keys pressed by PressKey this frame are released at the start of the next one
             s_releasing.AddRange(s_releaseNext);
             s_releaseNext.Clear();
-            // like Unity, Return and Backspace presses also arrive as characters
+            // like Unity, Return, Backspace and printable key presses also arrive as characters
             string keys = "";
             foreach (KeyCode key in s_down)
             {
                 if (key == KeyCode.Return || key == KeyCode.KeypadEnter) keys += "\n";
                 else if (key == KeyCode.Backspace) keys += "\b";
+                else if (key >= KeyCode.Space && key <= KeyCode.Z) keys += (char)key; // printable keys are their ASCII code
             }
             s_inputString = s_pendingText + keys;
             s_pendingText = "";

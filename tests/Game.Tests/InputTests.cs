@@ -466,12 +466,21 @@ namespace Game.Tests
             Press(KeyCode.Return);
             Assert.True(Engine.RunUntil(() => States.current is BaseRaceState, 3000));
             ContextOwner owner = ((BaseGameState)States.current).contextOwner;
-            // Shown once (as a HUD would) it registers r_input and hides while the cvar is off.
-            owner.Add<UIInputOverlayContext>();
-            Engine.RunFrames(1);
+            // Shown once by the race it registers r_input and hides while the cvar is off.
             Assert.False(owner.IsActive<UIInputOverlayContext>());
+            // The command typed in the console, which the console key opens and closes.
+            System.Action<string> command = line =>
+            {
+                Press(KeyCode.BackQuote);
+                Assert.True(owner.IsActive<UIConsoleUGUIContext>());
+                Engine.TypeText(line);
+                Engine.RunFrames(1);
+                Press(KeyCode.Return);
+                Press(KeyCode.BackQuote);
+                Assert.False(owner.IsActive<UIConsoleUGUIContext>());
+            };
 
-            GameConsole.UserCommand("r_input 1", false);
+            command("r_input 1");
             Engine.SetKey(KeyCode.W, true);
             Engine.SetKey(KeyCode.D, true);
             Engine.RunFrames(10);
@@ -485,8 +494,7 @@ namespace Game.Tests
             Engine.SetKey(KeyCode.W, false);
             Engine.SetKey(KeyCode.D, false);
 
-            GameConsole.UserCommand("r_input 0", false);
-            Engine.RunFrames(1);
+            command("r_input 0");
             Assert.False(owner.IsActive<UIInputOverlayContext>());
             Assert.Empty(m_exceptions);
         }
