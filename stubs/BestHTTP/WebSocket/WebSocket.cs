@@ -88,9 +88,12 @@ namespace BestHTTP.WebSocket
                 Fail(e);
                 return;
             }
-            m_state = WebSocketStates.Open;
+            // As in BestHTTP the socket turns Open on the main thread, with OnOpen (unless closed meanwhile).
             HTTPManager.Enqueue(() =>
             {
+                if (m_state != WebSocketStates.Connecting)
+                    return;
+                m_state = WebSocketStates.Open;
                 if (OnOpen != null)
                     OnOpen(this);
             });
