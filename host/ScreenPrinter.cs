@@ -7,7 +7,10 @@ using System.Reflection;
 using System.Text;
 using Binding.Base;
 using Binding.Components;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -15,6 +18,7 @@ namespace Host
     // the key hints of the bottom bar and the buttons (public methods) a click can reach.
     public static class ScreenPrinter
     {
+        private const int ChatLines = 10;
         private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         public static string Print()
@@ -55,6 +59,10 @@ namespace Host
                     text.AppendLine("  [" + overlay.GetType().Name + "]").Append(values);
             }
 
+            TMP_InputField typing = UnityEngine.Object.FindObjectsOfType<TMP_InputField>().FirstOrDefault(f => f.isFocused);
+            if (typing != null)
+                text.AppendLine("  typing into " + typing.name + ": \"" + typing.text + "\"");
+            AppendChat(text);
             List<string> hints = UnityEngine.Object.FindObjectsOfType<ActionElementBinding>()
                 .Where(h => h.gameObject.activeInHierarchy && !string.IsNullOrEmpty(h.hint.value))
                 .Select(h => h.actionType + ": " + h.hint.value).ToList();
@@ -65,7 +73,9 @@ namespace Host
         }
 
         // Calls the button handler named `method` (with one text argument where it takes one) of the top screen, else
-        // of a screen shown beside it (top panel, catalog), the last shown first.
+        // of a screen shown beside it (top panel, catalog), the last shown first, else of the chat window's views.
+        // In the chat window "chat" clicks into the input box, a nick clicks that nick in the lines (arg "right": the
+        // right button, for the user menu) and a button of its open menu is pressed by its name.
         public static string Click(string method, string arg)
         {
             BaseContext top = TopContext();
@@ -73,6 +83,9 @@ namespace Host
                 .OrderByDescending(c => c.transform.GetSiblingIndex()).ToList();
             if (top != null)
                 screens.Insert(0, top);
+            UIChatContext chat = UICommon.chat;
+            if (chat != null && chat.isActiveAndEnabled)
+                screens.AddRange(chat.GetComponentsInChildren<BaseContext>());
             foreach (BaseContext screen in screens)
             {
                 MethodInfo handler = Buttons(screen).FirstOrDefault(m => string.Equals(m.Name, method, StringComparison.OrdinalIgnoreCase));
@@ -90,6 +103,19 @@ namespace Host
                     Debug.LogException(e.InnerException);
                 }
                 return null;
+            }
+            if (chat != null && chat.isActiveAndEnabled)
+            {
+                TMPLink.Link link = Part<TMPOutput>(chat, "m_output").GetComponent<TMPLink>().GetLinks().LastOrDefault(l => l.text == method);
+                Button button = chat.GetComponentsInChildren<Button>().FirstOrDefault(b => b.name == method);
+                if (method == "chat")
+                    Part<TMP_InputField>(chat, "m_inputField").OnPointerClick(new PointerEventData(EventSystem.current));
+                else if (link != null)
+                    chat.OnClickLink(link.id, link.text, arg == "right" ? 1 : 0);
+                else if (button != null)
+                    button.onClick.Invoke();
+                if (method == "chat" || link != null || button != null)
+                    return null;
             }
             return "no button " + method + " on " + (top != null ? top.GetType().Name : "the screen");
         }
@@ -132,6 +158,29 @@ namespace Host
         {
             BaseGameState state = States.current as BaseGameState;
             return state != null && state.contextOwner != null ? state.contextOwner.topContext : null;
+        }
+
+        // The chat window when shown: whom the input goes to, its last lines, its open user menu or ignore list.
+        private static void AppendChat(StringBuilder text)
+        {
+            UIChatContext chat = UICommon.chat;
+            if (chat == null || !chat.isActiveAndEnabled)
+                return;
+            TMP_Dropdown target = Part<TMP_Dropdown>(chat, "m_targetDropdown");
+            text.AppendLine("  [chat] to " + target.options[target.value].text);
+            string[] lines = Part<TMPOutput>(chat, "m_output").GetParsedText().Split('\n');
+            foreach (string line in lines.Skip(lines.Length - ChatLines).Where(l => l.Length > 0))
+                text.Append("    ").AppendLine(line);
+            GameObject menu = Part<GameObject>(chat, "m_userMenu");
+            if (menu.activeSelf)
+                text.AppendLine("    user menu: " + string.Join(" | ", menu.GetComponentsInChildren<Button>().Select(b => b.name)));
+            if (Part<GameObject>(chat, "m_blackList").activeSelf)
+                text.AppendLine("    ignore list: " + string.Join(" | ", chat.GetComponentsInChildren<ChatIgnoreItemController>().Select(r => r.nickName.value)));
+        }
+
+        private static T Part<T>(object view, string field)
+        {
+            return (T)PrefabRecipes.GetField(view, field);
         }
 
         // A button is wired in the screen's prefab to one of its public methods taking nothing or one simple value.

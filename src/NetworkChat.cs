@@ -60,7 +60,6 @@ public static class NetworkChat
     private static bool m_mainState = true;
     private static string m_room = "";
     private static float m_reconnectTime;
-    private static bool m_noServerTold;
 
     public static NetworkChatNode GetNode(ChannelType channel)
     {
@@ -201,15 +200,7 @@ public static class NetworkChat
         TimeController.onUpdate += Tick;
         if (m_client == null || m_client.isReleased)
         {
-            string url = WebConfigManager.ChatServerUrl;
-            if (string.IsNullOrEmpty(url))
-            {
-                if (!m_noServerTold)
-                    GameLog.Print(AlertLevel.Warning, "System", "Chat: no chat server address");
-                m_noServerTold = true;
-                return;
-            }
-            m_client = new NetworkChatClient(url);
+            m_client = new NetworkChatClient(WebConfigManager.ChatServerUrl);
             m_client.onMessage = OnMessage;
             m_client.onLostConnection = OnLostConnection;
         }
@@ -221,7 +212,6 @@ public static class NetworkChat
             m_client.Release();
         m_client = null;
         m_reconnectTime = 0f;
-        m_noServerTold = false;
         foreach (var node in m_nodes)
         {
             node.Reset();

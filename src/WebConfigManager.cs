@@ -4,7 +4,7 @@ using UnityEngine;
 // Online configuration: where the multiplayer master server, the CDN and the chat server are, and the cross-play
 // rules. Each address is, first found: the value set on the property (host, tests), the environment variable
 // (GAME_MASTER_URL, GAME_CDN_URL, GAME_CHAT_URL), the PlayerPrefs key (master_url, cdn_url, chat_url), else the
-// default: the master stand-in at http://127.0.0.1:8080/, its "cdn/" folder, and no chat server.
+// default: the master stand-in at http://127.0.0.1:8080/, its "cdn/" folder, and its "chat" WebSocket.
 public static class WebConfigManager
 {
     public enum EStatus
@@ -34,10 +34,10 @@ public static class WebConfigManager
         set { m_cdnUrl = value; }
     }
 
-    // Empty: no chat.
+    // http(s)://host/ of the master -> ws(s)://host/chat
     public static string ChatServerUrl
     {
-        get { return FirstSet(m_chatUrl, Environment.GetEnvironmentVariable("GAME_CHAT_URL"), PlayerPrefs.GetString("chat_url", string.Empty)); }
+        get { return FirstSet(m_chatUrl, Environment.GetEnvironmentVariable("GAME_CHAT_URL"), PlayerPrefs.GetString("chat_url", string.Empty), "ws" + MultiplayerMasterServerUrl.Substring(4) + "chat"); }
         set { m_chatUrl = value; }
     }
 

@@ -96,10 +96,11 @@ namespace Servers
 
         #region Start / stop
 
-        // Listens on ws://127.0.0.1:port/chat with a free port and returns the port.
-        public int Start()
+        // Listens on ws://127.0.0.1:port/chat with the port given (0: a free one; the master stand-in may hold the
+        // same port) and returns the port.
+        public int Start(int port = 0)
         {
-            this.port = m_http.Start(HOST, "ChatServerStandIn", Accept);
+            this.port = m_http.Start(HOST, port, "/chat/", "ChatServerStandIn", Accept);
             return this.port;
         }
 

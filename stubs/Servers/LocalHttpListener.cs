@@ -10,16 +10,16 @@ namespace Servers
     {
         private HttpListener m_listener;
 
-        // Listens on http://host:port/ with a free port, passes every request to accept on a background thread
-        // named threadName, and returns the port.
-        public int Start(string host, string threadName, Action<HttpListenerContext> accept)
+        // Listens on http://host:port/path with the port given (0: a free one), passes every request to accept on a
+        // background thread named threadName, and returns the port.
+        public int Start(string host, int port, string path, string threadName, Action<HttpListenerContext> accept)
         {
             int bound;
             for (int attempt = 0; ; attempt++)
             {
-                int candidate = FreePort();
+                int candidate = port != 0 ? port : FreePort();
                 var listener = new HttpListener();
-                listener.Prefixes.Add("http://" + host + ":" + candidate + "/");
+                listener.Prefixes.Add("http://" + host + ":" + candidate + path);
                 try
                 {
                     listener.Start();
@@ -27,7 +27,7 @@ namespace Servers
                 catch (HttpListenerException)
                 {
                     listener.Close();
-                    if (attempt > 10)
+                    if (attempt > 10 || port != 0)
                         throw;
                     continue;
                 }

@@ -52,10 +52,10 @@ namespace Servers
 
         #region Start / stop
 
-        // Listens on http://127.0.0.1:port/ with a free port and returns the port.
-        public int Start()
+        // Listens on http://127.0.0.1:port/ with the port given (0: a free one) and returns the port.
+        public int Start(int port = 0)
         {
-            this.port = m_http.Start(HOST, "MasterServerStandIn", ctx => ThreadPool.QueueUserWorkItem(_ => Serve(ctx)));
+            this.port = m_http.Start(HOST, port, "/", "MasterServerStandIn", ctx => ThreadPool.QueueUserWorkItem(_ => Serve(ctx)));
             return this.port;
         }
 

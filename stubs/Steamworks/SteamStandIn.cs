@@ -184,8 +184,10 @@ namespace Steamworks
             cloudEnabled = true;
             appId = 0u;
             uiLanguage = "english";
-            localSteamId = DefaultLocalSteamId;
-            personaName = "Player";
+            // the signed-in user: STEAM_USER_ID and STEAM_USER_NAME (another player on this machine), else the default
+            if (!ulong.TryParse(Environment.GetEnvironmentVariable("STEAM_USER_ID"), out localSteamId))
+                localSteamId = DefaultLocalSteamId;
+            personaName = Environment.GetEnvironmentVariable("STEAM_USER_NAME") ?? "Player";
             overlayClosesItself = true;
             isOverlayOpen = false;
             overlayActivations.Clear();

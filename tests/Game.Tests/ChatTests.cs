@@ -323,6 +323,45 @@ namespace Game.Tests
             WaitLine("[Troll]: sorry");
         }
 
+        // Issue 25: the host clicks into the chat box, types a line and prints the chat's lines; the player is the
+        // Steam user the setting names.
+        [Fact]
+        public void The_host_types_a_line_into_the_chat_and_prints_it_under_the_steam_user_set()
+        {
+            System.Environment.SetEnvironmentVariable("STEAM_USER_NAME", "Alice");
+            try
+            {
+                Assert.Contains("typing into m_inputField: \"hello\"", RunHost(new string[0], "click chat", "type hello", "Return"));
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("STEAM_USER_NAME", null);
+            }
+            WaitLine("[Alice]: hello");
+            Assert.Contains("    [Alice]: hello", Host.ScreenPrinter.Print());
+        }
+
+        // Issue 26: at a player's pace (the frames wait for each typed line, as in the host) the channels stay in
+        // their rooms through a minute of chat: every line shows once, nothing is dropped and no history comes again.
+        [Fact]
+        public void A_minute_of_chat_keeps_the_channels_connected_and_shows_every_line_once()
+        {
+            BootChat();
+            OtherPlayer pal = Other(PalUid, "Pal", NetworkChat.MAIN_ROOM);
+            var expected = new List<string>();
+            for (int i = 0; i < 20; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                Type("mine " + i);
+                pal.Say(NetworkChat.MAIN_ROOM, "pal " + i);
+                expected.AddRange(new[] { "[Player]: mine " + i, "[Pal]: pal " + i });
+                WaitLine("[Pal]: pal " + i);
+                Engine.RunSeconds(3f);
+                Assert.True(NetworkChat.GetNode(NetworkChat.ChannelType.Main).isConnected, "the main channel dropped after line " + i);
+            }
+            Assert.Equal(expected.OrderBy(l => l), Lines().OrderBy(l => l));
+        }
+
         [Fact]
         public void One_connection_per_address_reconnects_when_lost_and_closes_a_minute_after_the_last_release()
         {

@@ -36,6 +36,26 @@ namespace Game.Tests
             Boot();
         }
 
+        // The host program run on this test's save folder with these lines as its input: what it printed.
+        protected string RunHost(string[] options, params string[] lines)
+        {
+            TextReader input = Console.In;
+            TextWriter output = Console.Out;
+            var printed = new StringWriter();
+            Console.SetIn(new StringReader(string.Join("\n", lines)));
+            Console.SetOut(printed);
+            try
+            {
+                Program.Main(options.Concat(new[] { "--data", dataPath }).ToArray());
+            }
+            finally
+            {
+                Console.SetIn(input);
+                Console.SetOut(output);
+            }
+            return printed.ToString();
+        }
+
         protected static GamePrefs prefs
         {
             get { return DependencyInjector.Resolve<GamePrefs>(); }

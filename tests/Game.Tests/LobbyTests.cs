@@ -399,6 +399,32 @@ namespace Game.Tests
             Assert.Equal(2, game.Players.Count);
         }
 
+        // Issue 25: the host hands an invitation on its command line to the game, which follows it as above (the
+        // join, or its refusal, is over within the wait).
+        [Fact]
+        public void An_invitation_on_the_hosts_command_line_is_received()
+        {
+            RunHost(new[] { "--invite", "friends only" }, "wait 20");
+            Assert.Contains(LocalizationKeys.invite_description.Localized(), GUICommonGodVoice.lastTexts);
+        }
+
+        // Issue 25: with the chat server beside the master on its port, the game reaches both from the master's address alone.
+        [Fact]
+        public void The_chat_server_on_the_masters_port_is_reached_without_a_chat_setting()
+        {
+            var chat = new ChatServerStandIn();
+            chat.Start(master.port);
+            try
+            {
+                EnterLobby();
+                Assert.True(RunUntil(() => NetworkChat.GetNode(NetworkChat.ChannelType.Main).isConnected), "the chat did not connect");
+            }
+            finally
+            {
+                chat.Stop();
+            }
+        }
+
         [Fact]
         public void A_dropped_connection_restores_the_room_and_five_failed_tries_lead_back_to_the_lobby()
         {

@@ -61,6 +61,17 @@ namespace Game.Tests
             Assert.True(Engine.quitRequested);
         }
 
+        // Issue 25: the end of the host's input quits as the engine does: the saves held away from the main menu are written.
+        [Fact]
+        public void At_the_end_of_the_hosts_input_the_game_quits_and_a_car_bought_in_the_garage_is_owned_at_the_next_start()
+        {
+            string shown = RunHost(new string[0], "Return", "Return", "Right", "Right", "Return", "Return");
+            Assert.Contains("carName = \"Falcon\"", shown);
+            Reboot();
+            Assert.False(prefs.locks.GetCarLockState(2));
+            Assert.Equal(18000, prefs.money.coins);
+        }
+
         [Fact]
         public void The_pause_menu_stops_time_and_resuming_restores_the_time_scale()
         {
