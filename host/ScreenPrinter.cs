@@ -59,9 +59,11 @@ namespace Host
                     .AppendLine("  log: " + string.Join(" | ", GameConsole.display.Skip(Math.Max(0, GameConsole.display.Count - 4))));
             foreach (BaseContext overlay in shown.Where(c => c is UITopPanelContext))
                 AppendValues(text.AppendLine("  [top panel]"), overlay, "    ");
-            // a page shown beside the stack and drawn over the top one (the garage's car catalog): its values and views
+            // a page shown beside the stack and drawn over the top one (the garage's car catalog), or the main menu's
+            // subscription tab: its values and views
             foreach (BaseContext overlay in shown.Where(c => !(c is UITopPanelContext) && !(c is UIBottomPanelContext)
-                && c.transform.parent == top.transform.parent && c.transform.GetSiblingIndex() > top.transform.GetSiblingIndex()))
+                && c.transform.parent == top.transform.parent && c.transform.GetSiblingIndex() > top.transform.GetSiblingIndex()
+                || c is UISubscriptionContext))
             {
                 StringBuilder values = new StringBuilder();
                 AppendValues(values, overlay, "    ");
@@ -140,12 +142,12 @@ namespace Host
         // one line each, with the values that show something.
         private static void AppendNestedViews(StringBuilder text, BaseContext screen, string indent)
         {
-            foreach (BaseBindingBehaviourTarget view in screen.GetComponentsInChildren<BaseBindingBehaviourTarget>())
+            foreach (MonoBehaviour view in screen.GetComponentsInChildren<MonoBehaviour>())
             {
-                if (view == screen)
+                if (view == screen || !(view is BaseBindingBehaviourTarget || view is BehaviourBindingTarget))
                     continue;
                 List<string> values = new List<string>();
-                for (Type type = view.GetType(); type != typeof(BaseBindingBehaviourTarget); type = type.BaseType)
+                for (Type type = view.GetType(); type != typeof(BaseBindingBehaviourTarget) && type != typeof(BehaviourBindingTarget); type = type.BaseType)
                 {
                     foreach (FieldInfo field in type.GetFields(Fields))
                     {
