@@ -471,7 +471,7 @@ namespace Game.Tests
             Engine.RunFrames(2);
             Assert.True(ghosted());
             Assert.Equal(NetGameCollisionManager.CollideState.TurningOn, collisions.GetPlayerCollideState(bobCar, out left));
-            Assert.InRange(left, 14f, 15f);
+            Assert.InRange(left, 14f, 15.001f); // 15 s less the frames run (float model time rounds)
             Engine.RunSeconds(15.5f);
             Assert.False(ghosted());
             Assert.Equal(NetGameCollisionManager.CollideState.On, collisions.GetPlayerCollideState(bobCar, out left));
@@ -492,7 +492,7 @@ namespace Game.Tests
             Assert.True(RunUntil(() => bobInGame.collideGroup == ""));
             Engine.RunFrames(2);
             Assert.Equal(NetGameCollisionManager.CollideState.TurningOn, collisions.GetPlayerCollideState(bobCar, out left));
-            Assert.InRange(left, 4f, 5f);
+            Assert.InRange(left, 4f, 5.001f);
             Engine.RunSeconds(5.5f);
             Assert.False(ghosted());
         }
