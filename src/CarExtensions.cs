@@ -81,13 +81,20 @@ public static class CarExtensions
 			}
 			catch (InvalidOperationException)
 			{
-				var reader = XmlReader.Create(new StringReader(data),
-					new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
+				try
+				{
+					var reader = XmlReader.Create(new StringReader(data),
+						new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
 
-				var serializer = new XmlSerializer(typeof(CarDesc));
-				var carDesc = (CarDesc)serializer.Deserialize(reader);
+					var serializer = new XmlSerializer(typeof(CarDesc));
+					var carDesc = (CarDesc)serializer.Deserialize(reader);
 
-				desc = car.GetDesc(carDesc);
+					desc = car.GetDesc(carDesc);
+				}
+				catch (Exception ex)
+				{
+					GameLog.Print(AlertLevel.FatalError, "System", "ParseDesc failed: " + ex.Message);
+				}
 			}
 			catch (Exception ex)
 			{
