@@ -109,7 +109,9 @@ public class CarSpecsTableContext : BaseBindingBehaviourTarget
             return;
         
         InitCarInfo(carInfo);
-        InitProfileInfo(GetProfileCar(carInfo.id));
+        CarProfileProxy profile = GetProfileCar(carInfo.id);
+        if (profile != null)
+            InitProfileInfo(profile);
     }
 
     private void InitSetupsRanges(int carId)
