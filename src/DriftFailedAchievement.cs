@@ -29,7 +29,7 @@ public class DriftFailedAchievement : BaseDriftAchievement
         DriftController.DriftState state = m_driftController.driftState;
         if (state == DriftController.DriftState.Drift)
         {
-            if (m_prevState == DriftController.DriftState.Drift)
+            if (m_prevState != DriftController.DriftState.Drift)
             {
                 m_isTracking = false;
             }
