@@ -820,7 +820,7 @@ namespace GameInput
 
                 if (elementType == ControllerElementType.Button)
                 {
-                    device.buttons.RemoveAll((e) => { return e.bindedAction == action.actionType && e.bindType == bType && CompareControlElementName(e.elementName, elementIdentifier); });
+                    device.buttons.RemoveAll((e) => { return e.bindedAction == action.actionType && e.bindType == bType; });
                 }
                 else
                 {
