@@ -149,6 +149,7 @@ public class GarageCatalogSubItemController : BaseBindingBehaviourTarget
 		else
 		{
 			dlcName.value = "";
+			lockedLevel.value = m_context.prefs.globals.gameFeaturesRequiredLevels[car.AsGameFeature()];
 			isLocked.value = !Customization.CarPartDatabase.IsCarUnlockedByDLC(car.id) && m_context.prefs.playerProfile.level < lockedLevel.value;
 		}
 		if (isLocked.value)
