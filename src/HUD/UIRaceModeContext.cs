@@ -261,13 +261,14 @@ namespace HUD
 
 		private void SetCursor(bool newVisibleStatus)
 		{
-			if (Cursor.visible == newVisibleStatus)
+			var newLockState = (mouseLocked.value && !newVisibleStatus) ? CursorLockMode.Locked : CursorLockMode.None;
+			if (Cursor.visible == newVisibleStatus && Cursor.lockState == newLockState)
 			{
 				return;
 			}
 
 			Cursor.visible = newVisibleStatus;
-			Cursor.lockState = (mouseLocked.value && !newVisibleStatus) ? CursorLockMode.Locked : CursorLockMode.None;
+			Cursor.lockState = newLockState;
 		}
 
 		private bool IsMouseActive()
