@@ -80,13 +80,20 @@ namespace HUD
                 nickName.value = UIUtils.ConvertNGUIColorToRich(player.nickName);
                 isOnline.value = player.state == PlayerState.Online;
 
-                Overlay.instance.friendPresenceChangedAction += (playerId, state) =>
+                Overlay.instance.friendPresenceChangedAction += OnPresenceChanged;
+            }
+
+            private void OnPresenceChanged(PlayerId playerId, PlayerState state)
+            {
+                if (player.id.Equals(playerId))
                 {
-                    if (player.id.Equals(playerId))
-                    {
-                        isOnline.value = state == PlayerState.Online;
-                    }
-                };
+                    isOnline.value = state == PlayerState.Online;
+                }
+            }
+
+            public void Release()
+            {
+                Overlay.instance.friendPresenceChangedAction -= OnPresenceChanged;
             }
         }
 
@@ -383,6 +390,10 @@ namespace HUD
         
         private void FillFriendsList(int page)
         {
+            for (int i = 0; i < m_friendsList.count; i++)
+            {
+                (m_friendsList[i] as FriendsItem)?.Release();
+            }
             m_friendsList.Clear();
             
             List<IPlayer> list = new List<IPlayer>(Overlay.instance.friends);
