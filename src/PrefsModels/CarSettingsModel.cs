@@ -233,7 +233,7 @@ namespace PrefsModels
 			{
 				return true;
 			}
-			return m_carVisualSettingsData == carSettingsModel.m_carVisualSettingsData && m_carVinylPreset == carSettingsModel.m_carVinylPreset && m_profilesInfo == carSettingsModel.m_profilesInfo && m_profilePerCar == carSettingsModel.m_profilePerCar;
+			return System.Linq.Enumerable.SequenceEqual(SerializeByJSON(), carSettingsModel.SerializeByJSON());
 		}
 
 		private void WriteToRemote(string json)
