@@ -134,10 +134,29 @@ namespace PrefsModels
                 return true;
             }
 
-            return availableCars == reserve.availableCars
-                && availableProfiles == reserve.availableProfiles
-                && availableTracks == reserve.availableTracks
-                && carLocks == reserve.carLocks;
+            return availableCars.SetEquals(reserve.availableCars)
+                && availableProfiles.SetEquals(reserve.availableProfiles)
+                && availableTracks.SetEquals(reserve.availableTracks)
+                && CarLocksEqual(carLocks, reserve.carLocks);
+        }
+
+        private static bool CarLocksEqual(Dictionary<int, CarLocksDescriptor> a, Dictionary<int, CarLocksDescriptor> b)
+        {
+            if (a.Count != b.Count)
+            {
+                return false;
+            }
+
+            foreach (var key_val in a)
+            {
+                CarLocksDescriptor other;
+                if (!b.TryGetValue(key_val.Key, out other) || !key_val.Value.parts.SetEquals(other.parts))
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
 
         public void ApplyStylishDriftAchievements()
