@@ -113,7 +113,7 @@ public class RawForceCalculator
 
     private static float CalcForce(float force, int time, int period)
     {
-        return force * Mathf.Sin((float)(time % period) / (float)period);
+        return force * Mathf.Sin(2.0f * Mathf.PI * (float)(time % period) / (float)period);
     }
 
     private System.Action<float> m_setRawForce;
