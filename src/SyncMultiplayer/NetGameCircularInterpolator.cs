@@ -54,7 +54,7 @@ namespace SyncMultiplayer
         public void AddData(ref PosDataFrame dataFrame)
         {
             m_current++;
-            if (m_count < m_data.Length - 1)
+            if (m_count < m_data.Length)
                 m_count++;
 
             if (m_current >= m_data.Length)
@@ -75,7 +75,7 @@ namespace SyncMultiplayer
             }
 
             int last = m_current;
-            for (int i = 1; i <= m_count; i++)
+            for (int i = 1; i < m_count; i++)
             {
                 last = m_current - i;
                 if (last < 0)
