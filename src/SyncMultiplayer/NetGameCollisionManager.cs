@@ -39,7 +39,7 @@ namespace SyncMultiplayer
             if (m_game.Players.Count > MAX_SIZE)
                 return;
 
-            for (int j = 1; j < m_game.Players.Count; j++)
+            for (int j = 1; j < m_slots.Length; j++)
             {
                 for (int i = 0; i < j; i++)
                 {
@@ -137,7 +137,7 @@ namespace SyncMultiplayer
             var selfId = player.SlotID;
             for (int i = 0; i < selfId; i++)
                 FlushFor(i, selfId);
-            for (int j = selfId + 1; j < m_game.Players.Count; j++)
+            for (int j = selfId + 1; j < m_slots.Length; j++)
                 FlushFor(selfId, j);
         }
 
@@ -257,6 +257,8 @@ namespace SyncMultiplayer
             int count_passed = 0;
             foreach (NetworkPlayer itr in m_game.Players)
             {
+                if (count_passed >= m_slots.Length)
+                    break;
                 m_slots[count_passed] = itr;
                 itr.SlotID = (byte)count_passed;
                 FlushCollideMap(itr);
