@@ -12,6 +12,7 @@ namespace SyncMultiplayer
     private NetworkGame m_game;
     private bool m_inSync;
     private float m_lastSync;
+    private float m_lastPing;
     private float m_lastSent;
     private float m_lastError = float.MaxValue;
     public const byte FRAMES_BEFORE_SYNC = 5;
@@ -47,13 +48,13 @@ namespace SyncMultiplayer
         else
           this.m_offset = Mathf.MoveTowards(this.m_offset, this.m_targetOffset, 0.25f * Time.unscaledDeltaTime);
         this.m_offsetFixed = this.GetModelTime() - Time.fixedTime;
-        if ((double) Time.unscaledTime <= (double) this.m_lastSync + 10.0)
+        if ((double) Time.unscaledTime <= (double) this.m_lastPing + 10.0)
           return;
         this.SendPing();
       }
       else
       {
-        if (!this.m_forceSend && (double) Time.unscaledTime <= (double) this.m_lastSync + 1.0)
+        if (!this.m_forceSend && (double) Time.unscaledTime <= (double) this.m_lastPing + 1.0)
           return;
         this.SendPing();
       }
@@ -78,7 +79,7 @@ namespace SyncMultiplayer
     {
       this.m_forceSend = false;
       ++this.m_generation;
-      this.m_lastSync = Time.unscaledTime;
+      this.m_lastPing = Time.unscaledTime;
       this.m_lastSent = Time.realtimeSinceStartup;
       this.m_pingDataSFSObject.PutByte("g", this.m_generation);
       if (!this.m_inSync)
@@ -91,6 +92,7 @@ namespace SyncMultiplayer
       this.m_inSync = false;
       this.m_generation = (byte) 0;
       this.m_lastSync = 0.0f;
+      this.m_lastPing = 0.0f;
       this.m_offset = 0.0f;
       this.m_lastError = float.MaxValue;
       this.m_framesBeforeSync = (byte) 5;
