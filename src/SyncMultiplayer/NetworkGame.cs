@@ -623,7 +623,7 @@ namespace SyncMultiplayer
                     }
                     return false;
                 }
-                ValidatePlayerData ((((byte) lastRoomOptions.RoomSettings) & 32) > 0);
+                ValidatePlayerData ((((byte) options.RoomSettings) & 32) > 0);
                 if (((byte) options.RoomSettings & 32) > 0) {
                     if (LocalPlayer.PlayerProperties.VisualSettings.networkparts.Count > 0) {
                         if (States.current as BaseGameState != null) {
