@@ -121,7 +121,7 @@ namespace SyncMultiplayer
 			{
 				if (m_attachedRoom == value) return;
 
-				if (m_attachedRoom != null && value == null)
+				if (m_attachedRoom != null)
 					m_attachedRoom.runtimePlayers.Remove(this);
 				
 				if (value != null)
@@ -217,6 +217,7 @@ namespace SyncMultiplayer
 				if(m_ugcCar != null) {
 					UnityEngine.Object.Destroy(car.gameObject);
 					car= m_ugcCar;
+					m_ugcCar = null;
 				}
 
 				if(AttachCar(car))
