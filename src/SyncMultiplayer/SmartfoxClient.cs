@@ -150,6 +150,13 @@ namespace SyncMultiplayer
 
         private void OnConnection(BaseEvent evt)
         {
+            if (!(bool)evt.Params["success"])
+            {
+                State = ClientState.Disconnected;
+                m_eventsHandler.OnSocketError(0, "Connection failed");
+                return;
+            }
+
             State = ClientState.ConnectedToGameserver;
             string token = m_token;
             ISFSObject data = new SFSObject();
