@@ -284,7 +284,10 @@ namespace SyncMultiplayer {
 			result.ServerCommand += NodeServerCommand;
 
 			result.Connect(ZONE);
-			Nodes = new List<SmartfoxRoomClient>() { result };
+			if (Nodes == null) {
+				Nodes = new List<SmartfoxRoomClient>();
+			}
+			Nodes.Add(result);
 
 			return result;
 		}
