@@ -146,16 +146,16 @@ namespace SyncMultiplayer {
 			if (joinFlag != JOIN_FLAG.ALLOW) {
 				m_client.LeaveRoom(room);
 				if (joinFlag.HasFlag(JOIN_FLAG.WRONG_V)) {
-					JoinRoomError(0, "Error: wrong game version");
+					JoinRoomError?.Invoke(0, "Error: wrong game version");
 				}
 				else if (joinFlag.HasFlag(JOIN_FLAG.CROSS_DISABLE)) {
-					JoinRoomError(0, "Error: wrong room mask");
+					JoinRoomError?.Invoke(0, "Error: wrong room mask");
 				}
 				else if (joinFlag.HasFlag(JOIN_FLAG.WRONG_TRACK)) {
-					JoinRoomError(0, "Error: wrong track id");
+					JoinRoomError?.Invoke(0, "Error: wrong track id");
 				}
 				else {
-					JoinRoomError((short)joinFlag, "Error: unknown");
+					JoinRoomError?.Invoke((short)joinFlag, "Error: unknown");
 				}
 			}
 			else if (JoinedRoom != null) {
