@@ -315,7 +315,7 @@ namespace SyncMultiplayer
 		public SmartfoxRoomOptions Clone()
 		{
 			SmartfoxRoomOptions option = MemberwiseClone() as SmartfoxRoomOptions;
-			option.m_changedProps.Clear();
+			option.m_changedProps = new HashSet<string>();
 
 			return option;
 		}
