@@ -196,7 +196,7 @@ namespace SyncMultiplayer
 		{
 			if (!isFinished)
 			{
-				m_tag = reversed ? float.MaxValue : 0;
+				m_tag = reversed ? float.MinValue : 0;
 			}
 		}
 	}
