@@ -488,6 +488,7 @@ public class UIBodyCustomizationContext : BaseBindingBehaviourTarget
 			{
 				m_OnGUIReuseTime = 3;
 				string path = Path.GetDirectoryName(m_externalPart.part.prefab);
+				ulong uploadPacketId = m_externalPart.part.packetid;
 				GUICommonGodVoice.ShowText("Uploading " + path);
 				GameOverlay.Overlay.instance.UGC.UploadCarPackage(m_playerCar.name, path, delegate(ulong id)
 				{
@@ -495,7 +496,7 @@ public class UIBodyCustomizationContext : BaseBindingBehaviourTarget
 					{
 						m_externalPartID = id.ToString();
 						File.WriteAllText(path + Path.AltDirectorySeparatorChar + "pid.txt", id.ToString());
-						CarPartDatabase.ReplaceExternalID(m_externalPart.part.packetid, id);
+						CarPartDatabase.ReplaceExternalID(uploadPacketId, id);
 					}
 				});
 			}
