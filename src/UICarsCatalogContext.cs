@@ -202,7 +202,10 @@ public class UICarsCatalogContext : BaseBindingBehaviourTarget
             selection.selected.value = true;
             m_selectedSubItem = selection;
             if (m_selectedSubItem.line == 0)
+            {
                 m_targetScroll = 1f;
+                m_targetingScroll = true;
+            }
             else
                 ScrollTo(selection.transform as RectTransform);
         }
