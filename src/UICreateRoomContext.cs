@@ -119,9 +119,9 @@ public class UICreateRoomContext : Binding.Base.BaseBindingBehaviourTarget
 		}
 		
 		m_passwordMode.title = LocalizationKeys.network_game_params_password.Localized();
-		m_passwordMode.index = GameConsole.Int["#network_lobby_lastlocked"];
 		m_passwordMode.list.Add(LocalizationKeys.control_off.Localized());
 		m_passwordMode.list.Add(LocalizationKeys.control_on.Localized());
+		m_passwordMode.index = GameConsole.Int["#network_lobby_lastlocked"];
 		m_passwordMode.onChangeValue += () =>
 		{
 			m_passwordRoom = m_passwordMode.index > 0 ? DependencyInjector.Resolve<NetworkController>().GenerateRoomCode() : "";
@@ -129,6 +129,7 @@ public class UICreateRoomContext : Binding.Base.BaseBindingBehaviourTarget
 			paramsList.UpdateList();
 		};
 		paramsList.AddItem(m_passwordMode);
+		m_passwordMode.OnChangeValue();
 
 		paramsList.RecalcList();
 		paramsList.selectedIndex = 0;
