@@ -2,7 +2,7 @@ public class UIEliminationCountdownContext : Binding.Base.BaseBindingBehaviourTa
 {
 	private Binding.IntProperty m_count = new Binding.IntProperty(-1);
 
-	private float m_timer;
+	private float m_timer = -1f;
 
 	public event System.Action onFinishedEvent;
 
@@ -15,7 +15,7 @@ public class UIEliminationCountdownContext : Binding.Base.BaseBindingBehaviourTa
 	public void Stop()
 	{
 		m_count.value = -1;
-		m_timer = 0f;
+		m_timer = -1f;
 	}
 
 	public void OnFinished()
