@@ -140,7 +140,9 @@ public class UIFreeCamContext : BaseBindingBehaviourTarget
 
     public void RemoveCameraPoint()
     {
-        cameraList.RemoveItem(cameraList.selectedIndex);
+        var index = cameraList.selectedIndex;
+        if (index >= 0 && index < cameraList.items.Count)
+            RemoveCameraPoint(cameraList.items[index]);
     }
 
     public void ClearCameraPoints()
