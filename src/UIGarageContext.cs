@@ -125,7 +125,7 @@ public class UIGarageContext : BaseBindingBehaviourTarget
             }
         }
 
-        if (m_prefs.eventsData.pumpkinsCount >= m_eventSettings.maxCountPumpkins && m_prefs.eventsData.halloweenLocksTracks.Count == m_eventsTracksCount)
+        if (!m_prefs.eventsData.halloweenComplete && m_prefs.eventsData.pumpkinsCount >= m_eventSettings.maxCountPumpkins && m_prefs.eventsData.halloweenLocksTracks.Count == m_eventsTracksCount)
         {
             m_prefs.eventsData.halloweenComplete = true;
             StatsManager.IncStat(StatsManager.EStats.HalloweenWin);
