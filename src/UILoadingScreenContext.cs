@@ -291,8 +291,8 @@ public class UILoadingScreenContext : BaseBindingBehaviourTarget
 			return;
 		}
 		LoadRaceState loadRaceState = States.State<LoadRaceState>();
-		minimapNode.transform.parent.gameObject.SetActive(loadRaceState.currentTrackLayout != null);
-		if (!(loadRaceState.currentTrackLayout == null))
+		minimapNode.transform.parent.gameObject.SetActive(loadRaceState != null && loadRaceState.currentTrackLayout != null);
+		if (loadRaceState != null && !(loadRaceState.currentTrackLayout == null))
 		{
 			TrackLayoutController.instance.SetDataRAW(loadRaceState.currentTrackLayout, autoDrawing: true);
 			TrackLayoutController.instance.BindPreview(minimapNode.transform);
