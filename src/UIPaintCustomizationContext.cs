@@ -844,10 +844,11 @@ public class UIPaintCustomizationContext : BaseBindingBehaviourTarget
                         action = () =>
                         {
                             ReloadVisualSettings();
+                            m_itemsToBuy.Clear();
+                            showBuyButton.value = false;
                             if ( changeMode ) {
                                 UpdateBottomPanel();
                                 modeIndex.value = -1;
-                                m_itemsToBuy.Clear();
                             }
                         },
                         text = LocalizationKeys.No.Localized()
