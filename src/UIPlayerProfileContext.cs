@@ -169,9 +169,12 @@ public class UIPlayerProfileContext : Binding.Base.BaseBindingBehaviourTarget
 
     protected override void OnDeactivate()
     {
-        foreach(CarUsageStatListItem item in m_carStatsController.items)
+        if(m_carStatsController != null)
         {
-            item.sprite = null;
+            foreach(CarUsageStatListItem item in m_carStatsController.items)
+            {
+                item.sprite = null;
+            }
         }
 
         Resources.UnloadUnusedAssets();
