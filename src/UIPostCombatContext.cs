@@ -12,6 +12,7 @@ public class UIPostCombatContext : BaseBindingBehaviourTarget
 {
 	private RaceMode m_raceMode = RaceMode.Drift;
 	private GhostPlayer m_ghostPlayer;
+	private bool m_cupStatPending;
 	[Dependency]
 	private GamePrefs m_prefs;
 	[Dependency]
@@ -87,6 +88,9 @@ public class UIPostCombatContext : BaseBindingBehaviourTarget
 	IEnumerator UpdateCupStat()
 	{
 		yield return null;
+		if (!m_cupStatPending)
+			yield break;
+		m_cupStatPending = false;
 		SendCupsStat();
 	}
 
@@ -100,6 +104,7 @@ public class UIPostCombatContext : BaseBindingBehaviourTarget
 	public void SetResult(RaceMode raceMode, DB.Meta.RaceResult raceResult, BaseRaceModeState.DetailedRaceAward raceAward)
 	{
 		m_raceMode = raceMode;
+		m_cupStatPending = true;
 		this.modeType.value = (int)m_raceMode;
 
 		isTimeattack.value = m_raceMode == RaceMode.TimeAttack;
