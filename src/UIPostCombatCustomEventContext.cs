@@ -132,6 +132,7 @@ public class UIPostCombatCustomEventContext : BaseBindingBehaviourTarget
             UIDriftEventsContext.ResetStatsEvents();
         }
 
+        challengesList.Clear();
         if (raceMode == RaceMode.NetworkFreeride)
         {
             var subroomStats = SyncMultiplayer.NetworkController.InstanceGame.stats.GetSubroomStats();
