@@ -51,7 +51,7 @@ public class UISliderChangerContext : Binding.Base.BaseBindingBehaviourTarget
 
 	//##############################################################################################
 
-	public void FixedUpdate()
+	public void Update()
 	{
 		m_smoothSlideTrait?.FixedUpdate();
 	}
