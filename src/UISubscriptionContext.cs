@@ -107,8 +107,11 @@ public class UISubscriptionContext : Binding.Base.BaseBindingBehaviourTarget
         ShowBottomPanel(actions.ToArray());
 
 
-        m_subscribtionManager.onChangeStateSubscriptions += RefreshSubscriptionState;
-        RefreshSubscriptionState(m_subscribtionManager.hasSubscription);
+        if (m_subscribtionManager != null)
+        {
+            m_subscribtionManager.onChangeStateSubscriptions += RefreshSubscriptionState;
+            RefreshSubscriptionState(m_subscribtionManager.hasSubscription);
+        }
 
     }
 
@@ -126,7 +129,8 @@ public class UISubscriptionContext : Binding.Base.BaseBindingBehaviourTarget
 
     protected override void OnDeactivate()
     {
-        m_subscribtionManager.onChangeStateSubscriptions -= RefreshSubscriptionState;
+        if (m_subscribtionManager != null)
+            m_subscribtionManager.onChangeStateSubscriptions -= RefreshSubscriptionState;
 
         var mainMenu = owner.Get<UIMainMenuContext>();
         if (mainMenu)
@@ -232,7 +236,7 @@ public class UISubscriptionContext : Binding.Base.BaseBindingBehaviourTarget
     public void NavSelectBtnA()
     {
         var card = GetSelectedCard();
-        if (card)
+        if (card && m_subscribtionManager != null)
         {
             if (m_subscribtionManager.state.status == "Active")
             {
