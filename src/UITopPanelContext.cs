@@ -126,6 +126,7 @@ public class UITopPanelContext : BaseBindingBehaviourTarget
 	public void ShowPanel(ETopPanelState newState, string title = null, HeaderActionData[] actions = null)
 	{
 		this.switcherActions.ClearActions();
+		this.m_statePanel = newState;
 		this.visiblePanel.value = true;
 		ETopPanelState etopPanelState = newState;
 		ETopPanelState etopPanelState2 = etopPanelState;
