@@ -370,7 +370,7 @@ public class UIVinylsEditingColorContext : BaseBindingBehaviourTarget
             else
             {
                 index = m_prevColorList.GetSelectedIndex();
-                if (index < m_prevColorList.count)
+                if (index + 1 < m_prevColorList.count)
                 {
                     m_prevColorList.Selection(index + 1);
                 }
