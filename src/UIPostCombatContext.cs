@@ -167,6 +167,7 @@ public class UIPostCombatContext : BaseBindingBehaviourTarget
 			UIDriftEventsContext.ResetStatsEvents();
 		}
 
+		challengesList.Clear();
 		if (raceMode == RaceMode.NetworkFreeride)
 		{
 			var subroomStats = SyncMultiplayer.NetworkController.InstanceGame.stats.GetSubroomStats();
