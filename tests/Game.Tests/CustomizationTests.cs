@@ -244,6 +244,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Declining_the_paint_purchase_brings_the_old_colour_back_and_a_later_buy_charges_nothing()
+        {
+            Garage(exp: 700).GoToPaint();
+            Engine.RunFrames(10);
+            UIPaintCustomizationContext paint = Top<UIPaintCustomizationContext>();
+            Press(KeyCode.Return);
+            Press(KeyCode.DownArrow);
+            Hold(KeyCode.RightArrow, 0.5f);
+            Press(KeyCode.X);
+            Answer("No");
+            Assert.Equal(saved.bodyColor, shown.bodyColor);
+            Assert.False(paint.showBuyButton.value);
+            Press(KeyCode.X);
+            Assert.IsNotAssignableFrom<UIBaseDialogContext>(top);
+            Assert.Equal(30000, prefs.money.coins);
+        }
+
+        [Fact]
         public void Paint_by_rgb_and_hex_is_refused_when_coins_are_short_and_the_old_colour_comes_back()
         {
             Garage(exp: 700).GoToPaint();

@@ -344,13 +344,17 @@ namespace Game.Tests
             Assert.Equal(0, list.count);
 
             var elimination = race.contextOwner.Add<UIEliminationCountdownContext>();
-            bool eliminated = false;
-            elimination.onFinishedEvent += () => eliminated = true;
+            int eliminated = 0;
+            elimination.onFinishedEvent += () => eliminated++;
+            Engine.RunFrames(2);
+            Assert.Equal(0, eliminated);
             elimination.Play();
             var seen = new List<int>();
-            Engine.RunUntil(() => { int c = (int)Value(elimination, "m_count"); if (!seen.Contains(c)) seen.Add(c); return eliminated; }, 300);
+            Engine.RunUntil(() => { int c = (int)Value(elimination, "m_count"); if (!seen.Contains(c)) seen.Add(c); return eliminated > 0; }, 300);
             Assert.Equal(new[] { 3, 2, 1, 0, -1 }, seen);
             Assert.False(elimination.isActive);
+            Engine.RunFrames(5);
+            Assert.Equal(1, eliminated);
 
             Press(KeyCode.Escape);
             ((UIInGameMenuContext)top).OnEndRaceClick();

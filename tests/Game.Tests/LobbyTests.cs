@@ -338,6 +338,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Create_room_after_a_locked_room_starts_with_the_code_on_and_makes_a_locked_room()
+        {
+            EnterLobby();
+            GameConsole.Int["#network_lobby_lastlocked"] = 1;
+            rooms.OnCreateRoomPress();
+            Engine.RunFrames(5);
+            ((UICreateRoomContext)top).CreateRoom();
+            Assert.True(RunUntil(() => States.current is SyncNetFreerideRaceModeState, 20), "the race did not load");
+            Assert.Matches("^@[0-9]+$", game.CurrentRoom.Name);
+        }
+
+        [Fact]
         public void Join_checks_full_and_mod_rooms_joins_by_code_and_loads_the_race_with_the_other_player()
         {
             server.CreateRoom("full", 1, RoomVars("Full house", 1, 1, 1));

@@ -127,6 +127,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_time_before_the_kept_frames_gives_the_oldest_frame_and_not_a_pose_toward_the_origin()
+        {
+            var frames = new NetGameCircularInterpolator(null, 20);
+            for (int i = 1; i <= 30; i++)
+            {
+                var frame = new PosDataFrame { modelTime = i, position = new Vector3(100f + i, 0f, 0f) };
+                frames.AddData(ref frame);
+                if (i == 2)
+                    Assert.Equal(101f, frames.GetDataFrame(0.5f).position.x);
+            }
+            // full: the oldest of the twenty is still used
+            Assert.Equal(111.5f, frames.GetDataFrame(11.5f).position.x, 3);
+        }
+
+        [Fact]
         public void Car_sync_sends_the_car_at_30_Hz_and_moves_bobs_car_between_and_beyond_his_packets()
         {
             JoinBobsRoom();

@@ -181,6 +181,11 @@ namespace Game.Tests
             Assert.Equal(1, Top<UIPostCombatContext>().cupIndex.value);
             Assert.Equal(1, Steam(EStats.CupsGold));
             Assert.Equal(0, Steam(EStats.CupsAllGold));
+            // shown again on the way back from the replay: the same result is not counted twice
+            Top<UIPostCombatContext>().Hide();
+            owner.Push<UIPostCombatContext>();
+            Engine.RunFrames(3);
+            Assert.Equal(1, Steam(EStats.CupsGold));
 
             Top<UIPostCombatContext>().Hide();
             Engine.RunFrames(2);
