@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 17: the chat window and its connection against the chat-server stand-in; the other players are chat clients
+    // The chat window and its connection against the chat-server stand-in; the other players are chat clients
     // the test makes from the game's own NetworkChatClient (on another address: one connection is shared per address).
     public class ChatTests : GameScene
     {
@@ -323,7 +323,7 @@ namespace Game.Tests
             WaitLine("[Troll]: sorry");
         }
 
-        // Issue 25: the host clicks into the chat box, types a line and prints the chat's lines; the player is the
+        // The host clicks into the chat box, types a line and prints the chat's lines; the player is the
         // Steam user the setting names.
         [Fact]
         public void The_host_types_a_line_into_the_chat_and_prints_it_under_the_steam_user_set()
@@ -341,7 +341,7 @@ namespace Game.Tests
             Assert.Contains("    [Alice]: hello", Host.ScreenPrinter.Print());
         }
 
-        // Issue 26: at a player's pace (the frames wait for each typed line, as in the host) the channels stay in
+        // At a player's pace (the frames wait for each typed line, as in the host) the channels stay in
         // their rooms through a minute of chat: every line shows once, nothing is dropped and no history comes again.
         [Fact]
         public void A_minute_of_chat_keeps_the_channels_connected_and_shows_every_line_once()

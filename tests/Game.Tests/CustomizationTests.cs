@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 19: body kit, paint, design menu, vinyls and workshop upload, on the player's own car 1 (Spark, class 1).
+    // Body kit, paint, design menu, vinyls and workshop upload, on the player's own car 1 (Spark, class 1).
     public class CustomizationTests : GameScene
     {
         // The car's look as saved, and as the garage shows it (a preview).

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 20: the setups of the player's car 1 (Spark: Stock 11, Turbo 12, Racing 13, Drift 14, Ultimate 15) and the
+    // The setups of the player's car 1 (Spark: Stock 11, Turbo 12, Racing 13, Drift 14, Ultimate 15) and the
     // dyno of its Turbo setup.
     public class DynoTests : GameScene
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 6: wheel force feedback (Logitech SDK and DirectInput backends) and gamepad rumble, fed through the game's
+    // Wheel force feedback (Logitech SDK and DirectInput backends) and gamepad rumble, fed through the game's
     // WheelForceFeedbackSupport as the car would feed it.
     public class ForceFeedbackTests : GameScene
     {

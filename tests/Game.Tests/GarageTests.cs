@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 18: the main menu, the garage, the car catalog and buying a car, the specs table, the top and bottom
+    // The main menu, the garage, the car catalog and buying a car, the specs table, the top and bottom
     // panels, driven by keys from the main menu (a tile or button press = Return on the selected one).
     public class GarageTests : GameScene
     {

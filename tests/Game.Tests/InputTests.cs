@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 6: reading input, hotkeys and the input screens, driven by the keyboard the host feeds and by devices the
+    // Reading input, hotkeys and the input screens, driven by the keyboard the host feeds and by devices the
     // tests plug in (Rewired stand-in).
     public class InputTests : GameScene
     {

@@ -411,7 +411,7 @@ namespace Game.Tests
             Assert.Equal(2, game.Players.Count);
         }
 
-        // Issue 25: the host hands an invitation on its command line to the game, which follows it as above (the
+        // The host hands an invitation on its command line to the game, which follows it as above (the
         // join, or its refusal, is over within the wait).
         [Fact]
         public void An_invitation_on_the_hosts_command_line_is_received()
@@ -420,7 +420,7 @@ namespace Game.Tests
             Assert.Contains(LocalizationKeys.invite_description.Localized(), GUICommonGodVoice.lastTexts);
         }
 
-        // Issue 25: with the chat server beside the master on its port, the game reaches both from the master's address alone.
+        // With the chat server beside the master on its port, the game reaches both from the master's address alone.
         [Fact]
         public void The_chat_server_on_the_masters_port_is_reached_without_a_chat_setting()
         {

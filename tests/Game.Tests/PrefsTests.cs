@@ -8,7 +8,7 @@ using Unlock = TransactionManager.UnlockType;
 
 namespace Game.Tests
 {
-    // Issue 5: the saved progress as the start builds it (GamePrefs.InitCoroutine inside Boot) and the models' own
+    // The saved progress as the start builds it (GamePrefs.InitCoroutine inside Boot) and the models' own
     // methods; restarts are the game's restart (GameManager.GameRestart) or a new start on the same save folder.
     public class PrefsTests : GameScene
     {

@@ -9,7 +9,7 @@ using Trick = BaseDriftAchievement.AchievementType;
 
 namespace Game.Tests
 {
-    // Issue 8: single-player races on the test ground (DB track 12, a 60 m circle on a 120 m wide pad), started as the
+    // Single-player races on the test ground (DB track 12, a 60 m circle on a 120 m wide pad), started as the
     // track selector starts them (LoadRaceState.LoadLocalRace) and driven with a gamepad through the game's input.
     public class RaceTests : GameScene
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 7: the settings hub, its pages, the credits and the console, opened as the game opens them.
+    // The settings hub, its pages, the credits and the console, opened as the game opens them.
     public class SettingsTests : GameScene
     {
         // Buttons of the settings panel, top down.

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 4: the start, the states and GameManager's services.
+    // The start, the states and GameManager's services.
     public class StartTests : GameScene
     {
         private readonly List<string> m_entered = new List<string>();
@@ -61,7 +61,7 @@ namespace Game.Tests
             Assert.True(Engine.quitRequested);
         }
 
-        // Issue 25: the end of the host's input quits as the engine does: the saves held away from the main menu are written.
+        // The end of the host's input quits as the engine does: the saves held away from the main menu are written.
         [Fact]
         public void At_the_end_of_the_hosts_input_the_game_quits_and_a_car_bought_in_the_garage_is_owned_at_the_next_start()
         {

@@ -12,7 +12,7 @@ using EStats = StatsManager.EStats;
 
 namespace Game.Tests
 {
-    // Issue 13: the platform stats (StatsManager through the worker the overlay hands out), the stats a drift race
+    // The platform stats (StatsManager through the worker the overlay hands out), the stats a drift race
     // feeds, and the player profile screen.
     public class StatsTests : GameScene
     {

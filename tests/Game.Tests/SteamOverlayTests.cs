@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 14: the Steam overlay (player, avatars, DLC, workshop skins, subscription) against the Steam stand-in and the
+    // The Steam overlay (player, avatars, DLC, workshop skins, subscription) against the Steam stand-in and the
     // master-server stand-in.
     public class SteamOverlayTests : GameScene
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 21: the track selector of each race mode opened from the main menu, the XDS configuration list, race
+    // The track selector of each race mode opened from the main menu, the XDS configuration list, race
     // launch, track purchase and its locks.
     public class TrackSelectorTests : GameScene
     {

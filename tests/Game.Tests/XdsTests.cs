@@ -9,7 +9,7 @@ using Xunit.Abstractions;
 
 namespace Game.Tests
 {
-    // Issue 9: judged XDS runs on the test ground (5 sector gates on a 60 m circle), started as the track selector
+    // Judged XDS runs on the test ground (5 sector gates on a 60 m circle), started as the track selector
     // starts them and driven with a gamepad through the game's input.
     public class XdsTests : GameScene
     {
