@@ -16,7 +16,7 @@ namespace SyncMultiplayer
     private float m_lastSent;
     private float m_lastError = float.MaxValue;
     public const byte FRAMES_BEFORE_SYNC = 5;
-    private byte m_framesBeforeSync = 5;
+    private byte m_framesBeforeSync = FRAMES_BEFORE_SYNC;
     public const float SYNC_TIME = 1f;
     public const float KEEP_SYNC_TIME = 10f;
     private float m_offset;
@@ -33,28 +33,28 @@ namespace SyncMultiplayer
     {
       base.Attach(owner);
       this.m_game = owner.host;
-      this.m_game.SubscribeOnServerCommand("p", new Action<ISFSObject>(this.HandlePing));
+      this.m_game.SubscribeOnServerCommand(SERVER_PING, new Action<ISFSObject>(this.HandlePing));
     }
 
     public override void Update()
     {
       if (this.m_inSync)
       {
-        float num = Mathf.Abs(this.m_offset - this.m_targetOffset);
-        if ((double) num > 0.300000011920929)
+        float offsetError = Mathf.Abs(this.m_offset - this.m_targetOffset);
+        if ((double) offsetError > 0.300000011920929)
           this.m_offset = this.m_targetOffset;
-        else if ((double) num > 0.100000001490116)
+        else if ((double) offsetError > 0.100000001490116)
           this.m_offset = Mathf.Lerp(this.m_offset, this.m_targetOffset, 4f * Time.unscaledDeltaTime);
         else
           this.m_offset = Mathf.MoveTowards(this.m_offset, this.m_targetOffset, 0.25f * Time.unscaledDeltaTime);
         this.m_offsetFixed = this.GetModelTime() - Time.fixedTime;
-        if ((double) Time.unscaledTime <= (double) this.m_lastPing + 10.0)
+        if ((double) Time.unscaledTime <= (double) this.m_lastPing + KEEP_SYNC_TIME)
           return;
         this.SendPing();
       }
       else
       {
-        if (!this.m_forceSend && (double) Time.unscaledTime <= (double) this.m_lastPing + 1.0)
+        if (!this.m_forceSend && (double) Time.unscaledTime <= (double) this.m_lastPing + SYNC_TIME)
           return;
         this.SendPing();
       }
@@ -84,7 +84,7 @@ namespace SyncMultiplayer
       this.m_pingDataSFSObject.PutByte("g", this.m_generation);
       if (!this.m_inSync)
         this.m_pingDataSFSObject.PutByte("u", (byte) 1);
-      this.m_game.SendServerCommand("p", this.m_pingDataSFSObject);
+      this.m_game.SendServerCommand(SERVER_PING, this.m_pingDataSFSObject);
     }
 
     public override void OnReconnect()
@@ -95,28 +95,28 @@ namespace SyncMultiplayer
       this.m_lastPing = 0.0f;
       this.m_offset = 0.0f;
       this.m_lastError = float.MaxValue;
-      this.m_framesBeforeSync = (byte) 5;
+      this.m_framesBeforeSync = FRAMES_BEFORE_SYNC;
     }
 
     private void HandlePing(ISFSObject data)
     {
-      if ((int) data.GetByte("g") != (int) this.m_generation)
+      if (data.GetByte("g") != this.m_generation)
         return;
-      float f = (Time.realtimeSinceStartup - this.m_lastSent) / 2f;
-      if ((double) f < (double) this.m_lastError + ((double) Time.unscaledTime - (double) this.m_lastSync) * 0.00499999988824129)
+      float halfRoundTrip = (Time.realtimeSinceStartup - this.m_lastSent) / 2f;
+      if ((double) halfRoundTrip < (double) this.m_lastError + ((double) Time.unscaledTime - (double) this.m_lastSync) * ERROR_PER_SECOND)
       {
-        float num1 = (float) (uint) data.GetInt("t") / 1000f;
-        this.m_lastError = f;
-        this.m_targetOffset = num1 + f - Time.unscaledTime;
+        float serverTime = (float) (uint) data.GetInt("t") / 1000f;
+        this.m_lastError = halfRoundTrip;
+        this.m_targetOffset = serverTime + halfRoundTrip - Time.unscaledTime;
         this.m_lastSync = Time.unscaledTime;
         if (!this.m_inSync)
         {
           this.m_offset = this.m_targetOffset;
-          this.m_offsetFixed = num1 + f - Time.fixedTime;
+          this.m_offsetFixed = serverTime + halfRoundTrip - Time.fixedTime;
         }
       }
-      this.m_inSync = (int) this.m_framesBeforeSync == 0;
-      if ((int) this.m_framesBeforeSync <= 0)
+      this.m_inSync = this.m_framesBeforeSync == 0;
+      if (this.m_framesBeforeSync <= 0)
         return;
       this.m_forceSend = true;
       --this.m_framesBeforeSync;
