@@ -23,8 +23,7 @@ public class UITopPanelContext : BaseBindingBehaviourTarget
 	protected override void OnActivate()
 	{
 		base.OnActivate();
-		bool flag = this.m_nfi == null;
-		if (flag)
+		if (this.m_nfi == null)
 		{
 			this.m_nfi = (NumberFormatInfo)CultureInfo.InvariantCulture.NumberFormat.Clone();
 			this.m_nfi.NumberGroupSeparator = " ";
@@ -36,8 +35,7 @@ public class UITopPanelContext : BaseBindingBehaviourTarget
 		this.UpdateValues();
 		this.UpdateSeasonInfo();
 		GameOverlay.SteamOverlay steamOverlay = GameOverlay.Overlay.instance as GameOverlay.SteamOverlay;
-		bool flag2 = steamOverlay != null;
-		if (flag2)
+		if (steamOverlay != null)
 		{
 			steamOverlay.steamSubscribtionManager.onChangeStateSubscriptions += this.RefreshSubscriptionState;
 			this.RefreshSubscriptionState(steamOverlay.steamSubscribtionManager.hasSubscription);
@@ -47,8 +45,7 @@ public class UITopPanelContext : BaseBindingBehaviourTarget
 	protected override void OnDeactivate()
 	{
 		GameOverlay.SteamOverlay steamOverlay = GameOverlay.Overlay.instance as GameOverlay.SteamOverlay;
-		bool flag = steamOverlay != null;
-		if (flag)
+		if (steamOverlay != null)
 		{
 			steamOverlay.steamSubscribtionManager.onChangeStateSubscriptions -= this.RefreshSubscriptionState;
 		}
@@ -62,8 +59,7 @@ public class UITopPanelContext : BaseBindingBehaviourTarget
 
 	private void Update()
 	{
-		bool flag = this.CheckIsConnectionStateChanged();
-		if (flag)
+		if (this.CheckIsConnectionStateChanged())
 		{
 			this.UpdateErrorMessage();
 		}
@@ -82,8 +78,7 @@ public class UITopPanelContext : BaseBindingBehaviourTarget
 	{
 		bool flag = !GameSync.isAuthorized;
 		this.syncErrorIco.value = (flag || GameSync.isAuthorizationInProgress);
-		bool flag2 = !GameSync.isAuthorizationInProgress;
-		if (flag2)
+		if (!GameSync.isAuthorizationInProgress)
 		{
 			this.syncErrorMPAllowed.value = flag;
 			this.showAgeErrorIcon.value = UITopPanelContext.CheckOverlayAgeEligibility();
@@ -128,11 +123,9 @@ public class UITopPanelContext : BaseBindingBehaviourTarget
 		this.switcherActions.ClearActions();
 		this.m_statePanel = newState;
 		this.visiblePanel.value = true;
-		ETopPanelState etopPanelState = newState;
-		ETopPanelState etopPanelState2 = etopPanelState;
-		if (etopPanelState2 != ETopPanelState.Title)
+		if (newState != ETopPanelState.Title)
 		{
-			if (etopPanelState2 == ETopPanelState.Actions)
+			if (newState == ETopPanelState.Actions)
 			{
 				this.visibleTitle.value = false;
 				this.visibleCategories.value = true;
@@ -151,15 +144,13 @@ public class UITopPanelContext : BaseBindingBehaviourTarget
 
 	public static UITopPanelContext Show(ContextOwner owner)
 	{
-		bool flag = owner == null;
-		if (flag)
+		if (owner == null)
 		{
 			UIUtils.LogNullReference("UITopPanelContext.Show", "owner");
 			return null;
 		}
 		UITopPanelContext uitopPanelContext = owner.IsActive<UITopPanelContext>() ? owner.Get<UITopPanelContext>() : owner.Add<UITopPanelContext>();
-		bool flag2 = uitopPanelContext != null;
-		if (flag2)
+		if (uitopPanelContext != null)
 		{
 			uitopPanelContext.ShowPanel(ETopPanelState.Title, null, null);
 		}
@@ -175,15 +166,13 @@ public class UITopPanelContext : BaseBindingBehaviourTarget
 	{
 		this.CheckIsConnectionStateChanged();
 		this.UpdateErrorMessage();
-		bool flag = !GameSync.isAuthorized && !GameSync.isAuthorizationInProgress;
-		if (flag)
+		if (!GameSync.isAuthorized && !GameSync.isAuthorizationInProgress)
 		{
 			bool firstEnter = UITopPanelContext.m_firstEnter;
 			if (firstEnter)
 			{
 				string text = LocalizationKeys.sync_not_connect_extended.Localized();
-				bool flag2 = UITopPanelContext.CheckOverlayAgeEligibility();
-				if (flag2)
+				if (UITopPanelContext.CheckOverlayAgeEligibility())
 				{
 					text = LocalizationKeys.age_restriction_error_extended.Localized();
 				}
@@ -202,8 +191,7 @@ public class UITopPanelContext : BaseBindingBehaviourTarget
 	{
 		GameOverlay.Overlay.OnPlayerAvatarDecoded.Subscribe(GameEventFlag.Global, delegate(GameOverlay.Overlay.AvatarInfo e)
 		{
-			bool flag = GameOverlay.Overlay.instance.player.id == e.userId;
-			if (flag)
+			if (GameOverlay.Overlay.instance.player.id == e.userId)
 			{
 				this.avatar.value = e.avatar;
 			}
@@ -217,20 +205,17 @@ public class UITopPanelContext : BaseBindingBehaviourTarget
 
 	public void UpdateValues()
 	{
-		bool flag = this.m_prefs == null;
-		if (flag)
+		if (this.m_prefs == null)
 		{
 			this.m_prefs = DependencyInjector.Resolve<GamePrefs>();
 		}
 		this.driftTracksComplete.SetCached(this.m_prefs.stats.driftRacesPlayed);
 		this.timeattackTracksComplete.SetCached(this.m_prefs.stats.timeAttackRacesPlayed);
-		bool flag2 = this.moneyPlayer.UpdateCache(this.m_prefs.money.coins);
-		if (flag2)
+		if (this.moneyPlayer.UpdateCache(this.m_prefs.money.coins))
 		{
 			this.moneyPlayer.value = "<color=white>$</color> " + this.m_prefs.money.coins.ToString("#,0", this.m_nfi);
 		}
-		bool flag3 = this.levelPlayer.UpdateCache(this.m_prefs.playerProfile.level);
-		if (flag3)
+		if (this.levelPlayer.UpdateCache(this.m_prefs.playerProfile.level))
 		{
 			this.levelPlayer.value = string.Format("lvl {0}", this.m_prefs.playerProfile.level);
 		}
@@ -242,8 +227,7 @@ public class UITopPanelContext : BaseBindingBehaviourTarget
 		{
 			string friendlyString = RatingSeasonType.Simple.ToFriendlyString();
 			RestRatingSeasonShortInfo restRatingSeasonShortInfo;
-			bool flag = seasonInfo.infosPerType.TryGetValue(friendlyString, out restRatingSeasonShortInfo);
-			if (flag)
+			if (seasonInfo.infosPerType.TryGetValue(friendlyString, out restRatingSeasonShortInfo))
 			{
 				this.ratingPlayer.value = restRatingSeasonShortInfo.playerResult.rating.ToString();
 			}

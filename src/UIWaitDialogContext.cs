@@ -34,8 +34,7 @@ public class UIWaitDialogContext : UIBaseDialogContext
 
 	public static void Show(ContextOwner owner, string title = null, string text = null)
 	{
-		bool flag = owner == null;
-		if (flag)
+		if (owner == null)
 		{
 			UIUtils.LogNullReference("UIWaitDialogContext.Show", "owner");
 		}
@@ -45,8 +44,7 @@ public class UIWaitDialogContext : UIBaseDialogContext
 			if (!flag2)
 			{
 				UIWaitDialogContext uiwaitDialogContext = owner.Push<UIWaitDialogContext>();
-				bool flag3 = string.IsNullOrEmpty(title);
-				if (flag3)
+				if (string.IsNullOrEmpty(title))
 				{
 					title = LocalizationKeys.please_wait.Localized();
 				}
@@ -58,15 +56,13 @@ public class UIWaitDialogContext : UIBaseDialogContext
 
 	public static void Close(ContextOwner owner)
 	{
-		bool flag = owner == null;
-		if (flag)
+		if (owner == null)
 		{
 			UIUtils.LogNullReference("UIWaitDialogContext.Close", "owner");
 		}
 		else
 		{
-			bool flag2 = owner.IsActive<UIWaitDialogContext>();
-			if (flag2)
+			if (owner.IsActive<UIWaitDialogContext>())
 			{
 				owner.Hide<UIWaitDialogContext>();
 			}

@@ -14,8 +14,7 @@ public class UIXDSPostCombatContext : BaseBindingBehaviourTarget
 	protected override void OnActivate()
 	{
 		base.OnActivate();
-		bool flag = this.m_firstSelected;
-		if (flag)
+		if (this.m_firstSelected)
 		{
 			this.m_firstSelected.Select(true);
 		}
@@ -64,15 +63,13 @@ public class UIXDSPostCombatContext : BaseBindingBehaviourTarget
 		this.ShowBottomPanel(list.ToArray());
 		this.isTotalResult.value = false;
 		this.m_ghostPlayer = xdsraceModeState.ghostController.player;
-		bool flag2 = this.m_ghostPlayer != null;
-		if (flag2)
+		if (this.m_ghostPlayer != null)
 		{
 			this.m_ghostPlayer.onPlayEndEvent -= this.OnPlayEndEvent;
 			this.m_ghostPlayer.onPlayEndEvent += this.OnPlayEndEvent;
 			this.m_ghostPlayer.Play();
 		}
-		bool flag3 = CameraSwitch.instance;
-		if (flag3)
+		if (CameraSwitch.instance)
 		{
 			CameraSwitch.instance.ActivateFollowCamera();
 		}
@@ -93,8 +90,7 @@ public class UIXDSPostCombatContext : BaseBindingBehaviourTarget
 		gameExpController.HandleXDSFinishRace((reward != null) ? ((int)reward.expFinishAward) : 0);
 		this.expReward.value = gameExpController.raceExp.ToString();
 		gameExpController.Apply();
-		bool flag = reward == null;
-		if (flag)
+		if (reward == null)
 		{
 			this.coinsReward.value = "0";
 		}
@@ -107,14 +103,12 @@ public class UIXDSPostCombatContext : BaseBindingBehaviourTarget
 
 	public void SetGhostPlayer(GhostPlayer ghostPlayer)
 	{
-		bool flag = this.m_ghostPlayer != null;
-		if (flag)
+		if (this.m_ghostPlayer != null)
 		{
 			this.m_ghostPlayer.onPlayEndEvent -= this.OnPlayEndEvent;
 		}
 		this.m_ghostPlayer = ghostPlayer;
-		bool flag2 = this.m_ghostPlayer != null;
-		if (flag2)
+		if (this.m_ghostPlayer != null)
 		{
 			this.m_ghostPlayer.onPlayEndEvent += this.OnPlayEndEvent;
 		}
@@ -133,8 +127,7 @@ public class UIXDSPostCombatContext : BaseBindingBehaviourTarget
 
 	private void OnPlayEndEvent()
 	{
-		bool flag = this.m_ghostPlayer != null;
-		if (flag)
+		if (this.m_ghostPlayer != null)
 		{
 			this.m_ghostPlayer.holdLastFrame = true;
 			IEnumerator restartReplay = this.m_restartReplay;
@@ -150,8 +143,7 @@ public class UIXDSPostCombatContext : BaseBindingBehaviourTarget
 	private IEnumerator RestartReplay()
 	{
 		yield return new WaitForSeconds(3f);
-		bool flag = this.m_ghostPlayer != null && this.m_ghostPlayer.progress == 1f;
-		if (flag)
+		if (this.m_ghostPlayer != null && this.m_ghostPlayer.progress == 1f)
 		{
 			this.m_ghostPlayer.progress = 0f;
 			this.m_ghostPlayer.Play();
@@ -193,12 +185,10 @@ public class UIXDSPostCombatContext : BaseBindingBehaviourTarget
 				this.m_restartReplay = null;
 			}
 			XDSRaceModeState xdsraceModeState = States.mainCurrent as XDSRaceModeState;
-			bool flag2 = !xdsraceModeState.firstRace;
-			if (flag2)
+			if (!xdsraceModeState.firstRace)
 			{
 				GameOverlay.SteamOverlay steamOverlay = GameOverlay.Overlay.instance as GameOverlay.SteamOverlay;
-				bool flag3 = steamOverlay && !steamOverlay.steamSubscribtionManager.hasSubscription;
-				if (flag3)
+				if (steamOverlay && !steamOverlay.steamSubscribtionManager.hasSubscription)
 				{
 					UIMessageBox.ShowSubscriptionDialog(this.owner);
 					return;
@@ -303,8 +293,7 @@ public class UIXDSPostCombatContext : BaseBindingBehaviourTarget
 			this.points.value = (info.info.isblank ? " - BLANK - " : DriftControllerXDS.ConvertScoresToResultString(info.GetFinalScores()));
 			this.discard.value = ((info.discardReason == SyncMultiplayer.DisqualifyReason.Unknown) ? "" : LocalizationKeys.xds_rsn_.AddLocalized(info.discardReason.ToString().ToLower()));
 			this.discardVisible.value = info.discardReason != SyncMultiplayer.DisqualifyReason.Unknown;
-			bool flag = this.clipZonesNode.value;
-			if (flag)
+			if (this.clipZonesNode.value)
 			{
 				clipZonePrefab.gameObject.SetActive(false);
 				for (int i = 0; i < info.clippings.Count; i++)

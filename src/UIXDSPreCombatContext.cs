@@ -31,8 +31,7 @@ public class UIXDSPreCombatContext : BaseBindingBehaviourTarget
 		});
 		this.m_selectedId = this.m_prefs.globals.lastCarId;
 		this.m_carsCatalog = this.owner.Get<UICarsCatalogContext>();
-		bool flag = this.m_carsCatalog != null && this.m_carsCatalog.isActive;
-		if (flag)
+		if (this.m_carsCatalog != null && this.m_carsCatalog.isActive)
 		{
 			this.owner.Hide<UICarsCatalogContext>();
 		}
@@ -68,8 +67,7 @@ public class UIXDSPreCombatContext : BaseBindingBehaviourTarget
 		list2.Sort((PlayerCar lhs, PlayerCar rhs) => lhs.sort.CompareTo(rhs.sort));
 		foreach (PlayerCar playerCar in list2)
 		{
-			bool flag = playerCar.enabled && !this.m_prefs.locks.GetCarLockState(playerCar.id);
-			if (flag)
+			if (playerCar.enabled && !this.m_prefs.locks.GetCarLockState(playerCar.id))
 			{
 				list.Add(new CarInRaceItem(this, playerCar));
 			}
