@@ -50,6 +50,7 @@ public static class WebConfigManager
     // without an answer the game has no server connection.
     public static void Init()
     {
+        status = EStatus.NotInitialized;
         GameLog.Print(AlertLevel.Notify, "System", "web config: master " + MultiplayerMasterServerUrl + ", cdn " + CdnRootUrl
             + ", chat " + (string.IsNullOrEmpty(ChatServerUrl) ? "none" : ChatServerUrl));
 
