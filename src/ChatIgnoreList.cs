@@ -15,10 +15,10 @@ public class ChatIgnoreList : ListView<ChatIgnoreListItem, ChatIgnoreItemControl
 
 	public void SafeRemoveItem(GameOverlay.PlayerId id)
 	{
-		int num = items.FindIndex((ChatIgnoreListItem x) => x.id == id);
-		if (num >= 0)
+		int index = items.FindIndex((ChatIgnoreListItem x) => x.id == id);
+		if (index >= 0)
 		{
-			items.RemoveAt(num);
+			items.RemoveAt(index);
 		}
 	}
 }

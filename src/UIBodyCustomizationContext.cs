@@ -743,8 +743,8 @@ public class UIBodyCustomizationContext : BaseBindingBehaviourTarget
 
 	private bool IsCarPartLocked(CarPart part)
 	{
-		bool num = part.price == 0 || part.id == 0 || m_playerCar.defaultWheelId == part.id || !prefs.locks.GetCarPartLockState(m_carId, part.id);
-		return !num;
+		bool isFreeOrOwned = part.price == 0 || part.id == 0 || m_playerCar.defaultWheelId == part.id || !prefs.locks.GetCarPartLockState(m_carId, part.id);
+		return !isFreeOrOwned;
 	}
 
 	private void PreviewCarPart(BodyPartItem partContainer)

@@ -255,10 +255,10 @@ public class UIChatContext : Binding.Base.BaseBindingBehaviourTarget, IPointerEn
 		}
 		if (this.m_raceMode && this.m_active)
 		{
-			bool num = this.m_isHover || this.IsActiveAnyMenu();
-			float num2 = (this.m_isFocusedInput | num) ? 1f : 0f;
+			bool isPointedOrMenuOpen = this.m_isHover || this.IsActiveAnyMenu();
+			float targetAlpha = (this.m_isFocusedInput | isPointedOrMenuOpen) ? 1f : 0f;
 			float maxDelta = Time.unscaledDeltaTime * 5f;
-			this.m_canvasGroup.alpha = Mathf.MoveTowards(this.m_canvasGroup.alpha, num2, maxDelta);
+			this.m_canvasGroup.alpha = Mathf.MoveTowards(this.m_canvasGroup.alpha, targetAlpha, maxDelta);
 		}
 	}
 

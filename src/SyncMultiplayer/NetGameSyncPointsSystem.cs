@@ -36,30 +36,30 @@ namespace SyncMultiplayer {
         {
             var mainCurrent = States.mainCurrent as SyncNetFreerideRaceModeState;
             var localPlayer = m_game.LocalPlayer;
-            var points1 = localPlayer.points;
-            var num = mainCurrent.currentDriftPoints - points1.RAWDriftPoints;
-            points1.RAWDriftPoints = mainCurrent.currentDriftPoints;
-            if (num > 0)
-                points1.points += num;
+            var points = localPlayer.points;
+            var newDriftPoints = mainCurrent.currentDriftPoints - points.RAWDriftPoints;
+            points.RAWDriftPoints = mainCurrent.currentDriftPoints;
+            if (newDriftPoints > 0)
+                points.points += newDriftPoints;
             if (m_subrooms.IsPlayerInRoom(false))
             {
                 if ((int)m_subrooms.myRoom.state < 3)
                 {
                     var activeUiXdsInfo = UIXDSInfoContext.instance;
-                    points1.driftPoints = !activeUiXdsInfo.activeXDS ? points1.RAWDriftPoints : DriftControllerXDS.ConvertScoresToInt(activeUiXdsInfo.scores);
-                    points1.raceTime = mainCurrent.currentPenaltyTime.HasValue ? mainCurrent.currentPenaltyTime.Value : 0.0f;
-                    points1.raceTime += mainCurrent.currentLapTime.HasValue ? mainCurrent.currentLapTime.Value : 0.0f;
-                    points1.raceProgress = localPlayer.userCar == null ? 0 : (int)mainCurrent.checkpointManager.GetCompletedTrackPercent(localPlayer.userCar);
+                    points.driftPoints = !activeUiXdsInfo.activeXDS ? points.RAWDriftPoints : DriftControllerXDS.ConvertScoresToInt(activeUiXdsInfo.scores);
+                    points.raceTime = mainCurrent.currentPenaltyTime.HasValue ? mainCurrent.currentPenaltyTime.Value : 0.0f;
+                    points.raceTime += mainCurrent.currentLapTime.HasValue ? mainCurrent.currentLapTime.Value : 0.0f;
+                    points.raceProgress = localPlayer.userCar == null ? 0 : (int)mainCurrent.checkpointManager.GetCompletedTrackPercent(localPlayer.userCar);
                 }
                 else
                 {
                     if (m_subrooms.myRoom.settings.subroomMode == SubroomMode.TimeAttack)
-                        points1.raceTime = m_subrooms.myLastResult.time;
-                    points1.raceProgress = 100;
+                        points.raceTime = m_subrooms.myLastResult.time;
+                    points.raceProgress = 100;
                 }
             }
             else
-                points1.raceProgress = 100;
+                points.raceProgress = 100;
         }
 
         public SFSArray GetPacketData()
