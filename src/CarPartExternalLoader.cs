@@ -48,7 +48,9 @@ public static class CarPartExternalLoader
             foreach (XElement node in XDocument.Parse(text).Root.Elements("part"))
             {
                 string type = (string)node.Attribute("type");
-                if (string.IsNullOrEmpty(type))
+                string prefab = Path.Combine(path, (string)node.Attribute("prefab") ?? "");
+                string folder = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                if (string.IsNullOrEmpty(type) || !(Path.GetFullPath(prefab) + Path.DirectorySeparatorChar).StartsWith(folder))
                 {
                     continue;
                 }
@@ -56,7 +58,7 @@ public static class CarPartExternalLoader
                 {
                     type = type,
                     group = (string)node.Attribute("group") ?? "",
-                    prefab = Path.Combine(path, (string)node.Attribute("prefab") ?? ""),
+                    prefab = prefab,
                     carId = (int?)node.Attribute("carId") ?? 0,
                     price = (int?)node.Attribute("price") ?? 0
                 });

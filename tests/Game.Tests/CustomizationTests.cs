@@ -568,6 +568,8 @@ namespace Game.Tests
         public void A_placed_workshop_item_is_listed_bought_and_mounted_and_is_the_same_part_after_a_restart()
         {
             PlaceWorkshopWing(3000000007ul, "blue.prefab");
+            // a part whose file lies outside its item's folder is not offered
+            PlaceWorkshopWing(3000000008ul, "../outside.prefab");
             UIBodyCustomizationContext body = WingGroup(2);
             Assert.Equal(new[] { "blue.prefab:True" }, Parts(body, p => Path.GetFileName(p.part.prefab) + ":" + p.locked));
             Press(KeyCode.DownArrow);
