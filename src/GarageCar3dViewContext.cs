@@ -254,6 +254,7 @@ public class GarageCar3dViewContext : MonoBehaviour
         if (m_shownLook == null)
             m_shownLook = m_prefs.carSettings.GetVisualForCar(selectedCarData.id).Copy();
         CopyLook(flags, settings, m_shownLook);
+        ShowSmokeColor();
     }
 
     // Back to the car's saved look.
@@ -262,6 +263,15 @@ public class GarageCar3dViewContext : MonoBehaviour
         if (selectedCarData == null)
             return;
         m_shownLook = m_prefs.carSettings.GetVisualForCar(selectedCarData.id).Copy();
+        ShowSmokeColor();
+    }
+
+    // The part of the look that the built car carries: its tyre smoke's colour (the rest is read from shownLook).
+    private void ShowSmokeColor()
+    {
+        TyreSmoke smoke = m_raceCar != null ? m_raceCar.GetComponent<TyreSmoke>() : null;
+        if (smoke != null)
+            smoke.SetSmokeColor(m_shownLook.smokeColor ?? Color.white, TyreSmoke.ApplyColor);
     }
 
     private void ShowCar(int carId, int profileId)

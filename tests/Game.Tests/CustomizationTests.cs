@@ -299,7 +299,10 @@ namespace Game.Tests
             Press(KeyCode.Return);
             Assert.Equal((int)UIPaintCustomizationContext.EStateType.Smoke, paint.modeIndex.value);
             Engine.RunSeconds(1f);
-            Assert.True(UnityEngine.Object.FindObjectOfType<GarageCar3dViewContext>().GetRaceCar().carX.rpm > 3000f);
+            RaceCar garageCar = UnityEngine.Object.FindObjectOfType<GarageCar3dViewContext>().GetRaceCar();
+            Assert.True(garageCar.carX.rpm > 3000f);
+            Hold(KeyCode.RightArrow, 0.5f);
+            Assert.Equal(shown.smokeColor.Value, garageCar.GetComponent<TyreSmoke>().smokeColor);
         }
 
         [Fact]
