@@ -75,6 +75,16 @@ namespace Game.Tests
             var profile = Top<UIPlayerProfileContext>();
             Assert.Equal("Drifter", profile.playerName.value);
             Assert.Same(avatar, profile.avatar.value);
+
+            // two screens ask for another player's picture while Steam loads it: both get it
+            const ulong rival = 76561198000000777ul;
+            SteamStandIn.SetAvatar(rival, 4, 4, picture);
+            var got = new List<Texture2D>();
+            for (int i = 0; i < 2; i++)
+                Overlay.instance.RequestUserAvatarAndName(new PlayerId(UserPlatform.Id.Steam, rival), (id, name, tex) => got.Add(tex), AvatarSize.Small);
+            Engine.RunFrames(5);
+            Assert.Equal(2, got.Count);
+            Assert.All(got, t => Assert.NotSame(SteamAvatar.GetDefault(), t));
         }
 
         [Fact]
