@@ -648,6 +648,9 @@ public class UIMainMenuContext : BaseBindingBehaviourTarget
 							case RatingSeasonState.Finishing:
 								matchmakingState.value = LocalizationKeys.rating_challenge_finished.Localized();
 								break;
+							case RatingSeasonState.Active:
+								matchmakingState.value = string.Empty;
+								break;
 							default:
 								matchmakingState.value = LocalizationKeys.rating_challenge_inactive.Localized();
 								break;

@@ -154,6 +154,15 @@ namespace Game.Tests
                 Assert.Equal("Qualification races", menu.matchmakingState.value);
                 Assert.Equal("Season ends in 07d:00h", menu.matchmakingInfo.value);
                 Assert.Equal("rank_6", menu.rankSprite.value.name);
+
+                // qualified: the active season's status shows no "not active"
+                master.qualificationRaces = 0;
+                Reboot();
+                menu = Top<UIMainMenuContext>();
+                Assert.True(RunUntil(() => menu.ratingPosition.value != "N/A"), "no answer from the master server");
+                Engine.RunFrames(2);
+                Assert.True(menu.visibleMatchmakingStatus.value);
+                Assert.Equal("", menu.matchmakingState.value);
             }
             finally
             {
