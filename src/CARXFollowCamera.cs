@@ -130,7 +130,8 @@ public class CARXFollowCamera : BaseCamera
         Vector3 velocity = m_target.carX != null ? m_target.carX.velocity : Vector3.zero;
         velocity.y = 0f;
         Vector3 dir = velocity.sqrMagnitude > 1f ? velocity.normalized : car.forward;
-        float ahead = Mathf.Max(m_minAhead, velocity.magnitude * m_aheadTime);
+        // within the range the point is kept in, beside and above the path
+        float ahead = Mathf.Min(Mathf.Max(m_minAhead, velocity.magnitude * m_aheadTime), m_maxDistance * 0.5f);
         Vector3 side = Vector3.Cross(Vector3.up, dir).normalized;
         m_side = -m_side;
         m_autoPoint = car.position + dir * ahead + side * (m_sideOffset * m_side) + Vector3.up * m_height;

@@ -236,6 +236,17 @@ namespace Game.Tests
             Assert.True(ghost.isPlaying);
             Assert.Equal(CameraSwitch.ECameraType.Follow, CameraSwitch.instance.cameraType);
 
+            // the TV camera (kept within 30 m) stands at its point while the car goes by at speed
+            PrefabRecipes.SetField(CameraSwitch.instance.GetComponent<CARXFollowCamera>(), "m_maxDistance", 30f);
+            Engine.RunSeconds(5f);
+            var points = new HashSet<Vector3>();
+            for (int i = 0; i < 30; i++)
+            {
+                Engine.RunFrames(1);
+                points.Add(CameraSwitch.instance.transform.position);
+            }
+            Assert.InRange(points.Count, 1, 2);
+
             // the viewer plays the run from its start: the car is where the recording says
             result.OnReplayClick();
             var viewer = Top<UIViewingReplayContext>();
