@@ -127,7 +127,7 @@ public class ListView<TItem, TController> : MonoBehaviour, IListView<TItem>
         TItem selected = GetSelectedItem();
         m_items.Sort(comparison);
         m_selectedIndex = selected != null ? m_items.IndexOf(selected) : -1;
-        UpdateList();
+        RecalcList();
     }
 
     public void ScrollTo(TItem item)
