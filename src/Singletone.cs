@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 
 // The single instance of a class from outside code (same as Singleton, other spelling used there): the class's own
-// static `instance` when it keeps one (the physics Simulator does, and raises its events on it), else one made lazily.
+// static `instance` when it keeps one (the physics Simulator does, and raises its events on it), else Singleton's.
 public static class Singletone<T> where T : class
 {
     private static readonly PropertyInfo m_own = typeof(T).GetProperty("instance", BindingFlags.Public | BindingFlags.Static);
@@ -15,7 +15,7 @@ public static class Singletone<T> where T : class
             if (m_own != null && m_own.PropertyType == typeof(T))
                 return (T)m_own.GetValue(null);
             if (m_instance == null)
-                m_instance = (T)Activator.CreateInstance(typeof(T), true);
+                m_instance = Singleton<T>.instance;
             return m_instance;
         }
     }
