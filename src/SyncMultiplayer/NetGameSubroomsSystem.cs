@@ -140,13 +140,13 @@ namespace SyncMultiplayer
         {
             if (room == null || room.state != SubroomState.Wait || myRoom == room)
                 return;
-            if (myRoom != null)
-                LeaveRoom(myRoom);
             if (room.players.Count >= room.settings.playersCount)
             {
                 GUICommonGodVoice.ShowText(LocalizationKeys.network_game_room_full.Localized(), 3f);
                 return;
             }
+            if (myRoom != null)
+                LeaveRoom(myRoom);
             var package = Package(Op.Join, room.id);
             m_game.SendOthers(package, true);
         }
