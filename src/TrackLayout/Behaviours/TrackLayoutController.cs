@@ -295,7 +295,7 @@ namespace TrackLayout.Behaviours
                 if (go.GetComponent<BoxCollider>() == null)
                     go.AddComponent<BoxCollider>();
                 var clip = go.AddComponent<ClippingZone>();
-                clip.sector = zone.sector;
+                clip.sector = RaceSector(zone);
                 TrackLayout.Builders.ClipZoneDecorator.Decorate(m_style, go.transform, m_line, m_roadLeft, m_roadRight,
                     new ClipZoneData { type = zone.type, distance = start, length = zone.length, width = zone.width, bias = bias });
                 return clip;
@@ -317,7 +317,7 @@ namespace TrackLayout.Behaviours
             var clipSpline = spline.AddComponent<ClippingZoneSpline>();
             clipSpline.zoneType = type;
             clipSpline.pointsFactor = zone.pointsFactor;
-            clipSpline.sector = zone.sector;
+            clipSpline.sector = RaceSector(zone);
             return clipSpline;
         }
 
@@ -394,11 +394,27 @@ namespace TrackLayout.Behaviours
             data.sectors = sorted.ToArray();
             for (int i = 0; i < data.clipZones.Length; i++)
             {
-                int sector = data.clipZones[i].sector;
+                int sector = RaceSector(data.clipZones[i]);
                 if (sector >= 0 && sector < container.sectors.Count)
                     container.sectors[sector].clipZoneIndices.Add(i);
             }
             return container;
+        }
+
+        // A zone's XDS sector in race order, the order of the built sectors: the last sector gate at or before the zone's
+        // start. The layout's own number follows its listing and the Default direction; -1 (no sector) stays.
+        private int RaceSector(ClipZoneData zone)
+        {
+            if (zone.sector < 0)
+                return zone.sector;
+            float start = MapForward(m_reversed ? zone.distance + zone.length : zone.distance);
+            int sector = -1;
+            foreach (SectorData s in m_data.sectors)
+            {
+                if (MapForward(s.distance) <= start)
+                    sector++;
+            }
+            return sector;
         }
 
         private static Vector3 Flat(Vector3 dir)
