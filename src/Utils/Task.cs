@@ -8,6 +8,8 @@ namespace Utils
         private readonly IEnumerator m_routine;
         private bool m_running;
         private bool m_paused;
+        // the Run started last; an older one still waiting for its next frame ends there
+        private int m_runId;
 
         public Task(IEnumerator routine, bool autoStart = true)
         {
@@ -26,7 +28,7 @@ namespace Utils
             if (m_running)
                 return;
             m_running = true;
-            TimeController.StartNow(Run());
+            TimeController.StartNow(Run(++m_runId));
         }
 
         public void Stop()
@@ -44,9 +46,9 @@ namespace Utils
             m_paused = false;
         }
 
-        private IEnumerator Run()
+        private IEnumerator Run(int runId)
         {
-            while (m_running)
+            while (m_running && runId == m_runId)
             {
                 if (m_paused)
                 {
