@@ -1,4 +1,3 @@
-using System;
 using System.Reflection;
 
 // The single instance of a class from outside code (same as Singleton, other spelling used there): the class's own
@@ -6,7 +5,6 @@ using System.Reflection;
 public static class Singletone<T> where T : class
 {
     private static readonly PropertyInfo m_own = typeof(T).GetProperty("instance", BindingFlags.Public | BindingFlags.Static);
-    private static T m_instance;
 
     public static T instance
     {
@@ -14,9 +12,7 @@ public static class Singletone<T> where T : class
         {
             if (m_own != null && m_own.PropertyType == typeof(T))
                 return (T)m_own.GetValue(null);
-            if (m_instance == null)
-                m_instance = Singleton<T>.instance;
-            return m_instance;
+            return Singleton<T>.instance;
         }
     }
 }
