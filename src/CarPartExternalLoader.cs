@@ -43,13 +43,13 @@ public static class CarPartExternalLoader
             s_manifests[path] = text;
         }
         var parts = new List<CarPart>();
+        string folder = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
         try
         {
             foreach (XElement node in XDocument.Parse(text).Root.Elements("part"))
             {
                 string type = (string)node.Attribute("type");
                 string prefab = Path.Combine(path, (string)node.Attribute("prefab") ?? "");
-                string folder = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 if (string.IsNullOrEmpty(type) || !(Path.GetFullPath(prefab) + Path.DirectorySeparatorChar).StartsWith(folder))
                 {
                     continue;
